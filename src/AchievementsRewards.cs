@@ -79,7 +79,7 @@ public class AchievementsRewards : RENROFENBehaviour
 		else {
 			userID = triggerButton.pAdditionalData["user_id"];
 			//hide rewards button
-			if(_dontDestroy.pPlattform.pDevice.pSceneType == SceneType.PHONE) {
+			if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 				menu_btn_rewards.ToggleBtnState (BtnState.INACTIVE);
 			}else {
 				menu_rewards.SetActive(false);
@@ -397,7 +397,7 @@ public class AchievementsRewards : RENROFENBehaviour
 					reward_icon = "none";
 					
 					((UILabel) item.Find("achievement_title").GetComponent<UILabel>()).text = achievement_title;
-					if(_dontDestroy.pPlattform.pDevice.pSceneType == SceneType.PHONE) {
+					if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 						// Phone keeps the label's y and only shifts x; desktop sets both. The
 						// secret offsets differ from the normal ones because "???" has no icon
 						// next to it.
@@ -411,7 +411,7 @@ public class AchievementsRewards : RENROFENBehaviour
 					item_inner_btn.ToggleBtnState(BtnState.DISABLED_COLLIDER);
 				}else {
 					((UILabel) item.Find("achievement_title").GetComponent<UILabel>()).text = achievement_title;
-					if(_dontDestroy.pPlattform.pDevice.pSceneType == SceneType.PHONE) {
+					if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 						item.Find("achievement_reward").localPosition = new Vector2( -50f, item.Find("achievement_reward").localPosition.y );
 					}else {
 						item.Find("achievement_reward").localPosition = new Vector2( 8f, -33.8f );
@@ -437,7 +437,7 @@ public class AchievementsRewards : RENROFENBehaviour
 							((UILabel) item.Find("achievement_title").GetComponent<UILabel>()).text = secret_original_achievement;
 							((UILabel) item.Find("achievement_reward").GetComponent<UILabel>()).text = secret_original_reward;
 							reward_ico.spriteName = secret_original_reward_ico;
-							if(_dontDestroy.pPlattform.pDevice.pSceneType == SceneType.PHONE) {
+							if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 								item.Find("achievement_reward").localPosition = new Vector2( -50f, item.Find("achievement_reward").localPosition.y );
 							}else {
 								item.Find("achievement_reward").localPosition = new Vector2( 8f, -33.8f );

@@ -1,5 +1,4 @@
 using System;
-using RENROFENDataCore;
 using UnityEngine;
 
 public class AnimatedCurrencyLabel : RENROFENBehaviour
@@ -52,7 +51,7 @@ public class AnimatedCurrencyLabel : RENROFENBehaviour
 			{
 				this.rewardPopupObject = UnityEngine.Object.Instantiate<GameObject>(this.rewardPopup);
 				this.rewardPopupObject.transform.SetParent(base.transform, false);
-				if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == EnumList.eSceneType.SCENETYPE_PAD)
+				if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
 				{
 					this.rewardPopupObject.transform.localPosition = new Vector3(-4f, -34f, 0f);
 					UILabel componentInChildren = this.rewardPopupObject.GetComponentInChildren<UILabel>();

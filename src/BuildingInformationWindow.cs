@@ -1,7 +1,5 @@
 using UnityEngine;
 using Aperture;
-using Aperture.Json;
-using Aperture.Unity.UserInterface;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using System.Collections.Generic;
@@ -141,7 +139,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 			building_active.transform.Find("inner_menu").Find("btn_info").GetComponent<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
 			building_active.transform.Find("inner_menu").Find("btn_stats").GetComponent<RENROFENButton>().ToggleBtnState(BtnState.ACTIVE);
 
-			if(_dontDestroy.pPlattform.pDevice.pSceneType == GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+			if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 			{
 				_GUIWindow.transform.Find("building_name").localPosition = new Vector2(-380, 228);
 				building_content_information.transform.localPosition = new Vector2(-119, 100);
@@ -167,7 +165,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 				building_information.SetActive(true);
 			}
 
-			if(_dontDestroy.pPlattform.pDevice.pSceneType == GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+			if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 			{
 				_GUIWindow.transform.Find("building_name").localPosition = new Vector2(-433, 2200);
 				building_content_information.transform.localPosition = new Vector2(-119, 145);
@@ -392,7 +390,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 			{
 				level = "initial";
 
-				if(_dontDestroy.pPlattform.pDevice.pSceneType == GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+				if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 				{
 					btn_fasten_action.transform.localPosition = new Vector2(-37.54f, -258f);
 					btn_cancel_action.transform.localPosition = new Vector2(265, -248);
@@ -502,7 +500,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 
 				//SET_ACTIVE_ACTION_BUTTONS
 
-				if(_dontDestroy.pPlattform.pDevice.pSceneType == GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+				if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 				{
 					btn_fasten_action.transform.localPosition = new Vector2(-37.54f, -258f);
 					btn_cancel_action.transform.localPosition = new Vector2(265, -248);
@@ -688,7 +686,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 				float btn_y = -130;
 				float[] x_values = new float[] {-40, 100, 240};
 
-				if(_dontDestroy.pPlattform.pDevice.pSceneType == GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+				if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 				{
 					x_values = new float[] {-37, 168, 375};
 					btn_y = -275;
@@ -927,7 +925,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 						}
 					}
 
-					if(_dontDestroy.pPlattform.pDevice.pSceneType != GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+					if(_dontDestroy.pPlattform.pDevice.pSceneType != Scenes.SCENE_DESKTOP)
 					{
 						_GUIWindow.transform.Find("Background").GetComponent<UISprite>().height = 395;
 					}
@@ -1047,7 +1045,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 				}
 			}
 
-			if(_dontDestroy.pPlattform.pDevice.pSceneType == GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+			if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 			{
 				building_content_information.transform.Find("scroll_view_description").Find("ui_description").Find("lbl_texts").GetComponent<UILabel>().text = text;
 			}
@@ -1086,7 +1084,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 		}
 		_dontDestroy.pGUIDependent.PositionGUIWindow(this.gameObject);
 
-		if(_dontDestroy.pPlattform.pDevice.pSceneType == GrownSimPlanetGlue.Platform.SceneType.DESKTOP)
+		if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 		{
 			
 		}

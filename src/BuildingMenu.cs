@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Aperture;
-using Holoville.HOTween;
-using Holoville.HOTween.Plugins;
 
 /// <summary>
 /// Fills the build menu from the player's buildings and the server's short availability list,

@@ -35,7 +35,7 @@ public class Countdown : RENROFENBehaviour
 
         // The world map uses a larger bar and label; this assumes cd_bar_bg and cd_time exist
         // whenever cd_bar does.
-        if(_dontDestroy.pPlattform.pDevice.pSceneType == SceneType.WORLD_MAP)
+        if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
         {
             UnityEngine.Transform temp = this.transform.Find("cd_bar");
             if(temp != null)

@@ -730,7 +730,7 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 	}
 
 
-	public string number_format (string number, int decimals)
+	public string number_format (string number, int decimals = 0)
 	{
 		string output = string.Empty;
 		

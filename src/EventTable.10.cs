@@ -546,7 +546,7 @@ public partial class EventTable : MonoBehaviour
 
         // Tablets get a larger frame. The top and bottom bars are kept 20 pixels narrower than the
         // background on tablets and 15 on other devices.
-        if (DDOL.pPlattform.pDevice.pSceneType == SceneTypes.Tablet) {
+        if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET) {
             window_background.height = 240;
             window_background.width = 310;
             window_bar_top.width = window_bar_bottom.width = 290;

@@ -65,7 +65,7 @@ public partial class EventTable
                 // iPhone and other-device values.
                 if (cityCount > 1)
                 {
-                    if (DDOL.pPlattform.pDevice.pSceneType == SceneType.IPHONE)
+                    if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                     {
                         topSprite.height = 410;
                     }
@@ -75,7 +75,7 @@ public partial class EventTable
                     }
                     if (cityCount >= 3 && cityCount <= 4)
                     {
-                        if (DDOL.pPlattform.pDevice.pSceneType == SceneType.IPHONE)
+                        if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                         {
                             topSprite.width = 605;
                             bottomSprite.width = moreSprite.width = 585;
@@ -89,7 +89,7 @@ public partial class EventTable
                     else if (cityCount > 4)
                     {
 
-                        if (DDOL.pPlattform.pDevice.pSceneType == SceneType.IPHONE)
+                        if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                         {
                             topSprite.width = 905;
                             bottomSprite.width = moreSprite.width = 885;
@@ -107,7 +107,7 @@ public partial class EventTable
                 }
                 else if (cityCount == 1)
                 {
-                    if (DDOL.pPlattform.pDevice.pSceneType == SceneType.IPHONE)
+                    if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                     {
                         topSprite.height = 240;
                         topSprite.width = 310;
@@ -124,7 +124,7 @@ public partial class EventTable
                 // Centres the window first. On iPhone, up to four cities then get a fixed offset;
                 // five or more keep the centred position.
                 DDOL.pGUIDependent.PositionGUIWindow(parent.gameObject);
-                if (DDOL.pPlattform.pDevice.pSceneType == SceneType.IPHONE)
+                if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                 {
                     if (cityCount <= 2)
                     {

@@ -5,14 +5,8 @@ using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
-public class EventTable
+public partial class EventTable
 {
-	//Serverconnection-Klasse
-	public ServerConnection serverConnect;
-	
-	//DontDestroyObject-Klasse
-	public DontDestroyOnLoad DDOL;
-	
 	#region Quests
 		public void HandleQuestStatus(string callResult) {
 			
@@ -82,7 +76,7 @@ public class EventTable
 						// quest or help window is already visible. On mobile, the phone quest
 						// button is also triggered first.
 						if(questData[tree_name]["sequence_id"].ToString() == "1" && !DDOL.pGUIDependent.IsWindowVisible("GUIWindow_quest") && !DDOL.pGUIDependent.IsWindowVisible("GUIWindow_help")) {
-							if(DDOL.pPlattform.pDevice.pSceneType == SceneType.Mobile) {
+							if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 								//Trigger questMenu button on phone
 								DDOL.pGUIIndependent.QuestButton_phone.GetComponentInChildren<RENROFENButton>().Trigger();
 							}
@@ -707,7 +701,7 @@ public class EventTable
 		userUI.Find("user_rank").GetComponent<UILabel>().text = this.DDOL.number_format(this.DDOL.pUser.pUserRank, 0);
 		
 		// Only the mobile layout has a satisfaction number label.
-		if(this.DDOL.pPlattform.pDevice.pSceneType == SceneType.Mobile) {
+		if(this.DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 			userUI.Find("user_satisfaction").GetComponent<UILabel>().text = this.DDOL.number_format(this.DDOL.pUser.pUserStats["satisfaction"]["total"].ToString(), 0);
 		}
 	}

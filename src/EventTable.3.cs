@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using Whorld;
 using Aperture;
 
 using UnityEngine;
@@ -247,7 +246,7 @@ public partial class EventTable
     {
         // In the city scene the satisfaction submenu and phone stats bar are tweened back out
         // before a window opens.
-        if(DDOL.pPlattform.pDevice.pSceneType == SceneType.CITYSCENE)
+        if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
         {
             GameObject satisfactionSubMenu = DDOL.pGUIIndependent.SatisfactionMenu.transform.parent.gameObject;
             TweenPosition tweenPos = satisfactionSubMenu.GetComponent<TweenPosition>();
@@ -328,7 +327,7 @@ public partial class EventTable
 		{
 			// Another window takes the quest menu's place: a raised quest menu in the city scene
 			// is pushed off-screen and the phone quest button moved back.
-			if(DDOL.pGUIIndependent.QuestMenu.transform.localPosition.y > 0 && DDOL.pPlattform.pDevice.pSceneType == SceneType.CITYSCENE)
+			if(DDOL.pGUIIndependent.QuestMenu.transform.localPosition.y > 0 && DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{
 				DDOL.pGUIIndependent.QuestMenu.transform.localPosition = new Vector2(0, -2000);
                 DDOL.pGUIIndependent.QuestButton_phone.transform.localPosition = new Vector2(44, 110);

@@ -1,5 +1,4 @@
 using Aperture;
-using Aperture.Precondition;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -73,7 +72,7 @@ public partial class EventTable
 			DDOL.pGUIIndependent.CoalGasMenu.SetActive( false );
 			DDOL.pGUIIndependent.BottomSettingsHelp.SetActive( false );
 			DDOL.pGUIIndependent.BottomMail.SetActive( false );
-			if ( DDOL.pPlattform.pDevice.pSceneType == SPMGYSDevice.ScreenType.PHONE ) 
+			if ( DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE ) 
 			{
 				DDOL.pGUIIndependent.QuestButton_phone.SetActive( false );	
 			}
@@ -118,7 +117,7 @@ public partial class EventTable
 		DDOL.pGUIIndependent.BottomSettingsHelp.SetActive( true );
 		DDOL.pGUIIndependent.BottomMail.SetActive( true );
 		
-		if ( DDOL.pPlattform.pDevice.pSceneType == SPMGYSDevice.ScreenType.PHONE ) 
+		if ( DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE ) 
 		{
 			DDOL.pGUIIndependent.QuestButton_phone.SetActive( true );	
 		}

@@ -48,7 +48,7 @@ public partial class EventTable
 
         // The phone layout uses taller rows, so it starts from a different reward offset and
         // background height.
-        if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PHONE)
+        if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
         {
             bg_condition_ypos = 0f;
             bg_erneut_height = 330;
@@ -115,7 +115,7 @@ public partial class EventTable
         while (condition_line <= max_conditions)
         {
             GUIWindow.transform.Find("_conditions").Find("condition_0" + condition_line).gameObject.SetActive(false);
-            if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PHONE)
+            if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
             {
                 bg_condition_ypos += 35f;
                 bg_erneut_height -= 35;
@@ -133,7 +133,7 @@ public partial class EventTable
         // under the last visible condition.
         Transform reward_data = GUIWindow.transform.Find("reward");
 
-        if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PHONE)
+        if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
         {
             reward_data.localPosition = new Vector2(0, bg_condition_ypos);
         }
@@ -199,7 +199,7 @@ public partial class EventTable
         if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_inbox")) //code for notifications
         {
             DDOL.pGUIDependent.IdleWindow.SetActive(false);
-            if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PHONE)
+            if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
             {
                 GUIWindow.transform.localPosition = new Vector2(203, 0);
             }
@@ -938,7 +938,7 @@ public partial class EventTable
                    });
 
                 // On phones the quest menu background is set to a fixed size that fits these tabs.
-                if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PHONE)
+                if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                 {
                     int questTabBgHeight = 240;
                     int questTabBgWidth = 430;

@@ -296,7 +296,7 @@ public partial class EventTable
 		
 		// On a phone the result page is hidden after every buy attempt, including one that sent
 		// nothing.
-		if (DDOL.pPlattform.pDevice.pSceneType == DeviceType.Phone)
+		if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 		{
 			myTradingScript.HideResultPage(triggerButton.pBtnOriginalKey);
 		}

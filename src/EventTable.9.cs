@@ -2,8 +2,6 @@ using UnityEngine;
 
 using System;
 using System.Collections.Generic;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -77,7 +75,7 @@ public partial class EventTable
 		pPostForm.Clear();
 		
 		// The button is set back to idle before the request is sent.
-		triggerButton.ToggleBtnState(RENROFENButton.BtnState.IDLE);
+		triggerButton.ToggleBtnState(BtnState.IDLE);
 		
 		// An empty key is treated as a trade offer, like the "offer" key. Keys other than the
 		// three handled here leave the button idle with no request sent.
@@ -107,7 +105,7 @@ public partial class EventTable
 		
 		pPostForm.Clear();
 		
-		triggerButton.ToggleBtnState(RENROFENButton.BtnState.IDLE);
+		triggerButton.ToggleBtnState(BtnState.IDLE);
 		
 		if(btnKey == String.Empty || btnKey == "offer")
 		{		
@@ -131,7 +129,7 @@ public partial class EventTable
 	
 	public		void		CancelNetworkOffer			(RENROFENButton triggerButton)
 	{
-		triggerButton.ToggleBtnState(RENROFENButton.BtnState.IDLE);
+		triggerButton.ToggleBtnState(BtnState.IDLE);
 		
 		pPostForm.Clear();
 			
@@ -152,7 +150,7 @@ public partial class EventTable
 			
 		// On iPhone the technology container sits deeper inside a scroll view; other devices find
 		// it directly under the developments area.
-		if(DDOL.pPlattform.pDevice.pSceneType == RENROFENDevices.SceneType.IPHONE)
+		if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 		{
 			techTree = networkC.developments_area.transform.Find("scroll_view_technology").Find("ui_technology").Find("content").Find("technologies");
 		}
@@ -300,7 +298,7 @@ public partial class EventTable
 		JToken techData = DDOL.pUser.GetNetworkTechnology(techLevel, techTree);
 		
 		//ADJUST TECH ICON FOR MOBILE
-		if(DDOL.pPlattform.pDevice.pSceneType == RENROFENDevices.SceneType.IPHONE)
+		if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 		{
 			UISprite techIcon = GUIWindow.transform.Find("technology_ico").Find("type_ico").GetComponent<UISprite>();
 			techIcon.width = techIcon.height = 30;
@@ -313,7 +311,7 @@ public partial class EventTable
 		{	
 			Transform windowInner = GUIWindow.transform.Find("inner");
 			
-			if(DDOL.pPlattform.pDevice.pSceneType == RENROFENDevices.SceneType.IPHONE)
+			if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{
 				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, 115f));
 				
@@ -349,11 +347,11 @@ public partial class EventTable
 		}
 		else if(techUnlocked == "false")
 		{
-			triggerButton.ToggleBtnState(RENROFENButton.BtnState.SELECTED);
+			triggerButton.ToggleBtnState(BtnState.SELECTED);
 			
 			Transform windowInner = GUIWindow.transform.Find("inner");
 			
-			if(DDOL.pPlattform.pDevice.pSceneType == RENROFENDevices.SceneType.IPHONE)
+			if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{
 				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, 115f));
 				
@@ -394,13 +392,13 @@ public partial class EventTable
 		}
 		else if(techUnlocked == "false_but_donateable")
 		{
-			triggerButton.ToggleBtnState(RENROFENButton.BtnState.SELECTED);
+			triggerButton.ToggleBtnState(BtnState.SELECTED);
 			
 			Transform windowInner = GUIWindow.transform.Find("inner");
 			Transform requirements = GUIWindow.transform.Find("requirements");
 			Transform buttonArea = GUIWindow.transform.Find("btn_area");
 			
-			if(DDOL.pPlattform.pDevice.pSceneType == RENROFENDevices.SceneType.IPHONE)
+			if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{	
 				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, 0f));
 				
@@ -431,7 +429,7 @@ public partial class EventTable
 			
 			buttonArea.gameObject.SetActive(true);
 			
-			buttonArea.Find("donate_btn").GetComponentInChildren<RENROFENButton>().ToggleBtnState(RENROFENButton.BtnState.ACTIVE);
+			buttonArea.Find("donate_btn").GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.ACTIVE);
 			
 			// The loading marker stays on until HandleDonationData has filled the balance.
 			GUIWindow.transform.Find("_loading").gameObject.SetActive(true);
@@ -576,11 +574,11 @@ public partial class EventTable
 			// some credits or tp.
 			if(syndStartBalanceCredits <= 0 && syndStartBalanceTp <= 0)
 			{
-				donationOverview.ToggleBtnState(RENROFENButton.BtnState.INACTIVE);
+				donationOverview.ToggleBtnState(BtnState.INACTIVE);
 			}
 			else
 			{
-				donationOverview.ToggleBtnState(RENROFENButton.BtnState.ACTIVE);
+				donationOverview.ToggleBtnState(BtnState.ACTIVE);
 			}
 			
 			GUIWindow.transform.Find("_loading").gameObject.SetActive(false);
@@ -622,7 +620,7 @@ public partial class EventTable
 				pPostForm["credits"] = DonationValueCredits.ToString();
 				pPostForm["tp"] = DonationValueTp.ToString();
 			
-			triggerButton.ToggleBtnState(RENROFENButton.BtnState.IDLE);
+			triggerButton.ToggleBtnState(BtnState.IDLE);
 			
 			serverConnect.RegisterCall	("/syndicateaccount/donate", "POST", "HandleNetworkAction", pPostForm, null, String.Empty, "DonateForTechnology", triggerButton, pPostForm);
 		}

@@ -3,7 +3,6 @@ using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Aperture;
-using Aperture.Tweener;
 using System.Collections.Generic;
 
 /**
@@ -119,7 +118,7 @@ public partial class EventTable
 
                 // Heights and offsets differ per orientation: with the hint 230/-40 in portrait
                 // and 165/-8 in landscape, without it 155/45 and 92/65.
-                if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PORTRAIT)
+                if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                 {
                     GUIWindow.transform.Find("_background").GetComponent<UISprite>().height = 230;
                     GUIWindow.transform.Find("btn_wrapper").localPosition = new Vector2(0, -40);
@@ -135,7 +134,7 @@ public partial class EventTable
             else
             {
 
-                if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PORTRAIT)
+                if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                 {
                     GUIWindow.transform.Find("_background").GetComponent<UISprite>().height = 155;
                     GUIWindow.transform.Find("btn_wrapper").localPosition = new Vector2(0, 45);
@@ -152,7 +151,7 @@ public partial class EventTable
         }
         else
         {
-            if (DDOL.pPlattform.pDevice.pSceneType == SceneType.PORTRAIT)
+            if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
             {
                 GUIWindow.transform.Find("_background").GetComponent<UISprite>().height = 155;
                 GUIWindow.transform.Find("btn_wrapper").localPosition = new Vector2(0, 45);

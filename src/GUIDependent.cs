@@ -25,7 +25,7 @@ public class GUIDependent : RENROFENGui
 		// Only TABLET gets the tablet layout; every other scene type uses the phone layout. The
 		// two layouts must keep the same window names, or PositionGUIWindow logs an error for the
 		// missing one.
-		if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == eSceneTypes.TABLET)
+		if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
 			SetWindowPositions();
 		else SetWindowPositions_phone();
 	}

@@ -67,7 +67,7 @@ public class GridBuilding : GUIDependent {
 	/// </summary>
 	public void Awake() {
 		// In the Home scene the level flag is shrunk to 30 and its label font set to 20.
-		if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == EventContext.Home) {
+		if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 			Transform flag = transform.Find("level_flag");
 			if (flag != null) {
 				flag.GetComponent<UISprite> ().width = flag.GetComponent<UISprite> ().height = 30;

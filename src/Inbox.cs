@@ -436,7 +436,7 @@ public class Inbox : RENROFENBehaviour
 
 									// Puts the profile button at a position chosen by platform: PC
 									// versus the other scene types.
-									if (_dontDestroy.pPlattform.pDevice.pSceneType == ESceneType.PC)
+									if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 									{
 										_this.localPosition = new Vector2(98.5f, -15);
 									}else{
@@ -463,7 +463,7 @@ public class Inbox : RENROFENBehaviour
 									_thisBtn = _this.GetComponentInChildren<RENROFENButton>();
 									_this.gameObject.SetActive(true);
 
-									if (_dontDestroy.pPlattform.pDevice.pSceneType == ESceneType.PC)
+									if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 									{
 										_this.localPosition = new Vector2(98.5f, -15);
 									}else{
@@ -586,7 +586,7 @@ public class Inbox : RENROFENBehaviour
 
 									_thisBtn = _this.GetComponentInChildren<RENROFENButton>();
 
-									if (_dontDestroy.pPlattform.pDevice.pSceneType == ESceneType.PC)
+									if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 									{
 										_this.localPosition = new Vector2(98.5f, -121);
 									}else{
@@ -615,7 +615,7 @@ public class Inbox : RENROFENBehaviour
 
 									_thisBtn = _this.GetComponentInChildren<RENROFENButton>();
 
-									if (_dontDestroy.pPlattform.pDevice.pSceneType == ESceneType.PC)
+									if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 									{
 										_this.localPosition = new Vector2(98.5f, -121);
 									}else{

@@ -131,7 +131,7 @@ public class InitGame : RENROFENBehaviour {
 
 		this._renrofenEvent = new RENROFENEvent(_dontDestroy.pEventTable);
 
-		this._renrofenEvent.RootEvent("UpdateLoaderBar");
+		this._renrofenEvent.RootEvent("UpdateLoaderBar", string.Empty);
 
 		this._carHandler = GameObject.FindGameObjectWithTag("CarRoutes").GetComponent<CarHandler>();
 		this._boatHandler = GameObject.Find("Tanker_SpawnArea").GetComponent<Boat>();

@@ -23,7 +23,7 @@ public class LoaderBar : GUIDependent
         _dontDestroy.SetLoaderBar(this);
 
         // scale loader properly
-        if (this._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET && Screen.width >= 1280)
+        if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET && Screen.width >= 1280)
         {
             Vector3 factor = new Vector3(1.1f, 1.1f, 1.1f);
             if (_dontDestroy.pInitGame.LoaderInstance != null)

@@ -90,11 +90,11 @@ public class LoginHandler : RENROFENBehaviour {
 		bool unregistered_client = (PlayerPrefs.GetString("client_email", string.Empty) == string.Empty && PlayerPrefs.GetString("client_password", string.Empty) == string.Empty);
 
 		if (warning_next_display < now_time) {
-			GameObject eol_wnd_instance = GameObject.Instantiate(unregistered_client ? this._dontDestroy.shutdownNoticeUnregisteredWindow : this._dontDestroy.shutdownNoticeRegisteredWindow);
+			GameObject eol_wnd_instance = GameObject.Instantiate(unregistered_client ? _dontDestroy.shutdownNoticeUnregisteredWindow : _dontDestroy.shutdownNoticeRegisteredWindow);
 			eol_wnd_instance.transform.parent = this.transform;
 			eol_wnd_instance.transform.localScale = Vector3.one;
 
-			this._dontDestroy.eolWindow = eol_wnd_instance;
+			_dontDestroy.eolWindow = eol_wnd_instance;
 		}
 	}
 
@@ -128,7 +128,7 @@ public class LoginHandler : RENROFENBehaviour {
 			} else if ((PlayerPrefs.GetString("client_id", string.Empty) == string.Empty && PlayerPrefs.GetString("client_token", string.Empty) == string.Empty && PlayerPrefs.GetString("client_screen_name", string.Empty) == string.Empty) ) {
 				form_data.Clear();
 				form_data["lang"] = (PlayerPrefs.GetString("language", _dontDestroy.pLanguage != null && _dontDestroy.pLanguage != string.Empty ? _dontDestroy.pLanguage : "en"));
-				this._connection.RegisterCall("/game/play_now", "POST", "HandleLogin", form_data, null, string.Empty, "play_and_create");
+				_connection.RegisterCall("/game/play_now", "POST", "HandleLogin", form_data, null, string.Empty, "play_and_create");
 			} else {
 				form_data.Clear();
 				form_data["screen_name"] = PlayerPrefs.GetString("client_screen_name", string.Empty);
@@ -136,7 +136,7 @@ public class LoginHandler : RENROFENBehaviour {
 				form_data["plattform"] = Application.platform.ToString();
 				form_data["sub_id"] = "0";
 				form_data["submit_login"] = "Login";
-				this._connection.RegisterCall("/game/start", "POST", "StartGame", form_data, null, string.Empty, form_data["screen_name"], form_data["token"], triggerButton, "floating");
+				_connection.RegisterCall("/game/start", "POST", "StartGame", form_data, null, string.Empty, form_data["screen_name"], form_data["token"], triggerButton, "floating");
 			}
 		} else {
 			form_data.Clear();
@@ -145,7 +145,7 @@ public class LoginHandler : RENROFENBehaviour {
 			form_data["plattform"] = Application.platform.ToString();
 			form_data["sub_id"] = "0";
 			form_data["submit_login"] = "Login";
-			this._connection.RegisterCall("/game/start", "POST", "StartGame", form_data, null, string.Empty, form_data["e_mail"], form_data["password"], triggerButton, "registered");
+			_connection.RegisterCall("/game/start", "POST", "StartGame", form_data, null, string.Empty, form_data["e_mail"], form_data["password"], triggerButton, "registered");
 		}
 	}
 
@@ -238,7 +238,7 @@ public class LoginHandler : RENROFENBehaviour {
 		form_data["plattform"] = Application.platform.ToString();
 		form_data["sub_id"] = "0";
 		form_data["submit_login"] = "Login";
-		this._connection.RegisterCall("/game/start", "POST", "StartGame", form_data, null, string.Empty, username, password, triggerButton, "registered");
+		_connection.RegisterCall("/game/start", "POST", "StartGame", form_data, null, string.Empty, username, password, triggerButton, "registered");
 
 		triggerButton.ToggleBtnState(BtnState.IDLE);
 		triggerButton.gameObject.GetComponentInChildren<UISprite>().color = Color.gray;

@@ -887,7 +887,7 @@ public class Network : RENROFENBehaviour
     int index_max = 5;
     // The slot count here comes from the device type, while CreateTradingPage uses
     // _entry_per_page. They must agree, or slots past the third are touched or missed.
-    if (_dontDestroy.pPlattform.pDevice.pSceneType == PlayerPlatform.DeviceSceneType.MOBILE)
+    if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
     {
       index_max = 3;
     }
@@ -1036,7 +1036,7 @@ public class Network : RENROFENBehaviour
       Transform techTrees = null;
       // The container here is chosen by device type, not by _entry_per_page as in
       // FillTechnologyTree. Both must point to the same layout.
-      if (_dontDestroy.pPlattform.pDevice.pSceneType == PlayerPlatform.DeviceSceneType.MOBILE)
+      if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
       {
         techTrees = developments_area.transform.Find("scroll_view_technology").Find("ui_technology").Find("content").Find("technologies");
       }

@@ -27,7 +27,7 @@ public class Quest : RENROFENBehaviour
         UISprite quest_background = transform.Find("_background").GetComponent<UISprite>();
         Transform btn_quest_action = transform.Find("btn_quest_action");
         // Non-tablet devices use a shorter background with the action button moved to match.
-        if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType != Scenes.TABLET)
+        if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType != Scenes.SCENE_TABLET)
         {
             quest_background.height = 365;
             btn_quest_action.localPosition = new Vector2(-80f, -155f);
@@ -46,7 +46,7 @@ public class Quest : RENROFENBehaviour
 		}
 		
 		userQuest["description"] = _dontDestroy.StripHTML(available_str);
-        if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType != Scenes.TABLET)
+        if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType != Scenes.SCENE_TABLET)
         {
             Dictionary<string, float> quest_tail_pos = new Dictionary<string, float>();
             quest_tail_pos.Add("tutorial",150f);
@@ -114,7 +114,7 @@ public class Quest : RENROFENBehaviour
             // moved to fill the space.
             conditions.transform.parent.gameObject.SetActive(false);
             tutorial_specials_wrapper.SetActive(false);
-            if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.TABLET)
+            if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
             {
                 quest_background.height = 315;
                 transform.localPosition = new Vector2(0, -65);

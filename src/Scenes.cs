@@ -4,5 +4,6 @@ public enum Scenes
     /// Values count up from zero; inserting a member shifts every later value.
     /// </summary>
     SCENE_PHONE = 0,
-    SCENE_TABLET
+    SCENE_TABLET,
+    SCENE_DESKTOP
 }

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using HutongGames.PlayMaker;
 
 
 /// <summary>

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
-using ConnectionUtils;
 using Aperture;
 
 
@@ -243,7 +242,7 @@ public class Statistics : RENROFENBehaviour
 		// label objects.
 		UpdateInformation(window_type);
 
-		if(_dontDestroy.pPlattform.pDevice.pSceneType == SceneType.LandscapeTablet)
+		if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
 		{
 			UnityEngine.Transform scrollbar = transform.Find("Scroll Bar");
 			if(scrollbar != null)
@@ -593,7 +592,7 @@ public class Statistics : RENROFENBehaviour
 			_timeRange = manualTimeRange;
 		}
 
-		if (_dontDestroy.pPlattform.pDevice.pSceneType == SceneType.LandscapeTablet)
+		if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
 		{
 			// On tablet the finance and energy wrappers sit inside the scroll view, so child
 			// lookups start from there.

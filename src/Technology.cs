@@ -140,7 +140,7 @@ public class Technology : RENROFENBehaviour
 		this.gameObject.transform.Find ("inner").Find ("hr_bottom").gameObject.SetActive (true);
 
 		// The panel heights depend on the scene: the world scene uses a taller layout.
-		if(RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == SceneType.WORLD) {
+		if(RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET) {
 			this.gameObject.transform.Find ("inner").GetComponent<UISprite> ().height = 490;
 		} else {
 			this.gameObject.transform.Find ("inner").GetComponent<UISprite> ().height = 350;
@@ -296,7 +296,7 @@ public class Technology : RENROFENBehaviour
 				needs.gameObject.SetActive(false);
 				inner.Find ("hr_bottom").gameObject.SetActive (false);
 
-				if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == SceneType.WORLD) {
+				if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET) {
 					inner.GetComponent<UISprite> ().height = 280;
 				} else {
 					inner.GetComponent<UISprite> ().height = 265;
@@ -314,7 +314,7 @@ public class Technology : RENROFENBehaviour
 			develop_btn.gameObject.SetActive(false);
 			cancel_btn.gameObject.SetActive(false);
 
-			if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == SceneType.WORLD) {
+			if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET) {
 				inner.GetComponent<UISprite> ().height = 280;
 			} else {
 				inner.GetComponent<UISprite> ().height = 210;
@@ -325,7 +325,7 @@ public class Technology : RENROFENBehaviour
 		// per scene.
 		if(RENROFENBehaviour._dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_inbox")){
 			RENROFENBehaviour._dontDestroy.pGUIDependent.IdleWindow.SetActive(false);
-			if(RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == SceneType.WORLD){
+			if(RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET){
 				transform.localPosition	= new Vector2(185, -40);
 			} else{
 				transform.localPosition	= new Vector2(87, 10);

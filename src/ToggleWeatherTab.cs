@@ -35,7 +35,7 @@ public class ToggleWeatherTab : RENROFENBehaviour {
     public void QuestMenuHandling() {
 
         // Only phone scenes carry the quest button this repositions.
-        if(RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType != SceneType.PHONE) {
+        if(RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType != Scenes.SCENE_PHONE) {
             return;
         }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using HutongGames.PlayMaker;
 
 
 public class Tooltip : RENROFENBehaviour

@@ -5,7 +5,6 @@ using System;
 using System.Linq;
 
 using UnityEngine;
-using Holoville.HOTween;
 using Newtonsoft.Json.Linq;
 using Aperture;
 

@@ -1,0 +1,337 @@
+// Stand-in for the Unity engine (UnityEngine): the player loop. Messages called by name,
+// coroutines, Invoke, Destroy at the end of the frame, scene loading and the frame driver that the
+// start and the tests call. Not part of Unity's API: the host's side of the engine.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public static class Engine
+	{
+		internal static readonly List<GameObject> roots = new List<GameObject>();
+		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		internal static readonly List<Invocation> invokes = new List<Invocation>();
+		static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
+		static readonly Dictionary<string, int> sceneIndex = new Dictionary<string, int>();
+		static readonly Dictionary<int, (string name, Action build)> scenes = new Dictionary<int, (string, Action)>();
+		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+		static object pendingLevel;
+		internal static bool quit;
+		internal static int pendingWork;
+
+		public static bool HasQuit { get { return quit; } }
+
+		// The host registers each scene by build index and name, with the code that builds its content.
+		public static void RegisterScene(int index, string name, Action build)
+		{
+			scenes[index] = (name, build);
+			sceneIndex[name] = index;
+		}
+
+		// Empties the engine: no objects, timers, settings or scenes (a new boot).
+		public static void Reset()
+		{
+			roots.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
+			scenes.Clear(); sceneIndex.Clear(); pendingLevel = null; quit = false;
+			Time.time = 0f; Time.deltaTime = 0f;
+			Application.loadedLevelName = string.Empty; Application.loadedLevel = -1;
+			PlayerPrefs.DeleteAll(); Resources.registered.Clear();
+			UIToggle.all.Clear(); UIButton.current = null; UIProgressBar.current = null;
+		}
+
+		public static void LoadScene(object level) { pendingLevel = level; FinishFrame(); }
+
+		// One frame: Start, Update, coroutines, LateUpdate, end of frame, destroys and a pending load.
+		public static void Frame(float deltaTime)
+		{
+			Time.deltaTime = deltaTime;
+			Time.time += deltaTime;
+			foreach (Behaviour b in Behaviours())
+				if (!b.started && b.awoken) { b.started = true; Message(b, "Start"); }
+			foreach (Behaviour b in Behaviours()) if (b.started) Message(b, "Update");
+			foreach (Invocation i in invokes.ToList())
+			{
+				if (Time.time < i.at || !invokes.Contains(i)) continue;
+				if (i.repeat < 0f) invokes.Remove(i); else i.at += Math.Max(i.repeat, 0.001f);
+				if (i.owner.destroyed) { invokes.Remove(i); continue; }
+				Message(i.owner, i.method);
+			}
+			StepCoroutines(false);
+			foreach (Behaviour b in Behaviours()) if (b.started) Message(b, "LateUpdate");
+			StepCoroutines(true);
+			FinishFrame();
+		}
+
+		// Runs frames for the given seconds: real time sleeps between frames, simulated time waits
+		// only for outside work (an HTTP request) to end before the clock moves on.
+		public static void Run(float seconds, bool realTime, float deltaTime = 1f / 30f)
+		{
+			float end = Time.time + seconds;
+			while (Time.time < end && !quit)
+			{
+				DateTime start = DateTime.UtcNow;
+				if (!realTime)
+					for (int n = 0; pendingWork > 0 && n < 3000; n++) System.Threading.Thread.Sleep(2);
+				Frame(deltaTime);
+				if (realTime)
+				{
+					int left = (int)(deltaTime * 1000 - (DateTime.UtcNow - start).TotalMilliseconds);
+					if (left > 0) System.Threading.Thread.Sleep(left);
+				}
+			}
+		}
+
+		static void FinishFrame()
+		{
+			foreach (var d in destroyQueue.ToList())
+				if (d.at <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.obj); }
+			if (pendingLevel == null) return;
+			object level = pendingLevel;
+			pendingLevel = null;
+			int index = level is int i ? i : sceneIndex.TryGetValue((string)level, out int n) ? n : -1;
+			if (!scenes.ContainsKey(index)) { Debug.LogError("Scene '" + level + "' couldn't be loaded"); return; }
+			foreach (GameObject go in roots.ToList()) if (!go.keep) DestroyNow(go);
+			Application.loadedLevel = index;
+			Application.loadedLevelName = scenes[index].name;
+			scenes[index].build();
+			foreach (Behaviour b in Behaviours()) Message(b, "OnLevelWasLoaded", index);
+		}
+
+		internal static IEnumerable<GameObject> AllObjects()
+		{
+			return roots.ToList().SelectMany(r => Subtree(r, true));
+		}
+
+		internal static IEnumerable<GameObject> Subtree(GameObject go, bool includeInactive)
+		{
+			if (!includeInactive && !go.activeInHierarchy) yield break;
+			yield return go;
+			foreach (Transform t in go.transform.children.ToList())
+				foreach (GameObject g in Subtree(t.gameObject, includeInactive)) yield return g;
+		}
+
+		static List<Behaviour> Behaviours()
+		{
+			return AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<Behaviour>().Where(b => b.enabled).ToList();
+		}
+
+		// ---- components ----
+		internal static Component Add(GameObject go, Type type, bool fillFields)
+		{
+			Component c = (Component)Activator.CreateInstance(type);
+			c.gameObject = go;
+			go.components.Add(c);
+			if (fillFields) FillInspectorFields(c);
+			if (go.activeInHierarchy) Wake(c);
+			return c;
+		}
+
+		// What the scene would hold: a script added by the host, with the inspector references that
+		// nothing sets filled by blank children named after the field.
+		public static T AddScript<T>(GameObject go) where T : Component { return (T)Add(go, typeof(T), true); }
+
+		static void FillInspectorFields(Component c)
+		{
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+			{
+				if (f.GetValue(c) != null || f.IsDefined(typeof(HideInInspector), false)) continue;
+				if (f.FieldType == typeof(GameObject))
+					f.SetValue(c, c.transform.Find(f.Name).gameObject);
+				else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+					f.SetValue(c, Placeholder(c.transform.Find(f.Name).gameObject, f.FieldType));
+			}
+		}
+
+		// A component that the scene does not hold is a blank one added to the object.
+		internal static Component Placeholder(GameObject go, Type type)
+		{
+			if (go.destroyed || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return null;
+			return Add(go, type, false);
+		}
+
+		internal static void Wake(Component c)
+		{
+			if (!(c is Behaviour b) || b.awoken) return;
+			b.awoken = true;
+			Message(b, "Awake");
+			if (b.enabled && !b.destroyed) Message(b, "OnEnable");
+		}
+
+		internal static void Activate(GameObject go)
+		{
+			foreach (GameObject g in Subtree(go, false).ToList())
+				foreach (Component c in g.components.ToList())
+					if (c is Behaviour b && b.awoken) { if (b.enabled) Message(b, "OnEnable"); }
+					else Wake(c);
+		}
+
+		// ---- messages ----
+		internal static MethodInfo FindMethod(Type type, string name, int argCount)
+		{
+			if (methods.TryGetValue((type, name + argCount), out MethodInfo m)) return m;
+			for (Type t = type; t != null && m == null; t = t.BaseType)
+				m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+					.Where(x => x.Name == name && x.GetParameters().Length <= argCount)
+					.OrderByDescending(x => x.GetParameters().Length).FirstOrDefault();
+			return methods[(type, name + argCount)] = m;
+		}
+
+		// Calls a message by name, as Unity does; an exception is logged and the frame goes on.
+		internal static void Message(Component target, string name, params object[] args)
+		{
+			if (target.destroyed) return;
+			MethodInfo m = FindMethod(target.GetType(), name, args.Length);
+			if (m == null) return;
+			try
+			{
+				object result = m.Invoke(target, args.Take(m.GetParameters().Length).ToArray());
+				if (result is IEnumerator routine && target is MonoBehaviour mb) StartCoroutine(mb, routine, null);
+			}
+			catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
+		}
+
+		internal static void SendMessage(GameObject go, string name)
+		{
+			foreach (Component c in go.components.ToList())
+				if (!(c is Behaviour b) || b.enabled) Message(c, name);
+		}
+
+		// ---- coroutines ----
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
+		{
+			Coroutine co = new Coroutine { owner = owner, methodName = name };
+			co.stack.Push(routine);
+			coroutines.Add(co);
+			Step(co);
+			return co;
+		}
+
+		internal static void StopCoroutines(MonoBehaviour owner, string name)
+		{
+			foreach (Coroutine co in coroutines.Where(c => c.owner == owner && (name == null || c.methodName == name)).ToList())
+			{
+				co.done = true;
+				coroutines.Remove(co);
+			}
+		}
+
+		static void StepCoroutines(bool endOfFrame)
+		{
+			foreach (Coroutine co in coroutines.ToList())
+			{
+				if (co.done || (co.waitingFor is WaitForEndOfFrame) != endOfFrame) continue;
+				if (co.waitingFor is YieldInstruction y && y.KeepWaiting) continue;
+				Step(co);
+			}
+		}
+
+		static void Step(Coroutine co)
+		{
+			while (!co.done)
+			{
+				if (co.owner.destroyed || co.stack.Count == 0) { End(co); return; }
+				IEnumerator top = co.stack.Peek();
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception e) { Debug.LogError(e); End(co); return; }
+				if (!more) { co.stack.Pop(); continue; }
+				object current = top.Current;
+				if (current is IEnumerator nested) { co.stack.Push(nested); continue; }
+				co.waitingFor = current;
+				return;
+			}
+		}
+
+		static void End(Coroutine co) { co.done = true; coroutines.Remove(co); }
+
+		internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+		{
+			invokes.Add(new Invocation { owner = owner, method = method, at = Time.time + time, repeat = repeat });
+		}
+
+		internal class Invocation { public MonoBehaviour owner; public string method; public float at, repeat; }
+
+		// ---- destroy and clone ----
+		internal static void ScheduleDestroy(Object o, float delay) { destroyQueue.Add((o, Time.time + delay)); }
+
+		internal static void DestroyNow(Object o)
+		{
+			if (o.destroyed) return;
+			if (o is GameObject go)
+			{
+				foreach (GameObject g in Subtree(go, true).Reverse().ToList())
+				{
+					foreach (Component c in g.components.ToList())
+					{
+						if (c is Behaviour b && b.awoken) Message(c, "OnDestroy");
+						c.destroyed = true;
+					}
+					g.destroyed = true;
+				}
+				if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
+				roots.Remove(go);
+				coroutines.RemoveAll(co => co.owner.destroyed);
+				invokes.RemoveAll(i => i.owner.destroyed);
+			}
+			else if (o is Component c)
+			{
+				if (c is Behaviour b && b.awoken) Message(c, "OnDestroy");
+				c.destroyed = true;
+				c.gameObject.components.Remove(c);
+			}
+		}
+
+		// Deep copy of an object with its children and its components' fields; references inside
+		// the copied tree point at the copies. The copy stands at the root of the scene.
+		internal static Object Clone(Object original)
+		{
+			GameObject source = original is Component comp ? comp.gameObject : (GameObject)original;
+			var map = new Dictionary<Object, Object>();
+			GameObject copy = CopyTree(source, map);
+			foreach (var pair in map.ToList())
+			{
+				if (!(pair.Key is Component from) || from is Transform) continue;
+				for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
+					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						object v = f.GetValue(from);
+						if (v is Object o && map.TryGetValue(o, out Object mapped)) v = mapped;
+						f.SetValue(pair.Value, v);
+					}
+				if (pair.Value is Behaviour fb) { fb.awoken = false; fb.started = false; }
+			}
+			foreach (GameObject g in Subtree(copy, true)) g.prefab = false;
+			copy.name = source.name + "(Clone)";
+			roots.Add(copy);
+			if (copy.activeInHierarchy) Activate(copy);
+			return map[original];
+		}
+
+		static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
+		{
+			GameObject copy = new GameObject(source.name, true) { tag = source.tag, active = source.active };
+			map[source] = copy;
+			map[source.transform] = copy.transform;
+			copy.transform.localPosition = source.transform.localPosition;
+			copy.transform.localScale = source.transform.localScale;
+			copy.transform.localRotation = source.transform.localRotation;
+			foreach (Component c in source.components)
+			{
+				if (c is Transform) continue;
+				Component n = (Component)Activator.CreateInstance(c.GetType());
+				n.gameObject = copy;
+				copy.components.Add(n);
+				map[c] = n;
+			}
+			foreach (Transform child in source.transform.children)
+			{
+				GameObject cc = CopyTree(child.gameObject, map);
+				cc.transform.SetParent(copy.transform);
+			}
+			return copy;
+		}
+	}
+}
