@@ -42,7 +42,7 @@ namespace UnityEngine
 			UIToggle.all.Clear(); UIButton.current = null; UIProgressBar.current = null;
 		}
 
-		public static void LoadScene(object level) { pendingLevel = level; FinishFrame(); }
+		public static void LoadScene(object level) { pendingLevel = level; }
 
 		// One frame: Start, Update, coroutines, LateUpdate, end of frame, destroys and a pending load.
 		public static void Frame(float deltaTime)
@@ -119,11 +119,12 @@ namespace UnityEngine
 		}
 
 		// ---- components ----
-		internal static Component Add(GameObject go, Type type, bool fillFields)
+		internal static Component Add(GameObject go, Type type, bool fillFields, Action<Component> setup = null)
 		{
 			Component c = (Component)Activator.CreateInstance(type);
 			c.gameObject = go;
 			go.components.Add(c);
+			setup?.Invoke(c);
 			if (fillFields) FillInspectorFields(c);
 			if (go.activeInHierarchy) Wake(c);
 			return c;
@@ -131,9 +132,23 @@ namespace UnityEngine
 
 		// What the scene would hold: a script added by the host, with the inspector references that
 		// nothing sets filled by blank children named after the field.
-		public static T AddScript<T>(GameObject go) where T : Component { return (T)Add(go, typeof(T), true); }
+		// The setup gives the script what the scene sets in the inspector, before its Awake.
+		public static T AddScript<T>(GameObject go, Action<T> setup = null) where T : Component
+		{
+			return (T)Add(go, typeof(T), true, c => setup?.Invoke((T)c));
+		}
+
+		static int filling;
 
 		static void FillInspectorFields(Component c)
+		{
+			// Only the game's scripts, and no deeper than a scene's nesting goes.
+			if (c.GetType().Assembly == typeof(Engine).Assembly || filling > 2) return;
+			filling++;
+			try { FillFields(c); } finally { filling--; }
+		}
+
+		static void FillFields(Component c)
 		{
 			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 			{
@@ -142,14 +157,36 @@ namespace UnityEngine
 					f.SetValue(c, c.transform.Find(f.Name).gameObject);
 				else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
 					f.SetValue(c, Placeholder(c.transform.Find(f.Name).gameObject, f.FieldType));
+				else if (Asset(f.FieldType))
+					f.SetValue(c, Activator.CreateInstance(f.FieldType));
+				else if (f.FieldType.IsArray && Asset(f.FieldType.GetElementType()))
+				{
+					// Missing art: one blank asset.
+					Array one = Array.CreateInstance(f.FieldType.GetElementType(), 1);
+					one.SetValue(Activator.CreateInstance(f.FieldType.GetElementType()), 0);
+					f.SetValue(c, one);
+				}
 			}
+		}
+
+		static bool Asset(Type t)
+		{
+			return typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject) && !t.IsAbstract;
 		}
 
 		// A component that the scene does not hold is a blank one added to the object.
 		internal static Component Placeholder(GameObject go, Type type)
 		{
 			if (go.destroyed || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return null;
-			return Add(go, type, false);
+			Component c = Add(go, type, true);
+			// It stands for content that was there when its object was made: awake, and started
+			// when its object is active.
+			if (!go.prefab && c is Behaviour b)
+			{
+				if (!b.awoken) { b.awoken = true; Message(b, "Awake"); }
+				if (go.activeInHierarchy && !b.started) { b.started = true; Message(b, "Start"); }
+			}
+			return c;
 		}
 
 		internal static void Wake(Component c)

@@ -1,0 +1,179 @@
+// The host's part of the game, which Unity's player and the scene files would do: the server
+// address, the scenes with the root objects and scripts that the code finds by name or tag, the
+// frames, and the commands of a player's hand and eyes. The game's own code does the rest.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+public static class Host
+{
+	public static GameServer.Server Server { get; private set; }
+
+	// Starts the game: the server from GAME_SERVER_URL, else the stand-in server on a free
+	// loopback port; DEVICE=tablet turns the stand-in device to a tablet.
+	public static void Boot(string serverUrl = null)
+	{
+		Engine.Reset();
+		HTTP.Request.ClearCookies();
+		serverUrl = serverUrl ?? Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+		if (string.IsNullOrEmpty(serverUrl))
+		{
+			Server?.Dispose();
+			Server = new GameServer.Server();
+			serverUrl = Server.Url;
+		}
+		bool tablet = Environment.GetEnvironmentVariable("DEVICE") == "tablet";
+		AndroidDevice.rotation = 0;
+		AndroidDevice.orientation = tablet ? 2 : 1;
+		Engine.RegisterScene(0, "SplashScreen", () => SplashScreen(serverUrl));
+		Engine.RegisterScene(1, "MainMenu", MainMenu);
+		Engine.RegisterScene(2, "SCENE_PHONE", GameScene);
+		Engine.RegisterScene(3, "SCENE_TABLET", GameScene);
+		GameObject loader = Resources.Prefab("GUIWindow_loader_window");
+		Engine.AddScript<LoaderBar>(loader).loadingBar.fillAmount = 0f;
+		Resources.Register("GUIWindows/GUIWindow_loader_window", loader);
+		Application.LoadLevel(0);
+		Engine.Frame(0f);
+	}
+
+	static GameObject Root(string path, string tag = null)
+	{
+		string[] parts = path.Split('/');
+		GameObject go = new GameObject(parts[0]);
+		if (parts.Length > 1) go.transform.Find(string.Join("/", parts.Skip(1)));
+		if (tag != null) go.tag = tag;
+		return go;
+	}
+
+	static void UIRoot() { Root("UI Root", "UIRoot").AddComponent<UIPanel>(); }
+
+	static void SplashScreen(string serverUrl)
+	{
+		Root("Sprite");
+		UIRoot();
+		GameObject anchor = Root("Anchor");
+		anchor.AddComponent<UIAnchor>();
+		GameObject persistent = Root("_DontDestroyOnLoad");
+		Engine.AddScript<ServerConnection>(persistent).pServerURL = serverUrl;
+		Engine.AddScript<LocalizedText>(persistent);
+		Engine.AddScript<WindowCacher>(persistent);
+		Engine.AddScript<RENROFENAudioClips>(persistent);
+		persistent.AddComponent<AudioSource>();
+		Engine.AddScript<DontDestroyOnLoad>(persistent);
+		Engine.AddScript<GameStart>(Root("_start"));
+		GameObject label = anchor.transform.Find("loading_lbl").gameObject;
+		label.AddComponent<UILabel>().text = "main_loading_lbl";
+		Engine.AddScript<LocalizedLabel>(label);
+	}
+
+	static void MainMenu()
+	{
+		Root("Sprite");
+		UIRoot();
+		Root("UI Root (2D)/Camera/Anchor/Panel/_BtnPanel");
+		Engine.AddScript<LoginHandler>(Root("_loginHandler"));
+	}
+
+	static void GameScene()
+	{
+		UIRoot();
+		Root("Base_GUI/GUICamera/Panel_GUI/Anchor_Center");
+		Root("MapMainCamera");
+		Engine.AddScript<User>(Root("_User"));
+		Engine.AddScript<Grid>(Root("_Grid")).buildingParent = GameObject.Find("_Grid").transform.Find("buildingWrapper");
+		Engine.AddScript<TutorialHandler>(Root("_TutorialHandler"));
+		Engine.AddScript<GUIDependent>(Root("_GUIDependent"));
+		Engine.AddScript<GUIIndependent>(Root("_GUIIndependent"));
+		GameObject roads = Root("CarRoutes", "CarRoutes");
+		Engine.AddScript<CarHandler>(roads);
+		Roads(roads.transform);
+		Boat boat = Engine.AddScript<Boat>(Root("Tanker_SpawnArea"));
+		boat._startPoints = new[] { boat.transform.Find("start_top"), boat.transform.Find("start_bottom") };
+		boat._endPoints = new[] { boat.transform.Find("end_left"), boat.transform.Find("end_right") };
+		Engine.AddScript<InitGame>(Root("_InitGame"));
+	}
+
+	// A square of four waypoints, each leading on in all four directions, and the cars that drive it.
+	static void Roads(Transform parent)
+	{
+		Transform[] points = Enumerable.Range(0, 4).Select(i => parent.Find("WayPoint_" + i)).ToArray();
+		for (int i = 0; i < 4; i++)
+		{
+			points[i].gameObject.tag = "WayPoint";
+			points[i].localPosition = new Vector3(i % 2 * 400f, i / 2 * 300f, 0f);
+			Transform across = points[i ^ 1], along = points[i ^ 2];
+			Engine.AddScript<CarWayPoints>(points[i].gameObject, w => {
+				w.nextWayPointLeft = across; w.nextWayPointRight = across; w.nextWayPointTop = along; w.nextWayPointDown = along;
+			});
+		}
+		for (int i = 0; i < 21; i++)
+		{
+			GameObject car = parent.Find("Car_" + i).gameObject;
+			car.tag = "Car";
+			Engine.AddScript<Car>(car);
+		}
+	}
+
+	// One command of a player: click, type, show, wait, quit. Returns false on quit.
+	public static bool Command(string line, TextWriter output, bool realTime = true)
+	{
+		string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+		if (words.Length == 0) return true;
+		string rest = words.Length > 1 ? words[1] : string.Empty;
+		switch (words[0])
+		{
+			case "quit":
+				return false;
+			case "wait":
+				Engine.Run(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture), realTime);
+				return true;
+			case "click":
+			case "type":
+			case "show":
+				string path = rest.Split(' ')[0];
+				string text = rest.Length > path.Length ? rest.Substring(path.Length + 1) : string.Empty;
+				GameObject target = GameObject.Find(path);
+				if (target == null) { output.WriteLine("no " + path + " on the screen"); return true; }
+				if (words[0] == "type") target.GetComponent<UIInput>().value = text;
+				else if (words[0] == "show") Show(target.transform, 0, output);
+				else Click(target, text);
+				return true;
+			default:
+				output.WriteLine("commands: click PATH [key, Method] | type PATH TEXT | show PATH | wait SECONDS | quit");
+				return true;
+		}
+	}
+
+	// What a scene's button holds: a label "key, Method" with its LocalizedLabel, and the button.
+	static void Click(GameObject target, string labelText)
+	{
+		if (labelText != string.Empty && target.GetComponents<RENROFENButton>().Length == 0)
+		{
+			// The label is the button's last child, the one whose UILabel the button keeps.
+			GameObject label = target.transform.Find("btn_label").gameObject;
+			label.transform.SetParent(null);
+			label.transform.SetParent(target.transform);
+			(label.GetComponents<UILabel>().FirstOrDefault() ?? label.AddComponent<UILabel>()).text = labelText;
+			Engine.AddScript<LocalizedLabel>(label);
+			Engine.AddScript<RENROFENButton>(target);
+			Engine.Frame(0f);
+		}
+		target.SendMessage("OnClick");
+	}
+
+	static void Show(Transform t, int depth, TextWriter output)
+	{
+		if (!t.gameObject.activeInHierarchy) return;
+		string line = new string(' ', depth * 2) + t.name;
+		foreach (Component c in t.gameObject.GetComponents<Component>())
+		{
+			if (c is UILabel l && l.text != string.Empty) line += " \"" + l.text + "\"";
+			else if (c is UISprite s && s.spriteName != string.Empty) line += " [" + s.spriteName + "]";
+			else if (c is UIInput i) line += " <" + i.value + ">";
+			else if (c is UIProgressBar p) line += " (" + p.value + ")";
+		}
+		output.WriteLine(line);
+		foreach (Transform child in t) Show(child, depth + 1, output);
+	}
+}

@@ -1,0 +1,180 @@
+// Stand-in for the game's server: a small HTTP server on 127.0.0.1 that answers the URLs the
+// game calls, the way the game's code reads the answers. The game's real server cannot be had.
+// One player's city comes from the JSON files in data/ beside this file; a session cookie is set;
+// a write changes the data that later reads return. Not a rebuild of the server's rules.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public class Server : IDisposable
+	{
+		readonly HttpListener _listener = new HttpListener();
+		readonly Dictionary<string, JToken> _data = new Dictionary<string, JToken>();
+		readonly Dictionary<string, Func<Dictionary<string, string>, JToken>> _routes;
+		readonly object _lock = new object();
+		string _session = string.Empty;
+
+		public string Url { get; }
+		// Every call in order: "METHOD /path field=value&...".
+		public List<string> Calls { get; } = new List<string>();
+
+		public static string DataFolder { get { return Path.Combine(AppContext.BaseDirectory, "data"); } }
+
+		public Server(int port = 0)
+		{
+			foreach (string file in Directory.GetFiles(DataFolder, "*.json"))
+				_data[Path.GetFileNameWithoutExtension(file)] = JToken.Parse(File.ReadAllText(file));
+			_routes = Routes();
+			if (port == 0) port = FreePort();
+			Url = "http://127.0.0.1:" + port;
+			_listener.Prefixes.Add(Url + "/");
+			_listener.Start();
+			new Thread(Listen) { IsBackground = true }.Start();
+		}
+
+		static int FreePort()
+		{
+			var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return port;
+		}
+
+		public JToken Data(string name) { lock (_lock) return _data[name]; }
+
+		void Listen()
+		{
+			while (_listener.IsListening)
+			{
+				HttpListenerContext context;
+				try { context = _listener.GetContext(); }
+				catch (Exception) { return; }
+				try { Answer(context); }
+				catch (Exception e) { Console.Error.WriteLine("server: " + e); context.Response.StatusCode = 500; context.Response.Close(); }
+			}
+		}
+
+		void Answer(HttpListenerContext context)
+		{
+			HttpListenerRequest request = context.Request;
+			string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+			Dictionary<string, string> form = body.Split('&', StringSplitOptions.RemoveEmptyEntries)
+				.Select(p => p.Split('=', 2))
+				.GroupBy(p => WebUtility.UrlDecode(p[0])).ToDictionary(g => g.Key, g => g.Last().Length > 1 ? WebUtility.UrlDecode(g.Last()[1]) : string.Empty);
+			string path = request.Url.AbsolutePath;
+			string text = null;
+			int status = 200;
+			lock (_lock)
+			{
+				Calls.Add(request.HttpMethod + " " + path + " " + body);
+				if (Environment.GetEnvironmentVariable("GAME_SERVER_LOG") == "1") Console.Error.WriteLine("server: " + Calls[Calls.Count - 1]);
+				if (request.Cookies["PHPSESSID"] == null)
+				{
+					_session = Guid.NewGuid().ToString("N");
+					context.Response.AppendHeader("Set-Cookie", "PHPSESSID=" + _session + "; path=/");
+				}
+				if (path.StartsWith("/js/lang_gui/gui_lang_") && _data.TryGetValue("lang_" + path.Substring(22).Replace(".json", string.Empty), out JToken lang))
+					text = lang.ToString();
+				else if (_routes.TryGetValue(path, out var route))
+				{
+					JToken answer = route(form);
+					text = answer.Type == JTokenType.Boolean ? answer.ToString().ToLower() : answer.ToString(Newtonsoft.Json.Formatting.None);
+				}
+				else status = 404;
+			}
+			byte[] bytes = Encoding.UTF8.GetBytes(text ?? string.Empty);
+			context.Response.StatusCode = status;
+			context.Response.ContentType = "application/json; charset=utf-8";
+			if (request.HttpMethod != "HEAD") context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			context.Response.Close();
+		}
+
+		// A URL answered with the data file named after it ("/my/get_stats" reads my_get_stats.json).
+		JToken Read(string path) { return _data[path.Trim('/').Replace('/', '_').Replace(".php", string.Empty).Replace(".txt", string.Empty)]; }
+
+		Dictionary<string, Func<Dictionary<string, string>, JToken>> Routes()
+		{
+			var routes = new Dictionary<string, Func<Dictionary<string, string>, JToken>>();
+			foreach (string path in new[] {
+				"/html/help/help_json.php", "/js/buildingInfo.txt", "/profileimage/list_all", "/title/list_all",
+				"/achievement/find_all", "/my/get_stats", "/my/get_userdata", "/messageinbox/find_all", "/my/get_forecast",
+				"/my/tech_list_all", "/my/list_buildings_available", "/my/list_buildings", "/my/live_buildings",
+				"/world/load_map_short", "/worldquest/open", "/my/get_login_bonus", "/my/get_trades", "/technology/find_all",
+				"/worldachievement/list_all", "/reward/list_rewards" })
+				routes[path] = form => Read(path);
+			routes["/my/get_stats"] = form => Stats();
+			routes["/my/list_buildings"] = form => !form.ContainsKey("is_passive_building") ? Read("/my/list_buildings")
+				: new JArray(Read("/my/list_buildings").Where(b => (string)b["is_passive_building"] == form["is_passive_building"]));
+			routes["/world/get_config"] = form => Read("/world/get_config")[form.GetValueOrDefault("item", string.Empty)] ?? false;
+			routes["/game/play_now"] = PlayNow;
+			routes["/game/rename"] = Rename;
+			routes["/game/start"] = Start;
+			routes["/game/forgot_pw"] = form => form.GetValueOrDefault("email", string.Empty).Contains('@');
+			routes["/game/logout"] = form => true;
+			routes["/my/last_updated"] = LastUpdated;
+			return routes;
+		}
+
+		JToken Player { get { return _data["player"]; } }
+
+		// The player's stats at the server's time of day.
+		JToken Stats()
+		{
+			_data["my_get_stats"]["daytime"] = DateTime.Now.ToString("HH:mm:ss");
+			return _data["my_get_stats"];
+		}
+
+		// A new floating account: a token and a screen name for this device.
+		JToken PlayNow(Dictionary<string, string> form)
+		{
+			Player["token"] = Guid.NewGuid().ToString("N");
+			Player["lang"] = form.GetValueOrDefault("lang", "en");
+			return new JObject { ["token"] = Player["token"], ["screen_name"] = Player["screen_name"], ["lang"] = Player["lang"] };
+		}
+
+		JToken Rename(Dictionary<string, string> form)
+		{
+			string name = form.GetValueOrDefault("new_name", string.Empty).Trim();
+			if (form.GetValueOrDefault("token") != (string)Player["token"] || name.Length < 3 || name.Length > 20) return false;
+			Player["screen_name"] = name;
+			_data["my_get_userdata"]["screen_name"] = name;
+			return true;
+		}
+
+		JToken Start(Dictionary<string, string> form)
+		{
+			bool floating = form.GetValueOrDefault("token") == (string)Player["token"] && form.GetValueOrDefault("screen_name") == (string)Player["screen_name"];
+			bool registered = form.GetValueOrDefault("e_mail") == (string)Player["e_mail"] && form.GetValueOrDefault("password") == (string)Player["password"] && (string)Player["e_mail"] != string.Empty;
+			if (!floating && !registered) return new JObject { ["status"] = "error", ["code"] = 1 };
+			return new JObject { ["world_lang"] = Player["lang"] };
+		}
+
+		// What changed since the last look: the stats, and the time of the last change of each part.
+		JToken LastUpdated(Dictionary<string, string> form)
+		{
+			JObject answer = (JObject)_data["my_last_updated"].DeepClone();
+			JToken stats = Stats();
+			foreach (JProperty p in ((JObject)answer["stats"]).Properties().ToList())
+				if (stats[p.Name] != null) p.Value = stats[p.Name].DeepClone();
+			return answer;
+		}
+
+		public void Dispose() { _listener.Close(); }
+
+		public static void Main(string[] args)
+		{
+			int port = args.Length > 0 ? int.Parse(args[0]) : int.Parse(Environment.GetEnvironmentVariable("GAME_SERVER_PORT") ?? "8080");
+			using var server = new Server(port);
+			Console.WriteLine("game server stand-in at " + server.Url);
+			Thread.Sleep(Timeout.Infinite);
+		}
+	}
+}
