@@ -30,7 +30,7 @@ public class World
 	public List<string> buildingsWithoutCranes = new List<string>() { "goc", "sgoc", "srdcc", "hvdcss" };
 
 	// Forecast icon by weather_id, for states that the atlases hold no icon for.
-	public List<string> weatherFallbackImage = new List<string>() { "wttoday_n_m", "wttoday_n_a", "wttoday_n_e", "storm_level_m", "storm_level_a", "storm_level_e" };
+	public List<string> weatherFallbackImage = new List<string>() { "sunny", "cloudy", "rainy", "stormy", "windy", "snowy" };
 
 	// The world's loss on trades in percent; a hvdcss station reduces it.
 	public float pTradingWaste = 10f;

@@ -59,6 +59,9 @@ public class GameTests
 		Assert.Equal(22, Host.Server.Calls.Count(c => c.StartsWith("POST /") && !c.StartsWith("POST /game/")));
 		Assert.Equal(25f, ddol.pWorld.pCurrentWeather.wind);
 		Assert.Equal("Mytown", GameObject.Find("_GUIIndependent/SatisfactionMenu/user_cityname").GetComponent<UILabel>().text);
+
+		Transform tomorrow = ddol.pGUIIndependent.WeatherMenu.transform.Find("weather_today_plus_1");
+		Assert.Equal("wttoday_n_e", tomorrow.Find("ui_weather_evening").GetComponent<UISprite>().spriteName);
 	}
 
 	[Fact]
