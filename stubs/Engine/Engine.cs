@@ -74,7 +74,7 @@ namespace UnityEngine
 			{
 				DateTime start = DateTime.UtcNow;
 				if (!realTime)
-					for (int n = 0; pendingWork > 0 && n < 3000; n++) System.Threading.Thread.Sleep(2);
+					for (int n = 0; pendingWork > 0 && n < 4000; n++) System.Threading.Thread.Sleep(2);
 				Frame(deltaTime);
 				if (realTime)
 				{

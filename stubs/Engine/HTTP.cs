@@ -37,7 +37,8 @@ namespace HTTP
 
 		public string method, uri;
 		public WWWForm form;
-		public float timeout = 60f;
+		// In milliseconds, as the game sets it (7000 for "wait max. 7 sec").
+		public float timeout = 60000f;
 		public bool acceptGzip, useCache, enableCookies;
 		public Headers headers = new Headers();
 		public Exception exception;
@@ -78,7 +79,7 @@ namespace HTTP
 				foreach (var h in headers.All)
 					if (h.Value != string.Empty && !(acceptGzip && h.Key == "Accept-Encoding"))
 						message.Headers.TryAddWithoutValidation(h.Key, h.Value);
-				using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(timeout));
+				using var cancel = new CancellationTokenSource(TimeSpan.FromMilliseconds(timeout));
 				HttpResponseMessage answer = await (acceptGzip ? gzip : plain).SendAsync(message, cancel.Token);
 				var result = new Response { status = (int)answer.StatusCode, Bytes = await answer.Content.ReadAsByteArrayAsync(cancel.Token) };
 				foreach (var h in answer.Headers) foreach (string v in h.Value) result.headers.Add(h.Key, v);

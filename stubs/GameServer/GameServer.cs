@@ -58,7 +58,11 @@ namespace GameServer
 				try { context = _listener.GetContext(); }
 				catch (Exception) { return; }
 				try { Answer(context); }
-				catch (Exception e) { Console.Error.WriteLine("server: " + e); context.Response.StatusCode = 500; context.Response.Close(); }
+				catch (Exception e)
+				{
+					Console.Error.WriteLine("server: " + e.Message);
+					try { context.Response.StatusCode = 500; context.Response.Close(); } catch (ObjectDisposedException) { }
+				}
 			}
 		}
 
