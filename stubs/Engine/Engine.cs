@@ -19,6 +19,7 @@ namespace UnityEngine
 		static readonly Dictionary<int, (string name, Action build)> scenes = new Dictionary<int, (string, Action)>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		static object pendingLevel;
+		static int frameCount;
 		internal static bool quit;
 		internal static int pendingWork;
 
@@ -40,6 +41,7 @@ namespace UnityEngine
 			Application.loadedLevelName = string.Empty; Application.loadedLevel = -1;
 			PlayerPrefs.DeleteAll(); Resources.registered.Clear();
 			UIToggle.all.Clear(); UIButton.current = null; UIProgressBar.current = null;
+			Input.down.Clear(); UICamera.inputHasFocus = false; UITooltip.text = null;
 		}
 
 		public static void LoadScene(object level) { pendingLevel = level; }
@@ -49,9 +51,10 @@ namespace UnityEngine
 		{
 			Time.deltaTime = deltaTime;
 			Time.time += deltaTime;
+			frameCount++;
 			foreach (Behaviour b in Behaviours())
-				if (!b.started && b.awoken) { b.started = true; Message(b, "Start"); }
-			foreach (Behaviour b in Behaviours()) if (b.started) Message(b, "Update");
+				if (!b.started && b.awoken && Live(b)) { b.started = true; Message(b, "Start"); }
+			foreach (Behaviour b in Behaviours()) if (b.started && Live(b)) Message(b, "Update");
 			foreach (Invocation i in invokes.ToList())
 			{
 				if (Time.time < i.at || !invokes.Contains(i)) continue;
@@ -60,7 +63,7 @@ namespace UnityEngine
 				Message(i.owner, i.method);
 			}
 			StepCoroutines(false);
-			foreach (Behaviour b in Behaviours()) if (b.started) Message(b, "LateUpdate");
+			foreach (Behaviour b in Behaviours()) if (b.started && Live(b)) Message(b, "LateUpdate");
 			StepCoroutines(true);
 			FinishFrame();
 		}
@@ -84,8 +87,17 @@ namespace UnityEngine
 			}
 		}
 
+		static bool Live(Behaviour b) { return b.enabled && !b.destroyed && b.gameObject.activeInHierarchy; }
+
+		// The app goes to the background (true) or comes back (false).
+		public static void Pause(bool paused)
+		{
+			foreach (Behaviour b in Behaviours()) Message(b, "OnApplicationPause", paused);
+		}
+
 		static void FinishFrame()
 		{
+			Input.down.Clear();
 			foreach (var d in destroyQueue.ToList())
 				if (d.at <= Time.time) { destroyQueue.Remove(d); DestroyNow(d.obj); }
 			if (pendingLevel == null) return;
@@ -155,6 +167,8 @@ namespace UnityEngine
 				if (f.GetValue(c) != null || f.IsDefined(typeof(HideInInspector), false)) continue;
 				if (f.FieldType == typeof(GameObject))
 					f.SetValue(c, c.transform.Find(f.Name).gameObject);
+				else if (f.FieldType == typeof(Transform))
+					f.SetValue(c, c.transform.Find(f.Name));
 				else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
 					f.SetValue(c, Placeholder(c.transform.Find(f.Name).gameObject, f.FieldType));
 				else if (Asset(f.FieldType))
@@ -166,6 +180,10 @@ namespace UnityEngine
 					one.SetValue(Activator.CreateInstance(f.FieldType.GetElementType()), 0);
 					f.SetValue(c, one);
 				}
+				else if (f.FieldType.IsArray)
+					f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+					f.SetValue(c, Activator.CreateInstance(f.FieldType));
 			}
 		}
 
@@ -205,6 +223,14 @@ namespace UnityEngine
 					else Wake(c);
 		}
 
+		internal static void Deactivate(GameObject go)
+		{
+			foreach (GameObject g in Subtree(go, true).Where(g => g.active).ToList())
+				foreach (Component c in g.components.ToList())
+					if (c is Behaviour b && b.awoken && b.enabled) Message(b, "OnDisable");
+			StopCoroutines(co => !co.owner.gameObject.activeInHierarchy);
+		}
+
 		// ---- messages ----
 		internal static MethodInfo FindMethod(Type type, string name, int argCount)
 		{
@@ -232,13 +258,18 @@ namespace UnityEngine
 
 		internal static void SendMessage(GameObject go, string name)
 		{
-			foreach (Component c in go.components.ToList())
-				if (!(c is Behaviour b) || b.enabled) Message(c, name);
+			if (!go.activeInHierarchy) return;
+			foreach (Component c in go.components.ToList()) Message(c, name);
 		}
 
 		// ---- coroutines ----
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
 		{
+			if (!owner.gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
+				return null;
+			}
 			Coroutine co = new Coroutine { owner = owner, methodName = name };
 			co.stack.Push(routine);
 			coroutines.Add(co);
@@ -248,18 +279,19 @@ namespace UnityEngine
 
 		internal static void StopCoroutines(MonoBehaviour owner, string name)
 		{
-			foreach (Coroutine co in coroutines.Where(c => c.owner == owner && (name == null || c.methodName == name)).ToList())
-			{
-				co.done = true;
-				coroutines.Remove(co);
-			}
+			StopCoroutines(c => c.owner == owner && (name == null || c.methodName == name));
+		}
+
+		internal static void StopCoroutines(Func<Coroutine, bool> which)
+		{
+			foreach (Coroutine co in coroutines.Where(which).ToList()) End(co);
 		}
 
 		static void StepCoroutines(bool endOfFrame)
 		{
 			foreach (Coroutine co in coroutines.ToList())
 			{
-				if (co.done || (co.waitingFor is WaitForEndOfFrame) != endOfFrame) continue;
+				if (co.done || (co.waitingFor is WaitForEndOfFrame) != endOfFrame || (!endOfFrame && co.steppedIn == frameCount)) continue;
 				if (co.waitingFor is YieldInstruction y && y.KeepWaiting) continue;
 				Step(co);
 			}
@@ -267,6 +299,7 @@ namespace UnityEngine
 
 		static void Step(Coroutine co)
 		{
+			co.steppedIn = frameCount;
 			while (!co.done)
 			{
 				if (co.owner.destroyed || co.stack.Count == 0) { End(co); return; }
@@ -310,7 +343,7 @@ namespace UnityEngine
 				}
 				if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
 				roots.Remove(go);
-				coroutines.RemoveAll(co => co.owner.destroyed);
+				StopCoroutines(co => co.owner.destroyed);
 				invokes.RemoveAll(i => i.owner.destroyed);
 			}
 			else if (o is Component c)
@@ -331,20 +364,36 @@ namespace UnityEngine
 			foreach (var pair in map.ToList())
 			{
 				if (!(pair.Key is Component from) || from is Transform) continue;
-				for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
+				// What Unity serializes: public fields and [SerializeField] ones, lists and arrays copied.
+				for (Type t = from.GetType(); t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					{
-						object v = f.GetValue(from);
-						if (v is Object o && map.TryGetValue(o, out Object mapped)) v = mapped;
-						f.SetValue(pair.Value, v);
-					}
-				if (pair.Value is Behaviour fb) { fb.awoken = false; fb.started = false; }
+						if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly)
+							f.SetValue(pair.Value, CopyValue(f.GetValue(from), map));
+				if (from is Behaviour fb) ((Behaviour)pair.Value).enabled = fb.enabled;
 			}
 			foreach (GameObject g in Subtree(copy, true)) g.prefab = false;
 			copy.name = source.name + "(Clone)";
 			roots.Add(copy);
 			if (copy.activeInHierarchy) Activate(copy);
 			return map[original];
+		}
+
+		static object CopyValue(object v, Dictionary<Object, Object> map)
+		{
+			if (v is Object o) return map.TryGetValue(o, out Object mapped) ? mapped : o;
+			if (v is Array a)
+			{
+				Array copy = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
+				for (int i = 0; i < a.Length; i++) copy.SetValue(CopyValue(a.GetValue(i), map), i);
+				return copy;
+			}
+			if (v is IList list && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>))
+			{
+				IList copy = (IList)Activator.CreateInstance(v.GetType());
+				foreach (object item in list) copy.Add(CopyValue(item, map));
+				return copy;
+			}
+			return v;
 		}
 
 		static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)

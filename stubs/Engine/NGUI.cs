@@ -82,8 +82,12 @@ public class UIToggle : MonoBehaviour
 	public bool startsActive;
 	bool _value;
 
-	void Awake() { all.Add(this); if (startsActive) value = true; }
+	void OnEnable() { all.Add(this); }
+	void OnDisable() { all.Remove(this); }
 	void OnDestroy() { all.Remove(this); }
+	void Start() { if (startsActive) value = true; }
+	// A click switches it; the active toggle of a group stays on until another is chosen.
+	void OnClick() { if (enabled && (group == 0 || !_value)) value = !_value; }
 
 	public bool value
 	{
@@ -111,7 +115,7 @@ public class UIProgressBar : UIWidget
 {
 	public static UIProgressBar current;
 	public int numberOfSteps;
-	float _value;
+	[SerializeField] float _value;
 	public float value
 	{
 		get { return _value; }
@@ -228,7 +232,7 @@ public abstract class UITweener : MonoBehaviour
 	{
 		tweenFactor = Mathf.Clamp01(tweenFactor + (duration > 0f ? Time.deltaTime / duration : 1f) * _direction);
 		OnUpdate(tweenFactor);
-		if (tweenFactor == 0f || tweenFactor == 1f) enabled = false;
+		if ((_direction > 0 && tweenFactor >= 1f) || (_direction < 0 && tweenFactor <= 0f)) enabled = false;
 	}
 
 	public void PlayForward() { _direction = 1; enabled = true; }
@@ -262,5 +266,11 @@ public static class NGUITools
 		go.transform.parent = parent.transform;
 		return go.AddComponent<T>();
 	}
-	public static void Destroy(UnityEngine.Object obj) { UnityEngine.Object.Destroy(obj); }
+	// Leaves its parent at once, so that it is gone from the hierarchy before the end of the frame.
+	public static void Destroy(UnityEngine.Object obj)
+	{
+		GameObject go = obj is Transform t ? t.gameObject : obj as GameObject;
+		if (go != null) go.transform.parent = null;
+		UnityEngine.Object.Destroy(go != null ? go : obj);
+	}
 }

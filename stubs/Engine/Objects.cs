@@ -86,6 +86,7 @@ namespace UnityEngine
 			bool was = activeInHierarchy;
 			active = value;
 			if (!was && activeInHierarchy) Engine.Activate(this);
+			if (was && !activeInHierarchy) Engine.Deactivate(this);
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -175,6 +176,7 @@ namespace UnityEngine
 			if (_parent != null) _parent.children.Add(this);
 			else if (!gameObject.prefab) Engine.roots.Add(gameObject);
 			if (!was && gameObject.activeInHierarchy) Engine.Activate(gameObject);
+			if (was && !gameObject.activeInHierarchy) Engine.Deactivate(gameObject);
 		}
 
 		public Transform GetChild(int index) { return children[index]; }
@@ -212,7 +214,7 @@ namespace UnityEngine
 				if (_enabled == value) return;
 				_enabled = value;
 				if (value && awoken && gameObject.activeInHierarchy) Engine.Message(this, "OnEnable");
-				if (!value) Engine.Message(this, "OnDisable");
+				if (!value && awoken) Engine.Message(this, "OnDisable");
 			}
 		}
 	}
@@ -257,6 +259,7 @@ namespace UnityEngine
 		internal MonoBehaviour owner;
 		internal string methodName;
 		internal object waitingFor;
+		internal int steppedIn;
 		internal bool done;
 		readonly Func<bool> _finished;
 		internal Coroutine() { }
@@ -273,4 +276,6 @@ namespace UnityEngine
 	public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)]
+	public sealed class SerializeField : Attribute { }
 }

@@ -119,9 +119,9 @@ namespace UnityEngine
 	public static class Input
 	{
 		internal static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
-		// The host presses a key for the next frame.
+		// The host presses a key for the next frame; it is down for that frame.
 		public static void Press(KeyCode key) { down.Add(key); }
-		public static bool GetKeyDown(KeyCode key) { return down.Remove(key); }
+		public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
 		public static int touchCount { get { return 0; } }
 		public static Touch GetTouch(int index) { return new Touch(); }
 		public static Vector3 mousePosition;
