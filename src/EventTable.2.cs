@@ -436,7 +436,7 @@ public partial class EventTable
 
 			// A reply of "false" keeps the stored forecast, but the panel is still redrawn.
 			if(result.ToLower () != "false") {
-			    this.DDOL.pWorld.worldData["weather"] = JToken.Parse("@"+result);
+			    this.DDOL.pWorld.worldData["weather"] = JToken.Parse(result);
 			}
 			
 			SetWeather();
