@@ -81,7 +81,7 @@ public static class Host
 		Root("Base_GUI/GUICamera/Panel_GUI/Anchor_Center");
 		Root("MapMainCamera");
 		Engine.AddScript<User>(Root("_User"));
-		Engine.AddScript<Grid>(Root("_Grid")).buildingParent = GameObject.Find("_Grid").transform.Find("buildingWrapper");
+		Engine.AddScript<Grid>(Root("_Grid"), grid => grid.buildingParent = grid.transform.Find("buildingWrapper"));
 		Engine.AddScript<TutorialHandler>(Root("_TutorialHandler"));
 		Engine.AddScript<GUIDependent>(Root("_GUIDependent"));
 		Engine.AddScript<GUIIndependent>(Root("_GUIIndependent"));
