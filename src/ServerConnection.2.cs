@@ -170,7 +170,7 @@ public class ServerConnection : RENROFENBehaviour
 			_whenQueue.Enqueue(tmpWhen.url);
 			// Each request is sent with QueueType true, so its result is collected rather than
 			// passed straight to the callback.
-			_processQueue.Enqueue(SendRequest(tmpWhen.url, "POST" ,functName, tmpWhen.post_form, tmpWhen.button ,string.Empty, true, o));	
+			_processQueue.Enqueue(SendRequest(tmpWhen.url, "POST" ,functName, CopyForm(tmpWhen.post_form), tmpWhen.button ,string.Empty, true, o));	
 		});
 	}
 	
@@ -180,7 +180,7 @@ public class ServerConnection : RENROFENBehaviour
 	public void RegisterCall(string uri, string httpType, string functName, Dictionary<string, string> post_form = null, RENROFENButton button = null, string UpdateWorldData = "", params object[] o)
 	{
 		_currentScene = Application.loadedLevelName;
-		IEnumerator request = SendRequest(uri, httpType, functName, post_form, button, UpdateWorldData,false,o);
+		IEnumerator request = SendRequest(uri, httpType, functName, CopyForm(post_form), button, UpdateWorldData,false,o);
 
 		// A freshly created enumerator is never already in the queue, so this check always passes.
 		if (!_processQueue.Contains(request))
@@ -199,6 +199,15 @@ public class ServerConnection : RENROFENBehaviour
 		
 	}
 	
+	/// <summary>
+	/// The form as it is when the request is queued: callers reuse and clear their forms before the
+	/// queue reaches the request.
+	/// </summary>
+	static Dictionary<string, string> CopyForm(Dictionary<string, string> post_form)
+	{
+		return post_form == null ? null : new Dictionary<string, string>(post_form);
+	}
+
 	/// <summary>
 	/// QueueType true marks a When request whose result goes into _whenResult instead of straight
 	/// to the callback.
@@ -298,10 +307,8 @@ public class ServerConnection : RENROFENBehaviour
 							{
 
 								_jsonResult = responseTxt.Replace("-null", "-n-u-l-l");
-								// Each Replace starts again from responseTxt, so only this last
-								// line affects _jsonResult.
-								_jsonResult = responseTxt.Replace("null" , "\"\"");
-								_jsonResult = responseTxt.Replace("-n-u-l-l" , "-null");
+								_jsonResult = _jsonResult.Replace("null" , "\"\"");
+								_jsonResult = _jsonResult.Replace("-n-u-l-l" , "-null");
 								
 								// Check for ErrorPage HTML (has only true or false in DOCTYPE)
 								if(_jsonResult.ToLower().IndexOf("doctype") == -1) 
@@ -376,6 +383,7 @@ public class ServerConnection : RENROFENBehaviour
 						}
 						else 
 						{	
+							_openURL = Url;
 							HandleState(responseStatus);
 						
 							// Redirect or unauthorized counts as a forced logout: pending requests
@@ -455,7 +463,6 @@ public class ServerConnection : RENROFENBehaviour
 			message = "server_error_"  + status;
 		}
 		
-		// _openURL is never assigned here, so this stays true unless it is set elsewhere.
 		if(_openURL != "/game/start")
 		{
 			// Timeouts and 503 go through the timeout handler instead of the generic error dialog.
@@ -558,10 +565,6 @@ public class ServerConnection : RENROFENBehaviour
 			{	
 				Destroy(error_window);
 			}
-			// Starts another processing loop alongside the one from Awake; from then on both can
-			// dequeue.
-			StartCoroutine(StartProcessing());		
-			
 			_isConnected = true;
 		}
 	}

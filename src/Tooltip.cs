@@ -17,13 +17,8 @@ public class Tooltip : RENROFENBehaviour
 		_tooltipText = tooltip_txt;
 	}	
 	
-	/// <summary>
-	/// The text is cleared first, so the branch below never runs and no tooltip is shown.
-	/// </summary>
 	public void OnTooltip(bool show) 
 	{		
-		_tooltipText = string.Empty;
-		
 		if(_tooltipText != string.Empty) 
 		{		
 			// Falls back to the raw key when no localized label exists.
@@ -35,7 +30,11 @@ public class Tooltip : RENROFENBehaviour
 		}
 	}
 
+	/// <summary>
+	/// "tutorial" shows the tutorial's text, any other type the normal tooltip.
+	/// </summary>
 	public void HandleTooltip(string type)
 	{
+		_tooltipText = type == "tutorial" ? tutorial_txt : tooltip_txt;
 	}
 }

@@ -26,6 +26,8 @@ public static class Host
 		bool tablet = Environment.GetEnvironmentVariable("DEVICE") == "tablet";
 		AndroidDevice.rotation = 0;
 		AndroidDevice.orientation = tablet ? 2 : 1;
+		// The game's windows are tagged "GUI", as the prefabs are.
+		Resources.blank = (path, prefab) => { if (path.Contains("_specific/GUIWindow_")) prefab.tag = "GUI"; };
 		Engine.RegisterScene(0, "SplashScreen", () => SplashScreen(serverUrl));
 		Engine.RegisterScene(1, "MainMenu", MainMenu);
 		Engine.RegisterScene(2, "SCENE_PHONE", GameScene);
@@ -61,6 +63,7 @@ public static class Host
 		Engine.AddScript<RENROFENAudioClips>(persistent);
 		persistent.AddComponent<AudioSource>();
 		Engine.AddScript<DontDestroyOnLoad>(persistent);
+		Engine.AddScript<AndroidButtonHandler>(persistent);
 		Engine.AddScript<GameStart>(Root("_start"));
 		GameObject label = anchor.transform.Find("loading_lbl").gameObject;
 		label.AddComponent<UILabel>().text = "main_loading_lbl";
@@ -72,7 +75,10 @@ public static class Host
 		Root("Sprite");
 		UIRoot();
 		Root("UI Root (2D)/Camera/Anchor/Panel/_BtnPanel");
-		Engine.AddScript<LoginHandler>(Root("_loginHandler"));
+		LoginHandler login = Engine.AddScript<LoginHandler>(Root("_loginHandler"));
+		Transform panels = login.wrapper_login.transform.Find("Anchor_Center");
+		Engine.AddScript<AnimatedPanelSwitcher>(panels.gameObject);
+		Engine.AddScript<AnimateLoginPanel>(panels.Find("loginpanel").gameObject);
 	}
 
 	static void GameScene()
@@ -84,7 +90,11 @@ public static class Host
 		Engine.AddScript<Grid>(Root("_Grid"), grid => grid.buildingParent = grid.transform.Find("buildingWrapper"));
 		Engine.AddScript<TutorialHandler>(Root("_TutorialHandler"));
 		Engine.AddScript<GUIDependent>(Root("_GUIDependent"));
-		Engine.AddScript<GUIIndependent>(Root("_GUIIndependent"));
+		// The player's info sits in a tab that slides open, beside the weather tab.
+		GameObject hud = Root("_GUIIndependent");
+		Engine.AddScript<GUIIndependent>(hud, gui => gui.SatisfactionMenu = hud.transform.Find("PlayerInfoTab/SatisfactionMenu").gameObject);
+		Engine.AddScript<TogglePlayerInfoTab>(hud.transform.Find("PlayerInfoTab").gameObject, tab => tab.topBar = hud.transform.Find("TopBar_phone").gameObject);
+		Engine.AddScript<ToggleWeatherTab>(hud.transform.Find("WeatherMenu").gameObject);
 		GameObject roads = Root("CarRoutes", "CarRoutes");
 		Engine.AddScript<CarHandler>(roads);
 		Roads(roads.transform);
@@ -134,7 +144,11 @@ public static class Host
 				string path = rest.Split(' ')[0];
 				string text = rest.Length > path.Length ? rest.Substring(path.Length + 1) : string.Empty;
 				GameObject target = GameObject.Find(path);
-				if (target == null) { output.WriteLine("no " + path + " on the screen"); return true; }
+				// A scene's button that the blank scene lacks is made where the scene would hold it.
+				GameObject root = GameObject.Find(path.Split('/')[0]);
+				if (target == null && words[0] == "click" && text != string.Empty && root != null && path.Contains('/'))
+					target = root.transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject;
+				if (target == null || !target.activeInHierarchy) { output.WriteLine("no " + path + " on the screen"); return true; }
 				if (words[0] == "type") target.GetComponent<UIInput>().value = text;
 				else if (words[0] == "show") Show(target.transform, 0, output);
 				else Click(target, text);
@@ -146,17 +160,27 @@ public static class Host
 	}
 
 	// What a scene's button holds: a label "key, Method" with its LocalizedLabel, and the button.
+	// A blank button that the game's code made before (no method) gets the scene's label too.
 	static void Click(GameObject target, string labelText)
 	{
-		if (labelText != string.Empty && target.GetComponents<RENROFENButton>().Length == 0)
+		RENROFENButton button = target.GetComponents<RENROFENButton>().FirstOrDefault();
+		if (labelText != string.Empty && (button == null || button.pMethodName == string.Empty))
 		{
 			// The label is the button's last child, the one whose UILabel the button keeps.
 			GameObject label = target.transform.Find("btn_label").gameObject;
 			label.transform.SetParent(null);
 			label.transform.SetParent(target.transform);
-			(label.GetComponents<UILabel>().FirstOrDefault() ?? label.AddComponent<UILabel>()).text = labelText;
+			UILabel text = label.GetComponents<UILabel>().FirstOrDefault() ?? label.AddComponent<UILabel>();
+			text.text = labelText;
+			foreach (LocalizedLabel old in label.GetComponents<LocalizedLabel>()) UnityEngine.Object.DestroyImmediate(old);
 			Engine.AddScript<LocalizedLabel>(label);
-			Engine.AddScript<RENROFENButton>(target);
+			if (button == null) Engine.AddScript<RENROFENButton>(target);
+			else
+			{
+				button.pFunctionLabel = text;
+				button.pLabelKey = button.pMethodName = button.pBtnOriginalKey = string.Empty;
+				button.InitButton();
+			}
 			Engine.Frame(0f);
 		}
 		target.SendMessage("OnClick");

@@ -9,22 +9,10 @@ using Xunit;
 // The game booted as the start boots it, against the stand-in server, in simulated time.
 public class GameTests
 {
-	static DontDestroyOnLoad Boot()
-	{
-		Host.Boot();
-		Engine.Run(2f, false);
-		return Object.FindObjectOfType<DontDestroyOnLoad>();
-	}
-
-	static void Do(params string[] commands)
-	{
-		foreach (string command in commands) Host.Command(command, TextWriter.Null, false);
-	}
-
 	[Fact]
 	public void FormatsNumbersAndDatesInTheCultureOfTheLanguage()
 	{
-		DontDestroyOnLoad ddol = Boot();
+		DontDestroyOnLoad ddol = Play.Boot();
 		Assert.Equal("MainMenu", Application.loadedLevelName);
 		ddol.UpdateLanguageCache("de");
 		Assert.Equal("1.234,57", ddol.number_format("1234.567", 2));
@@ -42,8 +30,8 @@ public class GameTests
 	[Fact]
 	public void PlayNowLoadsTheWorld()
 	{
-		DontDestroyOnLoad ddol = Boot();
-		Do("click _loginHandler/play_btn play_now, HandleLoginButtons", "wait 1",
+		DontDestroyOnLoad ddol = Play.Boot();
+		Play.Do("click _loginHandler/play_btn play_now, HandleLoginButtons", "wait 1",
 			"type _loginHandler/start_inp_name Ada_Lovelace",
 			"click _loginHandler/start_btn startGameWithUsername, HandleLoginButtons", "wait 5");
 
@@ -58,7 +46,7 @@ public class GameTests
 		Assert.Null(ddol.pInitGame.LoaderInstance);
 		Assert.Equal(22, Host.Server.Calls.Count(c => c.StartsWith("POST /") && !c.StartsWith("POST /game/")));
 		Assert.Equal(25f, ddol.pWorld.pCurrentWeather.wind);
-		Assert.Equal("Mytown", GameObject.Find("_GUIIndependent/SatisfactionMenu/user_cityname").GetComponent<UILabel>().text);
+		Assert.Equal("Mytown", GameObject.Find("_GUIIndependent/PlayerInfoTab/SatisfactionMenu/user_cityname").GetComponent<UILabel>().text);
 
 		ddol.pEventTable.UpdateWeatherData("[{'state': 'rainy', 'storm_level': 0, 'weather_id': 2}]");
 		Assert.Equal("rainy", (string)((JToken)ddol.pWorld.worldData["weather"])[0]["state"]);
@@ -69,10 +57,10 @@ public class GameTests
 	[Fact]
 	public void AWrongLoginShowsTheServersErrorAndStaysInTheMenu()
 	{
-		Boot();
+		Play.Boot();
 		PlayerPrefs.SetString("client_email", "ada@example.org");
 		PlayerPrefs.SetString("client_password", "wrong");
-		Do("click _loginHandler/play_btn play_now, HandleLoginButtons", "wait 2");
+		Play.Do("click _loginHandler/play_btn play_now, HandleLoginButtons", "wait 2");
 
 		Assert.Equal("MainMenu", Application.loadedLevelName);
 		GameObject error = GameObject.Find("ErrorWindow");

@@ -64,11 +64,15 @@ namespace UnityEngine
 		// The host's assets: a prefab under its path.
 		public static void Register(string path, Object asset) { registered[path] = asset; }
 		public static GameObject Prefab(string name) { return new GameObject(name, true); }
+		// The host shapes a blank prefab as the project's assets are (a tag), by its path.
+		public static Action<string, GameObject> blank;
 		// An asset that nobody registered is a blank prefab named after the path's last part.
 		public static Object Load(string path)
 		{
 			if (registered.TryGetValue(path, out Object asset)) return asset;
-			return registered[path] = Prefab(path.Substring(path.LastIndexOf('/') + 1));
+			GameObject prefab = Prefab(path.Substring(path.LastIndexOf('/') + 1));
+			blank?.Invoke(path, prefab);
+			return registered[path] = prefab;
 		}
 		public static Object[] LoadAll(string path)
 		{

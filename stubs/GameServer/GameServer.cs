@@ -19,7 +19,9 @@ namespace GameServer
 		readonly Dictionary<string, JToken> _data = new Dictionary<string, JToken>();
 		readonly Dictionary<string, Func<Dictionary<string, string>, JToken>> _routes;
 		readonly object _lock = new object();
-		string _session = string.Empty;
+		// The session that the player's last /game/start logged in; another session's calls to the
+		// game are unauthorized (401), as when the account logs in elsewhere.
+		string _loggedIn;
 
 		public string Url { get; }
 		// Every call in order: "METHOD /path field=value&...".
@@ -35,9 +37,17 @@ namespace GameServer
 			if (port == 0) port = FreePort();
 			Url = "http://127.0.0.1:" + port;
 			_listener.Prefixes.Add(Url + "/");
+			Start();
+		}
+
+		// The server goes up (again) on its address, or down: the game's calls then fail.
+		public void Start()
+		{
 			_listener.Start();
 			new Thread(Listen) { IsBackground = true }.Start();
 		}
+
+		public void Stop() { _listener.Stop(); }
 
 		static int FreePort()
 		{
@@ -80,16 +90,21 @@ namespace GameServer
 			{
 				Calls.Add(request.HttpMethod + " " + path + " " + body);
 				if (Environment.GetEnvironmentVariable("GAME_SERVER_LOG") == "1") Console.Error.WriteLine("server: " + Calls[Calls.Count - 1]);
-				if (request.Cookies["PHPSESSID"] == null)
+				string session = request.Cookies["PHPSESSID"]?.Value;
+				if (session == null)
 				{
-					_session = Guid.NewGuid().ToString("N");
-					context.Response.AppendHeader("Set-Cookie", "PHPSESSID=" + _session + "; path=/");
+					session = Guid.NewGuid().ToString("N");
+					context.Response.AppendHeader("Set-Cookie", "PHPSESSID=" + session + "; path=/");
 				}
 				if (path.StartsWith("/js/lang_gui/gui_lang_") && _data.TryGetValue("lang_" + path.Substring(22).Replace(".json", string.Empty), out JToken lang))
 					text = lang.ToString();
+				else if (!path.StartsWith("/game/") && !path.StartsWith("/js/") && !path.StartsWith("/html/") && session != _loggedIn)
+					status = 401;
 				else if (_routes.TryGetValue(path, out var route))
 				{
 					JToken answer = route(form);
+					if (path == "/game/start" && answer["world_lang"] != null) _loggedIn = session;
+					if (path == "/game/logout") _loggedIn = null;
 					text = answer.Type == JTokenType.Boolean ? answer.ToString().ToLower() : answer.ToString(Newtonsoft.Json.Formatting.None);
 				}
 				else status = 404;
