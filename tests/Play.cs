@@ -19,9 +19,14 @@ public static class Play
 	public static DontDestroyOnLoad InGame()
 	{
 		DontDestroyOnLoad ddol = Boot();
+		Login();
+		return ddol;
+	}
+
+	public static void Login()
+	{
 		Do("click _loginHandler/play_btn play_now, HandleLoginButtons", "wait 1",
 			"click _loginHandler/start_btn startGameWithUsername, HandleLoginButtons", "wait 5");
-		return ddol;
 	}
 
 	public static void Do(params string[] commands)

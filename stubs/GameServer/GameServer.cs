@@ -24,6 +24,9 @@ namespace GameServer
 		string _loggedIn;
 
 		public string Url { get; }
+		// How far the server's clock is ahead of this machine's.
+		public TimeSpan Clock { get; set; }
+		DateTime Now { get { return DateTime.Now + Clock; } }
 		// Every call in order: "METHOD /path field=value&...".
 		public List<string> Calls { get; } = new List<string>();
 
@@ -139,6 +142,7 @@ namespace GameServer
 			routes["/game/forgot_pw"] = form => form.GetValueOrDefault("email", string.Empty).Contains('@');
 			routes["/game/logout"] = form => true;
 			routes["/my/last_updated"] = LastUpdated;
+			routes["/my/set_language"] = form => { Player["lang"] = form["lang"]; return true; };
 			return routes;
 		}
 
@@ -147,7 +151,7 @@ namespace GameServer
 		// The player's stats at the server's time of day.
 		JToken Stats()
 		{
-			_data["my_get_stats"]["daytime"] = DateTime.Now.ToString("HH:mm:ss");
+			_data["my_get_stats"]["daytime"] = Now.ToString("HH:mm:ss");
 			return _data["my_get_stats"];
 		}
 
