@@ -75,7 +75,16 @@ public static class Host
 		Root("Sprite");
 		UIRoot();
 		Root("UI Root (2D)/Camera/Anchor/Panel/_BtnPanel");
-		LoginHandler login = Engine.AddScript<LoginHandler>(Root("_loginHandler"));
+		// The login panel and the password request window sit side by side in the login wrapper.
+		LoginHandler login = Engine.AddScript<LoginHandler>(Root("_loginHandler"), l => {
+			Transform center = l.transform.Find("wrapper_login/Anchor_Center");
+			l.login_panel = center.Find("loginpanel").gameObject;
+			l.login_inp_name = center.Find("loginpanel/login_inp_name").gameObject;
+			l.login_inp_password = center.Find("loginpanel/login_inp_password").gameObject;
+			l.request_password_window = center.Find("PasswordRequestWindow").gameObject;
+			l.request_password_inp = center.Find("PasswordRequestWindow/request_password_inp").gameObject;
+			l.request_btn = center.Find("PasswordRequestWindow/request_btn").gameObject;
+		});
 		Transform panels = login.wrapper_login.transform.Find("Anchor_Center");
 		Engine.AddScript<AnimatedPanelSwitcher>(panels.gameObject);
 		Engine.AddScript<AnimateLoginPanel>(panels.Find("loginpanel").gameObject);

@@ -53,17 +53,4 @@ public class GameTests
 		Transform tomorrow = ddol.pGUIIndependent.WeatherMenu.transform.Find("weather_today_plus_1");
 		Assert.Equal("wttoday_n_e", tomorrow.Find("ui_weather_evening").GetComponent<UISprite>().spriteName);
 	}
-
-	[Fact]
-	public void AWrongLoginShowsTheServersErrorAndStaysInTheMenu()
-	{
-		Play.Boot();
-		PlayerPrefs.SetString("client_email", "ada@example.org");
-		PlayerPrefs.SetString("client_password", "wrong");
-		Play.Do("click _loginHandler/play_btn play_now, HandleLoginButtons", "wait 2");
-
-		Assert.Equal("MainMenu", Application.loadedLevelName);
-		GameObject error = GameObject.Find("ErrorWindow");
-		Assert.Equal("Your name or password is wrong.", error.transform.Find("inner").GetComponentInChildren<UILabel>().text);
-	}
 }

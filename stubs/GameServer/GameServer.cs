@@ -139,7 +139,7 @@ namespace GameServer
 			routes["/game/play_now"] = PlayNow;
 			routes["/game/rename"] = Rename;
 			routes["/game/start"] = Start;
-			routes["/game/forgot_pw"] = form => form.GetValueOrDefault("email", string.Empty).Contains('@');
+			routes["/game/forgot_pw"] = form => form.GetValueOrDefault("email") == (string)Player["e_mail"];
 			routes["/game/logout"] = form => true;
 			routes["/my/last_updated"] = LastUpdated;
 			routes["/my/set_language"] = form => { Player["lang"] = form["lang"]; return true; };
@@ -163,10 +163,12 @@ namespace GameServer
 			return new JObject { ["token"] = Player["token"], ["screen_name"] = Player["screen_name"], ["lang"] = Player["lang"] };
 		}
 
+		// A name of 5 to 50 letters, digits, - and _ that no other player has.
 		JToken Rename(Dictionary<string, string> form)
 		{
 			string name = form.GetValueOrDefault("new_name", string.Empty).Trim();
-			if (form.GetValueOrDefault("token") != (string)Player["token"] || name.Length < 3 || name.Length > 20) return false;
+			bool taken = _data["players"].Any(p => string.Equals((string)p["screen_name"], name, StringComparison.OrdinalIgnoreCase));
+			if (form.GetValueOrDefault("token") != (string)Player["token"] || taken || !System.Text.RegularExpressions.Regex.IsMatch(name, "^[a-zA-Z0-9_-]{5,50}$")) return false;
 			Player["screen_name"] = name;
 			_data["my_get_userdata"]["screen_name"] = name;
 			return true;
