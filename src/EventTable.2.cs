@@ -708,7 +708,7 @@ public partial class EventTable
 	
 	public void UpdateUserData(string callResult) {
 		
-		this.DDOL.pUser.pUserStats	= JToken.Parse(callResult.ToString());
+		this.DDOL.pUser.pUserStats	= this.DDOL.pUser.CorrectUserStats(JToken.Parse(callResult.ToString()));
 	}
 	
 	public void SetMessageUI(string callResult = "") {

@@ -182,6 +182,17 @@ namespace GameServer
 			return new JObject { ["world_lang"] = Player["lang"] };
 		}
 
+		// A part of the player's data (world, inbox, achievements, trades, syndicate, nspp) changed:
+		// its time stamp moves on, to the next second at least.
+		public void Changed(string part)
+		{
+			lock (_lock)
+			{
+				long stamp = Math.Max(new DateTimeOffset(Now).ToUnixTimeSeconds() + 1, (long)_data["my_last_updated"][part] + 1);
+				_data["my_last_updated"][part] = stamp;
+			}
+		}
+
 		// What changed since the last look: the stats, and the time of the last change of each part.
 		JToken LastUpdated(Dictionary<string, string> form)
 		{
