@@ -453,10 +453,9 @@ public class BuildingInformationWindow : RENROFENBehaviour
 								{
 									btn_fasten_btn_lbl.text = _dontDestroy.pLocalizedText.GetLocalizedLabel("gui_building_finish_construction");
 								}
-
-								btn_fasten_action_script.pAdditionalData["building_id"] 			= buildingID.ToString();
-								btn_fasten_action_script.pAdditionalData["building_user_id"] 		= buildingData.user_buildings_id.ToString();
 							}
+							btn_fasten_action_script.pAdditionalData["building_id"] 			= buildingID.ToString();
+							btn_fasten_action_script.pAdditionalData["building_user_id"] 		= buildingData.user_buildings_id.ToString();
 
 							StartCoroutine(HandleFastenButton());
 						}
@@ -540,10 +539,9 @@ public class BuildingInformationWindow : RENROFENBehaviour
 								{
 									btn_fasten_btn_lbl.text = _dontDestroy.pLocalizedText.GetLocalizedLabel("gui_building_finish_construction");
 								}
-
-								btn_fasten_action_script.pAdditionalData["building_id"] 			= buildingData.buildings_available_id.ToString();
-								btn_fasten_action_script.pAdditionalData["building_user_id"] 		= buildingData.user_buildings_id.ToString();
 							}
+							btn_fasten_action_script.pAdditionalData["building_id"] 			= buildingData.buildings_available_id.ToString();
+							btn_fasten_action_script.pAdditionalData["building_user_id"] 		= buildingData.user_buildings_id.ToString();
 
 							StartCoroutine(HandleFastenButton());
 						}
@@ -1123,6 +1121,12 @@ public class BuildingInformationWindow : RENROFENBehaviour
 		UILabel lbl_credits = area_care.Find("lbl_credits").GetComponent<UILabel>();
 		UILabel lbl_tp 			= area_care.Find("lbl_tp").GetComponent<UILabel>();
 		UILabel lbl_time 		= area_care.Find("lbl_time").GetComponent<UILabel>();
+
+		if(statusData == null || statusData["maintenance_cost"] == null)
+		{
+			area_care.Find("_loading").gameObject.SetActive(false);
+			return;
+		}
 
 		if(area_care.gameObject.activeInHierarchy)
 		{

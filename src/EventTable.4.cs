@@ -292,12 +292,14 @@ public partial class EventTable
 		var ResultToken 				= JToken.Parse( result );
 		Building buildingData 			= o[ 0 ] as Building;
 		// The shared building list entry with the same slug receives the next-level data and
-		// replaces the passed building, so every holder sees the update.
+		// replaces the passed building, so every holder sees the update; an empty answer means the
+		// top level is reached.
 		AotSafe.ForEach( DDOL.pBuildingList, tmpBuilding =>
 		{
 			if( tmpBuilding.slug == buildingData.slug )
 			{
-				tmpBuilding.SetNextLevelData( ResultToken );
+				if( ResultToken.Count() > 0 ) tmpBuilding.SetNextLevelData( ResultToken );
+				else tmpBuilding.max_reached = true;
 				buildingData = tmpBuilding;
 			}
 		});
@@ -682,8 +684,8 @@ public partial class EventTable
 		if( DDOL.pGUIDependent.IsWindowVisible( "GUIWindow_building_info" ) )
 		{
 			JToken maintenanceData = JToken.Parse( "{}" );
-			// On "false" an empty object is passed on, so the maintain area still leaves its
-			// loading state.
+			// On "false" an empty object is passed on, and the maintain area leaves its loading
+			// state.
 			if( result.ToLower() != "false" )
 			{
 				maintenanceData = JToken.Parse( result );

@@ -515,6 +515,7 @@ public class Grid : RENROFENBehaviour
 					
 					spawnBuildingSlot.transform.localPosition = new Vector2( tmpPixelX, tmpPixelY );
 					spawnBuildingSlot.name = "civil_building_" + user_building_id;
+					spawnBuildingSlot.transform.Find( "building_btn" ).name = spawnBuildingSlot.name;
 					
 					// store new element to act on it
 					GridBuilding tmpGridBuilding = spawnBuildingSlot.GetComponent<GridBuilding>();
@@ -532,7 +533,7 @@ public class Grid : RENROFENBehaviour
 					
 					tmpGridBuilding.building_scheduled_image.GetComponent<UISprite>().spriteName = "01_construction_area";
 					
-					createBase.user_buildings_id = int.Parse(passive_building["id"].ToString() );
+					createBase.user_buildings_id = int.Parse( user_building_id );
 					createBase.buildings_available_id = int.Parse(passive_building["buildings_available_id"].ToString() );
 					createBase.is_passive_building = 1;
 					createBase.field_id = int.Parse(passive_building["field_id"].ToString() );

@@ -15,6 +15,7 @@ public static class Host
 	public static void Boot(string serverUrl = null)
 	{
 		Engine.Reset();
+		Engine.addedByCode.Add(typeof(GridBuilding));
 		HTTP.Request.ClearCookies();
 		serverUrl = serverUrl ?? Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 		if (string.IsNullOrEmpty(serverUrl))
@@ -27,7 +28,11 @@ public static class Host
 		AndroidDevice.rotation = 0;
 		AndroidDevice.orientation = tablet ? 2 : 1;
 		// The game's windows are tagged "GUI", as the prefabs are.
-		Resources.blank = (path, prefab) => { if (path.Contains("_specific/GUIWindow_")) prefab.tag = "GUI"; };
+		// The building window's start and stop are buttons of their own, not action areas.
+		Resources.blank = (path, prefab) => {
+			if (path.Contains("_specific/GUIWindow_")) prefab.tag = "GUI";
+			if (path.EndsWith("/GUIWindow_building_info")) Engine.Lacks(prefab.transform.Find("building_active"), "area_start", "area_stop");
+		};
 		Engine.RegisterScene(0, "SplashScreen", () => SplashScreen(serverUrl));
 		Engine.RegisterScene(1, "MainMenu", MainMenu);
 		Engine.RegisterScene(2, "SCENE_PHONE", GameScene);
@@ -96,7 +101,11 @@ public static class Host
 		Root("Base_GUI/GUICamera/Panel_GUI/Anchor_Center");
 		Root("MapMainCamera");
 		Engine.AddScript<User>(Root("_User"));
-		Engine.AddScript<Grid>(Root("_Grid"), grid => grid.buildingParent = grid.transform.Find("buildingWrapper"));
+		Engine.AddScript<Grid>(Root("_Grid"), grid => {
+			grid.buildingParent = grid.transform.Find("buildingWrapper");
+			foreach (var field in typeof(Grid).GetFields().Where(f => f.FieldType == typeof(GameObject)))
+				field.SetValue(grid, field.Name.StartsWith("slot_") ? SlotPrefab(field.Name) : BuildingPrefab(field.Name));
+		});
 		Engine.AddScript<TutorialHandler>(Root("_TutorialHandler"));
 		Engine.AddScript<GUIDependent>(Root("_GUIDependent"));
 		// The player's info sits in a tab that slides open, beside the weather tab.
@@ -111,6 +120,23 @@ public static class Host
 		boat._startPoints = new[] { boat.transform.Find("start_top"), boat.transform.Find("start_bottom") };
 		boat._endPoints = new[] { boat.transform.Find("end_left"), boat.transform.Find("end_right") };
 		Engine.AddScript<InitGame>(Root("_InitGame"));
+	}
+
+	// A building on the grid: its GridBuilding shows the sprite of its button.
+	static GameObject BuildingPrefab(string name)
+	{
+		GameObject prefab = Resources.Prefab(name);
+		Engine.AddScript<GridBuilding>(prefab, b => b.building_image = prefab.transform.Find("building_btn/building_sprite").gameObject);
+		return prefab;
+	}
+
+	// A free slot for a new building, and its build button.
+	static GameObject SlotPrefab(string name)
+	{
+		GameObject prefab = Resources.Prefab(name);
+		prefab.tag = "Slot";
+		Button(prefab.transform.Find("slot_inner/Button").gameObject, "build, BuildingAction");
+		return prefab;
 	}
 
 	// A square of four waypoints, each leading on in all four directions, and the cars that drive it.
@@ -168,31 +194,38 @@ public static class Host
 		}
 	}
 
-	// What a scene's button holds: a label "key, Method" with its LocalizedLabel, and the button.
-	// A blank button that the game's code made before (no method) gets the scene's label too.
+	// A click as on a scene's button. A blank button that the game's code made before (no
+	// method) gets the scene's label too.
 	static void Click(GameObject target, string labelText)
 	{
 		RENROFENButton button = target.GetComponents<RENROFENButton>().FirstOrDefault();
 		if (labelText != string.Empty && (button == null || button.pMethodName == string.Empty))
 		{
-			// The label is the button's last child, the one whose UILabel the button keeps.
-			GameObject label = target.transform.Find("btn_label").gameObject;
-			label.transform.SetParent(null);
-			label.transform.SetParent(target.transform);
-			UILabel text = label.GetComponents<UILabel>().FirstOrDefault() ?? label.AddComponent<UILabel>();
-			text.text = labelText;
-			foreach (LocalizedLabel old in label.GetComponents<LocalizedLabel>()) UnityEngine.Object.DestroyImmediate(old);
-			Engine.AddScript<LocalizedLabel>(label);
-			if (button == null) Engine.AddScript<RENROFENButton>(target);
-			else
-			{
-				button.pFunctionLabel = text;
-				button.pLabelKey = button.pMethodName = button.pBtnOriginalKey = string.Empty;
-				button.InitButton();
-			}
+			Button(target, labelText);
 			Engine.Frame(0f);
 		}
 		target.SendMessage("OnClick");
+	}
+
+	// What a scene's button holds: a label "key, Method" with its LocalizedLabel, and the button.
+	static void Button(GameObject target, string labelText)
+	{
+		RENROFENButton button = target.GetComponents<RENROFENButton>().FirstOrDefault();
+		// The label is the button's last child, the one whose UILabel the button keeps.
+		GameObject label = target.transform.Find("btn_label").gameObject;
+		label.transform.SetParent(null);
+		label.transform.SetParent(target.transform);
+		UILabel text = label.GetComponents<UILabel>().FirstOrDefault() ?? label.AddComponent<UILabel>();
+		text.text = labelText;
+		foreach (LocalizedLabel old in label.GetComponents<LocalizedLabel>()) UnityEngine.Object.DestroyImmediate(old);
+		Engine.AddScript<LocalizedLabel>(label);
+		if (button == null) Engine.AddScript<RENROFENButton>(target);
+		else
+		{
+			button.pFunctionLabel = text;
+			button.pLabelKey = button.pMethodName = button.pBtnOriginalKey = string.Empty;
+			button.InitButton();
+		}
 	}
 
 	static void Show(Transform t, int depth, TextWriter output)

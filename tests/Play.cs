@@ -36,6 +36,14 @@ public static class Play
 
 	public static void Wait(float seconds) { Engine.Run(seconds, false); }
 
+	// Time passes on the server's clock and the game's alike, as when the player waits that long.
+	public static void Later(double seconds)
+	{
+		Host.Server.Clock += System.TimeSpan.FromSeconds(seconds);
+		Object.FindObjectOfType<DontDestroyOnLoad>().pTimeDifference += seconds;
+		Wait(1.5f);
+	}
+
 	// A click on a scene's button at PATH with the label "key, Method", then a second for its answer.
 	public static void Click(string path, string label) { Do("click " + path + " " + label, "wait 1"); }
 

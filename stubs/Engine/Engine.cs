@@ -192,10 +192,17 @@ namespace UnityEngine
 			return typeof(Object).IsAssignableFrom(t) && !typeof(Component).IsAssignableFrom(t) && t != typeof(GameObject) && !t.IsAbstract;
 		}
 
+		// The host tells which children a scene or prefab object does not hold: Find answers null.
+		public static void Lacks(Transform parent, params string[] names) { parent.lacking.UnionWith(names); }
+
+		// The game's own components that only its code adds to an object, and whose absence it
+		// tests: the host names them, and they are never placeholders.
+		public static readonly HashSet<Type> addedByCode = new HashSet<Type>();
+
 		// A component that the scene does not hold is a blank one added to the object.
 		internal static Component Placeholder(GameObject go, Type type)
 		{
-			if (go.destroyed || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return null;
+			if (go.destroyed || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || addedByCode.Contains(type)) return null;
 			Component c = Add(go, type, true);
 			// It stands for content that was there when its object was made: awake, and started
 			// when its object is active.
@@ -404,6 +411,7 @@ namespace UnityEngine
 			copy.transform.localPosition = source.transform.localPosition;
 			copy.transform.localScale = source.transform.localScale;
 			copy.transform.localRotation = source.transform.localRotation;
+			copy.transform.lacking.UnionWith(source.transform.lacking);
 			foreach (Component c in source.components)
 			{
 				if (c is Transform) continue;

@@ -146,6 +146,8 @@ namespace UnityEngine
 	public class Transform : Component, IEnumerable
 	{
 		internal readonly List<Transform> children = new List<Transform>();
+		// Children that the scene does not hold here, so Find answers null for them (Engine.Lacks).
+		internal readonly HashSet<string> lacking = new HashSet<string>();
 		Transform _parent;
 		public Vector3 localPosition, localScale = Vector3.one;
 		public Quaternion localRotation = Quaternion.identity;
@@ -188,6 +190,7 @@ namespace UnityEngine
 			foreach (string part in path.Split('/'))
 			{
 				Transform next = t.children.FirstOrDefault(c => c.name == part);
+				if (next == null && t.lacking.Contains(part)) return null;
 				if (next == null)
 				{
 					next = new GameObject(part, t.gameObject.prefab).transform;

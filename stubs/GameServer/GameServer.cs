@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
-	public class Server : IDisposable
+	public partial class Server : IDisposable
 	{
 		readonly HttpListener _listener = new HttpListener();
 		readonly Dictionary<string, JToken> _data = new Dictionary<string, JToken>();
@@ -105,6 +105,7 @@ namespace GameServer
 					status = 401;
 				else if (_routes.TryGetValue(path, out var route))
 				{
+					Settle();
 					JToken answer = route(form);
 					if (path == "/game/start" && answer["world_lang"] != null) _loggedIn = session;
 					if (path == "/game/logout") _loggedIn = null;
@@ -133,8 +134,6 @@ namespace GameServer
 				"/worldachievement/list_all", "/reward/list_rewards" })
 				routes[path] = form => Read(path);
 			routes["/my/get_stats"] = form => Stats();
-			routes["/my/list_buildings"] = form => !form.ContainsKey("is_passive_building") ? Read("/my/list_buildings")
-				: new JArray(Read("/my/list_buildings").Where(b => (string)b["is_passive_building"] == form["is_passive_building"]));
 			routes["/world/get_config"] = form => Read("/world/get_config")[form.GetValueOrDefault("item", string.Empty)] ?? false;
 			routes["/game/play_now"] = PlayNow;
 			routes["/game/rename"] = Rename;
@@ -143,6 +142,7 @@ namespace GameServer
 			routes["/game/logout"] = form => true;
 			routes["/my/last_updated"] = LastUpdated;
 			routes["/my/set_language"] = form => { Player["lang"] = form["lang"]; return true; };
+			CityRoutes(routes);
 			return routes;
 		}
 
