@@ -154,7 +154,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 		}
 
 		//IF NOT ACTIVE
-		else if(!opensBuildingActiveWindow || buildingData.scheduled_action != "build")
+		else
 		{
 			building_active.SetActive(false);
 
@@ -571,6 +571,11 @@ public class BuildingInformationWindow : RENROFENBehaviour
 				{					
 					headlineText = _dontDestroy.pLocalizedText.GetLocalizedLabel("building_headline_level") + " " + buildingData.level.ToString();
 
+					if(buildingData.active == 0)
+					{
+						headlineText = headlineText + " (" + _dontDestroy.pLocalizedText.GetLocalizedLabel("building_headline_shutted_down") + ")";
+					}
+
 					if(buildingData.slug == "nspp" && buildingData.level >= 2)
 					{
 						// nspp levels 2 to 7 read as phases 1 to 6 of 6. Example: level 4 shows
@@ -603,12 +608,6 @@ public class BuildingInformationWindow : RENROFENBehaviour
 						headlineText = _dontDestroy.pLocalizedText.GetLocalizedLabel("building_headline_shutting_down") + " - ";
 					}
 
-					// This sits in the branch where scheduled_action is not empty, so the "shut
-					// down" suffix is never added.
-					if(buildingData.active == 0 && buildingData.scheduled_action == "")
-					{
-						headlineText = headlineText + " (" + _dontDestroy.pLocalizedText.GetLocalizedLabel("building_headline_shutted_down") + ")";
-					}
 				}
 
 				if(building_active.transform.Find("building_lvl") != null && building_active.transform.Find("building_lvl").GetComponentInChildren<UILabel>() != null)
@@ -1069,9 +1068,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 			else
 			{
 				_audSrc.clip = null;
-				// The clip is picked by _slug, which is set from outside, not by
-				// buildingData.slug.
-				_audSrc.clip = _renrofenAudClips.GetBuildingAudioClip(_slug);
+				_audSrc.clip = _renrofenAudClips.GetBuildingAudioClip(buildingData.slug);
 			}
 			_audSrc.Play();
 		}
@@ -1226,6 +1223,8 @@ public class BuildingInformationWindow : RENROFENBehaviour
 							value = string.Empty;
 						}
 
+						string raw_value = value;
+
 						if(data.SelectToken("objIndex").ToString() != "credits_limit_formatted")
 						{
 							value = _dontDestroy.number_format(value, 0);
@@ -1234,10 +1233,8 @@ public class BuildingInformationWindow : RENROFENBehaviour
 						if(buildingData.slug == "sgoc" && index == "line_01")
 						{
 							// sgoc's first line is stored in tenths of a percent, and the integer
-							// division drops the last digit. Example: 125 shows 12.00 %. This runs
-							// after number_format, so a formatted value with separators can fail
-							// int.Parse.
-							value = _dontDestroy.number_format((int.Parse(value) / 10).ToString(), 2) + " %";
+							// division drops the last digit. Example: 125 shows 12.00 %.
+							value = _dontDestroy.number_format(((int)Math.Round(double.Parse(raw_value)) / 10).ToString(), 2) + " %";
 						}
 
 						if(buildingData.slug == "hvdcss" && index == "line_01")
