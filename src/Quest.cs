@@ -235,9 +235,8 @@ public class Quest : RENROFENBehaviour
                     {
                         string worldname = tutorial_specials_wrapper.transform.Find("condition_01").GetComponentInChildren<UIInput>().value;
                         Regex rg = new Regex(@"^[a-zA-Z0-9-_]{2,50}$");
-                        // Only the trimmed value is checked for length and characters, but
-                        // CustomCalls gets the untrimmed input; the same raw text is compared with
-                        // the stored world name and sent as the new name.
+                        // The trimmed value is checked for length and characters, compared
+                        // with the stored world name and sent as the new name.
                         string lng = worldname.Trim().Replace("\b", String.Empty);
                         // The length checks run before the pattern so the player gets a specific
                         // message; the pattern alone would reject both cases too. Each failure
@@ -260,7 +259,7 @@ public class Quest : RENROFENBehaviour
                             triggerButton.ToggleBtnState(BtnState.INACTIVE);
                             break;
                         }
-                        CustomCalls("1", worldname, triggerButton);
+                        CustomCalls("1", lng, triggerButton);
                     }
                     else
                     {

@@ -74,7 +74,7 @@ public class TutorialHandler : RENROFENBehaviour
             }
             else if(_questData["sequence_id"] != null && int.Parse(_questData["sequence_id"].ToString()) == 11)
             {
-                _dontDestroy.pInitGame.GetQuestAfterOneSecond();
+                StartCoroutine(_dontDestroy.pInitGame.GetQuestAfterOneSecond());
             }
             // handle menus
             HandleMenus();
@@ -286,9 +286,8 @@ public class TutorialHandler : RENROFENBehaviour
     public void HandleMenus()
     {
         bool selected = false;
-        // Throws if _questData is the default false token, so this must only run once a tutorial
-        // quest is set.
-        string sequence_id = _questData["sequence_id"].ToString();
+        // With no tutorial (the false token) there is no step, and the buttons follow menu_access.
+        string sequence_id = _questData is JObject && _questData["sequence_id"] != null ? _questData["sequence_id"].ToString() : string.Empty;
         GameObject[] btns = GameObject.FindGameObjectsWithTag("GUI_btn");
 
         RENROFENButton tmpBtnGO = null;
@@ -298,7 +297,7 @@ public class TutorialHandler : RENROFENBehaviour
             tmpBtnGO = tmpBtn.GetComponent<RENROFENButton>();
             if(tmpBtnGO != null)
             {
-                if(_questData.ToString().ToLower() != "false")
+                if(sequence_id != string.Empty)
                 {
                     // Captured before the reset to INACTIVE, so a selected unlocked button stays
                     // selected rather than just active.
@@ -386,10 +385,8 @@ public class TutorialHandler : RENROFENBehaviour
         // _ItemsList["1"] throws KeyNotFoundException if no step 1 item has registered yet.
         if(tmpQuestActionBtn != null && tmpQuestActionBtn.gameObject.activeInHierarchy && tmpQuestActionBtn.pBtnState != BtnState.IDLE && changedElement != null && changedElement.activeInHierarchy &&  _ItemsList["1"] != null && _ItemsList["1"][0] != null && _questData != null && _questData.ToString().ToLower() != "false" && _dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_quest") && _questData["sequence_id"].ToString() == "1")
         {
-            // Accepts 2 to 50 letters, digits, '-', '_' or spaces. Because the '-' sits between
-            // two characters, '-' may be read as part of a range in the character class rather
-            // than a literal.
-            Regex allowedTutorialInputRegex = new Regex("^[a-zA-Z0-9-_ ]{2,50}$");
+            // Accepts 2 to 50 letters, digits, '-' or '_', as the quest's own check does.
+            Regex allowedTutorialInputRegex = new Regex("^[a-zA-Z0-9-_]{2,50}$");
             // Removes trimmed whitespace and backspace characters before the match. "  ab "
             // becomes "ab" and passes.
             string tmpReplacedInputValue = input_value.Trim().Replace("\b", string.Empty);

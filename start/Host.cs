@@ -32,6 +32,16 @@ public static class Host
 		Resources.blank = (path, prefab) => {
 			if (path.Contains("_specific/GUIWindow_")) prefab.tag = "GUI";
 			if (path.EndsWith("/GUIWindow_building_info")) Engine.Lacks(prefab.transform.Find("building_active"), "area_start", "area_stop");
+			// The quest window: its conditions in the content area, the tutorial's arrow target and
+			// the checked input for the city's name.
+			if (path.EndsWith("/GUIWindow_quest"))
+			{
+				Engine.AddScript<Quest>(prefab, q => q.conditions = prefab.transform.Find("content/conditions").gameObject);
+				Engine.AddScript<TutorialItem>(prefab.transform.Find("btn_quest_action").gameObject, t => t.Sequence = "1");
+				GameObject input = prefab.transform.Find("tutorial_specials_wrapper/condition_01/tutorial_input").gameObject;
+				input.AddComponent<UIInput>();
+				Engine.AddScript<InputValidator>(input);
+			}
 		};
 		Engine.RegisterScene(0, "SplashScreen", () => SplashScreen(serverUrl));
 		Engine.RegisterScene(1, "MainMenu", MainMenu);
@@ -113,6 +123,23 @@ public static class Host
 		Engine.AddScript<GUIIndependent>(hud, gui => gui.SatisfactionMenu = hud.transform.Find("PlayerInfoTab/SatisfactionMenu").gameObject);
 		Engine.AddScript<TogglePlayerInfoTab>(hud.transform.Find("PlayerInfoTab").gameObject, tab => tab.topBar = hud.transform.Find("TopBar_phone").gameObject);
 		Engine.AddScript<ToggleWeatherTab>(hud.transform.Find("WeatherMenu").gameObject);
+		// The quest tabs, the phone's quest button, and the menu buttons that the tutorial unlocks
+		// and points at.
+		foreach (string tree in new[] { "tutorial", "finanzen", "handel", "produktion", "speicher", "technologie", "wachstum" })
+		{
+			GameObject tab = hud.transform.Find("QuestMenu/quest_tab_" + tree).gameObject;
+			tab.tag = "GUI_btn";
+			Button(tab, "btn_quest, ToggleWindow");
+			tab.GetComponent<RENROFENButton>().CloseOpenWindows = false;
+		}
+		Button(hud.transform.Find("QuestButton_phone/quest_tab_toggle").gameObject, "quest, HandleQuestDisplay");
+		foreach (var (path, step) in new[] { ("MainBottomMenu/btn_menu_building", "2"), ("TopBar_phone/btn_user_energy", "4"), ("TopBar_phone/btn_user_coins", "5"),
+			("TopBar_phone/btn_user_citizen", "6"), ("MainBottomMenu/btn_menu_technology", "9") })
+		{
+			GameObject button = hud.transform.Find(path).gameObject;
+			button.tag = "GUI_btn";
+			Engine.AddScript<TutorialItem>(button, t => t.Sequence = step);
+		}
 		GameObject roads = Root("CarRoutes", "CarRoutes");
 		Engine.AddScript<CarHandler>(roads);
 		Roads(roads.transform);

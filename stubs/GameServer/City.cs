@@ -200,6 +200,7 @@ namespace GameServer
 						building["level"] = (int)building["level"] + 1;
 						building["active"] = 1;
 						SetLevel(building, (int)building["level"]);
+						Measure("building-level-" + building["slug"], (int)building["level"]);
 						_data["my_live_buildings"][(string)building["id"]] = new JObject
 						{
 							["slug"] = building["slug"], ["level"] = building["level"], ["output"] = building["output"], ["satisfaction"] = building["satisfaction"],

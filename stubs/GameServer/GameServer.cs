@@ -147,6 +147,8 @@ namespace GameServer
 			routes["/my/last_updated"] = LastUpdated;
 			routes["/my/set_language"] = form => { Player["lang"] = form["lang"]; return true; };
 			CityRoutes(routes);
+			QuestRoutes(routes);
+			routes["/my/set_userdata"] = SetUserData;
 			return routes;
 		}
 
@@ -195,6 +197,16 @@ namespace GameServer
 				long stamp = Math.Max(new DateTimeOffset(Now).ToUnixTimeSeconds() + 1, (long)_data["my_last_updated"][part] + 1);
 				_data["my_last_updated"][part] = stamp;
 			}
+		}
+
+		// The city's name, of 5 to 50 letters, digits, - and _.
+		JToken SetUserData(Dictionary<string, string> form)
+		{
+			string name = form.GetValueOrDefault("worldname");
+			if (name == null || !System.Text.RegularExpressions.Regex.IsMatch(name, "^[a-zA-Z0-9_-]{5,50}$")) return false;
+			_data["my_get_stats"]["world_name"] = name;
+			Measure("user-set-cityname", 1);
+			return true;
 		}
 
 		// What changed since the last look: the stats, and the time of the last change of each part.
