@@ -131,7 +131,7 @@ public class Inbox : RENROFENBehaviour
 					// row, because it is declared outside the loop.
 					AotSafe.ForEach(_userAchievements, delegate(JToken tmpAchievement)
 					{
-						if (tmpAchievement["id"].ToString ()== tmpMessage["elements"]["achievement_id"].ToString())
+						if (tmpAchievement["achievement_id"].ToString ()== tmpMessage["elements"]["achievement_id"].ToString())
 							element_title = tmpAchievement ["title_" + _dontDestroy.pLanguage].ToString ();
 
 					});
@@ -311,7 +311,7 @@ public class Inbox : RENROFENBehaviour
 							
 							AotSafe.ForEach(_userAchievements, delegate(JToken tmpAchievement)
 							                          {
-								if (tmpAchievement["id"].ToString () == tmpMessage["elements"]["achievement_id"].ToString())
+								if (tmpAchievement["achievement_id"].ToString () == tmpMessage["elements"]["achievement_id"].ToString())
 									exists = true;								
 							});
 							
@@ -473,7 +473,7 @@ public class Inbox : RENROFENBehaviour
 									}
 
 									// network_id
-									if (tmpMessage["application_syndicate_id"] != null)
+									if (tmpMessage["application_syndicate_id"] != null && tmpMessage["application_syndicate_id"].ToString () != "null" && tmpMessage["application_syndicate_id"].ToString() != "")
 									{
 										_thisBtn.pAdditionalData["network_id"] = tmpMessage["application_syndicate_id"].ToString();
 									}else if(_dontDestroy.pUser.pUserStats["syndicate_id"].ToString () != "0"){

@@ -32,6 +32,16 @@ public static class Host
 		Resources.blank = (path, prefab) => {
 			if (path.Contains("_specific/GUIWindow_")) prefab.tag = "GUI";
 			if (path.EndsWith("/GUIWindow_building_info")) Engine.Lacks(prefab.transform.Find("building_active"), "area_start", "area_stop");
+			// The inbox: a message row holds its button and its title.
+			if (path.EndsWith("/GUIWindow_inbox"))
+			{
+				GameObject row = Resources.Prefab("message_item");
+				GameObject button = row.transform.Find("btn_message").gameObject;
+				Button(button, "message, ShowMessage");
+				button.AddComponent<UIToggle>().group = 30;
+				row.transform.Find("title").gameObject.AddComponent<UILabel>();
+				Engine.AddScript<Inbox>(prefab, inbox => inbox.message_item = row);
+			}
 			// The quest window: its conditions in the content area, the tutorial's arrow target and
 			// the checked input for the city's name.
 			if (path.EndsWith("/GUIWindow_quest"))
@@ -133,6 +143,7 @@ public static class Host
 			tab.GetComponent<RENROFENButton>().CloseOpenWindows = false;
 		}
 		Button(hud.transform.Find("QuestButton_phone/quest_tab_toggle").gameObject, "quest, HandleQuestDisplay");
+		hud.transform.Find("BottomMail/_blink").gameObject.AddComponent<TweenAlpha>();
 		foreach (var (path, step) in new[] { ("MainBottomMenu/btn_menu_building", "2"), ("TopBar_phone/btn_user_energy", "4"), ("TopBar_phone/btn_user_coins", "5"),
 			("TopBar_phone/btn_user_citizen", "6"), ("MainBottomMenu/btn_menu_technology", "9") })
 		{
@@ -249,9 +260,13 @@ public static class Host
 		if (button == null) Engine.AddScript<RENROFENButton>(target);
 		else
 		{
+			// The key that the game's code gave the blank button stays, as it came after the
+			// scene's label.
+			string key = button.pBtnOriginalKey;
 			button.pFunctionLabel = text;
 			button.pLabelKey = button.pMethodName = button.pBtnOriginalKey = string.Empty;
 			button.InitButton();
+			if (key != string.Empty) button.pBtnOriginalKey = key;
 		}
 	}
 

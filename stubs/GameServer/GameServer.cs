@@ -131,7 +131,7 @@ namespace GameServer
 				"/achievement/find_all", "/my/get_stats", "/my/get_userdata", "/messageinbox/find_all", "/my/get_forecast",
 				"/my/tech_list_all", "/my/list_buildings_available", "/my/list_buildings", "/my/live_buildings",
 				"/world/load_map_short", "/worldquest/open", "/my/get_login_bonus", "/my/get_trades", "/technology/find_all",
-				"/worldachievement/list_all", "/reward/list_rewards" })
+				"/worldachievement/list_all", "/reward/list_rewards", "/my/tech_next_dev" })
 				routes[path] = form => Read(path);
 			routes["/my/get_stats"] = form => Stats();
 			// The short list of the building menu: which buildings the player may build now.
@@ -148,6 +148,8 @@ namespace GameServer
 			routes["/my/set_language"] = form => { Player["lang"] = form["lang"]; return true; };
 			CityRoutes(routes);
 			QuestRoutes(routes);
+			NetworkRoutes(routes);
+			MarketRoutes(routes);
 			routes["/my/set_userdata"] = SetUserData;
 			return routes;
 		}
@@ -173,7 +175,7 @@ namespace GameServer
 		JToken Rename(Dictionary<string, string> form)
 		{
 			string name = form.GetValueOrDefault("new_name", string.Empty).Trim();
-			bool taken = _data["players"].Any(p => string.Equals((string)p["screen_name"], name, StringComparison.OrdinalIgnoreCase));
+			bool taken = _data["worlds"].Any(p => string.Equals((string)p["screen_name"], name, StringComparison.OrdinalIgnoreCase));
 			if (form.GetValueOrDefault("token") != (string)Player["token"] || taken || !System.Text.RegularExpressions.Regex.IsMatch(name, "^[a-zA-Z0-9_-]{5,50}$")) return false;
 			Player["screen_name"] = name;
 			_data["my_get_userdata"]["screen_name"] = name;
