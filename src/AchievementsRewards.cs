@@ -186,14 +186,13 @@ public class AchievementsRewards : RENROFENBehaviour
 		btn2.gameObject.SetActive(true);
 		btn3.gameObject.SetActive(true);
 		
-		// The side buttons' "category" is reset from pBtnOriginalKey, which Init never sets for
-		// side buttons, so their category has to be assigned by other means.
+		// The side buttons' "category" is reset from their names, as Init sets it.
 		if(triggerButton.name.IndexOf("page") < 0) {
 			RENROFENButton[] pagination_buttons = type == "successes" ? wrapper_successes.transform.Find("_menu_side_successes").GetComponentsInChildren<RENROFENButton>() : wrapper_rewards.transform.Find("_menu_side_rewards").GetComponentsInChildren<RENROFENButton>();
 			Array.ForEach<RENROFENButton> (pagination_buttons, delegate (RENROFENButton tmp_btn) {
 				tmp_btn.ToggleBtnState(BtnState.ACTIVE);
 				tmp_btn.pAdditionalData["page"] = "1";
-				tmp_btn.pAdditionalData["category"] = tmp_btn.pBtnOriginalKey;
+				tmp_btn.pAdditionalData["category"] = type == "successes" ? tmp_btn.gameObject.name.Substring(4).Replace("_", " ") : tmp_btn.gameObject.name.Substring(4);
 			});
 			triggerButton.ToggleBtnState(BtnState.SELECTED);
 			btn1.ToggleBtnState(BtnState.SELECTED);
@@ -246,7 +245,7 @@ public class AchievementsRewards : RENROFENBehaviour
 			Array.ForEach<RENROFENButton> (pagination_buttons, delegate (RENROFENButton tmp_btn) {
 				tmp_btn.ToggleBtnState(BtnState.ACTIVE);
 				tmp_btn.pAdditionalData["page"] = "1";
-				tmp_btn.pAdditionalData["category"] = tmp_btn.pBtnOriginalKey;
+				tmp_btn.pAdditionalData["category"] = type == "successes" ? tmp_btn.gameObject.name.Substring(4).Replace("_", " ") : tmp_btn.gameObject.name.Substring(4);
 			});
 			if(togglebtnState) {
 				triggerButton.ToggleBtnState(BtnState.SELECTED);
@@ -560,9 +559,9 @@ public class AchievementsRewards : RENROFENBehaviour
 						&& item_counter > page_offset //only from page offset in view
 					) {
 						
-						// Always uses the running counter as the slot number, with no page-based
-						// adjustment, so pages after 1 look for slots such as "item_22".
-						item = item_counter < 10 ? reward_profile_picture.transform.Find("item_0" + item_counter ) : reward_profile_picture.transform.Find("item_" + item_counter );
+						// The slot number counts from the page's first entry.
+						int item_num = item_counter - page_offset;
+						item = item_num < 10 ? reward_profile_picture.transform.Find("item_0" + item_num ) : reward_profile_picture.transform.Find("item_" + item_num );
 						item.gameObject.SetActive(true);
 						item_btn = item.GetComponentInChildren<RENROFENButton>();
 						item.Find("icon").GetComponent<UISprite>().spriteName = tmpProfileImage["image_path"].ToString().Replace(".jpg", String.Empty);
@@ -684,9 +683,7 @@ public class AchievementsRewards : RENROFENBehaviour
 			if(current_page == 1) {
 				tmp_item = total_counter < 10 ? itemWrapper.Find("item_0" + total_counter) : itemWrapper.Find("item_" + total_counter );
 			}else {
-				// Uses the default page size even when entries_per_page differs, as it does for
-				// profile pictures.
-				int item_num = total_counter - ((current_page - 1) * _entry_per_page);
+				int item_num = total_counter - ((current_page - 1) * entries_per_page);
 				tmp_item = item_num < 10 ? itemWrapper.Find("item_0" + item_num) : itemWrapper.Find("item_" + item_num );
 			}
 			

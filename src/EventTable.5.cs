@@ -262,9 +262,11 @@ public partial class EventTable
         aR.wrapper_pagination_rewards.SetActive(false);
 
         // The own window is re-initialised only while no achievements are loaded yet and the
-        // button's user is the current player. Every other case redraws from the last category and
-        // page.
-        if (DDOL.pWorld.worldData["userAchievements"].ToString() == string.Empty && triggerButton.pAdditionalData["user_id"].ToString() == DDOL.pUser.pUserStats["id"].ToString())
+        // button's user is the current player (an empty id is the player's own list). Every other
+        // case redraws from the last category and page, another player's with that player's data.
+        string tabUser = triggerButton.pAdditionalData["user_id"].ToString();
+        bool own = tabUser == string.Empty || tabUser == DDOL.pUser.pUserStats["id"].ToString();
+        if (DDOL.pWorld.worldData["userAchievements"].ToString() == string.Empty && own)
         {
             // This is your own Achievements Window
             aR.Init(this.pPostForm, triggerButton);
@@ -277,7 +279,7 @@ public partial class EventTable
 
             // An empty category falls back to "power matrix", and page 0 (never set) falls back to
             // page 1.
-            aR.CreateAchievementsPage(foreign_category != "" ? foreign_category : "power matrix", (foreign_page != 0 ? foreign_page : 1), null);
+            aR.CreateAchievementsPage(foreign_category != "" ? foreign_category : "power matrix", (foreign_page != 0 ? foreign_page : 1), own ? null : aR.pAchievementsData);
         }
     }
 

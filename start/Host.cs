@@ -42,6 +42,28 @@ public static class Host
 				row.transform.Find("title").gameObject.AddComponent<UILabel>();
 				Engine.AddScript<Inbox>(prefab, inbox => inbox.message_item = row);
 			}
+			// Achievements and rewards: the side menus of categories, the page buttons, and the
+			// reward grids in the rewards' content area (the phone lists its achievements apart).
+			if (path.EndsWith("/GUIWindow_achievements"))
+			{
+				bool phone = path.Contains("/phone_specific/");
+				foreach (string category in new[] { "power_matrix", "big_city", "secrets" })
+					Button(prefab.transform.Find("wrapper_successes/_menu_side_successes/btn_" + category).gameObject, "achievement_category_" + category + ", OpenAchievementPage" + (phone ? "_phone" : ""));
+				foreach (string category in new[] { "prestige", "profile_picture", "titles" })
+					Button(prefab.transform.Find("wrapper_rewards/_menu_side_rewards/btn_" + category).gameObject, "reward_category_" + category + ", OpenRewardPage" + (phone ? "_phone" : ""));
+				for (int page = 1; page <= 5; page++)
+				{
+					Button(prefab.transform.Find("wrapper_pagination_successes/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeAchievementPage_phone" : "OpenAchievementPage"));
+					Button(prefab.transform.Find("wrapper_pagination_rewards/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeRewardPage_phone" : "OpenRewardPage"));
+				}
+				AchievementsRewards rewards = Engine.AddScript<AchievementsRewards>(prefab, a => {
+					a.reward_prestige = prefab.transform.Find("wrapper_rewards/_items/reward_prestige").gameObject;
+					a.reward_profile_picture = prefab.transform.Find("wrapper_rewards/_items/reward_profile_picture").gameObject;
+					a.reward_title = prefab.transform.Find("wrapper_rewards/_items/reward_title").gameObject;
+					a.successes_items = phone ? prefab.transform.Find("wrapper_successes/successes_items").gameObject : null;
+				});
+				if (!phone) rewards.successes_items = null;
+			}
 			// The quest window: its conditions in the content area, the tutorial's arrow target and
 			// the checked input for the city's name.
 			if (path.EndsWith("/GUIWindow_quest"))

@@ -150,6 +150,7 @@ namespace GameServer
 			QuestRoutes(routes);
 			NetworkRoutes(routes);
 			MarketRoutes(routes);
+			RewardRoutes(routes);
 			routes["/my/set_userdata"] = SetUserData;
 			return routes;
 		}

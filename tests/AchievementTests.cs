@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+// Achievements by category and page, another player's, and the rewards bought with points.
+public class AchievementTests
+{
+	const string Window = "GUIWindow_achievements/";
+	const string Side = Window + "wrapper_successes/_menu_side_successes/";
+
+	static DontDestroyOnLoad Open()
+	{
+		DontDestroyOnLoad ddol = Play.InGame();
+		Play.Do("click _GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_achievements btn_achievements, ToggleWindow");
+		Play.Wait(1f);
+		return ddol;
+	}
+
+	static GameObject Items() { return Play.Window("GUIWindow_achievements").GetComponent<AchievementsRewards>().successes_items; }
+	static BtnState State(GameObject items, string item) { return items.transform.Find(item).GetComponentInChildren<RENROFENButton>().pBtnState; }
+
+	[Fact]
+	public void TheOwnAchievementsShowByCategoryAndPageAndSecretsStaySecret()
+	{
+		DontDestroyOnLoad ddol = Open();
+		Assert.Equal("Achievements", Play.Text(Play.Window("GUIWindow_achievements"), "main_headline"));
+		Play.Click(Side + "btn_power_matrix", string.Empty);
+		GameObject items = Items();
+		Assert.Equal("First steps", Play.Text(items, "item_01/achievement_title"));
+		Assert.Equal("powermatrix", Play.Sprite(items, "item_01/achievement_category_icon"));
+		Assert.Equal(BtnState.SELECTED, State(items, "item_01"));
+		Assert.Equal("powermatrix_disabled", Play.Sprite(items, "item_03/achievement_category_icon"));
+		Assert.Equal(BtnState.ENABLED_COLLIDER, State(items, "item_03"));
+		Assert.Equal("Statue", Play.Text(items, "item_03/achievement_reward"));
+
+		Play.Click(Window + "wrapper_pagination_successes/page_03_btn", string.Empty);
+		Assert.Equal("Early bird", Play.Text(items, "item_01/achievement_title"));
+		Assert.False(items.transform.Find("item_02").gameObject.activeSelf);
+
+		Play.Click(Window + "wrapper_successes/back", "successes, BackToAchievementTypeMenu");
+		Assert.True(GameObject.Find(Side + "btn_secrets") != null);
+		Play.Click(Side + "btn_secrets", string.Empty);
+		Assert.Equal("Hidden treasure", Play.Text(items, "item_01/achievement_title"));
+		Assert.Equal("???", Play.Text(items, "item_02/achievement_title"));
+		Assert.Equal(BtnState.DISABLED_COLLIDER, State(items, "item_02"));
+		Assert.Equal("power matrix", Play.Window("GUIWindow_achievements").transform.Find("wrapper_successes/_menu_side_successes/btn_power_matrix").GetComponent<RENROFENButton>().pAdditionalData["category"]);
+
+		Play.Click(Window + "wrapper_successes/successes_items/item_01", "btn_achievementinfo, ToggleWindow");
+		GameObject info = Play.Window("GUIWindow_achievementinfo");
+		Assert.Equal("Hidden treasure", Play.Text(info, "achievement_title"));
+	}
+
+	[Fact]
+	public void AnotherPlayersAchievementsShowTheirOwnUnlocks()
+	{
+		string device = Environment.GetEnvironmentVariable("DEVICE");
+		Environment.SetEnvironmentVariable("DEVICE", "tablet");
+		try
+		{
+			DontDestroyOnLoad ddol = Play.InGame();
+			GameObject opener = GameObject.Find("_GUIIndependent/PlayerInfoTab/SatisfactionMenu").transform.Find("btn_grace").gameObject;
+			Play.Do("click _GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_grace btn_achievements, ToggleWindow");
+			opener.GetComponent<RENROFENButton>().pAdditionalData["user_id"] = "11";
+			opener.GetComponent<RENROFENButton>().pAdditionalData["user_name"] = "Grace_Hopper";
+			Play.Do("click _GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_grace btn_achievements, ToggleWindow");
+			Play.Wait(1f);
+			Assert.Equal("world_id=11", Play.Calls("/worldachievement/list_all").Last());
+			GameObject window = Play.Window("GUIWindow_achievements");
+			Assert.EndsWith("Grace_Hopper", Play.Text(window, "main_headline"));
+			Assert.False(window.transform.Find("menu/menu_item_rewards").gameObject.activeSelf);
+			Transform items = window.transform.Find("wrapper_successes");
+			Assert.Equal(BtnState.SELECTED, items.Find("item_03").GetComponentInChildren<RENROFENButton>().pBtnState);
+			Assert.Equal(BtnState.ENABLED_COLLIDER, items.Find("item_01").GetComponentInChildren<RENROFENButton>().pBtnState);
+
+			Play.Click(Window + "menu/menu_item_successes", "successes, TriggerAchievementWindow");
+			Assert.Equal(BtnState.SELECTED, items.Find("item_03").GetComponentInChildren<RENROFENButton>().pBtnState);
+			Assert.Equal(BtnState.ENABLED_COLLIDER, items.Find("item_01").GetComponentInChildren<RENROFENButton>().pBtnState);
+		}
+		finally { Environment.SetEnvironmentVariable("DEVICE", device); }
+	}
+
+	[Fact]
+	public void RewardsArePagedAndBoughtWithPrestigePoints()
+	{
+		DontDestroyOnLoad ddol = Open();
+		Play.Click(Window + "menu/menu_item_rewards", "rewards, TriggerRewardWindow_phone");
+		AchievementsRewards rewards = Play.Window("GUIWindow_achievements").GetComponent<AchievementsRewards>();
+		// The tab shows its wrapper, as the scene's tab does.
+		rewards.wrapper_successes.SetActive(false);
+		rewards.wrapper_rewards.SetActive(true);
+		Play.Wait(0.1f);
+		Play.Click(Window + "wrapper_rewards/_menu_side_rewards/btn_profile_picture", string.Empty);
+		Assert.Equal("1", rewards.reward_profile_picture.transform.Find("item_01").GetComponentInChildren<RENROFENButton>().pAdditionalData["reward_id"]);
+		Assert.Equal(BtnState.SELECTED, rewards.reward_profile_picture.transform.Find("item_01").GetComponentInChildren<RENROFENButton>().pBtnState);
+		Play.Click(Window + "wrapper_pagination_rewards/page_02_btn", string.Empty);
+		Assert.Equal("17", rewards.reward_profile_picture.transform.Find("item_01").GetComponentInChildren<RENROFENButton>().pAdditionalData["reward_id"]);
+		Assert.True(rewards.reward_profile_picture.transform.Find("item_09").gameObject.activeSelf);
+		Assert.False(rewards.reward_profile_picture.transform.Find("item_10").gameObject.activeSelf);
+		Assert.Null(rewards.reward_profile_picture.transform.Cast<Transform>().FirstOrDefault(t => t.name == "item_17"));
+
+		Play.Click(Window + "wrapper_rewards/back", "rewards, BackToAchievementTypeMenu");
+		Play.Click(Window + "wrapper_rewards/_menu_side_rewards/btn_titles", string.Empty);
+		RENROFENButton engineer = rewards.reward_title.transform.Find("item_02").GetComponentInChildren<RENROFENButton>();
+		Assert.Equal("2", engineer.pAdditionalData["reward_id"]);
+		engineer.CloseOpenWindows = false;
+		Play.Click(Window + "wrapper_rewards/_items/reward_title/item_02", "btn_rewardinfo, ToggleWindow");
+		Play.Click("GUIWindow_rewardinfo/unlock_btn", "btn_unlock, UnlockReward");
+		Assert.Equal(new[] { "id=2" }, Play.Calls("/title/buy"));
+		Assert.Equal(50, (double)Play.Data("my_get_stats")["pp"]);
+		Assert.Contains(((JToken)ddol.pWorld.worldData["userRewards"])["titles"], t => (string)t["id"] == "2");
+		Assert.Equal(BtnState.SELECTED, engineer.pBtnState);
+		Play.Wait(1f);
+		Assert.Equal("50", ddol.pUser.pUserStats["pp"].ToString());
+
+		Play.Window("GUIWindow_rewardinfo").SetActive(true);
+		Play.Click("GUIWindow_rewardinfo/unlock_btn", "btn_unlock, UnlockReward");
+		Assert.Equal(2, Play.Calls("/title/buy").Count);
+		Assert.Equal(50, (double)Play.Data("my_get_stats")["pp"]);
+	}
+}
