@@ -101,10 +101,6 @@ public class Statistics : RENROFENBehaviour
 						" / " + _dontDestroy.pLocalizedText.GetLocalizedLabel("main_short_hours");
 
 
-				// Triggering the menu button starts the first graph request. It runs before the
-				// series array below is filled, so a graph drawn straight away finds the
-				// population series still null and skips them.
-				_menu.transform.Find("menu_population_figure").GetComponent<RENROFENButton>().Trigger();
 				if(_populationGraphSeries == null)
 				{
 					_populationGraphSeries = new GameObject[]
@@ -114,6 +110,10 @@ public class Statistics : RENROFENBehaviour
 						GameObject.Find("SyndicateSeries")
 					};
 				}
+
+				// Triggering the menu button starts the first graph, which may be drawn at once from
+				// the cache, so the series are found first.
+				_menu.transform.Find("menu_population_figure").GetComponent<RENROFENButton>().Trigger();
 
 				_uiPanel.SetDirty();
 
@@ -150,11 +150,6 @@ public class Statistics : RENROFENBehaviour
 				revenue_expenditure_wrapper.
 					Find("submenu_right_expenditure").GetComponent<RENROFENButton>().pAdditionalData["category"] = "expenditure";
 
-				// Set before Trigger so the first graph opens on the in/out comparison and not on
-				// an empty category.
-				_statisticCategory = "comparison";
-				_menu.transform.Find("menu_revenue_expenditure").GetComponent<RENROFENButton>().Trigger();
-
 				if(_financeGraphSeries == null)
 				{
 					// Finance indices: 0-1 in/out, 2-3 revenue parts, 4-6 expenditure parts, 7
@@ -175,6 +170,12 @@ public class Statistics : RENROFENBehaviour
 						GameObject.Find("BalanceSeries")
 					};
 				}
+
+
+				// Set before Trigger so the first graph opens on the in/out comparison and not on
+				// an empty category.
+				_statisticCategory = "comparison";
+				_menu.transform.Find("menu_revenue_expenditure").GetComponent<RENROFENButton>().Trigger();
 
 				_uiPanel.SetDirty();
 
@@ -208,8 +209,6 @@ public class Statistics : RENROFENBehaviour
 				wrapper_balance.
 					Find("submenu_right_consumption").GetComponent<RENROFENButton>().pAdditionalData["category"] = "consumption";
 
-				_statisticCategory = "comparison";
-				_menu.transform.Find("menu_balance").GetComponent<RENROFENButton>().Trigger();
 				if(_energyGraphSeries == null)
 				{
 					// Energy indices: 0-1 in/out, 2-8 production stack, 9-10 consumption stack, 11
@@ -233,6 +232,8 @@ public class Statistics : RENROFENBehaviour
 						GameObject.Find("TotalSeries")
 					};
 				}
+				_statisticCategory = "comparison";
+				_menu.transform.Find("menu_balance").GetComponent<RENROFENButton>().Trigger();
 				_uiPanel.SetDirty();
 
 			break;
@@ -921,7 +922,7 @@ public class Statistics : RENROFENBehaviour
 
 				// The step is truncated to int. A step below 1 becomes 0, and the divisions below
 				// then depend on that value.
-				int intervalStep_citizens = (int)Mathf.Floor(sml_interval_citizens);
+				int intervalStep_citizens = Mathf.Max(1, (int)Mathf.Floor(sml_interval_citizens));
 
 				double _pop_min = Mathf.Floor((float)_min_value_citizens / intervalStep_citizens) * intervalStep_citizens;
 				double _pop_max = Mathf.Ceil((float)_max_value_citizens / intervalStep_citizens) * intervalStep_citizens;
@@ -990,7 +991,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval((_max_value - _min_value), _graph_script);
 
-				int intervalStep = (int)Mathf.Floor(sml_interval);
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = Mathf.Floor((float)_min_value / intervalStep) * intervalStep;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;
@@ -1213,7 +1214,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval(_max_value, _graph_script);
 
-				int intervalStep = (int)(Mathf.Floor(sml_interval));
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = 0;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;
@@ -1308,7 +1309,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval(_max_value, _graph_script);
 
-				int intervalStep = (int)(Mathf.Floor(sml_interval));
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = 0;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;
@@ -1367,7 +1368,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval((_max_value - _min_value), _graph_script);
 
-				int intervalStep = (int)(Mathf.Floor(sml_interval));
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = Mathf.Floor((float)_min_value / intervalStep) * intervalStep;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;
@@ -1520,7 +1521,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval(_max_value, _graph_script);
 
-				int intervalStep = (int)(Mathf.Floor(sml_interval));
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = 0;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;
@@ -1605,7 +1606,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval(_max_value, _graph_script);
 
-				int intervalStep = (int)(Mathf.Floor(sml_interval));
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = 0;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;
@@ -1668,7 +1669,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval((_max_value - _min_value), _graph_script);
 
-				int intervalStep = (int)(Mathf.Floor(sml_interval));
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = Mathf.Floor((float)_min_value / intervalStep) * intervalStep;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;
@@ -1721,7 +1722,7 @@ public class Statistics : RENROFENBehaviour
 
 				float sml_interval = FindInterval((_max_value - _min_value), _graph_script);
 
-				int intervalStep = (int)(Mathf.Floor(sml_interval));
+				int intervalStep = Mathf.Max(1, (int)Mathf.Floor(sml_interval));
 
 				double _growth_min = Mathf.Floor((float)_min_value / intervalStep) * intervalStep;
 				double _growth_max = Mathf.Ceil((float)_max_value / intervalStep) * intervalStep;

@@ -64,6 +64,26 @@ public static class Host
 				});
 				if (!phone) rewards.successes_items = null;
 			}
+			// Statistics: the graph with its series, found by name, and the buttons that draw it.
+			if (path.Contains("/GUIWindow_statistics_"))
+			{
+				string type = path.Substring(path.LastIndexOf('_') + 1);
+				var parts = new System.Collections.Generic.Dictionary<string, string[]> {
+					["population"] = new[] { "Citizens", "Normal", "Syndicate", "_menu/menu_population_figure", "_menu/menu_growth_rate" },
+					["finance"] = new[] { "In", "Out", "InTrades", "InCitizens", "OutRunningCost", "OutDevelopment", "OutTrades", "Credits", "Balance", "_menu/menu_revenue_expenditure",
+						"_menu/menu_account", "wrapper_account/submenu_left_account", "wrapper_account/submenu_right_account_balance", "wrapper_revenue_expenditure/submenu_center_revenue",
+						"wrapper_revenue_expenditure/submenu_left_comparison", "wrapper_revenue_expenditure/submenu_right_expenditure" },
+					["energy"] = new[] { "In", "Out", "Coal", "Gas", "Water", "Wind", "Sun", "Bio", "TradeIn", "TradeOut", "CitizensConsumption", "Total", "_menu/menu_balance",
+						"_menu/menu_supply", "wrapper_balance/submenu_center_production", "wrapper_balance/submenu_left_comparison", "wrapper_balance/submenu_right_consumption" } };
+				prefab.transform.Find("_graph").gameObject.AddComponent<WMG_Axis_Graph>().yAxisLength = 400f;
+				foreach (string part in parts[type].Concat(new[] { "_timePagination/24h", "_timePagination/7d", "_timePagination/1m" }))
+				{
+					if (!part.Contains('/')) { prefab.transform.Find("_graph/" + part + "Series").gameObject.AddComponent<WMG_Series>(); continue; }
+					GameObject button = prefab.transform.Find(part).gameObject;
+					Button(button, button.name + ", HandleGraph");
+					if (button.name.Contains("comparison")) button.AddComponent<UIToggle>();
+				}
+			}
 			// The quest window: its conditions in the content area, the tutorial's arrow target and
 			// the checked input for the city's name.
 			if (path.EndsWith("/GUIWindow_quest"))

@@ -152,6 +152,7 @@ namespace GameServer
 			MarketRoutes(routes);
 			RewardRoutes(routes);
 			routes["/my/set_userdata"] = SetUserData;
+			routes["/my/get_history"] = History;
 			return routes;
 		}
 
@@ -200,6 +201,21 @@ namespace GameServer
 				long stamp = Math.Max(new DateTimeOffset(Now).ToUnixTimeSeconds() + 1, (long)_data["my_last_updated"][part] + 1);
 				_data["my_last_updated"][part] = stamp;
 			}
+		}
+
+		// The figures' history, the newest last: over a day every two hours, over a week or a
+		// month each day.
+		JToken History(Dictionary<string, string> form)
+		{
+			int range = int.Parse(form["gridsize"]), points = range == 1 ? 12 : range, step = range == 1 ? 7200 : 86400;
+			long now = new DateTimeOffset(Now).ToUnixTimeSeconds();
+			var answer = new JObject();
+			foreach (JProperty series in ((JObject)_data["my_get_history"][form["main"]][form["sub"]]).Properties())
+			{
+				List<JToken> values = series.Value.Skip(series.Value.Count() - points).ToList();
+				answer[series.Name] = new JObject(values.Select((v, i) => new JProperty((now - (values.Count - 1 - i) * step).ToString(), v)));
+			}
+			return answer;
 		}
 
 		// The city's name, of 5 to 50 letters, digits, - and _.
