@@ -61,8 +61,8 @@ public class Technology : RENROFENBehaviour
 									// the last underscore on. For example,
 									// "technology_steam_normal" becomes
 									// "technology_steam_bought_normal". The coal tree uses "steam"
-									// sprites.
-									tmpLevelGO.Find(tech_tree + "_"+ tmpLevelGO.gameObject.name).GetComponentInChildren<UISprite>().spriteName = "technology_" + (tech_tree == "coal" ? "steam" : tech_tree) + "_bought" + sprite_name.Substring(sprite_name.LastIndexOf("_"));
+									// sprites, the sun tree "solar" ones.
+									tmpLevelGO.Find(tech_tree + "_"+ tmpLevelGO.gameObject.name).GetComponentInChildren<UISprite>().spriteName = "technology_" + (tech_tree == "coal" ? "steam" : tech_tree == "sun" ? "solar" : tech_tree) + "_bought" + sprite_name.Substring(sprite_name.LastIndexOf("_"));
 								}
 							}
 							// A running research is always shown on the level just above the
@@ -195,6 +195,7 @@ public class Technology : RENROFENBehaviour
 		}
 		string sprite_tree			= tech_tree;
 		if(tech_tree == "coal"){ sprite_tree = "steam"; }
+		else if(tech_tree == "sun"){ sprite_tree = "solar"; }
 		Transform technology_ico	= this.gameObject.transform.Find("technology_ico");
 		Transform technology_status = this.gameObject.transform.Find("technology_status");
 		Transform needs				= this.gameObject.transform.Find("needs");

@@ -84,6 +84,38 @@ public static class Host
 					if (button.name.Contains("comparison")) button.AddComponent<UIToggle>();
 				}
 			}
+			// The research tree: per tree its ten levels, each an icon that opens the level's
+			// information and the graphic of the reached level, the level flag and the countdown.
+			if (path.EndsWith("/GUIWindow_technology"))
+				foreach (string tree in new[] { "coal", "gas", "wind", "sun" })
+				{
+					Transform branch = prefab.transform.Find("technology_wrapper/" + tree);
+					branch.Find("level_flag/lbl").gameObject.AddComponent<UILabel>();
+					Engine.AddScript<Countdown>(branch.Find("countdown_small").gameObject);
+					for (int level = 1; level <= 10; level++)
+					{
+						Transform slot = branch.Find("level_" + level);
+						slot.localPosition = new Vector3(level * 60f, 0f, 0f);
+						string size = level < 5 ? "small" : level < 8 ? "normal" : level < 10 ? "big" : "verybig";
+						slot.Find(tree + "_level_" + level).gameObject.AddComponent<UISprite>().spriteName = "technology_" + (tree == "coal" ? "steam" : tree == "sun" ? "solar" : tree) + "_" + size;
+						foreach (string part in new[] { tree + "_level_" + level, "tech_ico_" + tree + "_" + level })
+						{
+							Button(slot.Find(part).gameObject, "btn_technologyinfo, ToggleWindow");
+							slot.Find(part).GetComponent<RENROFENButton>().CloseOpenWindows = false;
+						}
+					}
+				}
+			// The research windows on top of the tree open and close only themselves.
+			if (path.EndsWith("/GUIWindow_technologyinfo") || path.EndsWith("/GUIWindow_technology_cancel"))
+			{
+				bool info = path.EndsWith("info");
+				var buttons = new[] { (info ? "CloseBtn" : "cancel_no_btn", "btn_" + (info ? "technologyinfo" : "technology_cancel") + ", CloseWindow"), ("cancel_btn", "btn_technology_cancel, ToggleWindow") };
+				foreach (var (name, label) in buttons.Take(info ? 2 : 1))
+				{
+					Button(prefab.transform.Find(name).gameObject, label);
+					prefab.transform.Find(name).GetComponent<RENROFENButton>().CloseOpenWindows = false;
+				}
+			}
 			// The quest window: its conditions in the content area, the tutorial's arrow target and
 			// the checked input for the city's name.
 			if (path.EndsWith("/GUIWindow_quest"))

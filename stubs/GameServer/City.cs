@@ -191,6 +191,7 @@ namespace GameServer
 		// Scheduled actions whose time has come take effect.
 		void Settle()
 		{
+			SettleResearch();
 			foreach (JToken building in Buildings.Where(b => (string)b["scheduled_action"] != string.Empty && (double)b["valid_from"] <= Seconds).ToList())
 			{
 				switch ((string)building["scheduled_action"])

@@ -151,6 +151,7 @@ namespace GameServer
 			NetworkRoutes(routes);
 			MarketRoutes(routes);
 			RewardRoutes(routes);
+			ResearchRoutes(routes);
 			routes["/my/set_userdata"] = SetUserData;
 			routes["/my/get_history"] = History;
 			return routes;
