@@ -72,9 +72,11 @@ public class LanguageTests
 	public void TheServersClockSetsTheGameTime()
 	{
 		DontDestroyOnLoad ddol = Play.Boot();
-		Host.Server.Clock = TimeSpan.FromHours(1);
+		// An hour apart within the same day, as the game takes the day from the device.
+		int ahead = DateTime.Now.Hour < 12 ? 3600 : -3600;
+		Host.Server.Clock = TimeSpan.FromSeconds(ahead);
 		Play.Login();
-		Assert.InRange(ddol.pTimeDifference, 3599, 3600);
-		Assert.InRange(ddol.GlobalTimestamp() - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), 3598, 3600);
+		Assert.InRange(ddol.pTimeDifference, ahead - 1, ahead);
+		Assert.InRange(ddol.GlobalTimestamp() - DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ahead - 2, ahead);
 	}
 }
