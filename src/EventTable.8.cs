@@ -28,10 +28,11 @@ public partial class EventTable {
 						// If more than one offer has a matching id, the last match wins.
 						if (offerData["id"].ToString() == triggerButton.pAdditionalData["offer_id"].ToString()) {
 							returnData = offerData;
-							// The slot number comes from the parent object's name, e.g.
-							// "offer_slot_03" becomes "3". Names that do not start with
-							// "offer_slot_0" keep their full text.
-							returnData["slot_number"] = triggerButton.gameObject.transform.parent.gameObject.name.Replace("offer_slot_0", string.Empty);
+							// The slot number counts the pages before, eight slots each, and the
+							// slot on its page from the parent object's name, e.g. "offer_slot_03"
+							// on page 2 becomes "11".
+							int offersPage = Math.Max(DDOL.pInitGame.pGuis["GUIWindow_trading"].GetComponent<Trading>().pOffersPage, 1);
+							returnData["slot_number"] = ((offersPage - 1) * 8 + int.Parse(triggerButton.gameObject.transform.parent.gameObject.name.Replace("offer_slot_0", string.Empty))).ToString();
 							
 						}
 					});

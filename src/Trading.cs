@@ -152,9 +152,9 @@ public class Trading : RENROFENBehaviour
 		costs_per_h_ico.Find("costs_min").Find("value").GetComponent<UILabel>().text = _dontDestroy.number_format(energy_buy_crh_min.ToString(), 2);
 		costs_per_h_ico.Find("costs_max").Find("value").GetComponent<UILabel>().text = _dontDestroy.number_format(energy_buy_crh_max.ToString(), 2);
 		
-		UILabel energy_ico_max_value = energy_buy_area.transform.Find("energy_ico").Find("energy_max").Find("value").GetComponent<UILabel>();
-		energy_ico_max_value.text = _dontDestroy.number_format(energy_buy_energy_min.ToString(), 0);
-		energy_ico_max_value.text = _dontDestroy.number_format(energy_buy_energy_max.ToString(), 0);
+		Transform energy_ico = energy_buy_area.transform.Find("energy_ico");
+		energy_ico.Find("energy_min").Find("value").GetComponent<UILabel>().text = _dontDestroy.number_format(energy_buy_energy_min.ToString(), 0);
+		energy_ico.Find("energy_max").Find("value").GetComponent<UILabel>().text = _dontDestroy.number_format(energy_buy_energy_max.ToString(), 0);
 
 		energy_sell_area.transform.Find("energy_input").Find("value").GetComponent<UILabel>().text = _dontDestroy.number_format(_energy_sell_energy.ToString(), 0);
 		energy_sell_area.transform.Find("cost_per_hour_input").Find("value").GetComponent<UILabel>().text = _dontDestroy.number_format(_energy_sell_crh.ToString(), 2);
@@ -427,7 +427,7 @@ public class Trading : RENROFENBehaviour
 		if(UIProgressBar.current!=null)
 		{
 			//energy_only in our case
-			value_position 				= (int) Math.Round(UIProgressBar.current.value * UIProgressBar.current.numberOfSteps);
+			value_position 				= (int) Math.Round(UIProgressBar.current.value * (UIProgressBar.current.numberOfSteps - 1));
 			object_name					= UIProgressBar.current.gameObject.name;
 
 			switch(object_name)
@@ -1567,8 +1567,7 @@ public class Trading : RENROFENBehaviour
 
 		// Clears any ticked offer in the result list so no earlier choice stays selected after
 		// cancelling.
-		offerWrapper.GetComponentsInChildren<Transform>().ForEach( tmpOffer 	=> { 
-																			UIToggle tmp_offerbtn = tmpOffer.gameObject.GetComponentInChildren<UIToggle>();
+		offerWrapper.GetComponentsInChildren<UIToggle>().ForEach( tmp_offerbtn 	=> { 
 																			if(tmp_offerbtn.value == true)
 																			{
 																				tmp_offerbtn.value = false;
