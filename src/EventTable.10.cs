@@ -188,6 +188,7 @@ public partial class EventTable : MonoBehaviour
 
         switch (network_action) {
             case "UpdateProfileName":
+                if (!NetworkActionDone(result)) break;
                 userNetwork["screen_name"] = additional[2].ToString();
 
                 if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_network"))
@@ -199,6 +200,7 @@ public partial class EventTable : MonoBehaviour
 
                 break;
             case "UpdateProfileImage":
+                if (!NetworkActionDone(result)) break;
                 userNetwork["profile_image_id"] = additional[2].ToString();
 
                 DDOL.pWorld.worldData["network_highscore"] = string.Empty;
@@ -282,10 +284,12 @@ public partial class EventTable : MonoBehaviour
 
                         JToken administrationMember = DDOL.pWorld.worldData["userAdministrationMember"] as JToken;
 
-                        // An empty cache value is replaced with a new object before members are
-                        // written into it. That new object is not stored back into world data.
-                        if (administrationMember.Count() == 0)
+                        // An empty cache value is replaced with a new object, stored back into
+                        // world data, before members are written into it.
+                        if (administrationMember == null || administrationMember.Count() == 0) {
                             administrationMember = JToken.Parse("{}");
+                            DDOL.pWorld.worldData["userAdministrationMember"] = administrationMember;
+                        }
 
                         administrationMember["member"] = JToken.Parse("{}");
                         administrationMember["manager"] = JToken.Parse("{}");
@@ -297,6 +301,7 @@ public partial class EventTable : MonoBehaviour
 
                 break;
             case "QuitNetwork":
+                if (!NetworkActionDone(result)) break;
                 // The network data is reset even when the window is hidden, so no stale alliance
                 // data is left after leaving.
                 DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().ResetNetworkData("onQuit");
@@ -410,10 +415,9 @@ public partial class EventTable : MonoBehaviour
                 if (result.ToLower() != "false") {
                     JToken resultTable = JToken.Parse(result);
 
-                    // Accepting an invitation sets syndicate_id before the status is checked, so
-                    // it is set on any parsed reply. The network button is clicked only when it is
-                    // not inactive.
-                    if (network_action == "AcceptNetworkInvitation") {
+                    // An accepted invitation sets syndicate_id. The network button is clicked
+                    // only when it is not inactive.
+                    if (network_action == "AcceptNetworkInvitation" && resultTable["status"].ToString() == "ok") {
                         DDOL.pUser.pUserStats["syndicate_id"] = additional[2].ToString();
 
                         if(DDOL.pGUIIndependent.MainBottomMenu.transform.Find("btn_menu_network").GetComponent<RENROFENButton>().pBtnState != BtnState.INACTIVE)
@@ -484,6 +488,13 @@ public partial class EventTable : MonoBehaviour
                 break;
         }
 	}
+
+    /// <summary>
+    /// A network action's answer: the server's status "ok".
+    /// </summary>
+    bool NetworkActionDone(string result) {
+        return result.ToLower() != "false" && JToken.Parse(result).Type == JTokenType.Object && JToken.Parse(result)["status"].ToString() == "ok";
+    }
 
     /// <summary>
     /// Removes the inbox message whose id matches the button's "message_id" from the cached

@@ -164,8 +164,8 @@ public partial class EventTable {
 				if		(type == "syndicate-cr-ask" || type == "syndicate-tech-ask")	headline = "network_trading_headline_accept_request";
 				else if	(type == "syndicate-cr-bid" || type == "syndicate-tech-bid")	headline = "network_trading_headline_accept_offer";
 				else if	(type != "syndicate-cr-ask" && type != "syndicate-cr-bid" && type != "syndicate-tech-ask" && type != "syndicate-tech-bid") {
-					if (type.IndexOf("bid") > -1)	headline = "network_trading_headline_accept_request_perm";
-					else							headline = "network_trading_headline_accept_offer_perm";
+					if (type.IndexOf("bid") > -1)	headline = "network_trading_headline_accept_offer_perm";
+					else							headline = "network_trading_headline_accept_request_perm";
 				}
 				GUIWindow.transform.Find("cancel_network_offer_btn").gameObject.SetActive(false);
 			}
@@ -504,9 +504,9 @@ public partial class EventTable {
 			
 			Decimal rank = Convert.ToDecimal(1);
 			
-			// Last page is one plus the whole pages of total over pPP; for example, a total of 20
-			// with pPP 6 gives 1 + 3 = 4.
-			maxPage = (rank + Math.Floor(Decimal.Parse(page_network["total"].ToString()) / DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().pPP)).ToString();
+			// Last page is the pages that total fills, at least one; for example, a total of 20
+			// with pPP 6 gives 4, and 18 gives 3.
+			maxPage = Math.Max(rank, Math.Ceiling(Decimal.Parse(page_network["total"].ToString()) / DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().pPP)).ToString();
 			
 			DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateNetworkHighscorePage(page_network["page_" + page_number]["data"], page_number, maxPage);
 		}

@@ -600,8 +600,7 @@ public partial class EventTable
 		float DonationValueCredits = GUIWindow.Find("balance").Find("range_slider_credits").GetComponent<DonationRange>().pCurrent_value;
 		float DonationValueTp = GUIWindow.Find("balance").Find("range_slider_tp").GetComponent<DonationRange>().pCurrent_value;
 		
-		// Negative slider values are clamped to zero. After this both values are at least zero, so
-		// the following check always passes and a request is sent even when both values are zero.
+		// Negative slider values are clamped to zero; a donation needs credits or tp above zero.
 		if(DonationValueCredits < 0)
 		{
 			DonationValueCredits = 0f;
@@ -612,7 +611,7 @@ public partial class EventTable
 			DonationValueTp = 0f;
 		}
 		
-		if(DonationValueCredits >= 0 || DonationValueTp >= 0)
+		if(DonationValueCredits > 0 || DonationValueTp > 0)
 		{
 			pPostForm.Clear();
 				pPostForm["tech_tree"] = techTree;
@@ -753,6 +752,8 @@ public partial class EventTable
 		// from one request. Only an odd page that is not cached yet triggers work; an even page is
 		// expected to be cached already by its odd partner. Example: page 3 reserves page_3 and
 		// page_4, and page 4 then reads its cache.
+		// Two chart pages of three rows show one member page of six.
+		int memberPage = (page + 1) / 2;
 		if((page % 2) != 0 && networkChartMember["page_"+page] == null)
 		{	
 			// Both keys get an empty object before any answer arrives, so a repeated click on the
@@ -768,16 +769,16 @@ public partial class EventTable
 			{
 				chart_call = true;
 			}
-			else if(userMemberRanking["page_"+page] == null)
+			else if(userMemberRanking["page_"+memberPage] == null)
 			{	
 				chart_call = true;
 			}
 			else
 			{
-				networkChartMember["page_"+page] = userMemberRanking["page_"+page];
-				// Both slots are copied from the odd page of the member ranking, so pages 3 and 4
-				// hold the same data.
-				networkChartMember["page_"+(page+1)] = userMemberRanking["page_"+page];
+				networkChartMember["page_"+page] = userMemberRanking["page_"+memberPage];
+				// Both slots are copied from the member ranking's page, so pages 3 and 4 hold the
+				// same data.
+				networkChartMember["page_"+(page+1)] = userMemberRanking["page_"+memberPage];
 			}
 		}
 		
@@ -787,7 +788,7 @@ public partial class EventTable
 		{
 			pPostForm.Clear();
 				pPostForm["syndicate_id"] = DDOL.pUser.pUserStats["syndicate_id"].ToString();
-				pPostForm["page"] = page.ToString();
+				pPostForm["page"] = memberPage.ToString();
 				// A page size of 6 is sent with every chart request.
 				pPostForm["pp"] = "6";
 			serverConnect.RegisterCall	("/syndicateworld/list_all", "POST", "HandleNetworkChartData", pPostForm, null, String.Empty, networkChartMember, page);

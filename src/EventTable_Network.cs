@@ -286,13 +286,13 @@ public partial class EventTable
             pPostForm.Clear();
             pPostForm["syndicate_id"] = DDOL.pUser.pUserStats["syndicate_id"].ToString();
             pPostForm["page"] = "1";
-            pPostForm["role"] = "manager";
+            pPostForm["role"] = "admin";
 
             when_manager.url = "/syndicateworld/list_all";
             when_manager.post_form = new Dictionary<string, string> {
 				{"syndicate_id", DDOL.pUser.pUserStats["syndicate_id"].ToString()},
 				{"page", "1"},
-				{"role", "manager"}
+				{"role", "admin"}
 			};
 
             when_member.url = "/syndicateworld/list_all";
@@ -450,6 +450,7 @@ public partial class EventTable
                         tmpNetworAdministrationMemberTotalData = JToken.Parse("{}");
                         tmpNetworAdministrationMemberTotalData["manager"] = JToken.Parse("{}");
                         tmpNetworAdministrationMemberTotalData["member"] = JToken.Parse("{}");
+                        DDOL.pWorld.worldData["userAdministrationMember"] = tmpNetworAdministrationMemberTotalData;
                     }
 
                     // Both first pages are reset before parsing so a failed reply leaves an empty
@@ -656,9 +657,9 @@ public partial class EventTable
             CloseWindow(triggerButton, new object[] { "GUIWindow_highscore" });
         }
 
-        if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_donation_overview"))
+        if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_network_donation_overview"))
         {
-            CloseWindow(triggerButton, new object[] { "GUIWindow_donation_overview" });
+            CloseWindow(triggerButton, new object[] { "GUIWindow_network_donation_overview" });
             CloseWindow(triggerButton, new object[] { "GUIWindow_network_technologyinfo" });
         }
 

@@ -581,13 +581,13 @@ public class Network : RENROFENBehaviour
     decimal total_pages = 0;
     if (type == "member")
     {
-      // Pages are counted with a fixed 6 per page: floor(members / 6) + 1. For example, 13 members
-      // gives 3 pages.
-      total_pages = Math.Floor(decimal.Parse(userNetwork["members"].ToString()) / 6) + 1;
+      // Pages are counted with a fixed 6 per page, at least one. For example, 13 members give 3
+      // pages, 12 give 2.
+      total_pages = Math.Max(1, Math.Ceiling(decimal.Parse(userNetwork["members"].ToString()) / 6));
     }
     else
     {
-      total_pages = Math.Floor(decimal.Parse(userNetwork["admins"].ToString()) / 6) + 1;
+      total_pages = Math.Max(1, Math.Ceiling(decimal.Parse(userNetwork["admins"].ToString()) / 6));
     }
 
     data_pagination.Find("current_page").GetComponent<UILabel>().text = _dontDestroy.number_format(page.ToString());
@@ -670,6 +670,13 @@ public class Network : RENROFENBehaviour
       if (direction == "prev" && page > 1)
       {
         page -= 1;
+      }
+
+      switch (contractType)
+      {
+        case "outgoing": _trading_outgoing_page = page; break;
+        case "agreements": _trading_agreements_page = page; break;
+        case "requests": _trading_requests_page = page; break;
       }
 
       JToken contracts  = new JObject();
@@ -1190,9 +1197,9 @@ public class Network : RENROFENBehaviour
     }
 
     JToken userNetwork = _dontDestroy.pWorld.worldData[ "userNetwork" ] as JToken;
-    // floor(members / 3) + 1. For example, 7 members gives 3 pages. One page is removed when the
-    // data held no more than 3 entries.
-    double total_pages = Math.Floor(double.Parse(userNetwork["members"].ToString()) / 3) + 1;
+    // The pages of three that the members fill. For example, 7 members give 3 pages. One page is
+    // removed when the data held no more than 3 entries.
+    double total_pages = Math.Ceiling(double.Parse(userNetwork["members"].ToString()) / 3);
     if (current_token_counter <= 3)
     {
       total_pages--;

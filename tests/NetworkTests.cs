@@ -1,0 +1,188 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+// The alliances: the highscore, an alliance's profile and members, joining, founding, leaving,
+// the administration, contracts, technologies with donations, and the chart.
+public class NetworkTests
+{
+	const string W = "GUIWindow_network/";
+
+	// A player whose grid centre opens the network, in an alliance with a role or in none.
+	static DontDestroyOnLoad Open(string alliance = "0", string role = "", System.Action before = null)
+	{
+		DontDestroyOnLoad ddol = Play.Boot();
+		before?.Invoke();
+		Play.Data("my_list_buildings").First(b => (string)b["slug"] == "goc")["level"] = 10;
+		Play.Data("my_get_stats")["syndicate_id"] = alliance;
+		Play.Data("my_get_userdata")["syndicate_role"] = role;
+		Play.Login();
+		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_network", "btn_network, ToggleWindow");
+		return ddol;
+	}
+
+	static Network Window() { return Play.Window("GUIWindow_network").GetComponent<Network>(); }
+
+	[Fact]
+	public void TheHighscoreListsTheAlliancesByPages()
+	{
+		Open();
+		Assert.Equal("pp=9&page=1", Play.Calls("/syndicate/list_all").Last());
+		GameObject window = Play.Window("GUIWindow_network");
+		Assert.True(window.transform.Find("wrapper_normal").gameObject.activeSelf);
+		Assert.Equal("Power Union", Play.Text(window, "wrapper_network_highscore/network_highscore_item_01/_network_title"));
+		Assert.Equal("2", Play.Text(window, "main_pagination/total_pages"));
+		Play.Click(W + "main_pagination/next", "next, LoadNetworkHighscorePage");
+		Assert.Equal("pp=9&page=2", Play.Calls("/syndicate/list_all").Last());
+		Assert.Equal("Bio Farmers", Play.Text(window, "wrapper_network_highscore/network_highscore_item_01/_network_title"));
+		Assert.False(window.transform.Find("wrapper_network_highscore/network_highscore_item_04").gameObject.activeSelf);
+		Play.Click(W + "main_pagination/first", "first, LoadNetworkHighscorePage");
+		Assert.Equal(2, Play.Calls("/syndicate/list_all").Count(c => c.StartsWith("pp=9")));
+	}
+
+	[Fact]
+	public void AnAlliancesProfileShowsItsMembersAndCanBeJoined()
+	{
+		Open();
+		Window().transform.Find("wrapper_network_highscore/network_highscore_item_01/item_btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
+		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", "btn_network_info, ToggleWindow");
+		Assert.Equal("10 of 30", Play.Text(Play.Window("GUIWindow_network_info"), "wrapper_data/member_value"));
+		Play.Click("GUIWindow_network_info/btn_member", "x, OpenNetworkProfile");
+		Assert.Equal("syndicate_id=2&page=1&pp=6", Play.Calls("/syndicateworld/list_all").Last());
+		Transform members = Window().member_area.transform;
+		Assert.Equal("Cobol City", Play.Text(members.gameObject, "wrapper_member_highscore/network_member_item_01/lbl_world_name"));
+		Assert.Equal("2", Play.Text(members.gameObject, "_pagination/total_pages"));
+		Play.Click(W + "member_area/_pagination/next", "next, LoadNetworkMemberPage");
+		Assert.Equal("syndicate_id=2&page=2&pp=6", Play.Calls("/syndicateworld/list_all").Last());
+		Assert.Equal("Town 18", Play.Text(members.gameObject, "wrapper_member_highscore/network_member_item_01/lbl_world_name"));
+
+		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", "btn_network_info, ToggleWindow");
+		Play.Click("GUIWindow_network_info/btn_join", "join, RequestNetworkJoin");
+		Assert.Equal(new[] { "syndicate_id=2" }, Play.Calls("/syndicate/apply"));
+		Assert.NotNull(GameObject.Find("SuccessWindow"));
+	}
+
+	[Fact]
+	public void AnAllianceIsFoundedForItsPrice()
+	{
+		DontDestroyOnLoad ddol = Open();
+		Play.Click(W + "wrapper_normal/btn_create", "btn_create_network, ToggleWindow");
+		GameObject create = Play.Window("GUIWindow_create_network");
+		create.transform.Find("wrapper_name").GetComponent<UIInput>().value = "Tesla Club";
+		UIToggle image = create.transform.Find("images/image_1").gameObject.AddComponent<UIToggle>();
+		image.group = 90;
+		image.value = true;
+		image.transform.Find("btn_profile_image").gameObject.AddComponent<UISprite>().spriteName = "p0172_engineer_100px_v01_mh";
+		Play.Click("GUIWindow_create_network/btn_create", "create, CreateNetwork");
+		Play.Wait(2f);
+		Assert.Equal("14", (string)Play.Data("my_get_stats")["syndicate_id"]);
+		Assert.Equal("founder", (string)Play.Data("my_get_userdata")["syndicate_role"]);
+		Assert.Equal(100000, (double)Play.Data("my_get_stats")["credits"]);
+		Assert.Equal("Tesla Club", (string)Play.Data("syndicate")["alliances"].Last()["screen_name"]);
+	}
+
+	[Fact]
+	public void TheAdministrationPromotesAMemberAndRefreshesItsLists()
+	{
+		DontDestroyOnLoad ddol = Open("2", "admin");
+		Play.Click(W + "wrapper_in_network/btn_profile", "own, OpenNetworkProfile");
+		Play.Click(W + "wrapper_profile/_menu/_menu_own/menu_item_administration/toggle_administration", ", InitNetworkAdministration");
+		Assert.Contains("syndicate_id=2&page=1&role=admin", Play.Calls("/syndicateworld/list_all"));
+		Assert.Equal("Grace_Hopper", Play.Text(Window().edit_member, "manager/item_wrapper/member_btn_01/screen_name"));
+		Assert.Equal("2", Play.Text(Window().edit_member, "member/_pagination/total_pages"));
+
+		UIToggle member = Window().edit_member.transform.Find("member/item_wrapper/member_btn_01").GetComponent<UIToggle>();
+		member.group = 102;
+		member.value = true;
+		Play.Click(W + "edit_member/member/btn_promote", "promote, AdministrateNetworkMember");
+		Assert.Equal(new[] { "their_id=14" }, Play.Calls("/syndicate/promote"));
+		Assert.Equal("admin", (string)Play.Data("worlds").First(w => (int)w["world_id"] == 14)["role"]);
+		Assert.Equal("4", ((JToken)ddol.pWorld.worldData["userNetwork"])["admins"].ToString());
+		Assert.NotNull(ddol.pWorld.worldData["userAdministrationMember"] as JToken);
+	}
+
+	[Fact]
+	public void AnAdminCannotLeaveTheOthersAloneButAMemberLeaves()
+	{
+		// The alliance's other founder has become a plain member.
+		DontDestroyOnLoad ddol = Open("3", "founder", () => Play.Data("worlds").First(w => (int)w["world_id"] == 22)["role"] = "member");
+		Play.Click(W + "wrapper_in_network/btn_quit", "btn_leave_network, ToggleWindow");
+		Play.Click("GUIWindow_leave_network/btn_wrapper/btn_yes", "quit, QuitNetwork");
+		Assert.Single(Play.Calls("/syndicate/leave"));
+		Assert.Equal("3", (string)Play.Data("my_get_stats")["syndicate_id"]);
+		Assert.Equal("3", ddol.pUser.pUserStats["syndicate_id"].ToString());
+	}
+
+	[Fact]
+	public void TheContractsArePagedAndAnOfferIsAccepted()
+	{
+		Open("2", "member", () => {
+			JArray trades = (JArray)Play.Data("syndicate")["trades"];
+			for (int i = 0; i < 8; i++) trades.Add(new JObject { ["id"] = 40 + i, ["type"] = "syndicate-crh-bid", ["from"] = 16, ["to"] = 0, ["amount"] = "100", ["price"] = "0", ["status"] = "open" });
+		});
+		Play.Click(W + "trading_area/_menu_requests", "requests, InitNetWorkContracts_phone");
+		Assert.Equal("type=member&role=syndicate-in&page=1&pp=5", Play.Calls("/syndicate/list_trades").Last());
+		string next = W + "trading_area/wrapper_network_trades/_pagination/page_next";
+		Play.Click(next, "next, InitNetWorkContracts_phone");
+		Play.Click(next, string.Empty);
+		Assert.Equal("type=member&role=syndicate-in&page=3&pp=5", Play.Calls("/syndicate/list_trades").Last());
+
+		Transform offer = Window().trading_area.transform.Find("wrapper_network_trades/_offers/offer_slot_01/offer");
+		Assert.Equal("47", offer.GetComponentInChildren<RENROFENButton>().pAdditionalData["offer_id"]);
+	}
+
+	[Fact]
+	public void ADonationNeedsAnAmountAndTheOverviewClosesWithTheAgreements()
+	{
+		DontDestroyOnLoad ddol = Open("2", "member");
+		Play.Click(W + "wrapper_in_network/menu_item_technologies", ", InitNetworkTechnologies_phone");
+		Assert.Single(Play.Calls("/syndicatetechnology/find_all"));
+		// A level of the alliance's tree, as the tree's button carries it.
+		Play.Do("click GUIWindow_network/developments_area/growth_2 btn_network_technologyinfo, ToggleWindow");
+		GameObject level = GameObject.Find("GUIWindow_network/developments_area/growth_2");
+		RENROFENButton button = level.GetComponent<RENROFENButton>();
+		button.CloseOpenWindows = false;
+		button.pAdditionalData["tech_tree"] = "syndicate-growth";
+		button.pAdditionalData["tech_level"] = "2";
+		button.pAdditionalData["network_unlocked_technology"] = "false_but_donateable";
+		Play.Click(W + "developments_area/growth_2", string.Empty);
+		GameObject info = Play.Window("GUIWindow_network_technologyinfo");
+		Assert.Equal("tech_tree=syndicate-growth&level=2", Play.Calls("/syndicateaccount/get_balance").Last());
+		Assert.Equal("1,200", Play.Text(info, "balance/coins"));
+
+		Play.Click("GUIWindow_network_technologyinfo/btn_area/donate_btn", "donate, DonateForTechnology");
+		Assert.Empty(Play.Calls("/syndicateaccount/donate"));
+		info.transform.Find("balance/range_slider_credits").GetComponent<UISlider>().value = 1f;
+		info.transform.Find("btn_area/donate_btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
+		Play.Click("GUIWindow_network_technologyinfo/btn_area/donate_btn", string.Empty);
+		Assert.Equal("tech_tree=syndicate-growth&level=2&credits=38800&tp=0", Play.Calls("/syndicateaccount/donate").Single());
+		Assert.Equal(111200, (double)Play.Data("my_get_stats")["credits"]);
+		Assert.Equal("111200", ddol.pUser.pUserStats["credits"].ToString());
+
+		Play.Click(W + "developments_area/growth_2", string.Empty);
+		info = Play.Window("GUIWindow_network_technologyinfo");
+		Assert.Equal("40,000", Play.Text(info, "balance/coins"));
+		info.transform.Find("btn_area/overview_btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
+		Play.Click("GUIWindow_network_technologyinfo/btn_area/overview_btn", "btn_network_donation_overview, ToggleWindow");
+		Assert.Equal("tech_tree=syndicate-growth&level=2&page=1", Play.Calls("/syndicateaccount/get_donations").Last());
+		Play.Click("GUIWindow_network_donation_overview/_member_list/network_member_item_01/msg", "msg, SendMessageToUser");
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_network_donation_overview"));
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_network_technologyinfo"));
+	}
+
+	[Fact]
+	public void TheChartPagesThroughTheMembersThreeAtATime()
+	{
+		Open("2", "member");
+		Play.Click(W + "network_chart_area/menu_chart", "chart, InitNetworkChart");
+		Assert.Equal("syndicate_id=2&page=1&pp=6", Play.Calls("/syndicateworld/list_all").Last());
+		Transform chart = Window().network_chart_area.transform;
+		Assert.Equal("Cobol City", Play.Text(chart.gameObject, "member_list/network_member_item_01/lbl_world_name"));
+		RENROFENButton next = chart.Find("_pagination/page_next").GetComponent<RENROFENButton>();
+		Play.Click(W + "network_chart_area/_pagination/page_next", "next, InitNetworkChart");
+		Play.Click(W + "network_chart_area/_pagination/page_next", string.Empty);
+		Assert.Equal("syndicate_id=2&page=2&pp=6", Play.Calls("/syndicateworld/list_all").Last());
+		Assert.Equal("Town 18", Play.Text(chart.gameObject, "member_list/network_member_item_01/lbl_world_name"));
+	}
+}
