@@ -144,9 +144,11 @@ public partial class EventTable
 		
 		DDOL.pInitGame.pCarHandler.InitCars();
 		
-		// This key is read without a presence check, so the city data window must have been
-		// created before returning.
-		DDOL.pInitGame.pGuis[ "GUIWindow_city_data" ].SetActive( false );
+		// The city data window may have been closed during the visit.
+		if( DDOL.pInitGame.pGuis.ContainsKey( "GUIWindow_city_data" ) )
+		{
+			DDOL.pInitGame.pGuis[ "GUIWindow_city_data" ].SetActive( false );
+		}
 		
 		if( DDOL.pInitGame.pGuis.ContainsKey( "GUIWindow_highscore" ) )
 		{

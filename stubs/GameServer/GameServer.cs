@@ -105,6 +105,7 @@ namespace GameServer
 					status = 401;
 				else if (_routes.TryGetValue(path, out var route))
 				{
+					_session = session;
 					Settle();
 					JToken answer = route(form);
 					if (path == "/game/start" && answer["world_lang"] != null) _loggedIn = session;
@@ -152,6 +153,7 @@ namespace GameServer
 			MarketRoutes(routes);
 			RewardRoutes(routes);
 			ResearchRoutes(routes);
+			PlayerRoutes(routes);
 			routes["/my/set_userdata"] = SetUserData;
 			routes["/my/get_history"] = History;
 			return routes;
@@ -163,6 +165,7 @@ namespace GameServer
 		JToken Stats()
 		{
 			_data["my_get_stats"]["daytime"] = Now.ToString("HH:mm:ss");
+			_data["my_get_stats"]["player_score"]["rank"] = Rank(1);
 			return _data["my_get_stats"];
 		}
 
@@ -189,8 +192,10 @@ namespace GameServer
 		{
 			bool floating = form.GetValueOrDefault("token") == (string)Player["token"] && form.GetValueOrDefault("screen_name") == (string)Player["screen_name"];
 			bool registered = form.GetValueOrDefault("e_mail") == (string)Player["e_mail"] && form.GetValueOrDefault("password") == (string)Player["password"] && (string)Player["e_mail"] != string.Empty;
+			// Only a city's number: the logged-in player switches to another own city.
+			if (!floating && !registered && form.Keys.All(k => k == "sub_id")) return SwitchCity(int.Parse(form["sub_id"])) ?? (JToken)false;
 			if (!floating && !registered) return new JObject { ["status"] = "error", ["code"] = 1 };
-			return new JObject { ["world_lang"] = Player["lang"] };
+			return new JObject { ["world_lang"] = Player["lang"], ["world_id"] = Cities[CurrentCity]["id"] };
 		}
 
 		// A part of the player's data (world, inbox, achievements, trades, syndicate, nspp) changed:
