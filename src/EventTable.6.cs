@@ -411,7 +411,7 @@ public partial class EventTable
                     changed_value = UIToggle.GetActiveToggle(2).GetComponent<RENROFENButton>().pAdditionalData["reward_id"];
                 }
 
-                if (changed_value != string.Empty && changed_value != DDOL.pUser.pUserProfileImage)
+                if (changed_value != string.Empty && changed_value != DDOL.pUser.pUserProfileImageID)
                 {
                     do_call = true;
                     new_value = changed_value;
@@ -452,7 +452,8 @@ public partial class EventTable
                     // user stats, so the UI agrees without a reload.
                     DDOL.pGUIIndependent.SatisfactionMenu.transform.Find("user_cityname").GetComponent<UILabel>().text = new_value;
                     DDOL.pInitGame.pGuis["GUIWindow_user_settings"].transform.Find("wrapper_cityname").Find("lbl_current_cityname").GetComponent<UILabel>().text = new_value;
-                    DDOL.pInitGame.pGuis["GUIWindow_userinfo"].transform.Find("user_cityname").GetComponent<UILabel>().text = new_value;
+                    if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_userinfo"))
+                        DDOL.pInitGame.pGuis["GUIWindow_userinfo"].transform.Find("user_cityname").GetComponent<UILabel>().text = new_value;
                     DDOL.pUser.pUserStats["world_name"] = new_value;
                     DDOL.HandleErrors("settings_alert_city_changed", "success", string.Empty);
                     break;
@@ -461,16 +462,20 @@ public partial class EventTable
                     // The title text is looked up from the id and shown in both the satisfaction
                     // menu and the user info window before the cached title is updated.
                     DDOL.pGUIIndependent.SatisfactionMenu.transform.Find("user_title").GetComponent<UILabel>().text = DDOL.pUser.GetTitle("id", new_value, "title");
-                    DDOL.pInitGame.pGuis["GUIWindow_userinfo"].transform.Find("user_title").GetComponent<UILabel>().text = DDOL.pUser.GetTitle("id", new_value, "title");
+                    if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_userinfo"))
+                        DDOL.pInitGame.pGuis["GUIWindow_userinfo"].transform.Find("user_title").GetComponent<UILabel>().text = DDOL.pUser.GetTitle("id", new_value, "title");
                     DDOL.pUser.pUserTitleID = new_value;
                     DDOL.pUser.pUserTitle = DDOL.pUser.GetTitle("id", new_value, "title");
+                    DDOL.pUser.pUserProfile["title_id"] = new_value;
 
                     break;
                 case "profileimage":
 
-                    DDOL.pInitGame.pGuis["GUIWindow_userinfo"].transform.Find("sprite_profile_image").GetComponent<UISprite>().spriteName = DDOL.pUser.GetProfileImage("id", new_value, "profileImage");
-                    DDOL.pUser.pUserTitleID = new_value;
-                    DDOL.pUser.pUserTitle = DDOL.pUser.GetTitle("id", new_value, "title");
+                    if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_userinfo"))
+                        DDOL.pInitGame.pGuis["GUIWindow_userinfo"].transform.Find("sprite_profile_image").GetComponent<UISprite>().spriteName = DDOL.pUser.GetProfileImage("id", new_value, "profileImage");
+                    DDOL.pUser.pUserProfileImageID = new_value;
+                    DDOL.pUser.pUserProfileImage = DDOL.pUser.GetProfileImage("id", new_value, "profileImage");
+                    DDOL.pUser.pUserProfile["profile_image_id"] = new_value;
 
                     break;
                 default:
@@ -662,7 +667,7 @@ public partial class EventTable
         triggerButton.ToggleBtnState(BtnState.ACTIVE);
         if (result.ToLower() == "true")
         {
-            PlayerPrefs.GetString("client_password",new_password);
+            PlayerPrefs.SetString("client_password", new_password);
 
             DDOL.HandleErrors("settings_alert_password_changed", "success", "error_main_headline");
         }

@@ -116,6 +116,24 @@ public static class Host
 					prefab.transform.Find(name).GetComponent<RENROFENButton>().CloseOpenWindows = false;
 				}
 			}
+			// The user's settings: the title slots and the profile images to choose from.
+			if (path.EndsWith("/GUIWindow_user_settings"))
+			{
+				for (int slot = 1; slot <= 10; slot++)
+				{
+					GameObject item = prefab.transform.Find("wrapper_title/title/title_" + slot.ToString("00") + "/item").gameObject;
+					item.transform.Find("title_name").gameObject.AddComponent<UILabel>();
+					Button(item, "title_" + slot);
+					item.AddComponent<UIToggle>().group = 1;
+				}
+				foreach (string image in new[] { "default", "engineer", "portrait03", "portrait04" })
+				{
+					GameObject item = prefab.transform.Find("wrapper_profile_images/profile_images/" + image).gameObject;
+					item.transform.Find("btn_profile_image").gameObject.AddComponent<UISprite>();
+					Button(item, image);
+					item.AddComponent<UIToggle>().group = 2;
+				}
+			}
 			// The quest window: its conditions in the content area, the tutorial's arrow target and
 			// the checked input for the city's name.
 			if (path.EndsWith("/GUIWindow_quest"))

@@ -156,6 +156,22 @@ namespace GameServer
 			PlayerRoutes(routes);
 			routes["/my/set_userdata"] = SetUserData;
 			routes["/my/get_history"] = History;
+			// A floating account has no address of its own: its e-mail is its name.
+			routes["/my/get_userdata"] = form => new JObject((JObject)_data["my_get_userdata"]) {
+				["e_mail"] = (string)Player["e_mail"] != string.Empty ? Player["e_mail"] : _data["my_get_userdata"]["screen_name"] };
+			routes["/my/set_reward"] = form => {
+				string list = form.ContainsKey("title_id") ? "titles" : "profileimages", key = list == "titles" ? "title_id" : "profile_image_id";
+				if (!_data["reward_list_rewards"][list].Any(r => (string)r["id"] == form.GetValueOrDefault(key))) return false;
+				_data["my_get_userdata"][key] = form[key];
+				return true;
+			};
+			routes["/my/reset"] = form => {
+				if ((string)Player["password"] == string.Empty || form.GetValueOrDefault("password") != (string)Player["password"]) return false;
+				foreach (string name in new[] { "my_get_stats", "my_list_buildings", "my_live_buildings", "my_tech_list_all", "my_get_trades", "worldquest_open" })
+					_data[name] = JToken.Parse(File.ReadAllText(Path.Combine(DataFolder, name + ".json")));
+				Changed("world");
+				return true;
+			};
 			return routes;
 		}
 
@@ -224,9 +240,16 @@ namespace GameServer
 			return answer;
 		}
 
-		// The city's name, of 5 to 50 letters, digits, - and _.
+		// The city's name, of 5 to 50 letters, digits, - and _; or a new password of 6 characters
+		// at least for the right old one.
 		JToken SetUserData(Dictionary<string, string> form)
 		{
+			if (form.ContainsKey("password"))
+			{
+				if ((string)Player["password"] == string.Empty || form.GetValueOrDefault("old_password") != (string)Player["password"] || form["password"].Length < 6) return false;
+				Player["password"] = form["password"];
+				return true;
+			}
 			string name = form.GetValueOrDefault("worldname");
 			if (name == null || !System.Text.RegularExpressions.Regex.IsMatch(name, "^[a-zA-Z0-9_-]{5,50}$")) return false;
 			_data["my_get_stats"]["world_name"] = name;
