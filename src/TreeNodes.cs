@@ -24,6 +24,11 @@ public class TreeNodes : RENROFENBehaviour
     /// </summary>
     public Dictionary<string, GameObject> allNodes = new Dictionary<string, GameObject>();
 
+    /// <summary>
+    /// The leaves from AddPlainHierarchy by plain key, so a topic can be opened at a leaf.
+    /// </summary>
+    public Dictionary<string, GameObject> leafNodes = new Dictionary<string, GameObject>();
+
 
     /// <summary>
     /// Creates a visible node only for a non-first, non-"help" key not yet in allNodes. Otherwise
@@ -310,6 +315,7 @@ public class TreeNodes : RENROFENBehaviour
                 go.transform.GetComponentInChildren<RENROFENButton>().pBtnOriginalKey = pathInfo["plain"];
 
                 newItems.Add(go.name, go);
+                leafNodes[go.name] = go;
 
                 HandleState(go, SIBBLINGS.NO_CHILDS);
 
@@ -376,9 +382,10 @@ public class TreeNodes : RENROFENBehaviour
         Transform inner_tree = null;
         GameObject go = null;
 
-        if(allNodes.ContainsKey(jSONKey))
+        GameObject item = allNodes.ContainsKey(jSONKey) ? allNodes[jSONKey] : leafNodes.ContainsKey(jSONKey) ? leafNodes[jSONKey] : null;
+        if(item != null)
         {
-            go = allNodes[jSONKey].transform.parent.gameObject;
+            go = item.transform.parent.gameObject;
             
             // Needs an ancestor carrying Help; without one the walk reaches a null parent and
             // throws. Names shorter than three characters also throw in Substring.

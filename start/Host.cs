@@ -16,6 +16,7 @@ public static class Host
 	{
 		Engine.Reset();
 		Engine.addedByCode.Add(typeof(GridBuilding));
+		Engine.addedByCode.Add(typeof(Help));
 		HTTP.Request.ClearCookies();
 		serverUrl = serverUrl ?? Environment.GetEnvironmentVariable("GAME_SERVER_URL");
 		if (string.IsNullOrEmpty(serverUrl))
@@ -133,6 +134,19 @@ public static class Host
 					Button(item, image);
 					item.AddComponent<UIToggle>().group = 2;
 				}
+			}
+			// The help window holds its Help, and its tree the item that each topic copies: a
+			// header, a toggler opening the inner tree, and the button that shows the topic.
+			if (path.EndsWith("/GUIWindow_help"))
+			{
+				GameObject item = Resources.Prefab("treeItem");
+				item.transform.Find("header").gameObject.AddComponent<UILabel>();
+				item.transform.Find("inner_tree").gameObject.AddComponent<UITable>();
+				item.transform.Find("toggler").gameObject.AddComponent<UISprite>();
+				Engine.AddScript<TreeItemToggler>(item.transform.Find("toggler").gameObject, t => { t.tree = item; t.inner_tree = item.transform.Find("inner_tree").gameObject; });
+				Button(item.transform.Find("btn").gameObject, "topic, UpdateHelpContent");
+				Engine.AddScript<TreeNodes>(prefab.transform.Find("GO_TreeView").gameObject, t => t.treeItemPrefab = item);
+				Engine.AddScript<Help>(prefab);
 			}
 			// The quest window: its conditions in the content area, the tutorial's arrow target and
 			// the checked input for the city's name.
