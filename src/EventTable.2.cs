@@ -432,6 +432,8 @@ public partial class EventTable
 	
 	
 	#region Weather
+		bool _forecastRefreshed;
+
 		public void UpdateWeatherData(string result) {
 
 			// A reply of "false" keeps the stored forecast, but the panel is still redrawn.
@@ -497,14 +499,15 @@ public partial class EventTable
 			    		}
 			    		
 			    		// If no sprite with the built name exists, the icon is picked from the
-			    		// fallback list by the day's weather_id.
+			    		// fallback list by the day's weather_id. The icon sits on the slot's
+			    		// weather_icon, today's slots themselves show the time of day's background.
 			    		if(Sprites.Entries.ContainsKey(daytimeIcon) == true) {
 			    			
-			    			currentLocation.GetComponent<UISprite>().spriteName	= daytimeIcon;
+			    			currentLocation.FindChild("weather_icon").GetComponent<UISprite>().spriteName	= daytimeIcon;
 			    			
 			    		} else {
 			    			
-							currentLocation.GetComponent<UISprite>().spriteName	= Aperture.AotSafe.WhereElementAt(this.DDOL.pWorld.weatherFallbackImage, int.Parse(day["weather_id"].ToString()))[0];
+							currentLocation.FindChild("weather_icon").GetComponent<UISprite>().spriteName	= Aperture.AotSafe.WhereElementAt(this.DDOL.pWorld.weatherFallbackImage, int.Parse(day["weather_id"].ToString()))[0];
 			    			
 			    		}
 			    			
@@ -658,9 +661,14 @@ public partial class EventTable
 		    	
 			
 			
-			//refresh forecast at 4:00
+			//refresh forecast at 4:00, once in that minute
 			if(int.Parse(daytimeArray[0]) == 4 && int.Parse(daytimeArray[1]) == 0) {
-				this.serverConnect.RegisterCall("/my/get_forecast", "POST", "UpdateWeatherData");
+				if(!_forecastRefreshed) {
+					_forecastRefreshed = true;
+					this.serverConnect.RegisterCall("/my/get_forecast", "POST", "UpdateWeatherData");
+				}
+			} else {
+				_forecastRefreshed = false;
 			}
 		    
 		    //Fetch Current Weather for buildings if level is loaded

@@ -13,6 +13,8 @@ public class KiteAnimation : RENROFENBehaviour
 		try
 		{
 			_kites = GameObject.FindGameObjectsWithTag("Kite");
+			// The kites found are active, so they count as shown until Update hides them.
+			kiteAnimIsPlaying = _kites.Length > 0;
 
 		}
 		catch(Exception e)

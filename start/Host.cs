@@ -263,7 +263,48 @@ public static class Host
 		Boat boat = Engine.AddScript<Boat>(Root("Tanker_SpawnArea"));
 		boat._startPoints = new[] { boat.transform.Find("start_top"), boat.transform.Find("start_bottom") };
 		boat._endPoints = new[] { boat.transform.Find("end_left"), boat.transform.Find("end_right") };
+		CityLife();
 		Engine.AddScript<InitGame>(Root("_InitGame"));
+	}
+
+	// The map's life: clouds and geese crossing between their points, kites, anglers, a deer, a
+	// whale and the beach volleyball court.
+	static void CityLife()
+	{
+		GameObject clouds = Root("Clouds");
+		Engine.AddScript<Clouds>(clouds, c => {
+			c._startPoints = new[] { Point(clouds, "start_top", -600, 300), Point(clouds, "start_bottom", -600, -300) };
+			c._endPoints = new[] { Point(clouds, "end_top", 600, 300), Point(clouds, "end_bottom", 600, -300) };
+			c.prefab = Resources.Prefab("Cloud");
+		});
+		GameObject geese = Root("Geese");
+		Engine.AddScript<Goose>(geese, g => {
+			g.startPoints = new[] { Point(geese, "corner", 600, 400), Point(geese, "rightCenter", 600, 0), Point(geese, "bottomCenter", 0, -400) };
+			g.prefab = Resources.Prefab("Goose");
+		});
+		GameObject kites = Root("Kites");
+		for (int i = 0; i < 2; i++)
+		{
+			GameObject kite = kites.transform.Find("kite_" + i).gameObject;
+			kite.tag = "Kite";
+			UIAtlas atlas = kite.AddComponent<UIAtlas>();
+			atlas.spriteNames.AddRange(new[] { "Drachenfliegen_RET_0000", "Drachenfliegen_RET_0001", "Drachenfliegen_RET_0002" });
+			kite.AddComponent<UISprite>().atlas = atlas;
+		}
+		Engine.AddScript<KiteAnimation>(kites);
+		GameObject anglers = Root("Anglers");
+		anglers.transform.Find("angler_0").gameObject.tag = "Angler";
+		Engine.AddScript<Angler>(anglers);
+		Engine.AddScript<Deer>(Root("Deer"));
+		Engine.AddScript<Whale>(Root("Whale"));
+		Engine.AddScript<BeachvolleyDimension>(Root("Beachvolley"));
+	}
+
+	static Transform Point(GameObject parent, string name, float x, float y)
+	{
+		Transform point = parent.transform.Find(name);
+		point.localPosition = new Vector3(x, y, 0f);
+		return point;
 	}
 
 	// A building on the grid: its GridBuilding shows the sprite of its button.

@@ -51,6 +51,6 @@ public class GameTests
 		ddol.pEventTable.UpdateWeatherData("[{'state': 'rainy', 'storm_level': 0, 'weather_id': 2}]");
 		Assert.Equal("rainy", (string)((JToken)ddol.pWorld.worldData["weather"])[0]["state"]);
 		Transform tomorrow = ddol.pGUIIndependent.WeatherMenu.transform.Find("weather_today_plus_1");
-		Assert.Equal("wttoday_n_e", tomorrow.Find("ui_weather_evening").GetComponent<UISprite>().spriteName);
+		Assert.Equal("wttoday_n_e", tomorrow.Find("ui_weather_evening/weather_icon").GetComponent<UISprite>().spriteName);
 	}
 }
