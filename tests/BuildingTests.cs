@@ -156,10 +156,8 @@ public class BuildingTests
 	{
 		Play.Boot();
 		((JArray)Play.Data("my_list_buildings_available")).Add(JObject.Parse("{'id': 13, 'slug': 'nspp', 'slot_class': 'plant', 'num_fields': 1, 'can_be_built': 0, 'title_en': 'Nuclear Power Plant', 'headline_en': '', 'description_basic_en': '', 'description_help_en': '', 'url_en': '', 'url_title_en': '', 'initial_cost_credits': '500000', 'initial_cost_tp': '100', 'initial_build_time': '60', 'initial_satisfaction_bonus': '-5', 'initial_running_cost': '1000', 'initial_consumption': '10', 'initial_output': '500', 'initial_image_path': '/img/buildings/nspp_01.png'}"));
-		JObject nspp = (JObject)Row("goc").DeepClone();
-		nspp["id"] = 110; nspp["buildings_available_id"] = 13; nspp["slug"] = "nspp"; nspp["field_id"] = 12; nspp["level"] = 1;
+		JObject nspp = Play.Own("nspp", 110, 13, 12, 1);
 		nspp["payback"] = "0"; nspp["up_payback"] = "0";
-		((JArray)Play.Data("my_list_buildings")).Add(nspp);
 		Play.Data("js_buildingInfo")["nspp"] = JObject.Parse("{'buttons': {'start': false, 'stop': false, 'extend': false, 'upgrade': false, 'care': true, 'bulldoze': true}}");
 		Play.Login();
 

@@ -23,7 +23,7 @@ public class ConnectionTests
 		ddol.HandleErrors("gui_alert_wait_till_refresh");
 		ddol.HandleErrors("mobile_request_password_success", "success");
 		Play.Wait(0.1f);
-		Assert.Single(GameObject.Find("Base_GUI/GUICamera/Panel_GUI/Anchor_Center").transform.Cast<Transform>().Where(t => t.name == "ErrorWindow"));
+		Assert.Single(GameObject.Find("Base_GUI/GUICamera/Panel_GUI/Anchor_Center").transform.Cast<Transform>(), t => t.name == "ErrorWindow");
 		Assert.Equal("You have been logged out. The game reloads.", Popup("ErrorWindow"));
 		Assert.Equal("We have sent you a new password.", Popup("SuccessWindow"));
 		Assert.Equal(BtnState.INACTIVE, button.GetComponent<RENROFENButton>().pBtnState);

@@ -50,7 +50,7 @@ public class LanguageTests
 		Assert.Equal("Forgot your\npassword?", Play.Text(GameObject.Find("_loginHandler/wrapper_start/forgotten"), "btn_label"));
 		Assert.Equal("Settings", ddol.pLocalizedText.GetLocalizedLabel(" gui_tooltip_settings "));
 		Assert.Equal(string.Empty, ddol.pLocalizedText.GetLocalizedLabel("no_such_key"));
-		Assert.Equal("a\nb\nc", ddol.StripHTML("a<br /><strong>b</strong>[br]c".Replace("[br]", "[br /]")));
+		Assert.Equal("a\nb\nc", ddol.StripHTML("a<br /><strong>b</strong>[br /]c"));
 	}
 
 	[Fact]

@@ -179,7 +179,6 @@ public class NetworkTests
 		Assert.Equal("syndicate_id=2&page=1&pp=6", Play.Calls("/syndicateworld/list_all").Last());
 		Transform chart = Window().network_chart_area.transform;
 		Assert.Equal("Cobol City", Play.Text(chart.gameObject, "member_list/network_member_item_01/lbl_world_name"));
-		RENROFENButton next = chart.Find("_pagination/page_next").GetComponent<RENROFENButton>();
 		Play.Click(W + "network_chart_area/_pagination/page_next", "next, InitNetworkChart");
 		Play.Click(W + "network_chart_area/_pagination/page_next", string.Empty);
 		Assert.Equal("syndicate_id=2&page=2&pp=6", Play.Calls("/syndicateworld/list_all").Last());

@@ -73,5 +73,15 @@ public static class Play
 
 	public static JToken Data(string name) { return Host.Server.Data(name); }
 
+	// A building the player owns from the start, made like the government office.
+	public static JObject Own(string slug, int id, int availableId, int field, int level)
+	{
+		JArray rows = (JArray)Data("my_list_buildings");
+		JObject row = (JObject)rows.First(b => (string)b["slug"] == "goc").DeepClone();
+		row["id"] = id; row["buildings_available_id"] = availableId; row["slug"] = slug; row["field_id"] = field; row["level"] = level;
+		rows.Add(row);
+		return row;
+	}
+
 	public static JToken World(DontDestroyOnLoad ddol, string key) { return ddol.pWorld.worldData[key] as JToken; }
 }

@@ -76,9 +76,7 @@ public class PlayersTests
 	public void TheOwnCitiesAreListedSwitchedAndFounded()
 	{
 		DontDestroyOnLoad ddol = Play.Boot();
-		JObject embassy = (JObject)Play.Data("my_list_buildings").First(b => (string)b["slug"] == "goc").DeepClone();
-		embassy["id"] = 104; embassy["buildings_available_id"] = 6; embassy["slug"] = "emb"; embassy["field_id"] = 3; embassy["level"] = 2;
-		((JArray)Play.Data("my_list_buildings")).Add(embassy);
+		Play.Own("emb", 104, 6, 3, 2);
 		Play.Login();
 		Play.Click(Info + "btn_points", "btn_points, ToggleWindow");
 		GameObject points = Play.Window("GUIWindow_points");

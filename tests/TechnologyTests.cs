@@ -106,9 +106,7 @@ public class TechnologyTests
 		JObject catalogue = (JObject)Play.Data("my_list_buildings_available").First(b => (string)b["slug"] == "bmpp").DeepClone();
 		catalogue["id"] = 30; catalogue["slug"] = "on-wp"; catalogue["num_fields"] = 4;
 		((JArray)Play.Data("my_list_buildings_available")).Add(catalogue);
-		JObject park = (JObject)Play.Data("my_list_buildings").First(b => (string)b["slug"] == "ccgpp").DeepClone();
-		park["id"] = 110; park["buildings_available_id"] = 30; park["slug"] = "on-wp"; park["num_fields"] = 4; park["field_id"] = 12;
-		((JArray)Play.Data("my_list_buildings")).Add(park);
+		Play.Own("on-wp", 110, 30, 12, 2)["num_fields"] = 4;
 		SetTechnologies("[{'tech_tree': 'wind', 'level': '9', 'status': 'complete', 'developed': ['9'], 'valid_from': '1000', 'dev_time': '0', 'sold_times': '0', 'sales_max_reached': []}]");
 		Play.Login();
 		Assert.True(GameObject.Find("_Grid/buildingWrapper/on-wp").GetComponent<GridBuilding>().hpf.activeSelf);

@@ -13,13 +13,8 @@ public class TradingTests
 	{
 		DontDestroyOnLoad ddol = Play.Boot();
 		before?.Invoke();
-		JArray rows = (JArray)Play.Data("my_list_buildings");
-		foreach (var (slug, id, available, field, level) in new[] { ("eta", 104, 5, 4, etaLevel), ("hvdcss", 105, 4, 3, 2) })
-		{
-			JObject row = (JObject)rows.First(b => (string)b["slug"] == "goc").DeepClone();
-			row["id"] = id; row["buildings_available_id"] = available; row["slug"] = slug; row["field_id"] = field; row["level"] = level; row["output"] = "50";
-			rows.Add(row);
-		}
+		Play.Own("eta", 104, 5, 4, etaLevel);
+		Play.Own("hvdcss", 105, 4, 3, 2)["output"] = "50";
 		Play.Login();
 		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_trade", "btn_trading, ToggleWindow");
 		return ddol;

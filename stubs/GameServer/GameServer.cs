@@ -129,10 +129,9 @@ namespace GameServer
 			var routes = new Dictionary<string, Func<Dictionary<string, string>, JToken>>();
 			foreach (string path in new[] {
 				"/html/help/help_json.php", "/js/buildingInfo.txt", "/profileimage/list_all", "/title/list_all",
-				"/achievement/find_all", "/my/get_stats", "/my/get_userdata", "/messageinbox/find_all", "/my/get_forecast",
-				"/my/tech_list_all", "/my/list_buildings_available", "/my/list_buildings", "/my/live_buildings",
-				"/world/load_map_short", "/worldquest/open", "/my/get_login_bonus", "/my/get_trades", "/technology/find_all",
-				"/worldachievement/list_all", "/reward/list_rewards", "/my/tech_next_dev" })
+				"/achievement/find_all", "/messageinbox/find_all", "/my/get_forecast", "/my/tech_list_all", "/my/live_buildings",
+				"/world/load_map_short", "/my/get_login_bonus", "/my/get_trades", "/technology/find_all", "/reward/list_rewards",
+				"/my/tech_next_dev" })
 				routes[path] = form => Read(path);
 			routes["/my/get_stats"] = form => Stats();
 			// The short list of the building menu: which buildings the player may build now.

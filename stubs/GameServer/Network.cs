@@ -18,13 +18,13 @@ namespace GameServer
 			routes["/syndicateworld/list_all"] = Members;
 			routes["/syndicate/apply"] = form => Apply(form["syndicate_id"]);
 			routes["/syndicate/discard"] = form => Done(Answered("syndicate-invite-received", m => (string)m["application_syndicate_id"] == form["syndicate_id"]));
-			routes["/syndicate/confirm"] = form => Admin() && Answered("syndicate-app-received", m => (string)m["application_world_id"] == form["their_id"]) ? Done(SetRole(World(form["their_id"]), (string)Stat("syndicate_id"), "member")) : Status(false);
-			routes["/syndicate/refuse"] = form => Admin() ? Done(Answered("syndicate-app-received", m => (string)m["application_world_id"] == form["their_id"])) : Status(false);
+			routes["/syndicate/confirm"] = form => Done(Admin() && Answered("syndicate-app-received", m => (string)m["application_world_id"] == form["their_id"]) && SetRole(World(form["their_id"]), (string)Stat("syndicate_id"), "member"));
+			routes["/syndicate/refuse"] = form => Done(Admin() && Answered("syndicate-app-received", m => (string)m["application_world_id"] == form["their_id"]));
 			routes["/syndicate/create"] = CreateAlliance;
 			routes["/syndicate/leave"] = form => Leave();
 			routes["/syndicate/invite"] = form => Done(Admin() && World(form["their_id"]) != null);
-			routes["/syndicate/rename"] = form => Admin() && Named(form["screen_name"]) ? Done(Alliance((string)Stat("syndicate_id"))["screen_name"] = form["screen_name"]) : Status(false);
-			routes["/syndicate/set_profile_image"] = form => Done(Admin() && (Alliance((string)Stat("syndicate_id"))["profile_image_id"] = form["profile_image_id"]) != null);
+			routes["/syndicate/rename"] = form => Done(Admin() && Named(form["screen_name"]) && SetAlliance("screen_name", form["screen_name"].Trim()));
+			routes["/syndicate/set_profile_image"] = form => Done(Admin() && SetAlliance("profile_image_id", form["profile_image_id"]));
 			routes["/syndicate/promote"] = form => Administer(form["their_id"], "member", "admin");
 			routes["/syndicate/degrade"] = form => Administer(form["their_id"], "admin", "member");
 			routes["/syndicate/exclude"] = form => Administer(form["their_id"], "member", null);
@@ -40,8 +40,15 @@ namespace GameServer
 		}
 
 		JToken Synd(string part) { return _data["syndicate"][part]; }
-		static JToken Status(bool ok) { return new JObject { ["status"] = ok ? "ok" : "error", ["code"] = ok ? null : (JToken)130001 }; }
-		JToken Done(object ok) { bool done = !(ok is bool b) || b; if (done) Changed("syndicate"); return Status(done); }
+		static JToken Status(bool ok) { return ok ? new JObject { ["status"] = "ok" } : new JObject { ["status"] = "error", ["code"] = 130001 }; }
+		JToken Done(bool ok) { if (ok) Changed("syndicate"); return Status(ok); }
+
+		// The player's alliance takes a new value of its profile.
+		bool SetAlliance(string key, string value)
+		{
+			Alliance((string)Stat("syndicate_id"))[key] = value;
+			return true;
+		}
 
 		JToken Message(string id) { return _data["messageinbox_find_all"].FirstOrDefault(m => (string)m["id"] == id); }
 
