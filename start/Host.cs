@@ -57,6 +57,12 @@ public static class Host
 					Button(prefab.transform.Find("wrapper_pagination_successes/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeAchievementPage_phone" : "OpenAchievementPage"));
 					Button(prefab.transform.Find("wrapper_pagination_rewards/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeRewardPage_phone" : "OpenRewardPage"));
 				}
+				// Each reward opens its information over the window; the achievements and the
+				// rewards are the window's tabs.
+				foreach (var (grid, count) in new[] { ("reward_prestige", 10), ("reward_profile_picture", phone ? 16 : 21), ("reward_title", 10) })
+					for (int item = 1; item <= count; item++)
+						Over(prefab.transform.Find("wrapper_rewards/_items/" + grid + "/item_" + item.ToString("00")), "btn_rewardinfo, ToggleWindow");
+				prefab.transform.Find("wrapper_successes").gameObject.tag = prefab.transform.Find("wrapper_rewards").gameObject.tag = "ToggleableContent";
 				AchievementsRewards rewards = Engine.AddScript<AchievementsRewards>(prefab, a => {
 					a.reward_prestige = prefab.transform.Find("wrapper_rewards/_items/reward_prestige").gameObject;
 					a.reward_profile_picture = prefab.transform.Find("wrapper_rewards/_items/reward_profile_picture").gameObject;
@@ -80,8 +86,12 @@ public static class Host
 				foreach (string part in parts[type].Concat(new[] { "_timePagination/24h", "_timePagination/7d", "_timePagination/1m" }))
 				{
 					if (!part.Contains('/')) { prefab.transform.Find("_graph/" + part + "Series").gameObject.AddComponent<WMG_Series>(); continue; }
+					// A menu button whose wrapper the window holds switches to that tab first.
 					GameObject button = prefab.transform.Find(part).gameObject;
-					Button(button, button.name + ", HandleGraph");
+					string tab = part.StartsWith("_menu/") ? "wrapper_" + button.name.Substring(5) : null;
+					bool tabbed = tab != null && parts[type].Any(p => p.StartsWith(tab + "/"));
+					if (tabbed) prefab.transform.Find(tab).gameObject.tag = "ToggleableContent";
+					Button(button, tabbed ? "GUIWindow_statistics_" + type + "-" + tab + "-HandleGraph, ToggleTab" : button.name + ", HandleGraph");
 					if (button.name.Contains("comparison")) button.AddComponent<UIToggle>();
 				}
 			}
@@ -100,10 +110,7 @@ public static class Host
 						string size = level < 5 ? "small" : level < 8 ? "normal" : level < 10 ? "big" : "verybig";
 						slot.Find(tree + "_level_" + level).gameObject.AddComponent<UISprite>().spriteName = "technology_" + (tree == "coal" ? "steam" : tree == "sun" ? "solar" : tree) + "_" + size;
 						foreach (string part in new[] { tree + "_level_" + level, "tech_ico_" + tree + "_" + level })
-						{
-							Button(slot.Find(part).gameObject, "btn_technologyinfo, ToggleWindow");
-							slot.Find(part).GetComponent<RENROFENButton>().CloseOpenWindows = false;
-						}
+							Over(slot.Find(part), "btn_technologyinfo, ToggleWindow");
 					}
 				}
 			// The research windows on top of the tree open and close only themselves.
@@ -111,11 +118,57 @@ public static class Host
 			{
 				bool info = path.EndsWith("info");
 				var buttons = new[] { (info ? "CloseBtn" : "cancel_no_btn", "btn_" + (info ? "technologyinfo" : "technology_cancel") + ", CloseWindow"), ("cancel_btn", "btn_technology_cancel, ToggleWindow") };
-				foreach (var (name, label) in buttons.Take(info ? 2 : 1))
+				foreach (var (name, label) in buttons.Take(info ? 2 : 1)) Over(prefab.transform.Find(name), label);
+			}
+			// The building menu's tabs.
+			if (path.EndsWith("/GUIWindow_buildingsmenu"))
+				foreach (string tab in new[] { "plant", "additional", "prestige" }) prefab.transform.Find("scroll_view_" + tab).gameObject.tag = "ToggleableContent";
+			// The highscore's players, another player's city, and an alliance's technology level
+			// with its donations open over their window.
+			if (path.EndsWith("/GUIWindow_highscore"))
+				for (int slot = 1; slot <= 10; slot++) Over(prefab.transform.Find("highscore_slot_" + slot.ToString("00") + "/profile_btn_" + slot.ToString("00")), "btn_others_profile, ToggleWindow");
+			if (path.EndsWith("/GUIWindow_others_profile")) Over(prefab.transform.Find("Visit_Btn"), "btn_city_data, ToggleWindow");
+			if (path.EndsWith("/GUIWindow_network_technologyinfo"))
+			{
+				Over(prefab.transform.Find("btn_area/donate_btn"), "donate, DonateForTechnology");
+				Over(prefab.transform.Find("btn_area/overview_btn"), "btn_network_donation_overview, ToggleWindow");
+			}
+			// The alliances' highscore, and the alliance's technology trees with three levels each:
+			// both open their information over the window.
+			if (path.EndsWith("/GUIWindow_network"))
+			{
+				for (int item = 1; item <= 9; item++) Over(prefab.transform.Find("wrapper_network_highscore/network_highscore_item_0" + item + "/item_btn"), "btn_network_info, ToggleWindow");
+				foreach (string tree in new[] { "growth", "costs" })
+					for (int level = 1; level <= 3; level++)
+						foreach (string part in new[] { tree + "_level_" + level, "tech_ico_" + tree + "_" + level })
+							Over(prefab.transform.Find("developments_area/technologies/" + tree + "/level_" + level + "/" + part), "btn_network_technologyinfo, ToggleWindow");
+			}
+			// A new alliance's name, and its image, one of these, the first at the start.
+			if (path.EndsWith("/GUIWindow_create_network"))
+			{
+				prefab.transform.Find("wrapper_name").gameObject.AddComponent<UIInput>();
+				foreach (var (image, n) in new[] { "default", "engineer", "portrait03", "portrait04" }.Select((image, n) => (image, n + 1)))
 				{
-					Button(prefab.transform.Find(name).gameObject, label);
-					prefab.transform.Find(name).GetComponent<RENROFENButton>().CloseOpenWindows = false;
+					UIToggle choice = prefab.transform.Find("images/image_" + n).gameObject.AddComponent<UIToggle>();
+					choice.group = 90;
+					choice.startsActive = n == 1;
+					choice.transform.Find("btn_profile_image").gameObject.AddComponent<UISprite>().spriteName = "p0172_" + image + "_100px_v01_mh";
 				}
+			}
+			// The market: a result row is ticked in its group, the own offers open over the window,
+			// and an offer's window shows its slot and cancels the offer.
+			if (path.EndsWith("/GUIWindow_trading"))
+			{
+				foreach (var (result, group, rows) in new[] { ("search_result_energy", 50, 10), ("search_result_technology", 83, 16) })
+					for (int row = 1; row <= rows; row++) prefab.transform.Find(result + "/offer_" + row.ToString("00")).gameObject.AddComponent<UIToggle>().group = group;
+				for (int slot = 1; slot <= 8; slot++) Over(prefab.transform.Find("wrapper_offers/offer_wrapper/offer_slot_0" + slot + "/offer"), "btn_offer_window, ToggleWindow");
+			}
+			if (path.EndsWith("/GUIWindow_offer_window"))
+			{
+				Over(prefab.transform.Find("cancel_offer_btn"), "cancel, CancelOffer");
+				GameObject slotNumber = prefab.transform.Find("needs/slot_number").gameObject;
+				slotNumber.AddComponent<UILabel>().text = "$.slot_number";
+				Engine.AddScript<LocalizedLabel>(slotNumber);
 			}
 			// The user's settings: the title slots and the profile images to choose from.
 			if (path.EndsWith("/GUIWindow_user_settings"))
@@ -224,7 +277,7 @@ public static class Host
 	static void GameScene()
 	{
 		UIRoot();
-		Root("Base_GUI/GUICamera/Panel_GUI/Anchor_Center");
+		Root("Base_GUI/GUICamera/Panel_GUI/Anchor_Center").transform.Find("GUICamera/Panel_GUI/Anchor_Center").gameObject.AddComponent<UIAnchor>();
 		Root("MapMainCamera");
 		Engine.AddScript<User>(Root("_User"));
 		Engine.AddScript<Grid>(Root("_Grid"), grid => {
@@ -390,6 +443,13 @@ public static class Host
 			Engine.Frame(0f);
 		}
 		target.SendMessage("OnClick");
+	}
+
+	// A button in a window's content that opens a window over it or acts there: the window stays open.
+	static void Over(Transform button, string labelText)
+	{
+		Button(button.gameObject, labelText);
+		button.GetComponent<RENROFENButton>().CloseOpenWindows = false;
 	}
 
 	// What a scene's button holds: a label "key, Method" with its LocalizedLabel, and the button.

@@ -85,12 +85,9 @@ public class AchievementTests
 	public void RewardsArePagedAndBoughtWithPrestigePoints()
 	{
 		DontDestroyOnLoad ddol = Open();
-		Play.Click(Window + "menu/menu_item_rewards", "rewards, TriggerRewardWindow_phone");
+		Play.Click(Window + "menu/menu_item_rewards", "GUIWindow_achievements-wrapper_rewards-TriggerRewardWindow_phone, ToggleTab");
 		AchievementsRewards rewards = Play.Window("GUIWindow_achievements").GetComponent<AchievementsRewards>();
-		// The tab shows its wrapper, as the scene's tab does.
-		rewards.wrapper_successes.SetActive(false);
-		rewards.wrapper_rewards.SetActive(true);
-		Play.Wait(0.1f);
+		Assert.False(rewards.wrapper_successes.activeSelf);
 		Play.Click(Window + "wrapper_rewards/_menu_side_rewards/btn_profile_picture", string.Empty);
 		Assert.Equal("1", rewards.reward_profile_picture.transform.Find("item_01").GetComponentInChildren<RENROFENButton>().pAdditionalData["reward_id"]);
 		Assert.Equal(BtnState.SELECTED, rewards.reward_profile_picture.transform.Find("item_01").GetComponentInChildren<RENROFENButton>().pBtnState);
@@ -104,19 +101,20 @@ public class AchievementTests
 		Play.Click(Window + "wrapper_rewards/_menu_side_rewards/btn_titles", string.Empty);
 		RENROFENButton engineer = rewards.reward_title.transform.Find("item_02").GetComponentInChildren<RENROFENButton>();
 		Assert.Equal("2", engineer.pAdditionalData["reward_id"]);
-		engineer.CloseOpenWindows = false;
-		Play.Click(Window + "wrapper_rewards/_items/reward_title/item_02", "btn_rewardinfo, ToggleWindow");
+		Play.Click(Window + "wrapper_rewards/_items/reward_title/item_02", string.Empty);
 		Play.Click("GUIWindow_rewardinfo/unlock_btn", "btn_unlock, UnlockReward");
 		Assert.Equal(new[] { "id=2" }, Play.Calls("/title/buy"));
 		Assert.Equal(50, (double)Play.Data("my_get_stats")["pp"]);
 		Assert.Contains(((JToken)ddol.pWorld.worldData["userRewards"])["titles"], t => (string)t["id"] == "2");
 		Assert.Equal(BtnState.SELECTED, engineer.pBtnState);
+		Assert.NotNull(GameObject.Find("SuccessWindow"));
 		Play.Wait(1f);
 		Assert.Equal("50", ddol.pUser.pUserStats["pp"].ToString());
 
-		Play.Window("GUIWindow_rewardinfo").SetActive(true);
-		Play.Click("GUIWindow_rewardinfo/unlock_btn", "btn_unlock, UnlockReward");
-		Assert.Equal(2, Play.Calls("/title/buy").Count);
-		Assert.Equal(50, (double)Play.Data("my_get_stats")["pp"]);
+		// Bought, the title's information offers no second buy.
+		Play.Click(Window + "wrapper_rewards/_items/reward_title/item_02", string.Empty);
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_rewardinfo"));
+		Play.Click("GUIWindow_rewardinfo/unlock_btn", string.Empty);
+		Assert.Single(Play.Calls("/title/buy"));
 	}
 }

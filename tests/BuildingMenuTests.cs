@@ -92,6 +92,7 @@ public class BuildingMenuTests
 		Assert.Same(ddol.pSoundHandler.scienceCenter, Play.Window("GUIWindow_building_info").GetComponent<AudioSource>().clip);
 		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_building", "btn_buildingsmenu, ToggleWindow");
 		Play.Click(Menu + "Window/_menu/item_additional", "GUIWindow_buildingsmenu-scroll_view_additional, ToggleTab");
+		Assert.Null(GameObject.Find(Menu + "scroll_view_plant"));
 		Play.Click(Menu + "scroll_view_additional/ui_additional/sgoc/menu_item_sgoc", "btn_building_info, ToggleWindow");
 
 		GameObject info = Play.Window("GUIWindow_building_info");

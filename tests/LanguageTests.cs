@@ -69,6 +69,16 @@ public class LanguageTests
 	}
 
 	[Fact]
+	public void ALanguageWithoutItsFileShowsTheNoticeInTheGame()
+	{
+		Play.InGame();
+		Play.Click("_GUIDependent/AnchorWrapper/Anchor_Center/GUIWindow_settings_language/es", "es, ChangeLanguage");
+		Play.Wait(5f);
+		Assert.Single(Play.Calls("/js/lang_gui/gui_lang_es.json"));
+		Assert.NotNull(GameObject.Find("Base_GUI/GUICamera/Panel_GUI/Anchor_Center/shutdownNoticeWindow(Clone)"));
+	}
+
+	[Fact]
 	public void TheServersClockSetsTheGameTime()
 	{
 		DontDestroyOnLoad ddol = Play.Boot();

@@ -45,8 +45,7 @@ public class NetworkTests
 	public void AnAlliancesProfileShowsItsMembersAndCanBeJoined()
 	{
 		Open();
-		Window().transform.Find("wrapper_network_highscore/network_highscore_item_01/item_btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
-		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", "btn_network_info, ToggleWindow");
+		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", string.Empty);
 		Assert.Equal("10 of 30", Play.Text(Play.Window("GUIWindow_network_info"), "wrapper_data/member_value"));
 		Play.Click("GUIWindow_network_info/btn_member", "x, OpenNetworkProfile");
 		Assert.Equal("syndicate_id=2&page=1&pp=6", Play.Calls("/syndicateworld/list_all").Last());
@@ -57,7 +56,7 @@ public class NetworkTests
 		Assert.Equal("syndicate_id=2&page=2&pp=6", Play.Calls("/syndicateworld/list_all").Last());
 		Assert.Equal("Town 18", Play.Text(members.gameObject, "wrapper_member_highscore/network_member_item_01/lbl_world_name"));
 
-		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", "btn_network_info, ToggleWindow");
+		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", string.Empty);
 		Play.Click("GUIWindow_network_info/btn_join", "join, RequestNetworkJoin");
 		Assert.Equal(new[] { "syndicate_id=2" }, Play.Calls("/syndicate/apply"));
 		Assert.NotNull(GameObject.Find("SuccessWindow"));
@@ -68,12 +67,7 @@ public class NetworkTests
 	{
 		DontDestroyOnLoad ddol = Open();
 		Play.Click(W + "wrapper_normal/btn_create", "btn_create_network, ToggleWindow");
-		GameObject create = Play.Window("GUIWindow_create_network");
-		create.transform.Find("wrapper_name").GetComponent<UIInput>().value = "Tesla Club";
-		UIToggle image = create.transform.Find("images/image_1").gameObject.AddComponent<UIToggle>();
-		image.group = 90;
-		image.value = true;
-		image.transform.Find("btn_profile_image").gameObject.AddComponent<UISprite>().spriteName = "p0172_engineer_100px_v01_mh";
+		Play.Do("type GUIWindow_create_network/wrapper_name Tesla Club", "click GUIWindow_create_network/images/image_2");
 		Play.Click("GUIWindow_create_network/btn_create", "create, CreateNetwork");
 		Play.Wait(2f);
 		Assert.Equal("14", (string)Play.Data("my_get_stats")["syndicate_id"]);
@@ -138,15 +132,9 @@ public class NetworkTests
 		DontDestroyOnLoad ddol = Open("2", "member");
 		Play.Click(W + "wrapper_in_network/menu_item_technologies", ", InitNetworkTechnologies_phone");
 		Assert.Single(Play.Calls("/syndicatetechnology/find_all"));
-		// A level of the alliance's tree, as the tree's button carries it.
-		Play.Do("click GUIWindow_network/developments_area/growth_2 btn_network_technologyinfo, ToggleWindow");
-		GameObject level = GameObject.Find("GUIWindow_network/developments_area/growth_2");
-		RENROFENButton button = level.GetComponent<RENROFENButton>();
-		button.CloseOpenWindows = false;
-		button.pAdditionalData["tech_tree"] = "syndicate-growth";
-		button.pAdditionalData["tech_level"] = "2";
-		button.pAdditionalData["network_unlocked_technology"] = "false_but_donateable";
-		Play.Click(W + "developments_area/growth_2", string.Empty);
+		// The level above the unlocked one takes donations.
+		string level = W + "developments_area/technologies/growth/level_2/tech_ico_growth_2";
+		Play.Click(level, string.Empty);
 		GameObject info = Play.Window("GUIWindow_network_technologyinfo");
 		Assert.Equal("tech_tree=syndicate-growth&level=2", Play.Calls("/syndicateaccount/get_balance").Last());
 		Assert.Equal("1,200", Play.Text(info, "balance/coins"));
@@ -154,17 +142,15 @@ public class NetworkTests
 		Play.Click("GUIWindow_network_technologyinfo/btn_area/donate_btn", "donate, DonateForTechnology");
 		Assert.Empty(Play.Calls("/syndicateaccount/donate"));
 		info.transform.Find("balance/range_slider_credits").GetComponent<UISlider>().value = 1f;
-		info.transform.Find("btn_area/donate_btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
 		Play.Click("GUIWindow_network_technologyinfo/btn_area/donate_btn", string.Empty);
 		Assert.Equal("tech_tree=syndicate-growth&level=2&credits=38800&tp=0", Play.Calls("/syndicateaccount/donate").Single());
 		Assert.Equal(111200, (double)Play.Data("my_get_stats")["credits"]);
 		Assert.Equal("111200", ddol.pUser.pUserStats["credits"].ToString());
 
-		Play.Click(W + "developments_area/growth_2", string.Empty);
+		Play.Click(level, string.Empty);
 		info = Play.Window("GUIWindow_network_technologyinfo");
 		Assert.Equal("40,000", Play.Text(info, "balance/coins"));
-		info.transform.Find("btn_area/overview_btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
-		Play.Click("GUIWindow_network_technologyinfo/btn_area/overview_btn", "btn_network_donation_overview, ToggleWindow");
+		Play.Click("GUIWindow_network_technologyinfo/btn_area/overview_btn", string.Empty);
 		Assert.Equal("tech_tree=syndicate-growth&level=2&page=1", Play.Calls("/syndicateaccount/get_donations").Last());
 		Play.Click("GUIWindow_network_donation_overview/_member_list/network_member_item_01/msg", "msg, SendMessageToUser");
 		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_network_donation_overview"));

@@ -39,8 +39,7 @@ public class PlayersTests
 		DontDestroyOnLoad ddol = Play.InGame();
 		Play.Click(Info + "btn_highscore", "btn_highscore, ToggleWindow");
 		Play.Click("GUIWindow_highscore/_pagination/first", "first, LoadHighscorePage");
-		GameObject.Find("GUIWindow_highscore/highscore_slot_01/profile_btn_01").GetComponent<RENROFENButton>().CloseOpenWindows = false;
-		Play.Click("GUIWindow_highscore/highscore_slot_01/profile_btn_01", "btn_others_profile, ToggleWindow");
+		Play.Click("GUIWindow_highscore/highscore_slot_01/profile_btn_01", string.Empty);
 		Assert.Equal("world_id=11&token=t-grace&screen_name=", Play.Calls("/their/get_profile").Single());
 		GameObject profile = Play.Window("GUIWindow_others_profile");
 		Assert.Equal("Grace_Hopper", Play.Text(profile, "static_data/user_name"));
@@ -51,8 +50,7 @@ public class PlayersTests
 		Assert.Equal("Harbor", Play.Text(profile, "city_wrapper/user_cityname"));
 		Play.Click("GUIWindow_others_profile/_pagination/prev", "prev, ToggleOthersCity");
 
-		GameObject.Find("GUIWindow_others_profile/Visit_Btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
-		Play.Click("GUIWindow_others_profile/Visit_Btn", "btn_city_data, ToggleWindow");
+		Play.Click("GUIWindow_others_profile/Visit_Btn", string.Empty);
 		Assert.False(ddol.pWorld.pAtOwnCity);
 		Assert.Equal(new[] { "goc", "emb", "ccgpp", "civil_building_0" }, ddol.pGrid.pBuildingWrapper.Cast<Transform>().Select(t => t.name));
 		Assert.False(ddol.pGUIIndependent.SatisfactionMenu.activeInHierarchy);
@@ -62,8 +60,7 @@ public class PlayersTests
 		Assert.Equal(polls, Play.Calls("/my/last_updated").Count);
 
 		// The visit's window closed, the player goes home.
-		Play.Window("GUIWindow_city_data").SetActive(false);
-		ddol.pInitGame.pGuis.Remove("GUIWindow_city_data");
+		Play.Click("GUIWindow_city_data/CloseBtn", "btn_city_data, CloseWindow");
 		Play.Click("_GUIIndependent/MainBottomMenu/btn_return_to_city", "return, ReturnToOwnCity");
 		Assert.True(ddol.pWorld.pAtOwnCity);
 		Assert.Equal(new[] { "goc", "srdcc", "ccgpp", "civil_building_201" }, ddol.pGrid.pBuildingWrapper.Cast<Transform>().Select(t => t.name));

@@ -75,6 +75,10 @@ public class StatisticsTests
 		Assert.Equal("1,200", Play.Text(finance, "_informationWrapper/01_lbl_in_total"));
 		Assert.Equal("300", Play.Text(finance, "_informationWrapper/02_lbl_operating_costs_value"));
 		Assert.Equal("main=finance&sub=balance&gridsize=1", Play.Calls("/my/get_history").Last());
+		Play.Click("GUIWindow_statistics_finance/_menu/menu_account", string.Empty);
+		Assert.False(finance.transform.Find("wrapper_revenue_expenditure").gameObject.activeSelf);
+		Assert.True(finance.transform.Find("wrapper_account").gameObject.activeSelf);
+		Assert.Equal("main=finance&sub=credits&gridsize=1", Play.Calls("/my/get_history").Last());
 
 		GameObject energy = Open("energy");
 		Assert.Equal("400 of 1,000 (40%)", Play.Text(energy, "_informationWrapper/information_pspp_wrapper/lbl_current_stored_energy"));

@@ -54,9 +54,7 @@ public class TradingTests
 		Assert.Equal("501", row.GetComponentInChildren<RENROFENButton>().pAdditionalData["offer_id"]);
 		Assert.False(Window().search_result_energy.transform.Find("offer_04").gameObject.activeSelf);
 
-		UIToggle tick = row.GetComponentInChildren<RENROFENButton>().GetComponent<UIToggle>();
-		tick.group = 50;
-		tick.value = true;
+		Play.Do("click " + W + "search_result_energy/offer_01");
 		Play.Click(W + "energy_buy_result/pick", "energy, Phone_OpenTradeAccept");
 		Play.Click(W + "energyChoiceWindow/buy", "energy, BuyOffer");
 		Assert.Equal(new[] { "id=501" }, Play.Calls("/trade/accept"));
@@ -84,11 +82,9 @@ public class TradingTests
 		Assert.False(slot.Find("lock").gameObject.activeSelf);
 		Assert.True(Window().wrapper_offers.transform.Find("offer_wrapper/offer_slot_04/lock").gameObject.activeSelf);
 
-		slot.Find("offer").GetComponent<RENROFENButton>().CloseOpenWindows = false;
-		Play.Click(W + "wrapper_offers/offer_wrapper/offer_slot_01/offer", "btn_offer_window, ToggleWindow");
+		Play.Click(W + "wrapper_offers/offer_wrapper/offer_slot_01/offer", string.Empty);
 		Assert.Equal("1.50", Play.Text(Play.Window("GUIWindow_offer_window"), "needs/price"));
-		GameObject.Find("GUIWindow_offer_window/cancel_offer_btn").GetComponent<RENROFENButton>().CloseOpenWindows = false;
-		Play.Click("GUIWindow_offer_window/cancel_offer_btn", "cancel, CancelOffer");
+		Play.Click("GUIWindow_offer_window/cancel_offer_btn", string.Empty);
 		Assert.Equal(new[] { "id=" + offer["id"] }, Play.Calls("/trade/cancel"));
 		Assert.Empty(Play.Data("my_get_trades")["seller-nrg-open"]["data"]);
 		Assert.Empty(((JToken)ddol.pWorld.worldData["userTrades"])["seller-nrg-open"]["data"]);
@@ -109,7 +105,7 @@ public class TradingTests
 		Assert.True(slot.Find("offer").gameObject.activeSelf);
 		Assert.False(slot.Find("lock").gameObject.activeSelf);
 		Assert.True(Window().wrapper_offers.transform.Find("offer_wrapper/offer_slot_03/lock").gameObject.activeSelf);
-		JToken shown = ddol.pEventTable.GUIWindow_offer_window(new GameObject("GUIWindow_offer_window"), slot.Find("offer").GetComponent<RENROFENButton>());
-		Assert.Equal("9", shown["slot_number"].ToString());
+		Play.Click(W + "wrapper_offers/offer_wrapper/offer_slot_01/offer", string.Empty);
+		Assert.Equal("9", Play.Text(Play.Window("GUIWindow_offer_window"), "needs/slot_number"));
 	}
 }
