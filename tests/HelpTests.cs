@@ -38,6 +38,12 @@ public class HelpTests
 		Assert.Equal("help_hdl_steam_power_plants", help.GetComponent<Help>().pActiveItem.name);
 		Play.Click(Tree + "02_help_hdl_power_plants/toggler", string.Empty);
 		Assert.False(help.transform.Find("GO_TreeView/02_help_hdl_power_plants/inner_tree").gameObject.activeSelf);
+
+		// Closed and opened again, the help builds its tree anew.
+		Play.Click("GUIWindow_help/CloseBtn", "btn_help, CloseWindow");
+		Play.Click("_GUIIndependent/BottomSettingsHelp/btn_help", string.Empty);
+		Assert.Equal(4, Play.Window("GUIWindow_help").transform.Find("GO_TreeView").Cast<Transform>().Count());
+		Assert.Equal("help_hdl_the_game", Page());
 	}
 
 	[Fact]
