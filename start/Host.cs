@@ -166,10 +166,11 @@ public static class Host
 			if (path.EndsWith("/GUIWindow_offer_window"))
 			{
 				Over(prefab.transform.Find("cancel_offer_btn"), "cancel, CancelOffer");
-				GameObject slotNumber = prefab.transform.Find("needs/slot_number").gameObject;
-				slotNumber.AddComponent<UILabel>().text = "$.slot_number";
-				Engine.AddScript<LocalizedLabel>(slotNumber);
+				Bound(prefab.transform.Find("needs/slot_number"), "slot_number");
 			}
+			// A reward's information: its headline, title and price.
+			if (path.EndsWith("/GUIWindow_rewardinfo"))
+				foreach (string key in new[] { "headline", "title", "cost_pp" }) Bound(prefab.transform.Find(key), key);
 			// The user's settings: the title slots and the profile images to choose from.
 			if (path.EndsWith("/GUIWindow_user_settings"))
 			{
@@ -313,9 +314,10 @@ public static class Host
 		GameObject roads = Root("CarRoutes", "CarRoutes");
 		Engine.AddScript<CarHandler>(roads);
 		Roads(roads.transform);
-		Boat boat = Engine.AddScript<Boat>(Root("Tanker_SpawnArea"));
-		boat._startPoints = new[] { boat.transform.Find("start_top"), boat.transform.Find("start_bottom") };
-		boat._endPoints = new[] { boat.transform.Find("end_left"), boat.transform.Find("end_right") };
+		GameObject tanker = Root("Tanker_SpawnArea");
+		Boat boat = Engine.AddScript<Boat>(tanker);
+		boat._startPoints = new[] { Point(tanker, "start_top", -700, 100), Point(tanker, "start_bottom", -700, -300) };
+		boat._endPoints = new[] { Point(tanker, "end_left", 400, -500), Point(tanker, "end_right", 700, -500) };
 		CityLife();
 		Engine.AddScript<InitGame>(Root("_InitGame"));
 	}
@@ -349,7 +351,7 @@ public static class Host
 		anglers.transform.Find("angler_0").gameObject.tag = "Angler";
 		Engine.AddScript<Angler>(anglers);
 		Engine.AddScript<Deer>(Root("Deer"));
-		Engine.AddScript<Whale>(Root("Whale"));
+		Engine.AddScript<Whale>(Root("Whale")).gameObject.AddComponent<UIButtonMessage>().functionName = "PlayWhaleAnimation";
 		Engine.AddScript<BeachvolleyDimension>(Root("Beachvolley"));
 	}
 
@@ -394,6 +396,11 @@ public static class Host
 		{
 			GameObject car = parent.Find("Car_" + i).gameObject;
 			car.tag = "Car";
+			// The car's tween tells the car when it has reached its waypoint.
+			TweenPosition tween = car.AddComponent<TweenPosition>();
+			tween.enabled = false;
+			tween.eventReceiver = car;
+			tween.callWhenFinished = "DestinationReached";
 			Engine.AddScript<Car>(car);
 		}
 	}
@@ -443,6 +450,13 @@ public static class Host
 			Engine.Frame(0f);
 		}
 		target.SendMessage("OnClick");
+	}
+
+	// A label that shows the window's data at $.key.
+	static void Bound(Transform label, string key)
+	{
+		label.gameObject.AddComponent<UILabel>().text = "$." + key;
+		Engine.AddScript<LocalizedLabel>(label.gameObject);
 	}
 
 	// A button in a window's content that opens a window over it or acts there: the window stays open.

@@ -102,12 +102,13 @@ public class AchievementTests
 		RENROFENButton engineer = rewards.reward_title.transform.Find("item_02").GetComponentInChildren<RENROFENButton>();
 		Assert.Equal("2", engineer.pAdditionalData["reward_id"]);
 		Play.Click(Window + "wrapper_rewards/_items/reward_title/item_02", string.Empty);
+		Assert.Equal("Unlock now", Play.Text(Play.Window("GUIWindow_rewardinfo"), "headline"));
 		Play.Click("GUIWindow_rewardinfo/unlock_btn", "btn_unlock, UnlockReward");
 		Assert.Equal(new[] { "id=2" }, Play.Calls("/title/buy"));
 		Assert.Equal(50, (double)Play.Data("my_get_stats")["pp"]);
 		Assert.Contains(((JToken)ddol.pWorld.worldData["userRewards"])["titles"], t => (string)t["id"] == "2");
 		Assert.Equal(BtnState.SELECTED, engineer.pBtnState);
-		Assert.NotNull(GameObject.Find("SuccessWindow"));
+		Assert.Equal("The reward is unlocked.", Play.Text(GameObject.Find("SuccessWindow"), "inner"));
 		Play.Wait(1f);
 		Assert.Equal("50", ddol.pUser.pUserStats["pp"].ToString());
 

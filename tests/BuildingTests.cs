@@ -14,17 +14,17 @@ public class BuildingTests
 	static double Credits() { return (double)Play.Data("my_get_stats")["credits"]; }
 
 	// The building menu's entry, its information window and the slots where it fits.
-	static void ShowSlots(string slug)
+	static void ShowSlots(string slug, string tab = "additional")
 	{
 		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_building", "btn_buildingsmenu, ToggleWindow");
-		Play.Click("GUIWindow_buildingsmenu/Window/_menu/item_additional", "GUIWindow_buildingsmenu-scroll_view_additional, ToggleTab");
-		Play.Click("GUIWindow_buildingsmenu/scroll_view_additional/ui_additional/" + slug + "/menu_item_" + slug, "btn_building_info, ToggleWindow");
+		Play.Click("GUIWindow_buildingsmenu/Window/_menu/item_" + tab, "GUIWindow_buildingsmenu-scroll_view_" + tab + ", ToggleTab");
+		Play.Click("GUIWindow_buildingsmenu/scroll_view_" + tab + "/ui_" + tab + "/" + slug + "/menu_item_" + slug, "btn_building_info, ToggleWindow");
 		Play.Click(Info + "building_information/BuildBtn", "btn_show_slots, ToggleWindow");
 	}
 
-	static void Build(string slug, int field)
+	static void Build(string slug, int field, string tab = "additional")
 	{
-		ShowSlots(slug);
+		ShowSlots(slug, tab);
 		Play.Click("_Grid/buildingWrapper/" + slug + "_slot_0" + field + "/slot_inner/slot_" + field, string.Empty);
 	}
 
@@ -90,22 +90,25 @@ public class BuildingTests
 	}
 
 	[Fact]
-	public void APlantStopsAndStartsAfterItsShutdownTime()
+	public void ANewPlantStopsAndStartsAfterItsTypesShutdownTime()
 	{
 		DontDestroyOnLoad ddol = Play.InGame();
-		Play.Click("_Grid/buildingWrapper/ccgpp/ccgpp", string.Empty);
+		Build("chp", 4, "plant");
+		Play.Later(15 * 60 + 1);
+		Play.Click("_Grid/buildingWrapper/chp/chp", string.Empty);
 		Play.Click(Info + "building_active/btn_stop", "stop, BuildingAction");
-		Assert.Equal(new[] { "building_id=103" }, Play.Calls("/my/pause"));
+		Assert.Equal(new[] { "building_id=202" }, Play.Calls("/my/pause"));
 		Play.Later(31);
-		Building ccgpp = ddol.pGrid.GetWorldBuilding("slug", "ccgpp");
-		Assert.Equal(0, ccgpp.active);
-		Assert.Equal(0, (int)Row("ccgpp")["active"]);
+		Building chp = ddol.pGrid.GetWorldBuilding("slug", "chp");
+		Assert.Equal(0, chp.active);
+		Assert.Equal(0, (int)Row("chp")["active"]);
 
-		Play.Click("_Grid/buildingWrapper/ccgpp/ccgpp", string.Empty);
+		Play.Click("_Grid/buildingWrapper/chp/chp", string.Empty);
 		Play.Click(Info + "building_active/btn_start", "start, BuildingAction");
-		Assert.Equal(new[] { "building_id=103" }, Play.Calls("/my/resume"));
+		Assert.Equal(new[] { "building_id=202" }, Play.Calls("/my/resume"));
 		Play.Later(31);
-		Assert.Equal(1, ccgpp.active);
+		Assert.Equal(1, chp.active);
+		Assert.Equal(1, (int)Row("chp")["active"]);
 	}
 
 	[Fact]
@@ -166,6 +169,7 @@ public class BuildingTests
 		Assert.Equal("5,000", care.Find("lbl_credits").GetComponent<UILabel>().text);
 		Assert.Equal("00:00:00", care.Find("lbl_time").GetComponent<UILabel>().text);
 		Assert.False(care.Find("_loading").gameObject.activeSelf);
+		Assert.Equal("Demolish 1/6", Play.Text(care.parent.gameObject, "area_bulldoze/btn_bulldoze/btn_label"));
 		Play.Click(Info + "building_active/area_care/btn_care", "maintain, BuildingAction");
 		Assert.Equal(new[] { "building_id=110" }, Play.Calls("/my/maintain"));
 		Assert.Equal(145000, Credits());

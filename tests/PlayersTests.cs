@@ -67,6 +67,11 @@ public class PlayersTests
 		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_others_profile"));
 		Play.Wait(11f);
 		Assert.True(Play.Calls("/my/last_updated").Count > polls);
+
+		// Every other player's city can be visited.
+		Play.Click("GUIWindow_highscore/highscore_slot_02/profile_btn_02", string.Empty);
+		Play.Click("GUIWindow_others_profile/Visit_Btn", string.Empty);
+		Assert.Equal(new[] { "goc", "ccgpp" }, ddol.pGrid.pBuildingWrapper.Cast<Transform>().Select(t => t.name));
 	}
 
 	[Fact]

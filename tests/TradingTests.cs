@@ -67,12 +67,20 @@ public class TradingTests
 	public void SellingEnergyAndCancellingTheOpenOffer()
 	{
 		DontDestroyOnLoad ddol = Trader();
+		// A technology bought first: the offer placed after it takes an id of its own.
+		Play.Click(W + "technology_buy_area/ico_tech_tree/toggle_gas", "buy_gas, HandleTechTreeRadio");
+		Play.Click(W + "technology_buy_parameters/search_btn", "technology, ShowTradingResult");
+		Play.Do("click " + W + "search_result_technology/offer_01");
+		Play.Click(W + "technology_buy_result/pick", "technology, Phone_OpenTradeAccept");
+		Play.Click(W + "technologyChoiceWindow/buy", "technology, BuyOffer");
+		Assert.Equal(new[] { "id=602" }, Play.Calls("/trade/accept"));
 		Play.Click(W + "energy_sell_area/energy_input/plus", "sell_energy_plus, UpdateInputsByPlusMinus");
 		Assert.Equal("100", Play.Text(Play.Window("GUIWindow_trading"), "energy_sell_area/energy_input/value"));
 		for (int i = 0; i < 10; i++) Play.Do("click " + W + "energy_sell_area/cost_per_hour_input/plus sell_crh_plus, UpdateInputsByPlusMinus");
 		Play.Click(W + "energy_sell_area/sell_energy_btn", "sell_energy, PlaceOffer");
 		Assert.Equal("type=energy&amount=100&price=1.5", Play.Calls("/trade/create").Last());
 		JToken offer = Play.Data("my_get_trades")["seller-nrg-open"]["data"].Single();
+		Assert.Equal("603", (string)offer["id"]);
 		Assert.Contains(Play.Data("trade_market"), o => (string)o["id"] == (string)offer["id"]);
 
 		Play.Click(W + "_menu/menu_item_offers", "offers, HandleOfferTab");

@@ -69,18 +69,25 @@ public class WeatherTests
 		int factor = hour >= 2 && hour < 7 ? 1 : (hour >= 12 && hour < 15) || (hour >= 20 && hour < 22) ? 3 : (hour >= 7 && hour < 10) || (hour >= 15 && hour < 20) ? 4 : 2;
 		Assert.Equal(factor, GameObject.FindGameObjectsWithTag("Car").Length);
 		Assert.StartsWith("Car_", GameObject.FindGameObjectsWithTag("Car")[0].GetComponent<UISprite>().spriteName);
+		// A car drives on from waypoint to waypoint, and the tanker crosses the sea.
+		TweenPosition car = GameObject.FindGameObjectsWithTag("Car")[0].GetComponent<TweenPosition>(), tanker = null;
+		var legs = new System.Collections.Generic.HashSet<Vector3>();
+		for (int i = 0; i < 100; i++, Play.Wait(1f))
+		{
+			legs.Add(car.to);
+			tanker = tanker ?? GameObject.Find("Tanker_SpawnArea").transform.Cast<Transform>().FirstOrDefault(t => t.name == "prefab(Clone)")?.GetComponent<TweenPosition>();
+		}
+		Assert.True(legs.Count > 1);
+		Assert.Equal(-700f, tanker.from.x);
+		Assert.Equal(-500f, tanker.to.y);
 		ddol.pInitGame.pCarHandler.HideCars();
 		Assert.Empty(GameObject.FindGameObjectsWithTag("Car"));
 
-		bool tanker = false;
-		for (int i = 0; i < 60 && !tanker; i++, Play.Wait(1f))
-			tanker = GameObject.Find("Tanker_SpawnArea").transform.Cast<Transform>().Any(t => t.name == "prefab(Clone)" && t.GetComponent<TweenPosition>().enabled);
-		Assert.True(tanker);
 		GameObject.Find("Deer").SendMessage("ScareDeer");
 		UISpriteAnimation deer = GameObject.Find("Deer/Deer_Animation").GetComponent<UISpriteAnimation>();
 		Assert.True(deer.enabled);
 		Assert.Equal("hirsch_", deer.namePrefix);
-		GameObject.Find("Whale").SendMessage("PlayWhaleAnimation");
+		Play.Do("click Whale");
 		Assert.NotNull(GameObject.Find("Whale/Whale_Animation"));
 		Play.Wait(0.1f);
 		Assert.Equal(180, GameObject.Find("Beachvolley").GetComponent<UISprite>().width);

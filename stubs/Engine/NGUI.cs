@@ -159,6 +159,14 @@ public class UIImageButton : MonoBehaviour
 }
 
 public class UIButtonScale : MonoBehaviour { }
+
+// A scene's forward of a tap to a message of its own or another object.
+public class UIButtonMessage : MonoBehaviour
+{
+	public GameObject target;
+	public string functionName;
+	void OnClick() { (target != null ? target : gameObject).SendMessage(functionName); }
+}
 public class UIAnchor : MonoBehaviour { }
 public class UIRoot : MonoBehaviour { }
 public class UIPlaySound : MonoBehaviour { public AudioClip audioClip; }
@@ -224,6 +232,9 @@ public abstract class UITweener : MonoBehaviour
 {
 	public float duration = 1f;
 	public float tweenFactor;
+	// The scene's receiver of the message that the tween has ended.
+	public GameObject eventReceiver;
+	public string callWhenFinished;
 	int _direction = 1;
 
 	protected abstract void OnUpdate(float factor);
@@ -232,7 +243,9 @@ public abstract class UITweener : MonoBehaviour
 	{
 		tweenFactor = Mathf.Clamp01(tweenFactor + (duration > 0f ? Time.deltaTime / duration : 1f) * _direction);
 		OnUpdate(tweenFactor);
-		if ((_direction > 0 && tweenFactor >= 1f) || (_direction < 0 && tweenFactor <= 0f)) enabled = false;
+		if (_direction > 0 ? tweenFactor < 1f : tweenFactor > 0f) return;
+		enabled = false;
+		if (eventReceiver != null && !string.IsNullOrEmpty(callWhenFinished)) eventReceiver.SendMessage(callWhenFinished);
 	}
 
 	public void PlayForward() { _direction = 1; enabled = true; }

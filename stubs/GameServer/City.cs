@@ -105,12 +105,18 @@ namespace GameServer
 				["id"] = id, ["buildings_available_id"] = (int)catalogue["id"], ["slug"] = catalogue["slug"], ["is_passive_building"] = 0,
 				["field_id"] = int.Parse(form["field_id"]), ["num_fields"] = catalogue["num_fields"], ["level"] = 0, ["active"] = 0,
 				["scheduled_action"] = "build", ["valid_from"] = (long)(Seconds + 60 * double.Parse((string)catalogue["initial_build_time"])),
-				["output_unit"] = string.Empty, ["input_unit"] = string.Empty, ["input_type"] = string.Empty, ["shutdown_time"] = "1200",
+				["output_unit"] = string.Empty, ["input_unit"] = string.Empty, ["input_type"] = string.Empty, ["shutdown_time"] = ShutdownTime((string)catalogue["slug"]),
 			};
 			SetLevel(building, 1);
 			Buildings.Add(building);
 			Changed("world");
 			return id;
+		}
+
+		// How long a building of the type takes to shut down, as the game counts it.
+		static string ShutdownTime(string slug)
+		{
+			return slug == "cfspp" || slug == "bmpp" ? "3600" : new[] { "ccgpp", "pvpp", "chp", "hpp", "on-wp", "off-wp", "mcpp" }.Contains(slug) ? "30" : "1200";
 		}
 
 		// The building's figures at the level and, where there is one, the next level's as up_*.

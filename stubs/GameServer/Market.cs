@@ -61,6 +61,7 @@ namespace GameServer
 						["developed"] = new JArray(), ["sales_max_reached"] = new JArray(), ["sold_times"] = "0", ["valid_from"] = (long)Seconds, ["dev_time"] = "0" });
 				else technology["level"] = (int.Parse((string)technology["level"]) + 1).ToString();
 			}
+			_lastTradeId = Math.Max(_lastTradeId, (int)offer["id"]);
 			offer.Remove();
 			Changed("trades");
 			return new JObject { ["status"] = "ok" };
@@ -106,7 +107,9 @@ namespace GameServer
 			return new JObject { ["status"] = "ok", ["data"] = trade["id"] };
 		}
 
-		int NextTradeId() { return Market.Concat(MyTrades()).Concat(Synd("trades")).Select(t => (int)t["id"]).DefaultIfEmpty(0).Max() + 1; }
+		// A new trade's id, above every trade's there is and was.
+		int _lastTradeId;
+		int NextTradeId() { return _lastTradeId = Market.Concat(MyTrades()).Concat(Synd("trades")).Select(t => (int)t["id"]).Append(_lastTradeId).Max() + 1; }
 
 		JToken CancelOffer(string id)
 		{
