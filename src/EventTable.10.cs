@@ -304,7 +304,7 @@ public partial class EventTable : MonoBehaviour
                 if (!NetworkActionDone(result)) break;
                 // The network data is reset even when the window is hidden, so no stale alliance
                 // data is left after leaving.
-                DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().ResetNetworkData("onQuit");
+                Network.ResetNetworkCache("onQuit");
 
                 if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_network"))
                     this.CloseWindow(DDOL.pInitGame.pGuis["GUIWindow_network"].transform.Find("CloseBtn").GetComponent<RENROFENButton>(), new object[] { "GUIWindow_network" });

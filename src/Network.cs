@@ -1290,7 +1290,10 @@ public class Network : RENROFENBehaviour
     contentWrapper.transform.Find("_loading").gameObject.SetActive(false);
   }
 
-  public void ResetNetworkData( string type = "all" )
+  public void ResetNetworkData( string type = "all" ) { ResetNetworkCache(type); }
+
+  // The cached network data lives in the world data, so it is reset with no window as well.
+  public static void ResetNetworkCache( string type = "all" )
   {
     switch (type)
     {
@@ -1310,7 +1313,7 @@ public class Network : RENROFENBehaviour
         _dontDestroy.pWorld.worldData[ "network_chart_member_contracts" ] = string.Empty;
         break;
       case "onQuit" :
-        ResetNetworkData("all");
+        ResetNetworkCache("all");
         // Setting syndicate_id to "0" makes Init and SwitchToMain show the view for a player
         // without an alliance.
         _dontDestroy.pUser.pUserStats[ "syndicate_id" ] = "0";

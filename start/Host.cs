@@ -142,18 +142,30 @@ public static class Host
 					for (int level = 1; level <= 3; level++)
 						foreach (string part in new[] { tree + "_level_" + level, "tech_ico_" + tree + "_" + level })
 							Over(prefab.transform.Find("developments_area/technologies/" + tree + "/level_" + level + "/" + part), "btn_network_technologyinfo, ToggleWindow");
+				// The administration: the alliance's image, its managers and members to select, one
+				// at a time in their groups, and the button that draws the lists anew.
+				ImageChoices(prefab.transform.Find("edit_profile/wrapper_picture/profile_images"), 97);
+				foreach (var (role, group) in new[] { ("manager", 101), ("member", 102) })
+					for (int row = 1; row <= 6; row++) prefab.transform.Find("edit_member/" + role + "/item_wrapper/member_btn_0" + row).gameObject.AddComponent<UIToggle>().group = group;
+				Button(prefab.transform.Find("administration_area/member_btn").gameObject, "resetMember, InitNetworkAdministration");
+				// A contract's amount steps through the game's table of credits or energy.
+				foreach (var (area, table) in new[] { ("trade_credits_area", "tech_trade_price"), ("trade_energy_area", "eu_trade_energy") })
+				{
+					GameObject amount = prefab.transform.Find(area + "/amount").gameObject;
+					Engine.AddScript<PlusMinusInput>(amount, p => p.range_array = table);
+					foreach (string step in new[] { "Plus", "Minus" })
+					{
+						UIButtonMessage tap = amount.transform.Find(step.ToLower()).gameObject.AddComponent<UIButtonMessage>();
+						tap.target = amount;
+						tap.functionName = step;
+					}
+				}
 			}
-			// A new alliance's name, and its image, one of these, the first at the start.
+			// A new alliance's name, and its image, the first at the start.
 			if (path.EndsWith("/GUIWindow_create_network"))
 			{
 				prefab.transform.Find("wrapper_name").gameObject.AddComponent<UIInput>();
-				foreach (var (image, n) in new[] { "default", "engineer", "portrait03", "portrait04" }.Select((image, n) => (image, n + 1)))
-				{
-					UIToggle choice = prefab.transform.Find("images/image_" + n).gameObject.AddComponent<UIToggle>();
-					choice.group = 90;
-					choice.startsActive = n == 1;
-					choice.transform.Find("btn_profile_image").gameObject.AddComponent<UISprite>().spriteName = "p0172_" + image + "_100px_v01_mh";
-				}
+				ImageChoices(prefab.transform.Find("images"), 90).startsActive = true;
 			}
 			// The market: a result row is ticked in its group, the own offers open over the window,
 			// and an offer's window shows its slot and cancels the offer.
@@ -181,13 +193,7 @@ public static class Host
 					Button(item, "title_" + slot);
 					item.AddComponent<UIToggle>().group = 1;
 				}
-				foreach (string image in new[] { "default", "engineer", "portrait03", "portrait04" })
-				{
-					GameObject item = prefab.transform.Find("wrapper_profile_images/profile_images/" + image).gameObject;
-					item.transform.Find("btn_profile_image").gameObject.AddComponent<UISprite>();
-					Button(item, image);
-					item.AddComponent<UIToggle>().group = 2;
-				}
+				ImageChoices(prefab.transform.Find("wrapper_profile_images/profile_images"), 2);
 			}
 			// The help window holds its Help, and its tree the item that each topic copies: a
 			// header, a toggler opening the inner tree, and the button that shows the topic.
@@ -429,7 +435,10 @@ public static class Host
 				if (target == null && words[0] == "click" && text != string.Empty && root != null && path.Contains('/'))
 					target = root.transform.Find(path.Substring(path.IndexOf('/') + 1)).gameObject;
 				if (target == null || !target.activeInHierarchy) { output.WriteLine("no " + path + " on the screen"); return true; }
-				if (words[0] == "type") target.GetComponent<UIInput>().value = text;
+				// Typed into a slider, the value moves it (0 to 1).
+				UISlider slider = target.GetComponents<UISlider>().FirstOrDefault();
+				if (words[0] == "type" && slider != null) slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+				else if (words[0] == "type") target.GetComponent<UIInput>().value = text;
 				else if (words[0] == "show") Show(target.transform, 0, output);
 				else Click(target, text);
 				return true;
@@ -450,6 +459,22 @@ public static class Host
 			Engine.Frame(0f);
 		}
 		target.SendMessage("OnClick");
+	}
+
+	// The profile images to choose from, each a button in the toggle group; answers the first.
+	static UIToggle ImageChoices(Transform parent, int group)
+	{
+		UIToggle first = null;
+		foreach (string image in new[] { "default", "engineer", "portrait03", "portrait04" })
+		{
+			GameObject item = parent.Find(image).gameObject;
+			item.transform.Find("btn_profile_image").gameObject.AddComponent<UISprite>().spriteName = "p0172_" + image + "_100px_v01_mh";
+			Button(item, image);
+			UIToggle toggle = item.AddComponent<UIToggle>();
+			toggle.group = group;
+			first = first ?? toggle;
+		}
+		return first;
 	}
 
 	// A label that shows the window's data at $.key.

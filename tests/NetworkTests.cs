@@ -24,6 +24,35 @@ public class NetworkTests
 
 	static Network Window() { return Play.Window("GUIWindow_network").GetComponent<Network>(); }
 
+	// The government office upgraded by play: the network opens at its level 10, the embassy can be
+	// built at 25, and the embassy opens the city overview.
+	[Fact]
+	public void TheOfficeOpensTheNetworkAtLevelTenAndTheEmbassyAtTwentyFive()
+	{
+		DontDestroyOnLoad ddol = Play.InGame();
+		for (int level = 4; level <= 25; level++)
+		{
+			Play.Click("_Grid/buildingWrapper/goc/goc", string.Empty);
+			Play.Click("GUIWindow_building_info/building_active/area_upgrade/btn_upgrade", "btn_building_upgrade, ToggleWindow");
+			Play.Click("GUIWindow_building_upgrade/StartUpgradeBtn", "upgrade, BuildingAction");
+			Play.Later(level == 4 ? 3601 : level == 5 ? 5401 : 61);
+			if (level > 10) continue;
+			Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_network", "btn_network, ToggleWindow");
+			Assert.Equal(level == 10, ddol.pGUIDependent.IsWindowVisible("GUIWindow_network"));
+		}
+		Assert.Equal(25, ddol.pGrid.GetWorldBuilding("slug", "goc").level);
+
+		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_building", "btn_buildingsmenu, ToggleWindow");
+		Play.Click("GUIWindow_buildingsmenu/Window/_menu/item_additional", "GUIWindow_buildingsmenu-scroll_view_additional, ToggleTab");
+		Assert.False(GameObject.Find("GUIWindow_buildingsmenu/scroll_view_additional/ui_additional/emb").transform.Find("lock").gameObject.activeSelf);
+		Play.Click("GUIWindow_buildingsmenu/scroll_view_additional/ui_additional/emb/menu_item_emb", "btn_building_info, ToggleWindow");
+		Play.Click("GUIWindow_building_info/building_information/BuildBtn", "btn_show_slots, ToggleWindow");
+		Play.Click("_Grid/buildingWrapper/emb_slot_03/slot_inner/slot_3", string.Empty);
+		Play.Later(30 * 60 + 1);
+		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_city", "btn_city_overview, ToggleWindow");
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_city_overview"));
+	}
+
 	[Fact]
 	public void TheHighscoreListsTheAlliancesByPages()
 	{
@@ -67,17 +96,22 @@ public class NetworkTests
 	{
 		DontDestroyOnLoad ddol = Open();
 		Play.Click(W + "wrapper_normal/btn_create", "btn_create_network, ToggleWindow");
-		Play.Do("type GUIWindow_create_network/wrapper_name Tesla Club", "click GUIWindow_create_network/images/image_2");
 		Play.Click("GUIWindow_create_network/btn_create", "create, CreateNetwork");
+		Assert.Equal(new[] { "screen_name=&profile_image_id=1" }, Play.Calls("/syndicate/create"));
+		Assert.Equal("0", (string)Play.Data("my_get_stats")["syndicate_id"]);
+		Play.Do("type GUIWindow_create_network/wrapper_name Tesla Club", "click GUIWindow_create_network/images/engineer");
+		Play.Click("GUIWindow_create_network/btn_create", string.Empty);
 		Play.Wait(2f);
 		Assert.Equal("14", (string)Play.Data("my_get_stats")["syndicate_id"]);
 		Assert.Equal("founder", (string)Play.Data("my_get_userdata")["syndicate_role"]);
 		Assert.Equal(100000, (double)Play.Data("my_get_stats")["credits"]);
 		Assert.Equal("Tesla Club", (string)Play.Data("syndicate")["alliances"].Last()["screen_name"]);
+		Assert.Equal("2", (string)Play.Data("syndicate")["alliances"].Last()["profile_image_id"]);
+		Assert.Equal("My network: Tesla Club", Play.Text(Play.Window("GUIWindow_network"), "wrapper_in_network/network_info/_network_title"));
 	}
 
 	[Fact]
-	public void TheAdministrationPromotesAMemberAndRefreshesItsLists()
+	public void TheAdministrationRenamesAndPromotesDegradesAndExcludesMembers()
 	{
 		DontDestroyOnLoad ddol = Open("2", "admin");
 		Play.Click(W + "wrapper_in_network/btn_profile", "own, OpenNetworkProfile");
@@ -86,14 +120,23 @@ public class NetworkTests
 		Assert.Equal("Grace_Hopper", Play.Text(Window().edit_member, "manager/item_wrapper/member_btn_01/screen_name"));
 		Assert.Equal("2", Play.Text(Window().edit_member, "member/_pagination/total_pages"));
 
-		UIToggle member = Window().edit_member.transform.Find("member/item_wrapper/member_btn_01").GetComponent<UIToggle>();
-		member.group = 102;
-		member.value = true;
+		Play.Do("type " + W + "edit_profile/wrapper_name Power Union 2", "click " + W + "edit_profile/wrapper_picture/profile_images/engineer");
+		Play.Click(W + "edit_profile/btn_save", "save, UpdateNetworkProfile");
+		JToken alliance = Play.Data("syndicate")["alliances"].First(a => (string)a["id"] == "2");
+		Assert.Equal(new[] { "Power Union 2", "2" }, new[] { (string)alliance["screen_name"], (string)alliance["profile_image_id"] });
+
+		// The first member of each list is selected as the list is drawn.
 		Play.Click(W + "edit_member/member/btn_promote", "promote, AdministrateNetworkMember");
 		Assert.Equal(new[] { "their_id=14" }, Play.Calls("/syndicate/promote"));
 		Assert.Equal("admin", (string)Play.Data("worlds").First(w => (int)w["world_id"] == 14)["role"]);
 		Assert.Equal("4", ((JToken)ddol.pWorld.worldData["userNetwork"])["admins"].ToString());
-		Assert.NotNull(ddol.pWorld.worldData["userAdministrationMember"] as JToken);
+
+		Play.Do("click " + W + "edit_member/manager/item_wrapper/member_btn_03");
+		Play.Click(W + "edit_member/manager/btn_degrade", "degrade, AdministrateNetworkMember");
+		Assert.Equal(new[] { "their_id=14" }, Play.Calls("/syndicate/degrade"));
+		Play.Click(W + "edit_member/member/btn_remove", "removeMember, AdministrateNetworkMember");
+		Assert.Equal(new[] { "their_id=14" }, Play.Calls("/syndicate/exclude"));
+		Assert.Equal("0", (string)Play.Data("worlds").First(w => (int)w["world_id"] == 14)["syndicate_id"]);
 	}
 
 	[Fact]
@@ -124,6 +167,26 @@ public class NetworkTests
 
 		Transform offer = Window().trading_area.transform.Find("wrapper_network_trades/_offers/offer_slot_01/offer");
 		Assert.Equal("47", offer.GetComponentInChildren<RENROFENButton>().pAdditionalData["offer_id"]);
+
+		// A credit contract asks for the amount chosen in its steps.
+		Play.Click(W + "wrapper_in_network/btn_profile", "own, OpenNetworkProfile");
+		Play.Click(W + "wrapper_profile/_menu/_menu_own/menu_item_agreements/toggle_agreements", ", InitNetworkTrade");
+		Play.Click(W + "agreements_area/btn_credits/btn_credits/ask_credits_btn", "ask_credits, HandleTradeType");
+		Play.Do("click " + W + "trade_credits_area/amount/plus");
+		Play.Click(W + "trade_credits_area/add_trade_btn", "add, AddNetworkTrade");
+		Assert.Equal("amount=30000&type=syndicate-cr-ask", Play.Calls("/trade/create").Single());
+		Assert.Equal("30000", (string)Play.Data("syndicate")["trades"].Last()["amount"]);
+	}
+
+	[Fact]
+	public void AMemberLeavesTheAlliance()
+	{
+		DontDestroyOnLoad ddol = Open("2", "member");
+		Play.Click(W + "wrapper_in_network/btn_quit", "btn_leave_network, ToggleWindow");
+		Play.Click("GUIWindow_leave_network/btn_wrapper/btn_yes", "quit, QuitNetwork");
+		Assert.Equal("0", (string)Play.Data("my_get_stats")["syndicate_id"]);
+		Assert.Equal("0", ddol.pUser.pUserStats["syndicate_id"].ToString());
+		Assert.True(Play.Window("GUIWindow_network").transform.Find("wrapper_normal").gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -141,7 +204,7 @@ public class NetworkTests
 
 		Play.Click("GUIWindow_network_technologyinfo/btn_area/donate_btn", "donate, DonateForTechnology");
 		Assert.Empty(Play.Calls("/syndicateaccount/donate"));
-		info.transform.Find("balance/range_slider_credits").GetComponent<UISlider>().value = 1f;
+		Play.Do("type GUIWindow_network_technologyinfo/balance/range_slider_credits 1");
 		Play.Click("GUIWindow_network_technologyinfo/btn_area/donate_btn", string.Empty);
 		Assert.Equal("tech_tree=syndicate-growth&level=2&credits=38800&tp=0", Play.Calls("/syndicateaccount/donate").Single());
 		Assert.Equal(111200, (double)Play.Data("my_get_stats")["credits"]);

@@ -105,5 +105,12 @@ public class PlayersTests
 		Assert.Equal(3, ddol.pUser.pUserWorldID);
 		Assert.Equal("Hilltop", Play.Text(ddol.pGUIIndependent.SatisfactionMenu, "user_cityname"));
 		Assert.Equal(new[] { "goc" }, ddol.pGrid.pBuildingWrapper.Cast<Transform>().Select(t => t.name));
+
+		// Back to the first city.
+		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_city", "btn_city_overview, ToggleWindow");
+		Play.Click("GUIWindow_city_overview/scroll_view_cities/ui_cities/town_01/btn_switch", "switch, SwitchCity");
+		Play.Wait(6f);
+		Assert.Equal("sub_id=0", Play.Calls("/game/start").Last());
+		Assert.Equal("Mytown", Play.Text(ddol.pGUIIndependent.SatisfactionMenu, "user_cityname"));
 	}
 }

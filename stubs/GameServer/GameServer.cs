@@ -134,10 +134,12 @@ namespace GameServer
 				"/my/tech_next_dev" })
 				routes[path] = form => Read(path);
 			routes["/my/get_stats"] = form => Stats();
-			// The short list of the building menu: which buildings the player may build now.
+			// The short list of the building menu: which buildings the player may build now, the
+			// embassy once the government office stands at level 25.
 			routes["/my/list_buildings_available"] = form => !form.ContainsKey("xxs") ? Read("/my/list_buildings_available")
 				: new JArray(Read("/my/list_buildings_available").Select(b => new JObject { ["id"] = b["id"],
-					["can_be_built"] = _data["my_list_buildings"].Any(u => (string)u["buildings_available_id"] == (string)b["id"]) ? 0 : b["can_be_built"] }));
+					["can_be_built"] = _data["my_list_buildings"].Any(u => (string)u["buildings_available_id"] == (string)b["id"])
+						|| ((string)b["slug"] == "emb" && (int)Buildings.First(u => (string)u["slug"] == "goc")["level"] < 25) ? 0 : b["can_be_built"] }));
 			routes["/world/get_config"] = form => Read("/world/get_config")[form.GetValueOrDefault("item", string.Empty)] ?? false;
 			routes["/game/play_now"] = PlayNow;
 			routes["/game/rename"] = Rename;

@@ -68,13 +68,14 @@ namespace GameServer
 		}
 
 		// A new offer: energy sold at 1.00 or less goes at once, dearer energy and technology wait on
-		// the market; an alliance contract goes to the alliance or to one member.
+		// the market; an alliance contract goes to the alliance or to one member, with an amount
+		// unless it trades a technology.
 		JToken CreateTrade(Dictionary<string, string> form)
 		{
 			string type = form.GetValueOrDefault("type", string.Empty);
 			if (type.StartsWith("syndicate-"))
 			{
-				if ((string)Stat("syndicate_id") == "0") return Status(false);
+				if ((string)Stat("syndicate_id") == "0" || (!form.ContainsKey("tech_tree") && Number(form.GetValueOrDefault("amount"), 0) <= 0)) return Status(false);
 				JToken to = Worlds().FirstOrDefault(w => (string)w["screen_name"] == form.GetValueOrDefault("target_screen_name"));
 				var contract = new JObject { ["id"] = NextTradeId(), ["type"] = type, ["from"] = 1, ["to"] = to?["world_id"] ?? 0,
 					["amount"] = form.GetValueOrDefault("amount", "0"), ["price"] = form.GetValueOrDefault("price", "0"), ["status"] = "open" };

@@ -43,7 +43,8 @@ namespace GameServer
 		// A player's cities, the asked one first.
 		JToken Profile(Dictionary<string, string> form)
 		{
-			JToken asked = World(form["world_id"]);
+			// A player found by a city's id, or by the token when the asker knows no city.
+			JToken asked = World(form["world_id"]) ?? _data["worlds"].FirstOrDefault(w => (string)w["token"] == form.GetValueOrDefault("token"));
 			if (asked == null) return false;
 			IEnumerable<JToken> cities = _data["worlds"].Where(w => (string)w["token"] == (string)asked["token"]).OrderBy(w => w == asked ? 0 : 1);
 			return new JObject { ["player"] = new JObject { ["screen_name"] = asked["screen_name"] }, ["worlds"] = new JArray(cities.Select(w => new JObject {
