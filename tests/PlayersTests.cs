@@ -105,6 +105,7 @@ public class PlayersTests
 		Assert.Equal(3, ddol.pUser.pUserWorldID);
 		Assert.Equal("Hilltop", Play.Text(ddol.pGUIIndependent.SatisfactionMenu, "user_cityname"));
 		Assert.Equal(new[] { "goc" }, ddol.pGrid.pBuildingWrapper.Cast<Transform>().Select(t => t.name));
+		Assert.Equal("goc_01", Play.Sprite(ddol.pGrid.pBuildingWrapper.gameObject, "goc/goc/building_sprite"));
 
 		// Back to the first city.
 		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_city", "btn_city_overview, ToggleWindow");

@@ -87,11 +87,13 @@ namespace GameServer
 			if (_session != _loggedIn || subId < 0 || subId >= Cities.Count) return null;
 			JToken left = Cities[CurrentCity], city = Cities[subId];
 			left["state"] = new JObject { ["stats"] = _data["my_get_stats"].DeepClone(), ["buildings"] = _data["my_list_buildings"].DeepClone() };
+			var office = new JObject((JObject)_data["my_list_buildings"].First(b => (string)b["slug"] == "goc")) { ["id"] = 300 + subId, ["level"] = 1 };
+			SetLevel(office, 1);
 			JToken state = city["state"] ?? new JObject
 			{
 				["stats"] = new JObject((JObject)_data["my_get_stats"]) { ["id"] = city["id"], ["world_name"] = city["world_name"], ["sub_id"] = subId, ["citizens"] = 1000,
 					["player_score"] = new JObject { ["rank"] = 0, ["total_score"] = 0 } },
-				["buildings"] = new JArray(new JObject((JObject)_data["my_list_buildings"].First(b => (string)b["slug"] == "goc")) { ["id"] = 300 + subId, ["level"] = 1 }),
+				["buildings"] = new JArray(office),
 			};
 			_data["my_get_stats"] = state["stats"].DeepClone();
 			_data["my_list_buildings"] = state["buildings"].DeepClone();
