@@ -372,7 +372,7 @@ namespace UnityEngine
 			{
 				if (!(pair.Key is Component from) || from is Transform) continue;
 				// What Unity serializes: public fields and [SerializeField] ones, lists and arrays copied.
-				// No dictionary: the copy's start as its class makes them.
+				// Dictionaries are not serialized: the copy's start as its class makes them.
 				for (Type t = from.GetType(); t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
 					foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 						if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsNotSerialized && !f.IsInitOnly && !(f.GetValue(from) is IDictionary))

@@ -167,6 +167,7 @@ public class UIButtonMessage : MonoBehaviour
 	public string functionName;
 	void OnClick() { (target != null ? target : gameObject).SendMessage(functionName); }
 }
+
 public class UIAnchor : MonoBehaviour { }
 public class UIRoot : MonoBehaviour { }
 public class UIPlaySound : MonoBehaviour { public AudioClip audioClip; }
