@@ -109,6 +109,15 @@ public class BuildingTests
 		Play.Later(31);
 		Assert.Equal(1, chp.active);
 		Assert.Equal(1, (int)Row("chp")["active"]);
+
+		// Started again while it stops, it runs on.
+		Play.Click("_Grid/buildingWrapper/chp/chp", string.Empty);
+		Play.Click(Info + "building_active/btn_stop", "stop, BuildingAction");
+		Play.Click("_Grid/buildingWrapper/chp/chp", string.Empty);
+		Play.Click(Info + "building_active/btn_start", "start, BuildingAction");
+		Assert.Equal(2, Play.Calls("/my/resume").Count);
+		Play.Later(31);
+		Assert.Equal(1, (int)Row("chp")["active"]);
 	}
 
 	[Fact]

@@ -19,8 +19,8 @@ namespace GameServer
 			routes["/my/build"] = Build;
 			routes["/building/get_level"] = form => Level(form["id"], int.Parse(form["level"])) ?? new JObject();
 			routes["/my/upgrade"] = form => Act(form["id"], b => Upgrade(b, form.GetValueOrDefault("dry") == "1"));
-			routes["/my/pause"] = form => Act(form["building_id"], b => (int)b["active"] == 1 && Schedule(b, "stop", double.Parse((string)b["shutdown_time"])));
-			routes["/my/resume"] = form => Act(form["building_id"], b => (int)b["active"] == 0 && Schedule(b, "start", double.Parse((string)b["shutdown_time"])));
+			routes["/my/pause"] = form => Act(form["building_id"], b => (int)b["active"] == 1 && Schedule(b, "stop", double.Parse((string)b["shutdown_time"])) || TurnBack(b, "start"));
+			routes["/my/resume"] = form => Act(form["building_id"], b => (int)b["active"] == 0 && Schedule(b, "start", double.Parse((string)b["shutdown_time"])) || TurnBack(b, "stop"));
 			routes["/my/revert"] = form => Act(form["building_id"], Revert);
 			routes["/my/bulldoze"] = form => Act(form["id"], Bulldoze);
 			routes["/my/finish"] = form => Act(form["building_id"], Finish);
@@ -59,6 +59,15 @@ namespace GameServer
 			if ((string)building["scheduled_action"] != string.Empty) return false;
 			building["scheduled_action"] = action;
 			building["valid_from"] = (long)(Seconds + seconds);
+			return true;
+		}
+
+		// A start while the plant stops, or a stop while it starts, turns the pending change back.
+		bool TurnBack(JToken building, string action)
+		{
+			if ((string)building["scheduled_action"] != action) return false;
+			building["scheduled_action"] = string.Empty;
+			building["valid_from"] = (long)Seconds;
 			return true;
 		}
 
