@@ -28,10 +28,19 @@ public static class Host
 		bool tablet = Environment.GetEnvironmentVariable("DEVICE") == "tablet";
 		AndroidDevice.rotation = 0;
 		AndroidDevice.orientation = tablet ? 2 : 1;
-		// The game's windows are tagged "GUI", as the prefabs are.
-		// The building window's start and stop are buttons of their own, not action areas.
+		// The game's windows are tagged "GUI", as the prefabs are, and hold their close button; a
+		// window that opens over another closes only itself.
+		string[] over = { "technologyinfo", "technology_cancel", "rewardinfo", "achievementinfo", "network_info", "network_technologyinfo",
+			"network_donation_overview", "offer_window", "others_profile" };
 		Resources.blank = (path, prefab) => {
-			if (path.Contains("_specific/GUIWindow_")) prefab.tag = "GUI";
+			if (path.Contains("_specific/GUIWindow_"))
+			{
+				prefab.tag = "GUI";
+				string window = prefab.name.Substring("GUIWindow_".Length);
+				Button(prefab.transform.Find("CloseBtn").gameObject, "btn_" + window + ", CloseWindow");
+				prefab.transform.Find("CloseBtn").GetComponent<RENROFENButton>().CloseOpenWindows = !over.Contains(window);
+			}
+			// The building window's start and stop are buttons of their own, not action areas.
 			if (path.EndsWith("/GUIWindow_building_info")) Engine.Lacks(prefab.transform.Find("building_active"), "area_start", "area_stop");
 			// The inbox: a message row holds its button and its title.
 			if (path.EndsWith("/GUIWindow_inbox"))
@@ -57,8 +66,10 @@ public static class Host
 					Button(prefab.transform.Find("wrapper_pagination_successes/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeAchievementPage_phone" : "OpenAchievementPage"));
 					Button(prefab.transform.Find("wrapper_pagination_rewards/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeRewardPage_phone" : "OpenRewardPage"));
 				}
-				// Each reward opens its information over the window; the achievements and the
-				// rewards are the window's tabs.
+				// Each achievement and reward opens its information over the window; the achievements
+				// and the rewards are the window's tabs.
+				for (int item = 1; item <= (phone ? 6 : 10); item++)
+					Over(prefab.transform.Find("wrapper_successes/" + (phone ? "successes_items/" : "") + "item_" + item.ToString("00")), "btn_achievementinfo, ToggleWindow");
 				foreach (var (grid, count) in new[] { ("reward_prestige", 10), ("reward_profile_picture", phone ? 16 : 21), ("reward_title", 10) })
 					for (int item = 1; item <= count; item++)
 						Over(prefab.transform.Find("wrapper_rewards/_items/" + grid + "/item_" + item.ToString("00")), "btn_rewardinfo, ToggleWindow");
@@ -72,9 +83,13 @@ public static class Host
 				if (!phone) rewards.successes_items = null;
 			}
 			// Statistics: the graph with its series, found by name, and the buttons that draw it.
+			// The tablet's finance and energy windows hold their information and tabs in a scroll view.
 			if (path.Contains("/GUIWindow_statistics_"))
 			{
 				string type = path.Substring(path.LastIndexOf('_') + 1);
+				string scroll = path.Contains("/tablet_specific/") && type != "population" ? "ui_" + type : null;
+				string holder = scroll == null ? string.Empty : "scroll_view/" + scroll + "/";
+				if (scroll != null) Engine.AddScript<Statistics>(prefab, s => s._informationWrapper = prefab.transform.Find(holder + "_informationWrapper").gameObject);
 				var parts = new System.Collections.Generic.Dictionary<string, string[]> {
 					["population"] = new[] { "Citizens", "Normal", "Syndicate", "_menu/menu_population_figure", "_menu/menu_growth_rate" },
 					["finance"] = new[] { "In", "Out", "InTrades", "InCitizens", "OutRunningCost", "OutDevelopment", "OutTrades", "Credits", "Balance", "_menu/menu_revenue_expenditure",
@@ -87,11 +102,12 @@ public static class Host
 				{
 					if (!part.Contains('/')) { prefab.transform.Find("_graph/" + part + "Series").gameObject.AddComponent<WMG_Series>(); continue; }
 					// A menu button whose wrapper the window holds switches to that tab first.
-					GameObject button = prefab.transform.Find(part).gameObject;
+					GameObject button = prefab.transform.Find(part.StartsWith("wrapper_") ? holder + part : part).gameObject;
 					string tab = part.StartsWith("_menu/") ? "wrapper_" + button.name.Substring(5) : null;
 					bool tabbed = tab != null && parts[type].Any(p => p.StartsWith(tab + "/"));
-					if (tabbed) prefab.transform.Find(tab).gameObject.tag = "ToggleableContent";
-					Button(button, tabbed ? "GUIWindow_statistics_" + type + "-" + tab + "-HandleGraph, ToggleTab" : button.name + ", HandleGraph");
+					if (tabbed) prefab.transform.Find(holder + tab).gameObject.tag = "ToggleableContent";
+					string label = "GUIWindow_statistics_" + type + "-" + (scroll == null ? "" : scroll + "-") + tab + "-HandleGraph, ToggleTab" + (scroll == null ? "" : "ScrollView");
+					Button(button, tabbed ? label : button.name + ", HandleGraph");
 					if (button.name.Contains("comparison")) button.AddComponent<UIToggle>();
 				}
 			}
@@ -114,15 +130,17 @@ public static class Host
 					}
 				}
 			// The research windows on top of the tree open and close only themselves.
-			if (path.EndsWith("/GUIWindow_technologyinfo") || path.EndsWith("/GUIWindow_technology_cancel"))
-			{
-				bool info = path.EndsWith("info");
-				var buttons = new[] { (info ? "CloseBtn" : "cancel_no_btn", "btn_" + (info ? "technologyinfo" : "technology_cancel") + ", CloseWindow"), ("cancel_btn", "btn_technology_cancel, ToggleWindow") };
-				foreach (var (name, label) in buttons.Take(info ? 2 : 1)) Over(prefab.transform.Find(name), label);
-			}
-			// The building menu's tabs.
+			if (path.EndsWith("/GUIWindow_technologyinfo")) Over(prefab.transform.Find("cancel_btn"), "btn_technology_cancel, ToggleWindow");
+			if (path.EndsWith("/GUIWindow_technology_cancel")) Over(prefab.transform.Find("cancel_no_btn"), "btn_technology_cancel, CloseWindow");
+			// The building menu's tabs, and its entries, each opening its building's information
+			// over the menu.
 			if (path.EndsWith("/GUIWindow_buildingsmenu"))
-				foreach (string tab in new[] { "plant", "additional", "prestige" }) prefab.transform.Find("scroll_view_" + tab).gameObject.tag = "ToggleableContent";
+				foreach (var (tab, slugs) in new[] { ("plant", "cfspp nspp ccgpp chp cspp pvpp on-wp off-wp mcpp hpp bmpp pspp"), ("additional", "goc srdcc hvdcss eta sgoc emb cm ssgp"), ("prestige", "p_park1 p_park2") })
+				{
+					prefab.transform.Find("scroll_view_" + tab).gameObject.tag = "ToggleableContent";
+					foreach (string slug in slugs.Split(' '))
+						Over(prefab.transform.Find("scroll_view_" + tab + "/ui_" + tab + "/" + slug + "/menu_item_" + slug), "btn_building_info, ToggleWindow");
+				}
 			// The highscore's players, another player's city, and an alliance's technology level
 			// with its donations open over their window.
 			if (path.EndsWith("/GUIWindow_highscore"))
@@ -148,6 +166,7 @@ public static class Host
 				foreach (var (role, group) in new[] { ("manager", 101), ("member", 102) })
 					for (int row = 1; row <= 6; row++) prefab.transform.Find("edit_member/" + role + "/item_wrapper/member_btn_0" + row).gameObject.AddComponent<UIToggle>().group = group;
 				Button(prefab.transform.Find("administration_area/member_btn").gameObject, "resetMember, InitNetworkAdministration");
+				Over(prefab.transform.Find("wrapper_normal/btn_create"), "btn_create_network, ToggleWindow");
 				// A contract's amount steps through the game's table of credits or energy.
 				foreach (var (area, table) in new[] { ("trade_credits_area", "tech_trade_price"), ("trade_energy_area", "eu_trade_energy") })
 				{
@@ -167,10 +186,20 @@ public static class Host
 				prefab.transform.Find("wrapper_name").gameObject.AddComponent<UIInput>();
 				ImageChoices(prefab.transform.Find("images"), 90).startsActive = true;
 			}
-			// The market: a result row is ticked in its group, the own offers open over the window,
-			// and an offer's window shows its slot and cancels the offer.
+			// The market: the energy search's range sliders with a step for each entry of the
+			// game's tables, a result row ticked in its group, the own offers opening over the
+			// window, and an offer's window that shows its slot and cancels the offer.
 			if (path.EndsWith("/GUIWindow_trading"))
 			{
+				foreach (var (range, steps) in new[] { ("energy_ico/energy", 33), ("costs_per_h_ico/costs", 31) })
+					foreach (string end in new[] { "_min", "_max" })
+					{
+						UISlider slider = prefab.transform.Find("energy_buy_area/" + range + end + "/energytrade_slider_" + range.Substring(range.IndexOf('/') + 1) + end).gameObject.AddComponent<UISlider>();
+						slider.numberOfSteps = steps;
+						slider.value = end == "_max" ? 1f : 0f;
+						slider.eventReceiver = prefab;
+						slider.functionName = "UpdateSliderTarget";
+					}
 				foreach (var (result, group, rows) in new[] { ("search_result_energy", 50, 10), ("search_result_technology", 83, 16) })
 					for (int row = 1; row <= rows; row++) prefab.transform.Find(result + "/offer_" + row.ToString("00")).gameObject.AddComponent<UIToggle>().group = group;
 				for (int slot = 1; slot <= 8; slot++) Over(prefab.transform.Find("wrapper_offers/offer_wrapper/offer_slot_0" + slot + "/offer"), "btn_offer_window, ToggleWindow");
@@ -180,9 +209,12 @@ public static class Host
 				Over(prefab.transform.Find("cancel_offer_btn"), "cancel, CancelOffer");
 				Bound(prefab.transform.Find("needs/slot_number"), "slot_number");
 			}
-			// A reward's information: its headline, title and price.
+			// A reward's information: its headline, title and price, and the unlock button in its area.
 			if (path.EndsWith("/GUIWindow_rewardinfo"))
+			{
 				foreach (string key in new[] { "headline", "title", "cost_pp" }) Bound(prefab.transform.Find(key), key);
+				Button(prefab.transform.Find("unlock_btn/btn_unlock").gameObject, "btn_unlock, UnlockReward");
+			}
 			// The user's settings: the title slots and the profile images to choose from.
 			if (path.EndsWith("/GUIWindow_user_settings"))
 			{
@@ -310,6 +342,12 @@ public static class Host
 		}
 		Button(hud.transform.Find("QuestButton_phone/quest_tab_toggle").gameObject, "quest, HandleQuestDisplay");
 		hud.transform.Find("BottomMail/_blink").gameObject.AddComponent<TweenAlpha>();
+		// The HUD's window buttons, which the tutorial unlocks by name and a closing window makes
+		// clickable again.
+		foreach (string path in new[] { "BottomSettingsHelp/btn_help", "BottomSettingsHelp/btn_settings", "BottomMail/btn_inbox", "PlayerInfoTab/SatisfactionMenu/btn_achievements",
+			"PlayerInfoTab/SatisfactionMenu/btn_stat_population", "PlayerInfoTab/SatisfactionMenu/btn_stat_finance", "PlayerInfoTab/SatisfactionMenu/btn_stat_energy",
+			"MainBottomMenu/btn_menu_trade", "MainBottomMenu/btn_menu_network", "MainBottomMenu/btn_menu_city" })
+			hud.transform.Find(path).gameObject.tag = "GUI_btn";
 		foreach (var (path, step) in new[] { ("MainBottomMenu/btn_menu_building", "2"), ("TopBar_phone/btn_user_energy", "4"), ("TopBar_phone/btn_user_coins", "5"),
 			("TopBar_phone/btn_user_citizen", "6"), ("MainBottomMenu/btn_menu_technology", "9") })
 		{
@@ -385,7 +423,8 @@ public static class Host
 		return prefab;
 	}
 
-	// A square of four waypoints, each leading on in all four directions, and the cars that drive it.
+	// A square of four waypoints, each leading on to its neighbours, to the left or right and to
+	// the top or down, and the cars that drive it.
 	static void Roads(Transform parent)
 	{
 		Transform[] points = Enumerable.Range(0, 4).Select(i => parent.Find("WayPoint_" + i)).ToArray();
@@ -394,8 +433,11 @@ public static class Host
 			points[i].gameObject.tag = "WayPoint";
 			points[i].localPosition = new Vector3(i % 2 * 400f, i / 2 * 300f, 0f);
 			Transform across = points[i ^ 1], along = points[i ^ 2];
+			bool left = i % 2 == 1, top = i < 2;
+			Engine.Lacks(points[i], left ? "nextWayPointRight" : "nextWayPointLeft", top ? "nextWayPointDown" : "nextWayPointTop");
 			Engine.AddScript<CarWayPoints>(points[i].gameObject, w => {
-				w.nextWayPointLeft = across; w.nextWayPointRight = across; w.nextWayPointTop = along; w.nextWayPointDown = along;
+				if (left) w.nextWayPointLeft = across; else w.nextWayPointRight = across;
+				if (top) w.nextWayPointTop = along; else w.nextWayPointDown = along;
 			});
 		}
 		for (int i = 0; i < 21; i++)

@@ -50,6 +50,7 @@ public class AchievementTests
 		Play.Click(Window + "wrapper_successes/successes_items/item_01", "btn_achievementinfo, ToggleWindow");
 		GameObject info = Play.Window("GUIWindow_achievementinfo");
 		Assert.Equal("Hidden treasure", Play.Text(info, "achievement_title"));
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_achievements"));
 	}
 
 	[Fact]
@@ -60,15 +61,13 @@ public class AchievementTests
 		try
 		{
 			DontDestroyOnLoad ddol = Play.InGame();
-			GameObject opener = GameObject.Find("_GUIIndependent/PlayerInfoTab/SatisfactionMenu").transform.Find("btn_grace").gameObject;
-			Play.Do("click _GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_grace btn_achievements, ToggleWindow");
-			opener.GetComponent<RENROFENButton>().pAdditionalData["user_id"] = "11";
-			opener.GetComponent<RENROFENButton>().pAdditionalData["user_name"] = "Grace_Hopper";
-			Play.Do("click _GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_grace btn_achievements, ToggleWindow");
-			Play.Wait(1f);
-			Assert.Equal("world_id=11", Play.Calls("/worldachievement/list_all").Last());
+			Play.Click("_GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_highscore", "btn_highscore, ToggleWindow");
+			Play.Click("GUIWindow_highscore/_pagination/first", "first, LoadHighscorePage");
+			Play.Click("GUIWindow_highscore/highscore_slot_01/profile_btn_01", string.Empty);
+			Play.Click("GUIWindow_others_profile/Achievements_Btn", "btn_achievements, ToggleWindow");
+			Assert.Equal("world_id=11&token=t-grace&screen_name=", Play.Calls("/worldachievement/list_all").Last());
 			GameObject window = Play.Window("GUIWindow_achievements");
-			Assert.EndsWith("Grace_Hopper", Play.Text(window, "main_headline"));
+			Assert.Equal("Achievements of Grace_Hopper", Play.Text(window, "main_headline"));
 			Assert.False(window.transform.Find("menu/menu_item_rewards").gameObject.activeSelf);
 			Transform items = window.transform.Find("wrapper_successes");
 			Assert.Equal(BtnState.SELECTED, items.Find("item_03").GetComponentInChildren<RENROFENButton>().pBtnState);
@@ -103,7 +102,7 @@ public class AchievementTests
 		Assert.Equal("2", engineer.pAdditionalData["reward_id"]);
 		Play.Click(Window + "wrapper_rewards/_items/reward_title/item_02", string.Empty);
 		Assert.Equal("Unlock now", Play.Text(Play.Window("GUIWindow_rewardinfo"), "headline"));
-		Play.Click("GUIWindow_rewardinfo/unlock_btn", "btn_unlock, UnlockReward");
+		Play.Click("GUIWindow_rewardinfo/unlock_btn/btn_unlock", string.Empty);
 		Assert.Equal(new[] { "id=2" }, Play.Calls("/title/buy"));
 		Assert.Equal(50, (double)Play.Data("my_get_stats")["pp"]);
 		Assert.Contains(((JToken)ddol.pWorld.worldData["userRewards"])["titles"], t => (string)t["id"] == "2");
@@ -111,11 +110,17 @@ public class AchievementTests
 		Assert.Equal("The reward is unlocked.", Play.Text(GameObject.Find("SuccessWindow"), "inner"));
 		Play.Wait(1f);
 		Assert.Equal("50", ddol.pUser.pUserStats["pp"].ToString());
+		// The information stays without its unlock button, and closes over the achievements.
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_rewardinfo"));
+		Assert.False(Play.Window("GUIWindow_rewardinfo").transform.Find("unlock_btn").gameObject.activeSelf);
+		Play.Click("GUIWindow_rewardinfo/CloseBtn", string.Empty);
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_rewardinfo"));
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_achievements"));
 
 		// Bought, the title's information offers no second buy.
 		Play.Click(Window + "wrapper_rewards/_items/reward_title/item_02", string.Empty);
 		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_rewardinfo"));
-		Play.Click("GUIWindow_rewardinfo/unlock_btn", string.Empty);
+		Play.Click("GUIWindow_rewardinfo/unlock_btn/btn_unlock", string.Empty);
 		Assert.Single(Play.Calls("/title/buy"));
 	}
 }

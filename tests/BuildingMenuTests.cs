@@ -37,7 +37,7 @@ public class BuildingMenuTests
 		Assert.Equal("true", Entry(menu, "scroll_view_additional", "cm").pAdditionalData["locked"]);
 		Assert.True(menu.transform.Find("scroll_view_additional/ui_additional/cm/lock").gameObject.activeSelf);
 
-		menu.GetComponent<BuildingMenu>().ToggleInnerView(menu.transform.Find("scroll_view_additional"), menu.transform.Find("Window/_menu/item_additional").GetComponent<RENROFENButton>());
+		Play.Click(Menu + "Window/_menu/item_additional", "GUIWindow_buildingsmenu-scroll_view_additional, ToggleTab");
 		Assert.True(menu.transform.Find("scroll_view_additional").gameObject.activeSelf);
 		Assert.False(menu.transform.Find("scroll_view_plant").gameObject.activeSelf);
 		Assert.Equal(BtnState.SELECTED, menu.transform.Find("Window/_menu/item_additional").GetComponent<RENROFENButton>().pBtnState);
@@ -96,6 +96,7 @@ public class BuildingMenuTests
 		Play.Click(Menu + "scroll_view_additional/ui_additional/sgoc/menu_item_sgoc", "btn_building_info, ToggleWindow");
 
 		GameObject info = Play.Window("GUIWindow_building_info");
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_buildingsmenu"));
 		Assert.True(info.transform.Find("building_information").gameObject.activeSelf);
 		Assert.False(info.transform.Find("building_active").gameObject.activeSelf);
 		Assert.Equal("9", info.transform.Find("building_information/BuildBtn").GetComponentInChildren<RENROFENButton>().pAdditionalData["building_id"]);

@@ -17,7 +17,6 @@ public class ConnectionTests
 		DontDestroyOnLoad ddol = Play.InGame();
 		Play.Do("click _GUIIndependent/MainBottomMenu/btn_menu_trade btn_trading, ToggleWindow");
 		GameObject button = GameObject.Find("_GUIIndependent/MainBottomMenu/btn_menu_trade");
-		button.tag = "GUI_btn";
 
 		ddol.HandleErrors("error_1");
 		ddol.HandleErrors("gui_alert_wait_till_refresh");

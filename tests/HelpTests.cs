@@ -44,6 +44,12 @@ public class HelpTests
 		Play.Click("_GUIIndependent/BottomSettingsHelp/btn_help", string.Empty);
 		Assert.Equal(4, Play.Window("GUIWindow_help").transform.Find("GO_TreeView").Cast<Transform>().Count());
 		Assert.Equal("help_hdl_the_game", Page());
+
+		// Its HUD button closes it, and opens it again.
+		Play.Click("_GUIIndependent/BottomSettingsHelp/btn_help", string.Empty);
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_help"));
+		Play.Click("_GUIIndependent/BottomSettingsHelp/btn_help", string.Empty);
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_help"));
 	}
 
 	[Fact]

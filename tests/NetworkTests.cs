@@ -73,10 +73,17 @@ public class NetworkTests
 	[Fact]
 	public void AnAlliancesProfileShowsItsMembersAndCanBeJoined()
 	{
-		Open();
+		DontDestroyOnLoad ddol = Open();
+		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", string.Empty);
+		Play.Click("GUIWindow_network_info/btn_join", "join, RequestNetworkJoin");
+		Assert.Equal(new[] { "syndicate_id=2" }, Play.Calls("/syndicate/apply"));
+		Assert.NotNull(GameObject.Find("SuccessWindow"));
+
 		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", string.Empty);
 		Assert.Equal("10 of 30", Play.Text(Play.Window("GUIWindow_network_info"), "wrapper_data/member_value"));
 		Play.Click("GUIWindow_network_info/btn_member", "x, OpenNetworkProfile");
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_network_info"));
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_network"));
 		Assert.Equal("syndicate_id=2&page=1&pp=6", Play.Calls("/syndicateworld/list_all").Last());
 		Transform members = Window().member_area.transform;
 		Assert.Equal("Cobol City", Play.Text(members.gameObject, "wrapper_member_highscore/network_member_item_01/lbl_world_name"));
@@ -84,11 +91,6 @@ public class NetworkTests
 		Play.Click(W + "member_area/_pagination/next", "next, LoadNetworkMemberPage");
 		Assert.Equal("syndicate_id=2&page=2&pp=6", Play.Calls("/syndicateworld/list_all").Last());
 		Assert.Equal("Town 18", Play.Text(members.gameObject, "wrapper_member_highscore/network_member_item_01/lbl_world_name"));
-
-		Play.Click(W + "wrapper_network_highscore/network_highscore_item_01/item_btn", string.Empty);
-		Play.Click("GUIWindow_network_info/btn_join", "join, RequestNetworkJoin");
-		Assert.Equal(new[] { "syndicate_id=2" }, Play.Calls("/syndicate/apply"));
-		Assert.NotNull(GameObject.Find("SuccessWindow"));
 	}
 
 	[Fact]
@@ -108,6 +110,8 @@ public class NetworkTests
 		Assert.Equal("Tesla Club", (string)Play.Data("syndicate")["alliances"].Last()["screen_name"]);
 		Assert.Equal("2", (string)Play.Data("syndicate")["alliances"].Last()["profile_image_id"]);
 		Assert.Equal("My network: Tesla Club", Play.Text(Play.Window("GUIWindow_network"), "wrapper_in_network/network_info/_network_title"));
+		// The ranking is drawn anew with the new alliance.
+		Assert.Equal("3", Play.Text(Play.Window("GUIWindow_network"), "main_pagination/total_pages"));
 	}
 
 	[Fact]

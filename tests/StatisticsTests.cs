@@ -62,6 +62,22 @@ public class StatisticsTests
 		Assert.False(window.transform.Find("_loading").gameObject.activeSelf);
 	}
 
+	// On the tablet the finance window's tabs sit in its scroll view.
+	[Fact]
+	public void TheTabletsAccountTabDrawsTheCredits()
+	{
+		string device = System.Environment.GetEnvironmentVariable("DEVICE");
+		System.Environment.SetEnvironmentVariable("DEVICE", "tablet");
+		try
+		{
+			Play.InGame();
+			Open("finance");
+			Play.Click("GUIWindow_statistics_finance/_menu/menu_account", string.Empty);
+			Assert.Equal("main=finance&sub=credits&gridsize=1", Play.Calls("/my/get_history").Last());
+		}
+		finally { System.Environment.SetEnvironmentVariable("DEVICE", device); }
+	}
+
 	[Fact]
 	public void TheEnergyProductionIsStackedAndTheFinanceFiguresAddUp()
 	{

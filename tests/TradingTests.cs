@@ -34,12 +34,13 @@ public class TradingTests
 		Assert.Equal("25,000", Play.Text(window, "technology_buy_area/costs_ico/costs_min/value"));
 		Assert.Equal("500,000", Play.Text(window, "technology_buy_area/costs_ico/costs_max/value"));
 
-		UISlider slider = window.transform.Find("energy_buy_area/energy_ico/energytrade_slider_energy_max").GetComponent<UISlider>();
-		slider.numberOfSteps = 33;
-		slider.value = 1f;
-		UIProgressBar.current = slider;
-		Window().UpdateSliderTarget();
-		Assert.Equal("50,000", Play.Text(window, "energy_buy_area/energy_ico/energy_max/value"));
+		// The sliders narrow the energy search.
+		Play.Do("type " + W + "energy_buy_area/energy_ico/energy_min/energytrade_slider_energy_min 0.5",
+			"type " + W + "energy_buy_area/costs_per_h_ico/costs_max/energytrade_slider_costs_max 0.5");
+		Assert.Equal("3,000", Play.Text(window, "energy_buy_area/energy_ico/energy_min/value"));
+		Assert.Equal("2.00", Play.Text(window, "energy_buy_area/costs_per_h_ico/costs_max/value"));
+		Play.Click(W + "energy_buy_parameters/search_btn", "energy, ShowTradingResult");
+		Assert.Equal("role=viewer&min_amount=3000&max_amount=50000&tech_tree=&level=&type=energy&min_price=0.5&max_price=2", Play.Calls("/trade/get_list").Last());
 	}
 
 	[Fact]

@@ -75,6 +75,9 @@ public class WeatherTests
 		for (int i = 0; i < 100; i++, Play.Wait(1f))
 		{
 			legs.Add(car.to);
+			// The car shows the side it drives to.
+			Vector3 way = car.to - car.from;
+			Assert.StartsWith(Math.Abs(way.x) > Math.Abs(way.y) ? (way.x > 0 ? "Car_right" : "Car_left") : way.y > 0 ? "Car_top" : "Car_bottom", car.GetComponent<UISprite>().spriteName);
 			tanker = tanker ?? GameObject.Find("Tanker_SpawnArea").transform.Cast<Transform>().FirstOrDefault(t => t.name == "prefab(Clone)")?.GetComponent<TweenPosition>();
 		}
 		Assert.True(legs.Count > 1);

@@ -115,14 +115,23 @@ public class UIProgressBar : UIWidget
 {
 	public static UIProgressBar current;
 	public int numberOfSteps;
+	// A moved bar tells its receiver, with current set to the bar.
+	public GameObject eventReceiver;
+	public string functionName;
 	[SerializeField] float _value;
 	public float value
 	{
 		get { return _value; }
 		set
 		{
+			float old = _value;
 			_value = Mathf.Clamp01(value);
 			if (numberOfSteps > 1) _value = Mathf.Round(_value * (numberOfSteps - 1)) / (numberOfSteps - 1);
+			if (_value == old || eventReceiver == null) return;
+			UIProgressBar previous = current;
+			current = this;
+			eventReceiver.SendMessage(functionName);
+			current = previous;
 		}
 	}
 	public void ForceUpdate() { }
