@@ -31,7 +31,7 @@ public static class Host
 		// The game's windows are tagged "GUI", as the prefabs are, and hold their close button; a
 		// window that opens over another closes only itself.
 		string[] over = { "technologyinfo", "technology_cancel", "rewardinfo", "achievementinfo", "network_info", "network_technologyinfo",
-			"network_donation_overview", "offer_window", "others_profile" };
+			"network_donation_overview", "offer_window", "others_profile", "create_network" };
 		Resources.blank = (path, prefab) => {
 			if (path.Contains("_specific/GUIWindow_"))
 			{
@@ -52,8 +52,9 @@ public static class Host
 				row.transform.Find("title").gameObject.AddComponent<UILabel>();
 				Engine.AddScript<Inbox>(prefab, inbox => inbox.message_item = row);
 			}
-			// Achievements and rewards: the side menus of categories, the page buttons, and the
-			// reward grids in the rewards' content area (the phone lists its achievements apart).
+			// Achievements and rewards: the side menus of categories, the page buttons (five on the
+			// phone, three on the tablet), and the reward grids in the rewards' content area (the
+			// phone lists its achievements apart).
 			if (path.EndsWith("/GUIWindow_achievements"))
 			{
 				bool phone = path.Contains("/phone_specific/");
@@ -61,7 +62,7 @@ public static class Host
 					Button(prefab.transform.Find("wrapper_successes/_menu_side_successes/btn_" + category).gameObject, "achievement_category_" + category + ", OpenAchievementPage" + (phone ? "_phone" : ""));
 				foreach (string category in new[] { "prestige", "profile_picture", "titles" })
 					Button(prefab.transform.Find("wrapper_rewards/_menu_side_rewards/btn_" + category).gameObject, "reward_category_" + category + ", OpenRewardPage" + (phone ? "_phone" : ""));
-				for (int page = 1; page <= 5; page++)
+				for (int page = 1; page <= (phone ? 5 : 3); page++)
 				{
 					Button(prefab.transform.Find("wrapper_pagination_successes/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeAchievementPage_phone" : "OpenAchievementPage"));
 					Button(prefab.transform.Find("wrapper_pagination_rewards/page_0" + page + "_btn").gameObject, page + ", " + (phone ? "ChangeRewardPage_phone" : "OpenRewardPage"));
@@ -344,8 +345,9 @@ public static class Host
 		hud.transform.Find("BottomMail/_blink").gameObject.AddComponent<TweenAlpha>();
 		// The HUD's window buttons, which the tutorial unlocks by name and a closing window makes
 		// clickable again.
-		foreach (string path in new[] { "BottomSettingsHelp/btn_help", "BottomSettingsHelp/btn_settings", "BottomMail/btn_inbox", "PlayerInfoTab/SatisfactionMenu/btn_achievements",
+		foreach (string path in new[] { "BottomSettingsHelp/btn_help", "BottomSettingsHelp/btn_settings", "BottomMail/gui_mail", "PlayerInfoTab/SatisfactionMenu/btn_achievements",
 			"PlayerInfoTab/SatisfactionMenu/btn_stat_population", "PlayerInfoTab/SatisfactionMenu/btn_stat_finance", "PlayerInfoTab/SatisfactionMenu/btn_stat_energy",
+			"PlayerInfoTab/SatisfactionMenu/toggle_highscore", "PlayerInfoTab/SatisfactionMenu/toggle_points",
 			"MainBottomMenu/btn_menu_trade", "MainBottomMenu/btn_menu_network", "MainBottomMenu/btn_menu_city" })
 			hud.transform.Find(path).gameObject.tag = "GUI_btn";
 		foreach (var (path, step) in new[] { ("MainBottomMenu/btn_menu_building", "2"), ("TopBar_phone/btn_user_energy", "4"), ("TopBar_phone/btn_user_coins", "5"),

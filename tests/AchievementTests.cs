@@ -61,7 +61,7 @@ public class AchievementTests
 		try
 		{
 			DontDestroyOnLoad ddol = Play.InGame();
-			Play.Click("_GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_highscore", "btn_highscore, ToggleWindow");
+			Play.Click("_GUIIndependent/PlayerInfoTab/SatisfactionMenu/toggle_highscore", "btn_highscore, ToggleWindow");
 			Play.Click("GUIWindow_highscore/_pagination/first", "first, LoadHighscorePage");
 			Play.Click("GUIWindow_highscore/highscore_slot_01/profile_btn_01", string.Empty);
 			Play.Click("GUIWindow_others_profile/Achievements_Btn", "btn_achievements, ToggleWindow");
@@ -72,6 +72,7 @@ public class AchievementTests
 			Transform items = window.transform.Find("wrapper_successes");
 			Assert.Equal(BtnState.SELECTED, items.Find("item_03").GetComponentInChildren<RENROFENButton>().pBtnState);
 			Assert.Equal(BtnState.ENABLED_COLLIDER, items.Find("item_01").GetComponentInChildren<RENROFENButton>().pBtnState);
+			Assert.Equal(new[] { "page_01_btn", "page_02_btn" }, window.transform.Find("wrapper_pagination_successes").Cast<Transform>().Where(t => t.name.EndsWith("_btn") && t.gameObject.activeSelf).Select(t => t.name));
 
 			Play.Click(Window + "menu/menu_item_successes", "successes, TriggerAchievementWindow");
 			Assert.Equal(BtnState.SELECTED, items.Find("item_03").GetComponentInChildren<RENROFENButton>().pBtnState);

@@ -11,7 +11,7 @@ public class InboxTests
 	static DontDestroyOnLoad OpenInbox()
 	{
 		DontDestroyOnLoad ddol = Play.InGame();
-		Play.Click("_GUIIndependent/BottomMail/btn_inbox", "btn_inbox, ToggleWindow");
+		Play.Click("_GUIIndependent/BottomMail/gui_mail", "btn_inbox, ToggleWindow");
 		return ddol;
 	}
 
@@ -40,7 +40,7 @@ public class InboxTests
 		Play.Boot();
 		((JArray)Play.Data("messageinbox_find_all")).Clear();
 		Play.Login();
-		Play.Click("_GUIIndependent/BottomMail/btn_inbox", "btn_inbox, ToggleWindow");
+		Play.Click("_GUIIndependent/BottomMail/gui_mail", "btn_inbox, ToggleWindow");
 		Assert.Equal(new[] { "No messages" }, Titles());
 		Assert.False(Play.Window("GUIWindow_inbox").transform.Find("message_actions").gameObject.activeSelf);
 	}

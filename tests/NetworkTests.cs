@@ -101,8 +101,13 @@ public class NetworkTests
 		Play.Click("GUIWindow_create_network/btn_create", "create, CreateNetwork");
 		Assert.Equal(new[] { "screen_name=&profile_image_id=1" }, Play.Calls("/syndicate/create"));
 		Assert.Equal("0", (string)Play.Data("my_get_stats")["syndicate_id"]);
+		// The creation window closes by itself, over the network window.
+		Play.Click("GUIWindow_create_network/CloseBtn", string.Empty);
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_create_network"));
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_network"));
+		Play.Click(W + "wrapper_normal/btn_create", string.Empty);
 		Play.Do("type GUIWindow_create_network/wrapper_name Tesla Club", "click GUIWindow_create_network/images/engineer");
-		Play.Click("GUIWindow_create_network/btn_create", string.Empty);
+		Play.Click("GUIWindow_create_network/btn_create", "create, CreateNetwork");
 		Play.Wait(2f);
 		Assert.Equal("14", (string)Play.Data("my_get_stats")["syndicate_id"]);
 		Assert.Equal("founder", (string)Play.Data("my_get_userdata")["syndicate_role"]);

@@ -12,7 +12,7 @@ public class PlayersTests
 	public void TheHighscoreOpensAtThePlayersPage()
 	{
 		DontDestroyOnLoad ddol = Play.InGame();
-		Play.Click(Info + "btn_highscore", "btn_highscore, ToggleWindow");
+		Play.Click(Info + "toggle_highscore", "btn_highscore, ToggleWindow");
 		Assert.Equal("20", ddol.pUser.pUserRank);
 		Assert.Equal(new[] { "page=2" }, Play.Calls("/world/get_highscores"));
 		GameObject window = Play.Window("GUIWindow_highscore");
@@ -31,13 +31,19 @@ public class PlayersTests
 		Assert.Equal("11", window.transform.Find("highscore_slot_01/profile_btn_01").GetComponent<RENROFENButton>().pAdditionalData["user_id"]);
 		Play.Click("GUIWindow_highscore/_pagination/last", "last, LoadHighscorePage");
 		Assert.Equal(3, Play.Calls("/world/get_highscores").Count);
+
+		// Its HUD button closes it, and opens it again.
+		Play.Click(Info + "toggle_highscore", string.Empty);
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_highscore"));
+		Play.Click(Info + "toggle_highscore", string.Empty);
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_highscore"));
 	}
 
 	[Fact]
 	public void AnotherPlayersCityIsVisitedAndLeft()
 	{
 		DontDestroyOnLoad ddol = Play.InGame();
-		Play.Click(Info + "btn_highscore", "btn_highscore, ToggleWindow");
+		Play.Click(Info + "toggle_highscore", "btn_highscore, ToggleWindow");
 		Play.Click("GUIWindow_highscore/_pagination/first", "first, LoadHighscorePage");
 		Play.Click("GUIWindow_highscore/highscore_slot_01/profile_btn_01", string.Empty);
 		Assert.Equal("world_id=11&token=t-grace&screen_name=", Play.Calls("/their/get_profile").Single());
@@ -80,11 +86,15 @@ public class PlayersTests
 		DontDestroyOnLoad ddol = Play.Boot();
 		Play.Own("emb", 104, 6, 3, 2);
 		Play.Login();
-		Play.Click(Info + "btn_points", "btn_points, ToggleWindow");
+		Play.Click(Info + "toggle_points", "btn_points, ToggleWindow");
 		GameObject points = Play.Window("GUIWindow_points");
 		Assert.Equal("Mytown", Play.Text(points, "col_wrapper_01/lbl_city_name"));
 		Assert.Equal("Seaside", Play.Text(points, "col_wrapper_02/lbl_city_name"));
 		Assert.False(points.transform.Find("col_wrapper_03").gameObject.activeSelf);
+		Play.Click(Info + "toggle_points", string.Empty);
+		Assert.False(ddol.pGUIDependent.IsWindowVisible("GUIWindow_points"));
+		Play.Click(Info + "toggle_points", string.Empty);
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_points"));
 
 		Play.Click("_GUIIndependent/MainBottomMenu/btn_menu_city", "btn_city_overview, ToggleWindow");
 		Transform towns = Play.Window("GUIWindow_city_overview").transform.Find("scroll_view_cities/ui_cities");

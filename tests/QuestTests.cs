@@ -60,6 +60,10 @@ public class QuestTests
 		Assert.True(GameObject.Find(Action + "/tutorial_arrow") != null);
 		Assert.Equal(BtnState.INACTIVE, GameObject.Find("_GUIIndependent/MainBottomMenu/btn_menu_building").GetComponent<RENROFENButton>().pBtnState);
 		Assert.Null(GameObject.Find("_GUIIndependent/QuestMenu/quest_tab_finanzen"));
+		// The first step unlocks the mail.
+		Play.Click("_GUIIndependent/BottomMail/gui_mail", "btn_inbox, ToggleWindow");
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_inbox"));
+		Play.Click("_GUIIndependent/QuestMenu/quest_tab_tutorial", string.Empty);
 
 		Play.Do("type " + Input + " New Town", "wait 2");
 		Assert.Equal("unsolved_tutorial", Tab(ddol, "tutorial"));
