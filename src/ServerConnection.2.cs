@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -307,7 +308,7 @@ public class ServerConnection : RENROFENBehaviour
 							{
 
 								_jsonResult = responseTxt.Replace("-null", "-n-u-l-l");
-								_jsonResult = _jsonResult.Replace("null" , "\"\"");
+								_jsonResult = Regex.Replace(_jsonResult, "(?<=[:,\\[]\\s*)null(?=\\s*[,\\]}])", "\"\"");
 								_jsonResult = _jsonResult.Replace("-n-u-l-l" , "-null");
 								
 								// Check for ErrorPage HTML (has only true or false in DOCTYPE)
@@ -384,6 +385,7 @@ public class ServerConnection : RENROFENBehaviour
 						else 
 						{	
 							_openURL = Url;
+							if(QueueType) _whenQueue.Dequeue();
 							HandleState(responseStatus);
 						
 							// Redirect or unauthorized counts as a forced logout: pending requests
@@ -391,6 +393,7 @@ public class ServerConnection : RENROFENBehaviour
 							if (responseStatus == 302 || responseStatus == 401)
 							{
 								_processQueue.Clear();
+								_whenQueue.Clear();
 								
 								if(Url != "/game/start") {
 									// Delayed by 3 seconds, giving the error message time to show
@@ -398,14 +401,14 @@ public class ServerConnection : RENROFENBehaviour
 									Invoke("CancelAppAndGoToMainMenu", 3.0f);
 								}else {
 									RENROFENEvent eventTable = new RENROFENEvent(RENROFENBehaviour._dontDestroy.pEventTable);
-									eventTable.RootEvent(CallBackFunction, _jsonResult, o);
+									eventTable.RootEvent(CallBackFunction, "false", o);
 								}
 							}
 						}
 
 					}
 							
-		}
+		} else if(QueueType) _whenQueue.Dequeue();
 
 			
 	}
@@ -558,9 +561,14 @@ public class ServerConnection : RENROFENBehaviour
 		} else {
 			// fire continues which are on pause now
 			_dontDestroy.pEventTable.pGoing_to_reload = false;
-			// Drops anything still queued so the replayed request is the only one left.
+			// Puts the replayed request ahead of the requests still waiting.
+			Queue<IEnumerator> tempQueue = new Queue<IEnumerator>(_processQueue.ToArray());
 			_processQueue.Clear();
 			_processQueue.Enqueue(SendRequest(_lostURI, _lostHttpType, _lostFunctName, _lostPost_form, null, _lostUpdateWorldData, gather, _lostAdditionalData));	
+			foreach(IEnumerator item in tempQueue)
+			{
+				_processQueue.Enqueue(item);
+			}
 			if (error_window != null) 
 			{	
 				Destroy(error_window);

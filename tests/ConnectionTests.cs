@@ -65,6 +65,7 @@ public class ConnectionTests
 		using (var other = new HttpClient())
 			other.PostAsync(Host.Server.Url + "/game/start", new FormUrlEncodedContent(new Dictionary<string, string> {
 				["screen_name"] = (string)player["screen_name"], ["token"] = (string)player["token"] })).Wait();
+		Play.Click("_Grid/buildingWrapper/srdcc/srdcc", string.Empty);
 
 		for (int i = 0; i < 100 && GameObject.Find("ErrorWindow") == null; i++) Play.Wait(0.1f);
 		Assert.Equal("An unknown error occured.", Popup("ErrorWindow"));
@@ -72,6 +73,12 @@ public class ConnectionTests
 		Play.Wait(3f);
 		Assert.Equal("MainMenu", Application.loadedLevelName);
 		Assert.True(ddol.autoLogedOut);
+
+		// Logged out while the building's window asked for its data, the next login shows it.
+		Play.Wait(5f);
+		Play.Login();
+		Play.Click("_Grid/buildingWrapper/srdcc/srdcc", string.Empty);
+		Assert.Equal("35,000", Play.Text(Play.Window("GUIWindow_building_info"), "building_active/area_upgrade/lbl_credits"));
 	}
 
 	[Fact]
@@ -86,8 +93,11 @@ public class ConnectionTests
 		string lost = ddol.GetComponent<ServerConnection>().pLostURI;
 		int lostCalls = Play.Calls(lost).Count;
 
+		Play.Click("_Grid/buildingWrapper/srdcc/srdcc", string.Empty);
+
 		Host.Server.Start();
 		Play.Wait(4f);
+		Assert.Equal("35,000", Play.Text(Play.Window("GUIWindow_building_info"), "building_active/area_upgrade/lbl_credits"));
 		Assert.True(ddol.GetComponent<ServerConnection>().pConnection);
 		Assert.Null(GameObject.Find("ErrorWindow"));
 		Assert.True(Play.Calls(lost).Count > lostCalls);

@@ -45,6 +45,18 @@ public class LoginTests
 	}
 
 	[Fact]
+	public void ANameHoldingNullLoadsTheWorld()
+	{
+		DontDestroyOnLoad ddol = Play.Boot();
+		Play.Click("_loginHandler/play_btn", "play_now, HandleLoginButtons");
+		Play.Do("type " + Name + " Annulla");
+		Play.Click(Start, "startGameWithUsername, HandleLoginButtons");
+		Play.Wait(4f);
+		Assert.Equal("Annulla", Play.Text(ddol.pGUIIndependent.SatisfactionMenu, "user_screen_name"));
+		Assert.Equal("Mytown", Play.Text(ddol.pGUIIndependent.SatisfactionMenu, "user_cityname"));
+	}
+
+	[Fact]
 	public void AKnownAccountPlaysOnAtOnce()
 	{
 		Play.Boot();
