@@ -167,7 +167,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 
 			if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 			{
-				_GUIWindow.transform.Find("building_name").localPosition = new Vector2(-433, 2200);
+				_GUIWindow.transform.Find("building_name").localPosition = new Vector2(-433, 220);
 				building_content_information.transform.localPosition = new Vector2(-119, 145);
 			}
 			else
@@ -620,7 +620,7 @@ public class BuildingInformationWindow : RENROFENBehaviour
 					double valid_from = buildingData.valid_from;
 					// build_time is in minutes and the countdown takes seconds. Example: "2.5"
 					// gives 150.
-					double countdown_time = Math.Round(60 * double.Parse(buildingData.current_level.build_time));
+					double countdown_time = Math.Round(60 * double.Parse(buildingData.current_level.build_time, System.Globalization.CultureInfo.InvariantCulture));
 					building_active.transform.Find("building_lvl").GetComponent<Countdown>().StartCountdown(countdown_time, valid_from, buildingData.scheduled_action, false, true, building_active.transform.Find("building_lvl").gameObject);
 				}
 				else

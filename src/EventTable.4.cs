@@ -55,8 +55,8 @@ public partial class EventTable
 	{
 		GameObject GUIWindow = additional[ 0 ] as GameObject;
 		
-		// The server answers "false" on failure; in that case only the loader is removed and the
-		// player stays in the current city.
+		// The server answers "false" on failure; in that case the loader is removed and the player
+		// returns to the own city, undoing what GUIWindow_city_data changed before the answer.
 		if( result.ToLower() != "false" )
 		{
 			var resultToken = JToken.Parse( result );
@@ -99,9 +99,10 @@ public partial class EventTable
 			
 			DDOL.pInitGame.pCarHandler.InitCars();
 		}
-		else if( DDOL.pInitGame.LoaderInstance != null )
+		else
 		{
-			DDOL.pInitGame.RemoveLoader();
+			if( DDOL.pInitGame.LoaderInstance != null ) DDOL.pInitGame.RemoveLoader();
+			ReturnToOwnCity( null );
 		}
 	}
 	
@@ -324,7 +325,7 @@ public partial class EventTable
 		levelText.text = DDOL.pLocalizedText.GetLocalizedLabel( "building_headline_upgrade_level" ) + " " + ( building.level+1 );
 		
 		// Build time is stored in minutes and shown in seconds, for example 1.5 becomes 90.
-		double buildTime = Math.Round( float.Parse( building.next_level.build_time.ToString() ) * 60 );
+		double buildTime = Math.Round( float.Parse( building.next_level.build_time.ToString(), System.Globalization.CultureInfo.InvariantCulture ) * 60 );
 		var durationText = GUIWindow.transform.Find( "duration" ).Find( "value_lbl" ).GetComponent<UILabel>();
 		durationText.text = DDOL.date_format( buildTime.ToString( ), false );
 		
@@ -561,7 +562,7 @@ public partial class EventTable
 				building.scheduled_action 		= "build";
 				// The completion time is the global timestamp plus the build time converted from
 				// minutes to rounded seconds, for example a build time of 2.5 gives now + 150.
-				building.valid_from 			= double.Parse( ( DDOL.GlobalTimestamp()+Math.Round( 60 * double.Parse( building.initial_level.build_time ) ) ).ToString() );
+				building.valid_from 			= double.Parse( ( DDOL.GlobalTimestamp()+Math.Round( 60 * double.Parse( building.initial_level.build_time, System.Globalization.CultureInfo.InvariantCulture ) ) ).ToString() );
 				
 				// place building instantly
 				DDOL.pGrid.PlaceBuilding( building, triggerButton.pAdditionalData[ "field_id" ], userBuildingID );
@@ -585,7 +586,7 @@ public partial class EventTable
 			case "upgrade":
 				
 				building.scheduled_action 		= "upgrade";
-				building.valid_from 			= double.Parse( ( DDOL.GlobalTimestamp()+Math.Round( 60 * double.Parse( building.next_level.build_time ) ) ).ToString() );
+				building.valid_from 			= double.Parse( ( DDOL.GlobalTimestamp()+Math.Round( 60 * double.Parse( building.next_level.build_time, System.Globalization.CultureInfo.InvariantCulture ) ) ).ToString() );
 				( DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ) as Transform ).GetComponent<GridBuilding>().HandleBuildingState( "upgrade" );
 				
 				DDOL.pGUIDependent.ResetGUIWindows();

@@ -465,9 +465,9 @@ public class Grid : RENROFENBehaviour
 			_buildingWrapper = gameObject.transform.Find("buildingWrapper");
 		}
 		
-		// With no passives recorded yet nothing is added or bulldozed; the first load must come
-		// from CreateGrid.
-		if( _passives.Count > 0 )
+		// Before CreateGrid has set the slots nothing is added or bulldozed; the first load must
+		// come from CreateGrid.
+		if( _slots != null )
 		{
 			building_data.ForEach( delegate( JToken passive_building )
 			{

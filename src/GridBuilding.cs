@@ -314,7 +314,7 @@ public class GridBuilding : GUIDependent {
 		double valid_from = _building.valid_from;
 		// build_time is parsed as minutes and converted to whole seconds. For example, "1.5" gives
 		// 90. A non-numeric string throws here before any visual state changes.
-		double animTime = Math.Round (double.Parse (_building.current_level.build_time) * 60);
+		double animTime = Math.Round (double.Parse (_building.current_level.build_time, System.Globalization.CultureInfo.InvariantCulture) * 60);
 		int bulldoze_time = 0;		
 		
 		//handle nspp special case
@@ -409,10 +409,9 @@ public class GridBuilding : GUIDependent {
 							Debug.LogError("Can't find graphic '" + construction + "' - " + ex.ToString());
 						}
 						
-						// Because && binds tighter than ||, cspp and pvpp activate the crane even
-						// when crane_animation is null or num_fields exceeds 2. In that case
-						// crane_animation must exist on those slots.
-						if (crane_animation != null && num_fields <= 2 && !RENROFENBehaviour._dontDestroy.pWorld.buildingsWithoutCranes.Contains(slug) || (slug == "cspp" || slug == "pvpp")) {
+						// cspp and pvpp activate the crane even when num_fields exceeds 2, when their
+						// slot has one.
+						if (crane_animation != null && (num_fields <= 2 && !RENROFENBehaviour._dontDestroy.pWorld.buildingsWithoutCranes.Contains(slug) || (slug == "cspp" || slug == "pvpp"))) {
 							crane_animation.SetActive(true);
 							if (slug == "ccgpp") {
 								crane_animation.transform.localPosition = new Vector2(-54f, 56.6f);
@@ -432,9 +431,9 @@ public class GridBuilding : GUIDependent {
 				break;
 			case "upgrade":
 				if (valid_from > currTimestamp) {
-					// Unlike build and bulldoze, this reads BuildingInfoSchema without a null
-					// check, so upgrade requires the schema to be present.
-					if (_building.BuildingInfoSchema["upgrade"] != null) {
+					// As in build and bulldoze, a missing BuildingInfoSchema is allowed; it leaves
+					// upgrade empty.
+					if (_building.BuildingInfoSchema != null && _building.BuildingInfoSchema["upgrade"] != null) {
 						upgrade = _building.BuildingInfoSchema["upgrade"].ToString();
 					}
 					
@@ -504,7 +503,7 @@ public class GridBuilding : GUIDependent {
 							}
 						}			
 					}
-					else if (construction == String.Empty) {
+					else if (destruction == String.Empty) {
 						building_image.SetActive(true);
 						building_scheduled_image.SetActive(false);
 					}

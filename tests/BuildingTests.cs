@@ -218,5 +218,39 @@ public class BuildingTests
 		Host.Server.Changed("world");
 		Play.Wait(12f);
 		Assert.Equal("house_03", added.building_image.GetComponent<UISprite>().spriteName);
+
+		// With every house torn down, the next one is built all the same.
+		rows.Remove(Row("house"));
+		Host.Server.Changed("world");
+		Play.Wait(12f);
+		Play.Later(11);
+		Assert.Null(Grid("civil_building_203"));
+		rows.Add(JObject.Parse("{'id': 204, 'buildings_available_id': 102, 'slug': 'house', 'is_passive_building': 1, 'field_id': 10, 'level': 1, 'active': 1, 'scheduled_action': '', 'valid_from': 1700000000, 'image_path': '/img/civil/house_01.png'}"));
+		Host.Server.Changed("world");
+		Play.Wait(12f);
+		Assert.NotNull(Grid("civil_building_204"));
+	}
+
+	[Fact]
+	public void BuildTimesCountDownWithoutABuildingsSchemaAndOnAGermanDevice()
+	{
+		Play.Boot();
+		Row("srdcc")["scheduled_action"] = "upgrade";
+		Row("srdcc")["valid_from"] = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 1200;
+		((JObject)Play.Data("js_buildingInfo")).Remove("srdcc");
+		Play.Data("my_list_buildings_available").First(b => (string)b["slug"] == "eta")["initial_build_time"] = "1.5";
+		Play.Login();
+		Assert.True(Grid("srdcc").gameObject.activeSelf);
+		Assert.Matches("^(20:00|19:5.)$", Play.Text(Grid("srdcc").gameObject, "countdown/cd_time"));
+		Assert.NotNull(Grid("ccgpp"));
+
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		try
+		{
+			Build("eta", 3);
+			Assert.Matches("^(01:30|01:2.)$", Play.Text(Grid("eta").gameObject, "countdown/cd_time"));
+		}
+		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
 	}
 }

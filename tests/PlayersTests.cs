@@ -78,6 +78,15 @@ public class PlayersTests
 		Play.Click("GUIWindow_highscore/highscore_slot_02/profile_btn_02", string.Empty);
 		Play.Click("GUIWindow_others_profile/Visit_Btn", string.Empty);
 		Assert.Equal(new[] { "goc", "ccgpp" }, ddol.pGrid.pBuildingWrapper.Cast<Transform>().Select(t => t.name));
+
+		// A city that the server does not show leaves the player at home, with the windows that led there.
+		Play.Click("_GUIIndependent/MainBottomMenu/btn_return_to_city", string.Empty);
+		((JObject)Play.Data("worlds").First(w => (string)w["world_id"] == "11")).Remove("buildings");
+		Play.Click("GUIWindow_highscore/highscore_slot_01/profile_btn_01", string.Empty);
+		Play.Click("GUIWindow_others_profile/Visit_Btn", string.Empty);
+		Assert.True(ddol.pWorld.pAtOwnCity);
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_highscore"));
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_others_profile"));
 	}
 
 	[Fact]
