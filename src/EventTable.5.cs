@@ -433,9 +433,9 @@ public partial class EventTable
             {
                 if (tmpProfileImage["id"].ToString() == reward_id)
                 {
-                    // rewardData refers to the entry inside worldData itself, so the fields set
-                    // below are also written into the shared profile image list.
-                    rewardData = tmpProfileImage;
+                    // rewardData is a copy of the entry, so the fields set below stay out of the
+                    // shared profile image list.
+                    rewardData = tmpProfileImage.DeepClone();
                     rewardData["title"] = rewardData["title_" + DDOL.pLanguage];
                     rewardData["unlocked"] = unlocked;
                     // The sprite name is the image path with ".jpg" removed.
@@ -457,9 +457,9 @@ public partial class EventTable
             {
                 if (tmpTitle["id"].ToString() == reward_id)
                 {
-                    // As with profile images, this writes the title and unlocked flags into the
+                    // As with profile images, the title and unlocked flags go into a copy, not the
                     // shared profileTitles entry.
-                    rewardData = tmpTitle;
+                    rewardData = tmpTitle.DeepClone();
                     rewardData["title"] = rewardData["title_" + DDOL.pLanguage];
                     rewardData["unlocked"] = unlocked;
                 }
@@ -601,7 +601,7 @@ public partial class EventTable
         }
 
         JToken userRewards = DDOL.pWorld.worldData["userRewards"] as JToken;
-        JArray rewardsOfCategory = userRewards[reward_rel] as JArray;
+        JArray rewardsOfCategory = userRewards[reward_rel] as JArray ?? new JArray();
 
         // An empty result or "false" (in any case) counts as a failed purchase.
         if (callResult != string.Empty && callResult.ToLower() != "false" && DDOL.pGUIDependent.IsWindowVisible("GUIWindow_achievements"))

@@ -124,4 +124,33 @@ public class AchievementTests
 		Play.Click("GUIWindow_rewardinfo/unlock_btn/btn_unlock", string.Empty);
 		Assert.Single(Play.Calls("/title/buy"));
 	}
+
+	[Fact]
+	public void ATitleAnAchievementGrantedAndAFirstProfileImageShowTheirState()
+	{
+		DontDestroyOnLoad ddol = Play.Boot();
+		JObject owned = (JObject)Play.Data("reward_list_rewards");
+		owned.Remove("profileimages");
+		((JArray)owned["titles"]).Add(Play.Data("title_list_all")[2].DeepClone());
+		Play.Login();
+		Play.Do("click _GUIIndependent/PlayerInfoTab/SatisfactionMenu/btn_achievements btn_achievements, ToggleWindow", "wait 1");
+		Play.Click(Window + "menu/menu_item_rewards", "GUIWindow_achievements-wrapper_rewards-TriggerRewardWindow_phone, ToggleTab");
+		// The title names the achievement that granted it, each time it is shown.
+		Play.Click(Window + "wrapper_rewards/_menu_side_rewards/btn_titles", string.Empty);
+		for (int shown = 0; shown < 2; shown++)
+		{
+			Play.Click(Window + "wrapper_rewards/_items/reward_title/item_03", string.Empty);
+			Assert.Equal("Pioneer of power", Play.Text(Play.Window("GUIWindow_rewardinfo"), "cost_pp"));
+			Play.Click("GUIWindow_rewardinfo/CloseBtn", string.Empty);
+		}
+
+		// The player's first profile image is kept.
+		Play.Click(Window + "wrapper_rewards/back", "rewards, BackToAchievementTypeMenu");
+		Play.Click(Window + "wrapper_rewards/_menu_side_rewards/btn_profile_picture", string.Empty);
+		Play.Click(Window + "wrapper_rewards/_items/reward_profile_picture/item_02", string.Empty);
+		Play.Click("GUIWindow_rewardinfo/unlock_btn/btn_unlock", string.Empty);
+		Assert.Equal(new[] { "id=2" }, Play.Calls("/profileimage/buy"));
+		Assert.Contains(((JToken)ddol.pWorld.worldData["userRewards"])["profileimages"], t => (string)t["id"] == "2");
+		Assert.Equal("The reward is unlocked.", Play.Text(GameObject.Find("SuccessWindow"), "inner"));
+	}
 }

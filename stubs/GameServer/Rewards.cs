@@ -35,7 +35,7 @@ namespace GameServer
 		bool Buy(string list, string id)
 		{
 			var (reward, cost) = Reward(list, id);
-			JArray owned = (JArray)_data["reward_list_rewards"][list];
+			JArray owned = (JArray)(_data["reward_list_rewards"][list] ??= new JArray());
 			if (reward == null || cost <= 0 || owned.Any(r => (string)r["id"] == id) || (double)Stat("pp") < cost) return false;
 			_data["my_get_stats"]["pp"] = (double)Stat("pp") - cost;
 			owned.Add(reward);
