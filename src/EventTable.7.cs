@@ -141,6 +141,7 @@ public partial class EventTable
 			else
 			{
 				DDOL.HandleErrors("error_main", "error", "error_main_headline");
+				(additional[2] as RENROFENButton).ToggleBtnState(BtnState.ACTIVE);
 			}
 		}
 	}

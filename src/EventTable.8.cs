@@ -388,7 +388,7 @@ public partial class EventTable {
 			if (DDOL.pWorld.worldData["userNetworkMember"].ToString() != string.Empty) {
 				JToken page_member = DDOL.pWorld.worldData["userNetworkMember"] as JToken;
 				// An empty placeholder is stored for a missing page before the request is sent. A
-				// repeat call finds the key and skips the request.
+				// repeat call finds the key and skips the request; a refused answer removes it again.
 				if (page_member["page_" + triggerButton.pAdditionalData["network_member_page"].ToString()] == null) {
 					page_member["page_" + triggerButton.pAdditionalData["network_member_page"].ToString()] = JToken.Parse("{}");
 					noDataYet = true;
@@ -476,6 +476,10 @@ public partial class EventTable {
 					
 					DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateMemberList(page_networkData, page_member[networkId], page);
 				}
+			} else if (member_type == "own") {
+				(DDOL.pWorld.worldData["userNetworkMember"] as JObject)?.Remove("page_" + page);
+			} else {
+				((DDOL.pWorld.worldData["otherNetworkMember"] as JToken)?[networkId] as JObject)?.Remove("page_" + page);
 			}
 		}
 	}
@@ -486,7 +490,7 @@ public partial class EventTable {
 		int page_number		= int.Parse(additional[0].ToString());
 		string maxPage		= string.Empty;
 		
-		if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_network")) {
+		if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_network") && result.ToLower() != "false") {
 			if (result != string.Empty) {
 				JToken listData = JToken.Parse(result);
 				

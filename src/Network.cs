@@ -1120,10 +1120,15 @@ public class Network : RENROFENBehaviour
       member_item_go.GetComponentInChildren<RENROFENButton>().pAdditionalData[ "user_id" ] = tmpDonationMember["world_id"].ToString();
       member_item_go.GetComponentInChildren<RENROFENButton>().pAdditionalData[ "user_token" ] = tmpDonationMember["token"].ToString();
 
-      // The player's own row is disabled, so they cannot open themselves from the donation list.
+      // The player's own row is disabled, so they cannot open themselves from the donation list;
+      // the other rows are enabled, as a slot may have held it on another page.
       if (tmpDonationMember["world_id"].ToString() == _dontDestroy.pUser.pUserStats["id"].ToString())
       {
         member_item_go.GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.DISABLED_COLLIDER);
+      }
+      else
+      {
+        member_item_go.GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.ENABLED_COLLIDER);
       }
       index_counter++;
     });

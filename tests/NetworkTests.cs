@@ -230,6 +230,24 @@ public class NetworkTests
 	}
 
 	[Fact]
+	public void TheDonationOverviewLocksThePlayersOwnRowOnly()
+	{
+		DontDestroyOnLoad ddol = Open("2", "member", () => {
+			foreach (int world in new[] { 1, 14, 15, 16, 17, 18, 19 })
+				((JArray)Play.Data("syndicate")["donations"]).Add(new JObject { ["syndicate_id"] = "2", ["tech_tree"] = "syndicate-growth", ["level"] = "2", ["world_id"] = world, ["credits"] = 100, ["tp"] = 0 });
+		});
+		Play.Click(W + "wrapper_in_network/menu_item_technologies", ", InitNetworkTechnologies_phone");
+		Play.Click(W + "developments_area/technologies/growth/level_2/tech_ico_growth_2", string.Empty);
+		Play.Click("GUIWindow_network_technologyinfo/btn_area/overview_btn", string.Empty);
+		string row = "GUIWindow_network_donation_overview/_member_list/network_member_item_03";
+		Assert.Equal(ddol.pUser.pUserScreenName, Play.Text(GameObject.Find(row), "_member_name"));
+		Play.Click("GUIWindow_network_donation_overview/_pagination/next", "next, InitDonationPage");
+		Assert.Equal("Member_19", Play.Text(GameObject.Find(row), "_member_name"));
+		Play.Click(row, "btn_others_profile, ToggleWindow");
+		Assert.True(ddol.pGUIDependent.IsWindowVisible("GUIWindow_others_profile"));
+	}
+
+	[Fact]
 	public void TheChartPagesThroughTheMembersThreeAtATime()
 	{
 		Open("2", "member");
