@@ -499,6 +499,7 @@ public partial class EventTable
 
                     if(o == null)
                     {
+                        windowData = null;
                         if(DDOL.pWorld.worldData.ContainsKey(valueKeys[0]))
                         {
                             windowData = DDOL.pWorld.worldData[valueKeys[0]] as JToken;
@@ -522,7 +523,7 @@ public partial class EventTable
                         // with digit grouping from number_format; non-numeric text is shown as is.
                         if(float.TryParse(tempJson, out lbl))
                         {
-                            double labelValue = Math.Round(float.Parse(tempJson));
+                            double labelValue = Math.Round(double.Parse(tempJson));
                             tempJson = DDOL.number_format(labelValue.ToString(), 0);
                         }
 

@@ -64,7 +64,7 @@ public class WindowCacher : RENROFENBehaviour
             yield return null;
         }
 
-        if(assetName != string.Empty)
+        if(assetName != string.Empty && Resources.Load(assetPath + assetName) != null)
         {
             // Created far off screen, then deactivated until it is shown.
             GameObject window = Instantiate(Resources.Load(assetPath + assetName), new Vector3(-10000f, 0, 0), Quaternion.identity) as GameObject;
@@ -142,14 +142,18 @@ public class WindowCacher : RENROFENBehaviour
             {
                 GameObject helpItem = (GameObject)Instantiate(loadedAsset);
                 // The created help item is handed on only while the help window is visible.
-                // Otherwise it stays in the scene, unused.
+                // Otherwise it is destroyed again.
                 if(_dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_help"))
                 {
                     Help window = _dontDestroy.pInitGame.pGuis["GUIWindow_help"].GetComponent<Help>();
                     window.OutputContentPrefab(helpItem, assetName);
                 }
+                else
+                {
+                    Destroy(helpItem);
+                }
             }
+            currently_loading = false;
         }
-        currently_loading = false;
     }
 }
