@@ -48,8 +48,8 @@ public class AnimatedPanelSwitcher : MonoBehaviour
         else
         {
             _loginPanel.localPosition = new Vector3(_lastPosXLoginPanel, _loginPanel.localPosition.y, _loginPanel.localPosition.z);
-            _twLoginPanel.from.x = -_lastPosXLoginPanel;
-            _twLoginPanel.to.x = -_lastPosXLoginPanel;
+            _twLoginPanel.from.x = _lastPosXLoginPanel;
+            _twLoginPanel.to.x = _lastPosXLoginPanel;
         }
     }
 }

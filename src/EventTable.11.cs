@@ -235,9 +235,7 @@ public partial class EventTable
         {
             Regex nameRegular = new Regex("^[a-zA-Z0-9-_]{2,50}$");
             // Length and pattern are checked on the trimmed name with backspace characters
-            // removed, but the untrimmed input is what gets sent. Example: "  ab12  " passes the
-            // checks as "ab12"... no, it fails, because it is under 5 characters; "  abc12 "
-            // passes as "abc12" and is sent with its spaces.
+            // removed, and that name is what gets sent. Example: "  abc12 " passes as "abc12".
             string name = originalName.Trim().Replace("\b", string.Empty);
             // Together with the pattern, valid names are 5 to 50 letters, digits, '-' or '_'.
             if (name.Length < 5)
@@ -252,7 +250,7 @@ public partial class EventTable
                 triggerButton.ToggleBtnState(BtnState.IDLE);
                 pPostForm.Clear();
                 pPostForm["map_id"] = "1";
-                pPostForm["world_name"] = originalName;
+                pPostForm["world_name"] = name;
                 pPostForm["is_child"] = "1";
                 serverConnect.RegisterCall("/my/create", "POST", "LoadCity", pPostForm, null, string.Empty, new object[] { "create", triggerButton });
             }

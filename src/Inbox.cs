@@ -127,8 +127,8 @@ public class Inbox : RENROFENBehaviour
 					// get given achievements
 					JToken _userAchievements = _dontDestroy.pWorld.worldData ["userAchievements"] as JToken;
 
-					// If no achievement matches, element_title keeps the value from an earlier
-					// row, because it is declared outside the loop.
+					// If no achievement matches, the title holds no name.
+					element_title = "";
 					AotSafe.ForEach(_userAchievements, delegate(JToken tmpAchievement)
 					{
 						if (tmpAchievement["achievement_id"].ToString ()== tmpMessage["elements"]["achievement_id"].ToString())

@@ -21,7 +21,7 @@ public class InputValidator : RENROFENBehaviour
     {
         // Polling stops for good once there is no tutorial, the object is inactive, or the
         // sequence is past step 1.
-        if(gameObject != null && _questData.ToString().ToLower() != "false" && _questData != null && gameObject.activeInHierarchy)
+        if(gameObject != null && _questData != null && _questData.ToString().ToLower() != "false" && gameObject.activeInHierarchy)
         {
             if (_questData["sequence_id"].ToString() == "1")
             {

@@ -35,8 +35,8 @@ public class RENROFENAudioClips : RENROFENBehaviour {
 	private string _lastStatus = string.Empty;
 
 	/// <summary>
-	/// Only some public buildings have a clip. Production plants and unknown slugs all return null,
-	/// so callers must check for null.
+	/// Only some public buildings and the grid organisation centers have a clip. Other production
+	/// plants and unknown slugs return null, so callers must check for null.
 	/// </summary>
 	public AudioClip GetBuildingAudioClip(string buildingSlug) {
 		switch (buildingSlug)
@@ -60,7 +60,7 @@ public class RENROFENAudioClips : RENROFENBehaviour {
 		// Production plants
 		case "goc": //grid organisation center
 		case "sgoc": //small grid organisation center
-			return null;
+			return gridOrgaCenter;
 		case "bmpp": //biomass
 		case "ccgpp": //fossil single cycle
 		case "chp": //fossil combined heat and power

@@ -920,8 +920,7 @@ public class Statistics : RENROFENBehaviour
 				// whole steps.
 				float sml_interval_citizens = FindInterval((_max_value_citizens - _min_value_citizens), _graph_script);
 
-				// The step is truncated to int. A step below 1 becomes 0, and the divisions below
-				// then depend on that value.
+				// The step is truncated to int, at least 1, so a span of a few units still divides.
 				int intervalStep_citizens = Mathf.Max(1, (int)Mathf.Floor(sml_interval_citizens));
 
 				double _pop_min = Mathf.Floor((float)_min_value_citizens / intervalStep_citizens) * intervalStep_citizens;

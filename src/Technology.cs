@@ -305,7 +305,6 @@ public class Technology : RENROFENBehaviour
 				if(RENROFENBehaviour._dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_technology")){
 					slotBtn.ToggleBtnState(BtnState.SELECTED);
 				}
-				develop_btn.gameObject.SetActive(false);
 			}
 		} else{
 			// Reached levels only show their status, so costs, separators and buttons are hidden.

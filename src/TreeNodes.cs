@@ -209,7 +209,7 @@ public class TreeNodes : RENROFENBehaviour
             {
                 if (path_name != string.Empty)
                 {
-                    AddItem(parentItem, pathInfo, SIBBLINGS.HAS_CHILDS);
+                    AddItem(parentItem, pathInfo, SIBBLINGS.HAS_CHILDS_COLLAPSED);
                     tmp_item = parentItem.childNodes.Values.Last();
                     AddPlainHierarchy(tmp_item.transform.Find("inner_tree").gameObject, tmpTree as JArray);
                 }
@@ -296,8 +296,7 @@ public class TreeNodes : RENROFENBehaviour
         GameObject last_inserted = null;
         float offset_y = 0;
         Dictionary<string, string> pathInfo = new Dictionary<string, string>();
-        // Sorted by name, so the "last" sibling icon goes to the alphabetically last leaf, not
-        // necessarily the lowest one. Duplicate names throw.
+        // Duplicate names throw.
         SortedDictionary<string, GameObject> newItems = new SortedDictionary<string, GameObject>();
 
         AotSafe.ForEach<JValue>(jArray, delegate(JValue tmpTreeValue)
@@ -323,7 +322,7 @@ public class TreeNodes : RENROFENBehaviour
             }
         });
 
-        last_inserted = newItems.Values.LastOrDefault();
+        last_inserted = go;
         if (last_inserted != null)
         {
             HandleState(last_inserted, SIBBLINGS.LAST_NO_CHILDS);

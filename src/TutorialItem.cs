@@ -119,4 +119,15 @@ public class TutorialItem : RENROFENBehaviour
             offScreenIndicator = null;
         }
     }
+
+    // The indicator hangs under the arrow's panel, so it goes with the item, and Update makes it
+    // again once the item is back.
+    protected void OnDisable()
+    {
+        if(offScreenIndicator != null)
+        {
+            NGUITools.Destroy(offScreenIndicator);
+            offScreenIndicator = null;
+        }
+    }
 }

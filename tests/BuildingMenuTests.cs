@@ -102,6 +102,6 @@ public class BuildingMenuTests
 		Assert.Equal("9", info.transform.Find("building_information/BuildBtn").GetComponentInChildren<RENROFENButton>().pAdditionalData["building_id"]);
 		Assert.Equal("125.00 %", Play.Text(info, "line_01/value_lbl"));
 		Assert.Equal("Grid stability", Play.Text(info, "line_01/lbl_type"));
-		Assert.Null(info.GetComponent<AudioSource>().clip);
+		Assert.Same(ddol.pSoundHandler.gridOrgaCenter, info.GetComponent<AudioSource>().clip);
 	}
 }

@@ -53,7 +53,8 @@ public class TechnologyTests
 		Assert.Equal("100", Play.Text(info, "needs/tp"));
 		Assert.Equal(BtnState.ACTIVE, info.transform.Find("develop_btn").GetComponent<RENROFENButton>().pBtnState);
 		info = OpenLevel("coal", 5);
-		Assert.False(info.transform.Find("develop_btn").gameObject.activeSelf);
+		Assert.True(info.transform.Find("develop_btn").gameObject.activeSelf);
+		Assert.Equal("technology_hint_missing_technology", info.transform.Find("develop_btn").GetComponentInChildren<Tooltip>().pTooltipText);
 		Assert.Equal("technology_steam_normal", Play.Sprite(info, "technology_ico"));
 	}
 
