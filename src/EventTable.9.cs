@@ -757,7 +757,8 @@ public partial class EventTable
 		if((page % 2) != 0 && networkChartMember["page_"+page] == null)
 		{	
 			// Both keys get an empty object before any answer arrives, so a repeated click on the
-			// same odd page finds them set and sends no second request.
+			// same odd page finds them set and sends no second request; a refused answer removes
+			// them again.
 			networkChartMember["page_"+page] = JToken.Parse("{}");
 			
 			networkChartMember["page_"+(page+1)] = JToken.Parse("{}");
@@ -813,6 +814,11 @@ public partial class EventTable
 			networkChartMember["page_"+page] = JToken.Parse(result);
 			
 			networkChartMember["page_"+(page+1)] = JToken.Parse(result);
+		}
+		else if(result.ToLower() == "false")
+		{
+			(networkChartMember as JObject).Remove("page_"+page);
+			(networkChartMember as JObject).Remove("page_"+(page+1));
 		}
 		
 		// Button index 1 is highlighted for odd pages and 4 for even pages, matching the pairing
