@@ -479,7 +479,7 @@ public partial class EventTable {
 			} else if (member_type == "own") {
 				(DDOL.pWorld.worldData["userNetworkMember"] as JObject)?.Remove("page_" + page);
 			} else {
-				((DDOL.pWorld.worldData["otherNetworkMember"] as JToken)?[networkId] as JObject)?.Remove("page_" + page);
+				((DDOL.pWorld.worldData["otherNetworkMember"] as JToken)[networkId] as JObject)?.Remove("page_" + page);
 			}
 		}
 	}

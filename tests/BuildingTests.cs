@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -244,13 +245,13 @@ public class BuildingTests
 		Assert.Matches("^(20:00|19:5.)$", Play.Text(Grid("srdcc").gameObject, "countdown/cd_time"));
 		Assert.NotNull(Grid("ccgpp"));
 
-		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
-		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 		try
 		{
 			Build("eta", 3);
 			Assert.Matches("^(01:30|01:2.)$", Play.Text(Grid("eta").gameObject, "countdown/cd_time"));
 		}
-		finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 }
