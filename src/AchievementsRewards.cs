@@ -188,8 +188,8 @@ public class AchievementsRewards : RENROFENBehaviour
 		
 		// The side buttons' "category" is reset from their names, as Init sets it.
 		if(triggerButton.name.IndexOf("page") < 0) {
-			RENROFENButton[] pagination_buttons = type == "successes" ? wrapper_successes.transform.Find("_menu_side_successes").GetComponentsInChildren<RENROFENButton>() : wrapper_rewards.transform.Find("_menu_side_rewards").GetComponentsInChildren<RENROFENButton>();
-			Array.ForEach<RENROFENButton> (pagination_buttons, delegate (RENROFENButton tmp_btn) {
+			RENROFENButton[] side_menu_buttons = type == "successes" ? wrapper_successes.transform.Find("_menu_side_successes").GetComponentsInChildren<RENROFENButton>() : wrapper_rewards.transform.Find("_menu_side_rewards").GetComponentsInChildren<RENROFENButton>();
+			Array.ForEach<RENROFENButton> (side_menu_buttons, delegate (RENROFENButton tmp_btn) {
 				tmp_btn.ToggleBtnState(BtnState.ACTIVE);
 				tmp_btn.pAdditionalData["page"] = "1";
 				tmp_btn.pAdditionalData["category"] = type == "successes" ? tmp_btn.gameObject.name.Substring(4).Replace("_", " ") : tmp_btn.gameObject.name.Substring(4);
@@ -241,8 +241,8 @@ public class AchievementsRewards : RENROFENBehaviour
 		btn5.gameObject.SetActive(true);
 		
 		if(triggerButton.name.IndexOf("page") < 0) {
-			RENROFENButton[] pagination_buttons = type == "successes" ? wrapper_successes.transform.Find("_menu_side_successes").GetComponentsInChildren<RENROFENButton>() : wrapper_rewards.transform.Find("_menu_side_rewards").GetComponentsInChildren<RENROFENButton>();
-			Array.ForEach<RENROFENButton> (pagination_buttons, delegate (RENROFENButton tmp_btn) {
+			RENROFENButton[] side_menu_buttons = type == "successes" ? wrapper_successes.transform.Find("_menu_side_successes").GetComponentsInChildren<RENROFENButton>() : wrapper_rewards.transform.Find("_menu_side_rewards").GetComponentsInChildren<RENROFENButton>();
+			Array.ForEach<RENROFENButton> (side_menu_buttons, delegate (RENROFENButton tmp_btn) {
 				tmp_btn.ToggleBtnState(BtnState.ACTIVE);
 				tmp_btn.pAdditionalData["page"] = "1";
 				tmp_btn.pAdditionalData["category"] = type == "successes" ? tmp_btn.gameObject.name.Substring(4).Replace("_", " ") : tmp_btn.gameObject.name.Substring(4);
@@ -307,7 +307,7 @@ public class AchievementsRewards : RENROFENBehaviour
 		string reward_name = String.Empty;
 		UISprite category_ico = null;
 		UISprite reward_ico = null;
-		UILabel[] all_lables = null;
+		UILabel[] all_labels = null;
 		RENROFENButton item_inner_btn = null;
 		Transform item = null;
 		string secret_original_achievement = String.Empty;
@@ -349,7 +349,7 @@ public class AchievementsRewards : RENROFENBehaviour
 				category_ico = item.Find("achievement_category_icon").GetComponent<UISprite>();
 				reward_ico = item.Find("achievement_reward_icon").GetComponent<UISprite>();
 				item_inner_btn = item.GetComponentInChildren<RENROFENButton>();
-				all_lables = item.GetComponentsInChildren<UILabel>();
+				all_labels = item.GetComponentsInChildren<UILabel>();
 
 				// Every shown item is first reset to the locked look (grey, disabled category
 				// sprite); the loop over AchievementsData below switches it to unlocked only when
@@ -420,7 +420,7 @@ public class AchievementsRewards : RENROFENBehaviour
 					reward_ico.color = _dontDestroy.pGrey;
 					item_inner_btn.ToggleBtnState(BtnState.ENABLED_COLLIDER);
 				}
-				Array.ForEach<UILabel> (all_lables, delegate (UILabel tmpLabel) {
+				Array.ForEach<UILabel> (all_labels, delegate (UILabel tmpLabel) {
 					tmpLabel.color = _dontDestroy.pGrey;
 				});
 				
@@ -443,7 +443,7 @@ public class AchievementsRewards : RENROFENBehaviour
 							}
 							item_inner_btn.ToggleBtnState(BtnState.ENABLED_COLLIDER);
 						}
-						Array.ForEach<UILabel> (all_lables, delegate (UILabel tmpLabel) {
+						Array.ForEach<UILabel> (all_labels, delegate (UILabel tmpLabel) {
 							tmpLabel.color = Color.white;
 						});
 					}

@@ -54,21 +54,21 @@ public class AnimatedCurrencyLabel : RENROFENBehaviour
 				if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
 				{
 					this.rewardPopupObject.transform.localPosition = new Vector3(-4f, -34f, 0f);
-					UILabel componentInChildren = this.rewardPopupObject.GetComponentInChildren<UILabel>();
-					componentInChildren.fontSize = 16;
-					componentInChildren.width = 100;
-					componentInChildren.height = 24;
-					UISprite componentInChildren2 = this.rewardPopupObject.GetComponentInChildren<UISprite>();
-					componentInChildren2.width = 100;
-					componentInChildren2.height = 32;
+					UILabel popupLabel = this.rewardPopupObject.GetComponentInChildren<UILabel>();
+					popupLabel.fontSize = 16;
+					popupLabel.width = 100;
+					popupLabel.height = 24;
+					UISprite popupSprite = this.rewardPopupObject.GetComponentInChildren<UISprite>();
+					popupSprite.width = 100;
+					popupSprite.height = 32;
 				}
 			}
 			this.rewardPopupObject.GetComponentInChildren<UILabel>().text = labelText;
-			UITweener[] components = this.rewardPopupObject.GetComponents<UITweener>();
-			foreach (UITweener uITweener in components)
+			UITweener[] tweeners = this.rewardPopupObject.GetComponents<UITweener>();
+			foreach (UITweener tweener in tweeners)
 			{
-				uITweener.ResetToBeginning();
-				uITweener.PlayForward();
+				tweener.ResetToBeginning();
+				tweener.PlayForward();
 			}
 		}
 		return this;
@@ -110,8 +110,8 @@ public class AnimatedCurrencyLabel : RENROFENBehaviour
 	{
 		// Unless asked for the animated value, a running count reports its target, so callers read
 		// the final amount.
-		float num = (!animated && this.animationTimeRemaining > 0f) ? this.animationTargetAmount : this.currentAmount;
-		string text = RENROFENBehaviour._dontDestroy.number_format(num.ToString(), 0);
+		float shownAmount = (!animated && this.animationTimeRemaining > 0f) ? this.animationTargetAmount : this.currentAmount;
+		string text = RENROFENBehaviour._dontDestroy.number_format(shownAmount.ToString(), 0);
 		if (this.colorPrefix != null)
 		{
 			// "[-]" closes the NGUI colour tag that the prefix opens.

@@ -82,17 +82,17 @@ public class Building
     public double valid_from = 0;
 
     // Sets live data from the current objects attributes and the provided data.
-    public void SetLiveData(JToken LiveData)
+    public void SetLiveData(JToken liveData)
     {
         // Throws if "level" is missing or not an integer string; stats.set stays false in that
         // case because it is assigned last.
-        stats.level = int.Parse(LiveData["level"].ToString());
-        stats.output = LiveData["output"].ToString();
-        stats.satisfaction = LiveData["satisfaction"].ToString();
-        stats.running_cost = LiveData["running_cost"].ToString();
-        stats.consumption = LiveData["consumption"].ToString();
-        stats.efficiency = LiveData["efficiency"].ToString();
-        stats.pollution = LiveData["pollution"].ToString();
+        stats.level = int.Parse(liveData["level"].ToString());
+        stats.output = liveData["output"].ToString();
+        stats.satisfaction = liveData["satisfaction"].ToString();
+        stats.running_cost = liveData["running_cost"].ToString();
+        stats.consumption = liveData["consumption"].ToString();
+        stats.efficiency = liveData["efficiency"].ToString();
+        stats.pollution = liveData["pollution"].ToString();
         stats.set = true;
     }
 

@@ -188,57 +188,57 @@ public class BuildingInformationWindow : RENROFENBehaviour
 
 		}
 
-		RENROFENButton btnPlanetInfo = this.gameObject.transform.Find("building_name").GetComponentInChildren<RENROFENButton>();
+		RENROFENButton btnBuildingHelp = this.gameObject.transform.Find("building_name").GetComponentInChildren<RENROFENButton>();
 
 		// Slugs that match none of these branches leave pBtnOriginalKey as the button already had
 		// it, which can be from a building shown earlier.
 		if(buildingData.slug == "cfspp" || buildingData.slug == "nspp")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_steam_power_plants";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_steam_power_plants";
 		}
 		else if(buildingData.slug == "ccgpp" || buildingData.slug == "chp")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_combined_cycle_power_plants";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_combined_cycle_power_plants";
 		}
 		else if(buildingData.slug == "cspp" || buildingData.slug == "pvpp")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_solar_power_plants";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_solar_power_plants";
 		}
 		else if(buildingData.slug == "on-wp" || buildingData.slug == "off-wp")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_wind_turbines";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_wind_turbines";
 		}
 		else if(buildingData.slug == "mcpp" || buildingData.slug == "hpp")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_hydropower_plants";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_hydropower_plants";
 		}
 		else if(buildingData.slug == "bmpp")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_biomass_power_plants";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_biomass_power_plants";
 		}
 		else if(buildingData.slug == "pspp")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_energy_storage";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_energy_storage";
 		}
 		else if(buildingData.slug == "srdcc")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_develop_technologies";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_develop_technologies";
 		}
 		else if(buildingData.slug == "hvdcss")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_hvdc_station";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_hvdc_station";
 		}
 		else if(buildingData.slug == "eta")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_energy_exchange";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_energy_exchange";
 		}
 		else if(buildingData.slug == "sgoc")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_smart_grid";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_smart_grid";
 		}
 		else if(buildingData.slug == "goc")
 		{
-			btnPlanetInfo.pBtnOriginalKey = "btn_help-help_hdl_grid_center";
+			btnBuildingHelp.pBtnOriginalKey = "btn_help-help_hdl_grid_center";
 		}
 	}
 

@@ -11,7 +11,7 @@ using Aperture;
 public class BuildingMenu : RENROFENBehaviour
 {
 	// Use this for initialization
-	public void InitMenu (JToken xxs)
+	public void InitMenu (JToken shortBuildingInfos)
 	{
         JToken allTechnologies = _dontDestroy.pWorld.worldData["technology"] as JToken;
         JToken userTechnologies = _dontDestroy.pWorld.worldData["userTechnology"] as JToken;
@@ -21,10 +21,10 @@ public class BuildingMenu : RENROFENBehaviour
         AotSafe.ForEach(_dontDestroy.pBuildingList, delegate(Building tmpBuilding) {
             if (tmpBuilding.slot_class != string.Empty)
             {
-                // Every building with a non-empty slot_class is matched against each entry of xxs
-                // by id. A building with no matching entry is left untouched, and duplicate ids
-                // are applied again, so the last match wins.
-                AotSafe.ForEach(xxs, delegate(JToken shortInfo) {
+                // Every building with a non-empty slot_class is matched against each entry of
+                // shortBuildingInfos by id. A building with no matching entry is left untouched, and
+                // duplicate ids are applied again, so the last match wins.
+                AotSafe.ForEach(shortBuildingInfos, delegate(JToken shortInfo) {
                     if (int.Parse(shortInfo["id"].ToString()) == tmpBuilding.buildings_available_id)
                     {
                         tmpBuilding.can_be_built = (int)shortInfo["can_be_built"];
@@ -221,7 +221,7 @@ public class BuildingMenu : RENROFENBehaviour
                             tooltip = "gui_tooltip_tutorial";
                         }
 
-                        Color IMG_FG_COLOR = Color.white;
+                        Color imageColor = Color.white;
 
                         // locked, not built yet
                         if (availability == 0 || tmpBuilding.level == 0 || isInactiveByTutorial)
@@ -230,7 +230,7 @@ public class BuildingMenu : RENROFENBehaviour
                             // unrestricted entry is whitened again further down.
                             if (tmpBuilding.user_buildings_id == 0)
                             {
-                                IMG_FG_COLOR = Color.gray;
+                                imageColor = Color.gray;
                             }
 
                             // not enough credits or TP
@@ -243,10 +243,10 @@ public class BuildingMenu : RENROFENBehaviour
                             {
                                 menuSlotBtn.GetComponent<UIImageButton>().normalSprite = "building_btn_background_normal";
 
-                                IMG_FG_COLOR = Color.white;
+                                imageColor = Color.white;
                             }
 
-                            menuSlotBtn.GetComponent<RENROFENButton>().transform.Find("building_img").GetComponent<UISprite>().color = IMG_FG_COLOR;
+                            menuSlotBtn.GetComponent<RENROFENButton>().transform.Find("building_img").GetComponent<UISprite>().color = imageColor;
 
                             if (isInactiveByTutorial)
                             {

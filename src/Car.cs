@@ -184,10 +184,8 @@ public class Car : RENROFENBehaviour
 		Vector3 direction	= rhs - lhs;
 		// Example: a distance of 200 units gives 1 + 2 = 3, so with timeForDistance 10 the tween
 		// runs for 30 seconds.
-		float converter	= 1 + (direction.magnitude * 0.01f);
-		float resultor	= timeForDistance * converter;
-
-		return resultor;
+		float distanceFactor	= 1 + (direction.magnitude * 0.01f);
+		return timeForDistance * distanceFactor;
 	}
 
 	private void SetDirectionState( Waypoint wp )

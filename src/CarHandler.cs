@@ -9,7 +9,7 @@ using Aperture;
 public class CarHandler : RENROFENBehaviour 
 {
 	private GameObject[] _cars;
-	private List<Car> _carScrpts;
+	private List<Car> _carScripts;
 
 	private GameObject[] _waypoints;
 
@@ -50,11 +50,11 @@ public class CarHandler : RENROFENBehaviour
 		{		
 			if( !_dontDestroy.pWorld.pAtOwnCity && _dontDestroy.pWorld.worldData["otherUserData"] != null)
 			{
-				JToken moep = _dontDestroy.pWorld.worldData["otherUserData"] as JToken;
+				JToken otherUserData = _dontDestroy.pWorld.worldData["otherUserData"] as JToken;
 				// For a foreign city, the population comes from the world whose index is stored in
 				// otherUserData.
 				tmpPopulation = int.Parse(
-					moep["worlds"][int.Parse(moep["index"].ToString())]["citizens"].ToString());
+					otherUserData["worlds"][int.Parse(otherUserData["index"].ToString())]["citizens"].ToString());
 			}
 		}
 
@@ -77,7 +77,7 @@ public class CarHandler : RENROFENBehaviour
 		
 		try
 		{
-			_carScrpts = new List<Car>();
+			_carScripts = new List<Car>();
 			Car tmpCar = null;
 			
 			AotSafe.ForEach( tmpActiveCars, delegate( GameObject go ) {
@@ -87,7 +87,7 @@ public class CarHandler : RENROFENBehaviour
 				if( tmpCar.pGos == null )
 				{
 					tmpCar.SetWaypoints( _waypoints );
-					_carScrpts.Add( tmpCar );
+					_carScripts.Add( tmpCar );
 					tmpCar.StartCar();				
 				}
 			});
@@ -163,8 +163,6 @@ public class CarHandler : RENROFENBehaviour
 		
 		// Example: at 13:00 with 400,000 citizens the result is 3 * 3 + 1 = 10 cars. The greatest
 		// value is 4 * 5 + 1 = 21.
-		int tmpReturnValue = (tmpTrafficFactor * tmpTrafficInTheSameTime) + tmpFillerCars;
-		
-		return tmpReturnValue;
+		return (tmpTrafficFactor * tmpTrafficInTheSameTime) + tmpFillerCars;
 	}
 }

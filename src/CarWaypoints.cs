@@ -9,10 +9,10 @@ public class Waypoint
 	public Transform 	target;
 	public string 		direction = string.Empty;
 
-	public Waypoint(string str, Transform trnsf)
+	public Waypoint(string directionName, Transform targetTransform)
 	{
-		direction 	= str;
-		target 		= trnsf;
+		direction 	= directionName;
+		target 		= targetTransform;
 	}
 
 }

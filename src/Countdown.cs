@@ -37,12 +37,12 @@ public class Countdown : RENROFENBehaviour
         // whenever cd_bar does.
         if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
         {
-            UnityEngine.Transform temp = this.transform.Find("cd_bar");
-            if(temp != null)
+            UnityEngine.Transform barTransform = this.transform.Find("cd_bar");
+            if(barTransform != null)
             {
-                Transform temp2 = this.transform.Find("cd_bar_bg");
-                UISprite bar = temp.GetComponent<UISprite>();
-                UISprite bar_bg = temp2.GetComponent<UISprite>();
+                Transform barBgTransform = this.transform.Find("cd_bar_bg");
+                UISprite bar = barTransform.GetComponent<UISprite>();
+                UISprite bar_bg = barBgTransform.GetComponent<UISprite>();
                 bar.height = bar_bg.height = 27;
                 bar.width = bar_bg.width = 180;
 
@@ -76,8 +76,8 @@ public class Countdown : RENROFENBehaviour
             // remaining time rather than appending to earlier text.
             _originalValue = _container.GetComponent<UILabel>().text;
         }
-        UnityEngine.Transform temp = this.transform.Find("cd_bar");
-        UnityEngine.Transform temp2 = this.transform.Find("cd_bar_bg");
+        UnityEngine.Transform barTransform = this.transform.Find("cd_bar");
+        UnityEngine.Transform barBgTransform = this.transform.Find("cd_bar_bg");
         if (_bar != null)
         {
             _bar.fillAmount = 0;
@@ -85,13 +85,13 @@ public class Countdown : RENROFENBehaviour
             {
                 if (show_bar == false)
                 {
-                    temp.gameObject.SetActive(false);
-                    temp2.gameObject.SetActive(false);
+                    barTransform.gameObject.SetActive(false);
+                    barBgTransform.gameObject.SetActive(false);
                 }
                 else
                 {
-                    temp.gameObject.SetActive(true);
-                    temp2.gameObject.SetActive(true);
+                    barTransform.gameObject.SetActive(true);
+                    barBgTransform.gameObject.SetActive(true);
                 }
             }
             else
@@ -149,10 +149,10 @@ public class Countdown : RENROFENBehaviour
 
             // Fraction elapsed, in percent. Example: with a total of 100 and 25 left, 75 have
             // passed, giving 75 and a fill of 0.75.
-            double percent_left = (timePassed * 100) / _timeTotal;
+            double percent_passed = (timePassed * 100) / _timeTotal;
             // A lerp factor of 1 returns the target value directly, so the bar jumps to the new
             // fill with no smoothing.
-            float realPoint = Mathf.Lerp(_bar.fillAmount, (float)percent_left / 100, 1);
+            float realPoint = Mathf.Lerp(_bar.fillAmount, (float)percent_passed / 100, 1);
             _bar.fillAmount = realPoint;
         }
         // Finishing needs a GridBuilding on the parent to update its slot; otherwise only the
@@ -165,19 +165,18 @@ public class Countdown : RENROFENBehaviour
             this.gameObject.SetActive(false);
             if (this.transform.parent.GetComponent<GridBuilding>() != null){
                 this.transform.parent.GetComponent<GridBuilding>().UpdateSlot(_action);
-                RENROFENAudioClips temp = _dontDestroy.pSoundHandler;
-                temp.PlayBuildFinished();
+                _dontDestroy.pSoundHandler.PlayBuildFinished();
 
 				if(_dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_building_info") == true)
 					_dontDestroy.pEventTable.CloseWindow(null, new object[] { "GUIWindow_building_info" });
             }
             else
             {
-                string race = string.Empty;
+                string tech_tree = string.Empty;
                 if(_action == "dev_tech")
                 {
-                    race = this.gameObject.transform.parent.gameObject.name;
-                    _dontDestroy.pInitGame.pGuis["GUIWindow_technology"].GetComponent<Technology>().FinishDevelopment(race);
+                    tech_tree = this.gameObject.transform.parent.gameObject.name;
+                    _dontDestroy.pInitGame.pGuis["GUIWindow_technology"].GetComponent<Technology>().FinishDevelopment(tech_tree);
                 }
             }
             

@@ -24,11 +24,11 @@ public class InputHandler
 
 public class Device
 {	
-	private Devices 	_deviceName;
-	private Scenes		_sceneName;
+	private Devices 	_deviceType;
+	private Scenes		_sceneType;
 
-	public Devices pDeviceType{get{return _deviceName;} set{_deviceName=value;}}
-	public Scenes pSceneType{get{return _sceneName;} set{_sceneName=value;}}
+	public Devices pDeviceType{get{return _deviceType;} set{_deviceType=value;}}
+	public Scenes pSceneType{get{return _sceneType;} set{_sceneType=value;}}
 	
 	public void CalcDeviceType()
 	{

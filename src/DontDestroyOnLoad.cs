@@ -433,76 +433,76 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 		{
 			// Reuses an error window that is already open, so repeated errors only replace its
 			// text instead of stacking popups.
-			GameObject foundTar  	= GameObject.Find("ErrorWindow");
-			GameObject prt 			= null;
-			if(foundTar != null)
+			GameObject existingWindow  	= GameObject.Find("ErrorWindow");
+			GameObject popup 			= null;
+			if(existingWindow != null)
 			{
-				prt = foundTar;
+				popup = existingWindow;
 			}
 			else
 			{
-				prt = Instantiate (errorWindow, new Vector2 (0, 0), Quaternion.identity) as GameObject;
+				popup = Instantiate (errorWindow, new Vector2 (0, 0), Quaternion.identity) as GameObject;
 				// Two GUI layouts are supported. The popup is parented under whichever root exists
 				// in the current scene; if neither exists it stays unparented.
 				if (GameObject.Find ("Base_GUI") != null)
 				{
-					prt.transform.parent = GameObject.Find ("Base_GUI").transform.Find("GUICamera").Find("Panel_GUI").Find("Anchor_Center").transform;
-					prt.transform.localScale = new Vector3 (1f, 1f, 1f);
+					popup.transform.parent = GameObject.Find ("Base_GUI").transform.Find("GUICamera").Find("Panel_GUI").Find("Anchor_Center").transform;
+					popup.transform.localScale = new Vector3 (1f, 1f, 1f);
 				}
 				else if (GameObject.Find("UI Root (2D)") != null)
 				{
-					prt.transform.parent = GameObject.Find("UI Root (2D)").transform.Find("Camera").Find("Anchor").Find("Panel").transform; 
-					prt.transform.localScale = new Vector3(1f, 1f, 1f); 
+					popup.transform.parent = GameObject.Find("UI Root (2D)").transform.Find("Camera").Find("Anchor").Find("Panel").transform; 
+					popup.transform.localScale = new Vector3(1f, 1f, 1f); 
 				}
 			}
 			
-			prt.transform.Find ("inner").GetComponentInChildren<UILabel> ().text = gui_label;
-			prt.transform.Find ("headline").GetComponent<UILabel> ().text =  headline;
+			popup.transform.Find ("inner").GetComponentInChildren<UILabel> ().text = gui_label;
+			popup.transform.Find ("headline").GetComponent<UILabel> ().text =  headline;
 
 			// The name must match the Find above and RemovePopups, or the window would be neither
 			// reused nor removed.
-			prt.name = "ErrorWindow";
+			popup.name = "ErrorWindow";
 			// On desktop this 1.5 scale replaces the 1.0 set at parenting time.
 			if(_plattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 			{
-				prt.transform.localScale = new Vector3(1.5f, 1.5f, 1.5f);
+				popup.transform.localScale = new Vector3(1.5f, 1.5f, 1.5f);
 			}
 
 			// Forces NGUI to rebuild the label now so the new text shows at once.
-			prt.transform.Find ("inner").GetComponentInChildren<UILabel> ().MarkAsChanged();
-			prt.transform.Find ("inner").GetComponentInChildren<UILabel> ().UpdateNGUIText();
+			popup.transform.Find ("inner").GetComponentInChildren<UILabel> ().MarkAsChanged();
+			popup.transform.Find ("inner").GetComponentInChildren<UILabel> ().UpdateNGUIText();
 		}
 		else if (type == "success")
 		{
-			GameObject foundTar  	= GameObject.Find("SuccessWindow");
-			GameObject prt 			= null;
-			if(foundTar != null)
+			GameObject existingWindow  	= GameObject.Find("SuccessWindow");
+			GameObject popup 			= null;
+			if(existingWindow != null)
 			{
-				prt = foundTar;	
+				popup = existingWindow;	
 			}
 			else
 			{
-				prt = Instantiate (successWindow, new Vector2(0, 0), Quaternion.identity) as GameObject;
+				popup = Instantiate (successWindow, new Vector2(0, 0), Quaternion.identity) as GameObject;
 				if (GameObject.Find ("Base_GUI") != null ) 
 				{
-					prt.transform.parent = GameObject.Find("Base_GUI").transform.Find("GUICamera").Find("Panel_GUI").Find("Anchor_Center").transform;
-					prt.transform.localScale = new Vector3 (1f, 1f, 1f);
+					popup.transform.parent = GameObject.Find("Base_GUI").transform.Find("GUICamera").Find("Panel_GUI").Find("Anchor_Center").transform;
+					popup.transform.localScale = new Vector3 (1f, 1f, 1f);
 				}
 				else if(GameObject.Find("UI Root (2D)") != null)
 				{
 					// In the 2D layout, success popups go under _BtnPanel, not the Panel used for
 					// errors.
-					prt.transform.parent = GameObject.Find("UI Root (2D)").transform.Find("Camera").Find("Anchor").Find("Panel").Find("_BtnPanel").transform; 
-					prt.transform.localScale = new Vector3 (1f, 1f, 1f); 
+					popup.transform.parent = GameObject.Find("UI Root (2D)").transform.Find("Camera").Find("Anchor").Find("Panel").Find("_BtnPanel").transform; 
+					popup.transform.localScale = new Vector3 (1f, 1f, 1f); 
 				}
 			}
 
-			prt.transform.Find ("inner").GetComponentInChildren<UILabel> ().text = gui_label;
+			popup.transform.Find ("inner").GetComponentInChildren<UILabel> ().text = gui_label;
 			
-			prt.name = "SuccessWindow";
+			popup.name = "SuccessWindow";
 			if(_plattform.pDevice.pSceneType == Scenes.SCENE_DESKTOP)
 			{
-				prt.transform.localScale = new Vector3(1.5f, 1.5f, 1.5f);
+				popup.transform.localScale = new Vector3(1.5f, 1.5f, 1.5f);
 			}
 		}
 
@@ -559,21 +559,21 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 	{
 		// Always creates a new window. Unlike the error and success popups, it never looks for an
 		// existing one.
-		GameObject prt = Instantiate (timeoutWindow, new Vector2(0, 0), Quaternion.identity) as GameObject;
+		GameObject popup = Instantiate (timeoutWindow, new Vector2(0, 0), Quaternion.identity) as GameObject;
 		
 		if (GameObject.Find ("Base_GUI") != null ) 
 		{
-			prt.transform.parent = GameObject.Find("Base_GUI").transform.Find("GUICamera").Find("Panel_GUI").Find("Anchor_Center").transform;
-			prt.transform.localScale = new Vector3 (1f, 1f, 1f);
+			popup.transform.parent = GameObject.Find("Base_GUI").transform.Find("GUICamera").Find("Panel_GUI").Find("Anchor_Center").transform;
+			popup.transform.localScale = new Vector3 (1f, 1f, 1f);
 		}
 		else if(GameObject.Find("UI Root (2D)") != null)
 		{
-			prt.transform.parent = GameObject.Find("UI Root (2D)").transform.Find("Camera").Find("Anchor").Find("Panel").transform; 
-			prt.transform.localScale = new Vector3 (1f, 1f, 1f); 
+			popup.transform.parent = GameObject.Find("UI Root (2D)").transform.Find("Camera").Find("Anchor").Find("Panel").transform; 
+			popup.transform.localScale = new Vector3 (1f, 1f, 1f); 
 		}
 		
-		prt.transform.Find ("inner").GetComponentInChildren<UILabel> ().text = pLocalizedText.GetLocalizedLabel("gui_alert_timeout");
-		prt.name= "TimeoutWindow";
+		popup.transform.Find ("inner").GetComponentInChildren<UILabel> ().text = pLocalizedText.GetLocalizedLabel("gui_alert_timeout");
+		popup.name= "TimeoutWindow";
 	}
 
 	public void InitGame (InitGame i)
@@ -734,25 +734,25 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 	{
 		string output = string.Empty;
 		
-		double isnumber = 0;
-		bool test = false;
+		double parsedNumber = 0;
+		bool isNumber = false;
 		
 		// Input that cannot be parsed gives an empty string.
-		test = double.TryParse (number, out isnumber);
-		if (test)
+		isNumber = double.TryParse (number, out parsedNumber);
+		if (isNumber)
 		{
-			double prepared = System.Math.Round (isnumber, decimals);
+			double rounded = System.Math.Round (parsedNumber, decimals);
 			
 			// A value that rounds to zero prints as a plain "0" without decimals. Otherwise, for
 			// example, 1234.567 with 2 decimals in de-DE gives "1.234,57".
-			if (prepared == 0)
+			if (rounded == 0)
 			{
 				output = "0";
 			}
 			else
 			{
                 CultureInfo cInfo = CultureInfo.GetCultureInfo(_cultureInfo);
-                output = string.Format(cInfo, "{0:n" + decimals + "}", prepared);
+                output = string.Format(cInfo, "{0:n" + decimals + "}", rounded);
             }
 		}
 		

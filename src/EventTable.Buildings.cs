@@ -211,7 +211,7 @@ public partial class EventTable
 				button 		= triggerButton
 			};
 			
-			When nextLevel = new When()
+			When nextLevelWhen = new When()
 			{
 				url 		= "/building/get_level",
 				post_form 	= new Dictionary<string, string>{
@@ -227,7 +227,7 @@ public partial class EventTable
 			// been reached, so result can hold one or two entries.
 			if( building.next_level == null && !building.max_reached )
 			{
-				whenList.Add( nextLevel );
+				whenList.Add( nextLevelWhen );
 			}
 			
 			serverConnect.When( whenList, "InitBuildingInfoWindow", building, triggerButton, buildingInfo );

@@ -10,8 +10,8 @@ public partial class EventTable
 {
 	/// <summary>
 	/// Server callback for the city list. additional[1] is the request type, additional[2] the
-	/// window root, and for "points_info" additional[3..5] are the top, bottom and "more" frame
-	/// sprites.
+	/// window root, and for "points_info" additional[3..5] are the background, top bar and bottom
+	/// bar sprites.
 	/// </summary>
 	public void HandleCityResult(Dictionary<int, string> result, params object[] additional)
     {
@@ -21,8 +21,8 @@ public partial class EventTable
         // touched.
         if (result[0] != string.Empty && result[0].ToLower() != "false")
         {
-            JToken RESULT = (JToken)JToken.Parse(result[0]);
-            JToken cities = RESULT["worlds"];
+            JToken response = (JToken)JToken.Parse(result[0]);
+            JToken cities = response["worlds"];
             int cityCount = cities.Count();
             // Results for a window that was closed in the meantime are dropped, so no transforms
             // of a hidden window are searched.
@@ -57,9 +57,9 @@ public partial class EventTable
                 parent.transform.Find("total_wrapper").Find("user_points").GetComponent<UILabel>().text = DDOL.number_format(DDOL.pUser.pUserScore.ToString(), 0);
 
                 //Resize TooltipFrame
-                UISprite topSprite = additional[3] as UISprite;
-                UISprite bottomSprite = additional[4] as UISprite;
-                UISprite moreSprite = additional[5] as UISprite;
+                UISprite backgroundSprite = additional[3] as UISprite;
+                UISprite topBarSprite = additional[4] as UISprite;
+                UISprite bottomBarSprite = additional[5] as UISprite;
                 // Frame size steps with the city count: one city gets a small frame, two a taller
                 // one, three or four a wider one, five or more the widest. Each step has separate
                 // iPhone and other-device values.
@@ -67,23 +67,23 @@ public partial class EventTable
                 {
                     if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                     {
-                        topSprite.height = 410;
+                        backgroundSprite.height = 410;
                     }
                     else
                     {
-                        topSprite.height = 285;
+                        backgroundSprite.height = 285;
                     }
                     if (cityCount >= 3 && cityCount <= 4)
                     {
                         if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                         {
-                            topSprite.width = 605;
-                            bottomSprite.width = moreSprite.width = 585;
+                            backgroundSprite.width = 605;
+                            topBarSprite.width = bottomBarSprite.width = 585;
                         }
                         else
                         {
-                            topSprite.width = 540;
-                            bottomSprite.width = moreSprite.width = 525;
+                            backgroundSprite.width = 540;
+                            topBarSprite.width = bottomBarSprite.width = 525;
                         }
                     }
                     else if (cityCount > 4)
@@ -91,13 +91,13 @@ public partial class EventTable
 
                         if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                         {
-                            topSprite.width = 905;
-                            bottomSprite.width = moreSprite.width = 885;
+                            backgroundSprite.width = 905;
+                            topBarSprite.width = bottomBarSprite.width = 885;
                         }
                         else
                         {
-                            topSprite.width = 810;
-                            bottomSprite.width = moreSprite.width = 795;
+                            backgroundSprite.width = 810;
+                            topBarSprite.width = bottomBarSprite.width = 795;
                         }
                     }
 
@@ -109,15 +109,15 @@ public partial class EventTable
                 {
                     if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
                     {
-                        topSprite.height = 240;
-                        topSprite.width = 310;
-                        bottomSprite.width = moreSprite.width = 290;
+                        backgroundSprite.height = 240;
+                        backgroundSprite.width = 310;
+                        topBarSprite.width = bottomBarSprite.width = 290;
                     }
                     else
                     {
-                        topSprite.height = 175;
-                        topSprite.width = 270;
-                        bottomSprite.width = moreSprite.width = 255;
+                        backgroundSprite.height = 175;
+                        backgroundSprite.width = 270;
+                        topBarSprite.width = bottomBarSprite.width = 255;
                     }
                 }
 
@@ -289,22 +289,22 @@ public partial class EventTable
         triggerButton.ToggleBtnState(BtnState.ACTIVE);
         if (result.ToLower() != "false" && result != string.Empty)
         {
-            JToken RESULT = (JToken)JToken.Parse(result);
+            JToken response = (JToken)JToken.Parse(result);
             if (requestType == "create")
             {
                 pPostForm.Clear();
-                pPostForm["sub_id"] = RESULT["sub_id"].ToString();
+                pPostForm["sub_id"] = response["sub_id"].ToString();
                 serverConnect.RegisterCall("/game/start", "POST", "LoadCity", pPostForm, null, string.Empty, new object[] { "switch", triggerButton });
             }
             else if (requestType == "switch")
             {
-                int worldID = int.Parse(RESULT["world_id"].ToString());
+                int worldID = int.Parse(response["world_id"].ToString());
                 DDOL.pUser.pUserWorldID = worldID;
                 if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_city_create"))
                 {
                     CloseWindow(triggerButton, new object[] { "GUIWindow_city_create" });
                 }
-                ReloadGame("true", new object[] { RESULT["world_lang"].ToString(), "switchCity" });
+                ReloadGame("true", new object[] { response["world_lang"].ToString(), "switchCity" });
             }
         }
         else

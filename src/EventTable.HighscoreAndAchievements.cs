@@ -196,11 +196,11 @@ public partial class EventTable
             }
             else
             {
-                var rewardsSelector = DDOL.pInitGame.pGuis["GUIWindow_achievements"].GetComponent<AchievementsRewards>();
+                var achievementsRewards = DDOL.pInitGame.pGuis["GUIWindow_achievements"].GetComponent<AchievementsRewards>();
 
-                rewardsSelector.pAchievementsData = userData;
-                rewardsSelector.successes_items.SetActive(false);
-                rewardsSelector.wrapper_pagination_successes.SetActive(false);
+                achievementsRewards.pAchievementsData = userData;
+                achievementsRewards.successes_items.SetActive(false);
+                achievementsRewards.wrapper_pagination_successes.SetActive(false);
 
                 DDOL.pGUIDependent.PositionGUIWindow(DDOL.pInitGame.pGuis["GUIWindow_achievements"]);
             }

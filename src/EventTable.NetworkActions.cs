@@ -44,7 +44,7 @@ public partial class EventTable : MonoBehaviour
 
         JToken tmpChartContracts = JToken.Parse("{}");
 		
-		bool needsIncommingRequest = false;
+		bool needsIncomingRequest = false;
 		bool needsOutgoingRequest = false;
 
         //prüfen ob für den anzuzeigenden spieler von mir noch daten in world.json fehlen
@@ -57,7 +57,7 @@ public partial class EventTable : MonoBehaviour
             tmpChartContracts["member_" + user_id]["outgoing"]["page_1"] = JToken.Parse("{}");
             tmpChartContracts["member_" + user_id]["incoming"]["total_pages"] = "0";
             tmpChartContracts["member_" + user_id]["outgoing"]["total_pages"] = "0";
-			needsIncommingRequest = true;
+			needsIncomingRequest = true;
 			needsOutgoingRequest = true;
         } else {
             tmpChartContracts = DDOL.pWorld.worldData["network_chart_member_contracts"] as JToken;
@@ -75,10 +75,10 @@ public partial class EventTable : MonoBehaviour
                 tmpChartContracts["member_" + user_id]["incoming"] = JToken.Parse("{}");
                 tmpChartContracts["member_" + user_id]["incoming"]["total_pages"] = "0";
                 tmpChartContracts["member_" + user_id]["incoming"]["page_" + page] = JToken.Parse("{}");
-                needsIncommingRequest = true;
+                needsIncomingRequest = true;
             } else if (tmpChartContracts["member_" + user_id]["incoming"]["page_" + page] == null) {
                 tmpChartContracts["member_" + user_id]["incoming"]["page_" + page] = JToken.Parse("{}");
-                needsIncommingRequest = true;
+                needsIncomingRequest = true;
             }
 
             if (tmpChartContracts["member_" + user_id]["outgoing"] == null) {
@@ -102,7 +102,7 @@ public partial class EventTable : MonoBehaviour
 
             // A paging button for the opposite direction must leave this list alone. A member
             // click has neither key, so it loads both lists.
-            if (needsIncommingRequest && triggerButton.pBtnOriginalKey != "outgoing") {
+            if (needsIncomingRequest && triggerButton.pBtnOriginalKey != "outgoing") {
 				network.network_chart_area.transform.Find("incoming").Find("_loading").gameObject.SetActive(true);
 
                 pPostForm.Clear();
@@ -541,14 +541,14 @@ public partial class EventTable : MonoBehaviour
     public void GUIWindow_points(GameObject GUIWindow, RENROFENButton triggerButton) {
         triggerButton.ToggleBtnState(BtnState.IDLE);
 
-        Transform columnTransfrom = null;
+        Transform columnTransform = null;
 
         // i runs from 1 to 5, which hides col_wrapper_02 to col_wrapper_06. Column 01 stays
         // visible.
         for (int i = 1; i < 6; i++) {
-            columnTransfrom = GUIWindow.transform.Find("col_wrapper_0" + (i + 1));
+            columnTransform = GUIWindow.transform.Find("col_wrapper_0" + (i + 1));
 			
-			columnTransfrom.gameObject.SetActive(false);
+			columnTransform.gameObject.SetActive(false);
         }
 
         UISprite window_background = GUIWindow.transform.Find("_background").GetComponent<UISprite>();

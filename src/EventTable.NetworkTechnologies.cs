@@ -140,26 +140,26 @@ public partial class EventTable
 	
 	public		void		InitNetworkTechnologies		(RENROFENButton triggerButton)
 	{
-		Network networkC = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>();
+		Network network = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>();
 		
-		networkC.ToggleNetworkTab(networkC.developments_area, triggerButton);
+		network.ToggleNetworkTab(network.developments_area, triggerButton);
 		
-		networkC.developments_area.transform.Find("_loading").gameObject.SetActive(true);
+		network.developments_area.transform.Find("_loading").gameObject.SetActive(true);
 		
-		Transform techTree = null;
+		Transform technologiesContainer = null;
 			
 		// On iPhone the technology container sits deeper inside a scroll view; other devices find
 		// it directly under the developments area.
 		if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 		{
-			techTree = networkC.developments_area.transform.Find("scroll_view_technology").Find("ui_technology").Find("content").Find("technologies");
+			technologiesContainer = network.developments_area.transform.Find("scroll_view_technology").Find("ui_technology").Find("content").Find("technologies");
 		}
 		else
 		{
-			techTree = networkC.developments_area.transform.Find("technologies");
+			technologiesContainer = network.developments_area.transform.Find("technologies");
 		}
 		
-		techTree.gameObject.SetActive(false);
+		technologiesContainer.gameObject.SetActive(false);
 		
 		// Both cached lists must be non-empty to build the tree from cache. Otherwise the full
 		// list is always requested again.
@@ -207,17 +207,17 @@ public partial class EventTable
 	
 	public		void		InitNetworkTechnologies_phone(RENROFENButton triggerButton)
 	{
-		Network networkC = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>();
+		Network network = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>();
 		
-		networkC.ToggleNetworkTab(networkC.developments_area, triggerButton);
+		network.ToggleNetworkTab(network.developments_area, triggerButton);
 		
-		networkC.developments_area.transform.Find("_loading").gameObject.SetActive(true);
+		network.developments_area.transform.Find("_loading").gameObject.SetActive(true);
 
-		networkC.developments_area.transform.Find("scroll_view_technology").Find("ui_technology").Find("content").Find("technologies").gameObject.SetActive(false);
+		network.developments_area.transform.Find("scroll_view_technology").Find("ui_technology").Find("content").Find("technologies").gameObject.SetActive(false);
 		
 		if(DDOL.pWorld.worldData["network_technologies"].ToString() != String.Empty && DDOL.pWorld.worldData["network_technologies_unlocked"].ToString() != String.Empty)
 		{
-			networkC.FillTechnologyTree(DDOL.pWorld.worldData["network_technologies"] as JToken, DDOL.pWorld.worldData["network_technologies_unlocked"] as JToken, null);
+			network.FillTechnologyTree(DDOL.pWorld.worldData["network_technologies"] as JToken, DDOL.pWorld.worldData["network_technologies_unlocked"] as JToken, null);
 		}
 		else
 		{	
@@ -700,7 +700,7 @@ public partial class EventTable
 	{
 		JToken networkDonations = JToken.Parse("{}");
 			
-		JToken currentSKData = additional[0] as JToken;
+		JToken treeDonations = additional[0] as JToken;
 		
 		Dictionary<string, string> pageVars = additional[1] as Dictionary<string, string>;
 		
@@ -710,12 +710,12 @@ public partial class EventTable
 			
 			// The server total and data array are stored for this page of this tree, so revisiting
 			// the page needs no request.
-			currentSKData["total_pages"] = networkDonations["total"].ToString();
+			treeDonations["total_pages"] = networkDonations["total"].ToString();
 			
-			currentSKData["page_"+pageVars["page"]] = networkDonations["data"];
+			treeDonations["page_"+pageVars["page"]] = networkDonations["data"];
 		}
 		
-		networkDonations = currentSKData;
+		networkDonations = treeDonations;
 		
 		// The overview is only drawn while the network window is open; the cache is updated in
 		// either case.

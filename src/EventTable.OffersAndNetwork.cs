@@ -506,11 +506,11 @@ public partial class EventTable {
 			// its id.
 			DDOL.pWorld.worldData["network_current_page_data"] = page_network["page_" + page_number]["data"];
 			
-			Decimal rank = Convert.ToDecimal(1);
+			Decimal minPage = Convert.ToDecimal(1);
 			
 			// Last page is the pages that total fills, at least one; for example, a total of 20
 			// with pPP 6 gives 4, and 18 gives 3.
-			maxPage = Math.Max(rank, Math.Ceiling(Decimal.Parse(page_network["total"].ToString()) / DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().pPP)).ToString();
+			maxPage = Math.Max(minPage, Math.Ceiling(Decimal.Parse(page_network["total"].ToString()) / DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().pPP)).ToString();
 			
 			DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateNetworkHighscorePage(page_network["page_" + page_number]["data"], page_number, maxPage);
 		}

@@ -99,7 +99,7 @@ public partial class EventTable
 		public void HandleQuestDisplay(RENROFENButton param) {
 			
 			GameObject questWindow = this.DDOL.pGUIIndependent.QuestMenu;
-			GameObject infoQuestMenu = this.DDOL.pGUIIndependent.QuestButton_phone;
+			GameObject questButtonPhone = this.DDOL.pGUIIndependent.QuestButton_phone;
 			
 			int height = 240;
 			int width = 430;
@@ -121,12 +121,12 @@ public partial class EventTable
 			if(questWindow.transform.localPosition.y > 0) {
 				
 				questWindow.transform.localPosition = new Vector2(0, -2000);
-				infoQuestMenu.transform.localPosition = new Vector2(44, 110);
+				questButtonPhone.transform.localPosition = new Vector2(44, 110);
 			
 			} else {
 
 				questWindow.transform.localPosition = new Vector2(190, 50);
-				infoQuestMenu.transform.localPosition = new Vector2(-1000, 110);
+				questButtonPhone.transform.localPosition = new Vector2(-1000, 110);
 				
 				
 			}
@@ -139,22 +139,22 @@ public partial class EventTable
 			// the retry below.
 			this.DDOL.pTutHandler.pCurrently_calling = false;
 
-			bool sucess = false;
+			bool success = false;
 			// The call counts as successful only with one or two results, none of which is
 			// "false". Any other count means a retry.
 			if(callResult.Count == 1) {
 				
 				if(callResult[0].ToLower() != "false"){
-					sucess = true;
+					success = true;
 				}
 			} else if (callResult.Count == 2) {
 				
 				if(callResult[0].ToLower() != "false" && callResult[1].ToLower() != "false"){
-					sucess = true;
+					success = true;
 				}
 			}
 			
-			if(sucess) {
+			if(success) {
 				
 				//Unregister CALL and RE-REGISTER for NEW-TUTORIAL-STATE
 				DDOL.pInitGame.UnregisterIntervalFunction("GetQuestStats");
@@ -377,18 +377,18 @@ public partial class EventTable
 			spritename					= "satisfaction_happy";
 		}
 		
-		Transform button_satisfaction_happy =  this.DDOL.pGUIIndependent.SatisfactionMenu.transform.Find("toggle_satisfaction");
-		button_satisfaction_happy.Find("smile_sprite").GetComponent<UISprite>().spriteName				= spritename;
+		Transform satisfactionButton =  this.DDOL.pGUIIndependent.SatisfactionMenu.transform.Find("toggle_satisfaction");
+		satisfactionButton.Find("smile_sprite").GetComponent<UISprite>().spriteName				= spritename;
 		// NGUI's UIImageButton and the RENROFENButton each keep their own sprite names. Both must
 		// be set, or one will restore the old face on hover or press.
-		button_satisfaction_happy.GetComponent<UIImageButton>().disabledSprite							= spritename;
-		button_satisfaction_happy.GetComponent<UIImageButton>().normalSprite							= spritename;
-		button_satisfaction_happy.GetComponent<UIImageButton>().pressedSprite							= spritename+"_pushed";
-		button_satisfaction_happy.GetComponent<UIImageButton>().hoverSprite								= spritename+"_pushed";
-		button_satisfaction_happy.GetComponent<RENROFENButton>().pDisabledSprite							= spritename;
-		button_satisfaction_happy.GetComponent<RENROFENButton>().pNormalSprite								= spritename;
-		button_satisfaction_happy.GetComponent<RENROFENButton>().pPressedSprite								= spritename+"_pushed";
-		button_satisfaction_happy.GetComponent<RENROFENButton>().pHoverSprite								= spritename+"_pushed";
+		satisfactionButton.GetComponent<UIImageButton>().disabledSprite							= spritename;
+		satisfactionButton.GetComponent<UIImageButton>().normalSprite							= spritename;
+		satisfactionButton.GetComponent<UIImageButton>().pressedSprite							= spritename+"_pushed";
+		satisfactionButton.GetComponent<UIImageButton>().hoverSprite								= spritename+"_pushed";
+		satisfactionButton.GetComponent<RENROFENButton>().pDisabledSprite							= spritename;
+		satisfactionButton.GetComponent<RENROFENButton>().pNormalSprite								= spritename;
+		satisfactionButton.GetComponent<RENROFENButton>().pPressedSprite								= spritename+"_pushed";
+		satisfactionButton.GetComponent<RENROFENButton>().pHoverSprite								= spritename+"_pushed";
 		
 	}
 	
@@ -552,10 +552,10 @@ public partial class EventTable
 			});
 	
 			//hide location of current day-phase
-			Transform weatherD		= this.DDOL.pGUIIndependent.WeatherMenu.transform.FindChild("weather_today_plus_0");
-		    Transform weatherMorning= weatherD.FindChild("ui_weather_morning");
-		    Transform weatherMidday	= weatherD.FindChild("ui_weather_afternoon");
-		    Transform weatherEvening= weatherD.FindChild("ui_weather_evening");
+			Transform weatherToday		= this.DDOL.pGUIIndependent.WeatherMenu.transform.FindChild("weather_today_plus_0");
+		    Transform weatherMorning= weatherToday.FindChild("ui_weather_morning");
+		    Transform weatherMidday	= weatherToday.FindChild("ui_weather_afternoon");
+		    Transform weatherEvening= weatherToday.FindChild("ui_weather_evening");
 		    
 		    // Daytime is read as "HH:MM". The hour picks the phase: 4 to 11 morning, 12 to 19
 		    // afternoon, 20 to 3 evening.

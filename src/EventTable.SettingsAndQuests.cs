@@ -44,65 +44,65 @@ public partial class EventTable
         // Start values for the reward block position and the background height, sized for all five
         // condition rows being visible.
         float bg_condition_ypos = -90f;
-        int bg_erneut_height = 250;
+        int bg_height = 250;
 
         // The phone layout uses taller rows, so it starts from a different reward offset and
         // background height.
         if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
         {
             bg_condition_ypos = 0f;
-            bg_erneut_height = 330;
+            bg_height = 330;
         }
 
         JToken condition_data = achievementData.SelectToken("conditions");
         AotSafe.ForEach(condition_data, delegate(JToken condition)
         {
-            string conditionOUT = string.Empty;
+            string conditionIcon = string.Empty;
             // The icon is chosen by the first substring found in measure_key, in this order; a key
             // holding both "citizen" and "credit" gets the citizen icon. Keys matching none fall
             // back to the home icon.
             if (condition.SelectToken("measure_key").ToString().IndexOf("citizen") > -1)
             {
-                conditionOUT = "ico_members";
+                conditionIcon = "ico_members";
             }
             else if (condition.SelectToken("measure_key").ToString().IndexOf("credit") > -1)
             {
-                conditionOUT = "ico_cost";
+                conditionIcon = "ico_cost";
             }
             else if (condition.SelectToken("measure_key").ToString().IndexOf("satisfaction") > -1)
             {
-                conditionOUT = "ico_satisfaction";
+                conditionIcon = "ico_satisfaction";
             }
             else if (condition.SelectToken("measure_key").ToString().IndexOf("stability") > -1)
             {
-                conditionOUT = "ico_energy";
+                conditionIcon = "ico_energy";
             }
             else if (condition.SelectToken("measure_key").ToString().IndexOf("tech") > -1)
             {
-                conditionOUT = "ico_technology";
+                conditionIcon = "ico_technology";
             }
             else if (condition.SelectToken("measure_key").ToString().IndexOf("trade") > -1)
             {
-                conditionOUT = "ico_trade";
+                conditionIcon = "ico_trade";
             }
             else if (condition.SelectToken("measure_key").ToString().IndexOf("nrg") > -1)
             {
-                conditionOUT = "ico_energy";
+                conditionIcon = "ico_energy";
             }
             else if (condition.SelectToken("measure_key").ToString().IndexOf("syndicate") > -1)
             {
-                conditionOUT = "icon_members";
+                conditionIcon = "icon_members";
             }
             else
             {
-                conditionOUT = "ico_home";
+                conditionIcon = "ico_home";
             }
 
             // Each condition fills the next row; more than five conditions would look up
             // "condition_06", which the loop below never hides and which Find returns as null.
             Transform condition_holder = GUIWindow.transform.Find("_conditions").Find("condition_0" + condition_line);
             condition_holder.gameObject.SetActive(true);
-            condition_holder.Find("condition_ico").GetComponent<UISprite>().spriteName = conditionOUT;
+            condition_holder.Find("condition_ico").GetComponent<UISprite>().spriteName = conditionIcon;
             condition_holder.Find("condition_text").GetComponent<UILabel>().text = condition.SelectToken("title_" + DDOL.pLanguage).ToString();
             condition_holder.Find("condition_target").GetComponent<UILabel>().text = condition.SelectToken("target_" + DDOL.pLanguage).ToString();
 
@@ -118,12 +118,12 @@ public partial class EventTable
             if (DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
             {
                 bg_condition_ypos += 35f;
-                bg_erneut_height -= 35;
+                bg_height -= 35;
             }
             else
             {
                 bg_condition_ypos += 30f;
-                bg_erneut_height -= 30;
+                bg_height -= 30;
             }
 
             condition_line++;
@@ -141,7 +141,7 @@ public partial class EventTable
         {
             reward_data.localPosition = new Vector2(-164, bg_condition_ypos);
         }
-        GUIWindow.transform.Find("inner").GetComponent<UISprite>().height = bg_erneut_height;
+        GUIWindow.transform.Find("inner").GetComponent<UISprite>().height = bg_height;
 
         string rewardIco = string.Empty;
         string rewardText = string.Empty;
@@ -267,7 +267,7 @@ public partial class EventTable
 
         //title stuff
         int title_counter = 1;
-        string find_index = string.Empty;
+        string title_slot_name = string.Empty;
 
         JToken profileTitles = DDOL.pWorld.worldData["profileTitles"] as JToken;
         // Titles fill slots "title_01", "title_02" … "title_10" in the order the world data lists
@@ -278,26 +278,26 @@ public partial class EventTable
             // 12 gives "title_12".
             if (title_counter < 10)
             {
-                find_index = "title_0" + title_counter;
+                title_slot_name = "title_0" + title_counter;
             }
             else
             {
-                find_index = "title_" + title_counter;
+                title_slot_name = "title_" + title_counter;
             }
 
 
             
-            Transform titleGO = GUIWindow.transform.Find("wrapper_title").Find("title").Find(find_index);
-            if (titleGO != null)
+            Transform titleSlot = GUIWindow.transform.Find("wrapper_title").Find("title").Find(title_slot_name);
+            if (titleSlot != null)
             {
-                titleGO.GetChild(0).Find("title_name").GetComponent<UILabel>().text = tmp_title["title_" + DDOL.pLanguage].ToString();
-                titleGO.GetComponentInChildren<global::RENROFENButton>().pAdditionalData["reward_id"] = tmp_title["id"].ToString();
+                titleSlot.GetChild(0).Find("title_name").GetComponent<UILabel>().text = tmp_title["title_" + DDOL.pLanguage].ToString();
+                titleSlot.GetComponentInChildren<global::RENROFENButton>().pAdditionalData["reward_id"] = tmp_title["id"].ToString();
 
                 //set allvalid false
-                titleGO.GetComponentInChildren<UIToggle>().value = false;
-                titleGO.GetChild(0).GetComponentInChildren<UILabel>().color = Color.gray;
-                titleGO.GetComponentInChildren<UIToggle>().enabled = false;
-                titleGO.GetComponentInChildren<UIButtonScale>().enabled = false;
+                titleSlot.GetComponentInChildren<UIToggle>().value = false;
+                titleSlot.GetChild(0).GetComponentInChildren<UILabel>().color = Color.gray;
+                titleSlot.GetComponentInChildren<UIToggle>().enabled = false;
+                titleSlot.GetComponentInChildren<UIButtonScale>().enabled = false;
                 // The same lock-then-unlock pattern as the images: only titles present in
                 // userRewards become clickable, and the current title starts selected.
                 AotSafe.ForEach(userRewards["titles"], delegate(JToken tmpUserReward)
@@ -305,13 +305,13 @@ public partial class EventTable
 
                     if (tmpUserReward["id"].ToString() == tmp_title["id"].ToString())
                     {
-                        titleGO.GetChild(0).GetComponentInChildren<UILabel>().color = Color.white;
-                        titleGO.GetComponentInChildren<UIToggle>().enabled = true;
-                        titleGO.GetComponentInChildren<UIButtonScale>().enabled = true;
+                        titleSlot.GetChild(0).GetComponentInChildren<UILabel>().color = Color.white;
+                        titleSlot.GetComponentInChildren<UIToggle>().enabled = true;
+                        titleSlot.GetComponentInChildren<UIButtonScale>().enabled = true;
 
-                        if (titleGO.GetComponentInChildren<global::RENROFENButton>().pAdditionalData["reward_id"] == DDOL.pUser.pUserTitleID)
+                        if (titleSlot.GetComponentInChildren<global::RENROFENButton>().pAdditionalData["reward_id"] == DDOL.pUser.pUserTitleID)
                         {
-                            titleGO.GetComponentInChildren<UIToggle>().value = true;
+                            titleSlot.GetComponentInChildren<UIToggle>().value = true;
                         }
                     }
                 });
@@ -343,12 +343,12 @@ public partial class EventTable
         // along.
         this.pPostForm.Clear();
 
-        GameObject _GO = DDOL.pInitGame.pGuis["GUIWindow_user_settings"];
+        GameObject settingsWindow = DDOL.pInitGame.pGuis["GUIWindow_user_settings"];
         switch (origKey)
         {
             case "cityname":
 
-                changed_value = _GO.transform.Find("wrapper_cityname").GetComponentInChildren<UIInput>().value.Trim();
+                changed_value = settingsWindow.transform.Find("wrapper_cityname").GetComponentInChildren<UIInput>().value.Trim();
 
                 // The city name is sent only if it is non-empty after trimming and differs from
                 // the stored name.
@@ -777,7 +777,7 @@ public partial class EventTable
         // The tutorial's busy flag is cleared first so later calls can go out whatever the result.
         DDOL.pTutHandler.pCurrently_calling = false;
 
-        string result_string = additional[0].ToString();
+        string quest_action = additional[0].ToString();
         string quest_path = additional[1].ToString();
         string changed_value = additional[2].ToString();
         RENROFENButton triggerButton = additional[3] as RENROFENButton;
@@ -785,7 +785,7 @@ public partial class EventTable
         string result_data = string.Empty;
         // A completed tutorial sequence returns the quest data at index 1 of the result; every
         // other call returns it at index 0.
-        if (result_string == "complete_tutorial_sequence")
+        if (quest_action == "complete_tutorial_sequence")
         {
             result_data = result[1];
         }
@@ -825,7 +825,7 @@ public partial class EventTable
 
             // Completing the tutorial sequence with a city name also saves that name and switches
             // on the register button.
-            if (result_string == "complete_tutorial_sequence" && changed_value != string.Empty)
+            if (quest_action == "complete_tutorial_sequence" && changed_value != string.Empty)
             {
 
                 DDOL.pUser.pUserStats["world_name"] = changed_value;

@@ -200,14 +200,14 @@ public partial class EventTable
 		
 		Statistics StatisticsScript = null;
 		string category = additional[0].ToString();
-		string unknown = additional[1].ToString();
+		string subCategory = additional[1].ToString();
 		string range = additional[2].ToString();
 		
 		if (result != string.Empty)
 		{
-			userStatistics[category][unknown]["range_" + range] = JToken.Parse(result);
+			userStatistics[category][subCategory]["range_" + range] = JToken.Parse(result);
 		}
-		stats = userStatistics[category][unknown]["range_" + range];
+		stats = userStatistics[category][subCategory]["range_" + range];
 		
 		if (DDOL.pGUIDependent.IsWindowVisible("GUIWindow_statistics_population"))
 		{
@@ -242,7 +242,7 @@ public partial class EventTable
 	
 	public void BuyOffer(RENROFENButton triggerButton)
 	{
-		int tilePos = 0;
+		int toggleGroup = 0;
 		string offer_id = string.Empty;
 		JToken OfferData = JToken.Parse("{}");
 		Building energy_building = DDOL.pGrid.GetWorldBuilding("slug", "eta");
@@ -253,16 +253,16 @@ public partial class EventTable
 		{
 			// The energy and technology offer lists are looked up under these toggle group
 			// numbers; any other key leaves 0.
-			tilePos = 50;
+			toggleGroup = 50;
 		}
 		else if (triggerButton.pBtnOriginalKey == "technology")
 		{
-			tilePos = 83;
+			toggleGroup = 83;
 		}
 			
-		if (UIToggle.GetActiveToggle(tilePos) != null)
+		if (UIToggle.GetActiveToggle(toggleGroup) != null)
 		{
-			RENROFENButton offerBtn = UIToggle.GetActiveToggle(tilePos).GetComponent<RENROFENButton>();
+			RENROFENButton offerBtn = UIToggle.GetActiveToggle(toggleGroup).GetComponent<RENROFENButton>();
 			if (offerBtn.pAdditionalData["offer_id"] != string.Empty)
 			{
 				offer_id = offerBtn.pAdditionalData["offer_id"];
@@ -572,17 +572,17 @@ public partial class EventTable
 
 	public void GatherOfferList(string result, params object[] additional)
 	{
-		string parameter = additional[0].ToString();
+		string searchType = additional[0].ToString();
 		if (result.ToLower() != "false" && DDOL.pGUIDependent.IsWindowVisible("GUIWindow_trading"))
 		{
 			JToken myResults = JToken.Parse(result);
 			if (myResults["data"] != null)
 			{
-				Trading Trading = DDOL.pInitGame.pGuis["GUIWindow_trading"].GetComponent<Trading>();
-				Trading.CreateOfferList(myResults["data"], parameter);
+				Trading trading = DDOL.pInitGame.pGuis["GUIWindow_trading"].GetComponent<Trading>();
+				trading.CreateOfferList(myResults["data"], searchType);
 				// The list is stored after it is drawn; BuyOffer later looks up the chosen offer
 				// by id in this list.
-				Trading.pOfferList = myResults["data"];
+				trading.pOfferList = myResults["data"];
 			}
 		}
 	}

@@ -14,15 +14,15 @@ public partial class EventTable
 	{
         // The key is dash-separated: "parent-tab" or "parent-tab-function"; a key with fewer than
         // two parts throws on the index below, and any part past the third is ignored.
-        List<string> argString = param.pBtnOriginalKey.Split('-').ToList();
+        List<string> keyParts = param.pBtnOriginalKey.Split('-').ToList();
 
-        string parent = argString[0];
-        string tab = argString[1];
+        string parent = keyParts[0];
+        string tab = keyParts[1];
         string function = string.Empty;
 
-        if(argString.Count() == 3)
+        if(keyParts.Count() == 3)
         {
-            function = argString[2];
+            function = keyParts[2];
         }
 
         GameObject tmpGUIWindow = DDOL.pInitGame.pGuis[parent];
@@ -92,15 +92,15 @@ public partial class EventTable
 	{
         // Key layout here is "maintab-parent-tab" with an optional fourth part naming a callback;
         // the window comes from maintab and the sub-tab container from parent.
-        List<string> argString = param.pBtnOriginalKey.Split('-').ToList();
-        string maintab = argString[0];
-        string parent = argString[1];
-        string tab = argString[2];
+        List<string> keyParts = param.pBtnOriginalKey.Split('-').ToList();
+        string maintab = keyParts[0];
+        string parent = keyParts[1];
+        string tab = keyParts[2];
         string function = string.Empty;
 
-        if(argString.Count() == 4)
+        if(keyParts.Count() == 4)
         {
-            function = argString[3];
+            function = keyParts[3];
         }
 
         GameObject tmpGUIWindow = DDOL.pInitGame.pGuis[maintab];
@@ -163,15 +163,15 @@ public partial class EventTable
 	{
         // Same key layout as ToggleSubTab, but the sub-tab container is looked up under the
         // window's "scroll_view" child instead of the window itself.
-        List<string> argString = param.pBtnOriginalKey.Split('-').ToList();
-        string maintab = argString[0];
-        string parent = argString[1];
-        string tab = argString[2];
+        List<string> keyParts = param.pBtnOriginalKey.Split('-').ToList();
+        string maintab = keyParts[0];
+        string parent = keyParts[1];
+        string tab = keyParts[2];
         string function = string.Empty;
 
-        if(argString.Count() == 4)
+        if(keyParts.Count() == 4)
         {
-            function = argString[3];
+            function = keyParts[3];
         }
 
         GameObject tmpGUIWindow = DDOL.pInitGame.pGuis[maintab];
@@ -513,21 +513,21 @@ public partial class EventTable
                     
                     if(windowData != null)
                     {
-                        string tempJson = string.Empty;
+                        string labelText = string.Empty;
 
-                        tempJson = GetTokensForToggleWindow(windowData, valueKeys).ToString();
+                        labelText = GetTokensForToggleWindow(windowData, valueKeys).ToString();
 
-                        float lbl;
+                        float parsedValue;
 
                         // Numeric values are rounded and formatted, e.g. "1234.6" becomes 1235
                         // with digit grouping from number_format; non-numeric text is shown as is.
-                        if(float.TryParse(tempJson, out lbl))
+                        if(float.TryParse(labelText, out parsedValue))
                         {
-                            double labelValue = Math.Round(double.Parse(tempJson));
-                            tempJson = DDOL.number_format(labelValue.ToString(), 0);
+                            double labelValue = Math.Round(double.Parse(labelText));
+                            labelText = DDOL.number_format(labelValue.ToString(), 0);
                         }
 
-                        tmp_lbl.gameObject.GetComponent<UILabel>().text = tempJson;
+                        tmp_lbl.gameObject.GetComponent<UILabel>().text = labelText;
                     }
                 }
             });
@@ -539,18 +539,18 @@ public partial class EventTable
 	/// reached, or empty text for a missing key. An empty list or one that ends on an object or
 	/// array throws.
 	/// </summary>
-	private string GetTokensForToggleWindow(JToken token, List<string> str)
+	private string GetTokensForToggleWindow(JToken token, List<string> keys)
 	{
-		if(null != str[0] && token[str[0]] != null)
+		if(null != keys[0] && token[keys[0]] != null)
 		{
-			if(token[str[0]].GetType() == typeof(JValue))
+			if(token[keys[0]].GetType() == typeof(JValue))
 			{
-				return token[str[0]].ToString();
+				return token[keys[0]].ToString();
 			}
             
-			JToken tmpToken = token[str[0]];
-			str.RemoveAt(0);
-			return GetTokensForToggleWindow(tmpToken, str);
+			JToken tmpToken = token[keys[0]];
+			keys.RemoveAt(0);
+			return GetTokensForToggleWindow(tmpToken, keys);
 		}
 		else
 		{
@@ -680,9 +680,9 @@ public partial class EventTable
     {
         if(GUIWindow.activeSelf)
         {
-            string networkId = triggerButton.pAdditionalData["user_id"];
+            string userId = triggerButton.pAdditionalData["user_id"];
 
-            GUIWindow.transform.Find("inviteBtn").GetComponentInChildren<RENROFENButton>().pAdditionalData["user_id"] = networkId;
+            GUIWindow.transform.Find("inviteBtn").GetComponentInChildren<RENROFENButton>().pAdditionalData["user_id"] = userId;
 
             DDOL.pGUIDependent.PositionGUIWindow(GUIWindow);
         }

@@ -192,18 +192,18 @@ public partial class EventTable
                 DDOL.HandleErrors("login_error_p", "error", "login_error_h1");
 
                 if (GameObject.Find("_loginHandler") != null) {
-                    var LlH = GameObject.Find("_loginHandler").transform.GetComponent<LoginHandler>();
+                    var loginHandler = GameObject.Find("_loginHandler").transform.GetComponent<LoginHandler>();
 
                     var playButton = additional[2] as RENROFENButton;
                     if (playButton != null && playButton.gameObject.activeInHierarchy) {
                         playButton.ToggleBtnState(BtnState.ACTIVE);
                         playButton.gameObject.GetComponentInChildren<UISprite>().color = Color.white;
                     }
-                    if (!LlH.logWithExisting_btn.activeInHierarchy) {
-                        LlH.logWithExisting_btn.SetActive(true);
+                    if (!loginHandler.logWithExisting_btn.activeInHierarchy) {
+                        loginHandler.logWithExisting_btn.SetActive(true);
                     }
-                    if (!LlH.register_btn.activeInHierarchy) {
-                        LlH.register_btn.SetActive(true);
+                    if (!loginHandler.register_btn.activeInHierarchy) {
+                        loginHandler.register_btn.SetActive(true);
                     }
                 }
             }
@@ -559,22 +559,22 @@ public partial class EventTable
 		JToken returnedStats = JToken.Parse(returnedData.GetValue("stats").ToString());
 		
 		if (DDOL.pUser != null && DDOL.pUser.pUserStats != null) {
-			var new_tmpUserStats = DDOL.pUser.pUserStats;
+			var userStats = DDOL.pUser.pUserStats;
 			
-			if (new_tmpUserStats[@"credits"] != null) {
-				new_tmpUserStats[@"credits"] = returnedStats[@"credits"];
-				new_tmpUserStats[@"tp"] = returnedStats[@"tp"];
-				new_tmpUserStats[@"citizens"] = returnedStats[@"citizens"];
-				new_tmpUserStats[@"pp"] = returnedStats[@"pp"];
-				new_tmpUserStats[@"daytime"] = returnedStats[@"daytime"];
-				new_tmpUserStats[@"weather"] = returnedStats[@"weather"];
-				new_tmpUserStats[@"sun"] = returnedStats[@"sun"];
-				new_tmpUserStats[@"wind"] = returnedStats[@"wind"];
+			if (userStats[@"credits"] != null) {
+				userStats[@"credits"] = returnedStats[@"credits"];
+				userStats[@"tp"] = returnedStats[@"tp"];
+				userStats[@"citizens"] = returnedStats[@"citizens"];
+				userStats[@"pp"] = returnedStats[@"pp"];
+				userStats[@"daytime"] = returnedStats[@"daytime"];
+				userStats[@"weather"] = returnedStats[@"weather"];
+				userStats[@"sun"] = returnedStats[@"sun"];
+				userStats[@"wind"] = returnedStats[@"wind"];
 				if (returnedStats[@"id"] != null && DDOL.pUser.pUserWorldID != int.Parse(returnedStats[@"id"].ToString())) {
 					LoadMainMenu(string.Empty); // WE ARE ON THE WRONG WORLD!!! RELOAD!
 				}
 				else {
-				    new_tmpUserStats = DDOL.pUser.CorrectUserStats(new_tmpUserStats);	
+				    userStats = DDOL.pUser.CorrectUserStats(userStats);	
 	                DDOL.pUser.UpdateUserObjectData();
 				}
 			}

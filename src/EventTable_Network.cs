@@ -100,7 +100,7 @@ public partial class EventTable
     {
         JToken own = DDOL.pUser.pUserProfile;
 
-        JToken ownNetWork = DDOL.pWorld.worldData["userNetwork"] as JToken;
+        JToken ownNetwork = DDOL.pWorld.worldData["userNetwork"] as JToken;
 
         //now check, if he's founder or a manager
         string role = ((JToken)own["syndicate_role"]).ToString();
@@ -113,7 +113,7 @@ public partial class EventTable
             // A founder or admin is the last administrator when the admins count is below 2 (0 or
             // 1); only then the hint is shown and the window grows to make room for it. The count
             // is parsed with int.Parse, so a non-numeric value throws.
-            if (int.Parse(((JToken)ownNetWork["admins"]).ToString()) < 2)
+            if (int.Parse(((JToken)ownNetwork["admins"]).ToString()) < 2)
             {
 
                 // Heights and offsets differ per orientation: with the hint 230/-40 in portrait
@@ -324,10 +324,10 @@ public partial class EventTable
 	 */
     public void LoadAdministrationMemberPage(RENROFENButton triggerButton)
     {
-        JToken tmpNetworAdministrationMember = JToken.Parse("{}");
-        JToken tmpNetworAdministrationManager = JToken.Parse("{}");
-        JToken tmpNetworAdministrationMemberPageData = JToken.Parse("{}");
-        JToken tmpNetworAdministrationMemberTotalData = JToken.Parse("{}");
+        JToken tmpNetworkAdministrationMember = JToken.Parse("{}");
+        JToken tmpNetworkAdministrationManager = JToken.Parse("{}");
+        JToken tmpNetworkAdministrationMemberPageData = JToken.Parse("{}");
+        JToken tmpNetworkAdministrationMemberTotalData = JToken.Parse("{}");
         string triggeredPage = triggerButton.pAdditionalData["network_member_page"];
         string triggerRole = triggerButton.pAdditionalData["network_member_page_role"];
         string networkRow = string.Empty;
@@ -347,38 +347,38 @@ public partial class EventTable
         // Check for already existing memory
         if (DDOL.pWorld.worldData["userAdministrationMember"].ToString() != string.Empty)
         {
-            tmpNetworAdministrationMemberTotalData = DDOL.pWorld.worldData["userAdministrationMember"] as JToken;
+            tmpNetworkAdministrationMemberTotalData = DDOL.pWorld.worldData["userAdministrationMember"] as JToken;
         }
         // Init it!
         else
         {
             DDOL.pWorld.worldData["userAdministrationMember"] = JToken.Parse("{}");
-            tmpNetworAdministrationMemberTotalData = DDOL.pWorld.worldData["userAdministrationMember"] as JToken;
-            tmpNetworAdministrationMemberTotalData["member"] = JToken.Parse("{}");
-            tmpNetworAdministrationMemberTotalData["manager"] = JToken.Parse("{}");
+            tmpNetworkAdministrationMemberTotalData = DDOL.pWorld.worldData["userAdministrationMember"] as JToken;
+            tmpNetworkAdministrationMemberTotalData["member"] = JToken.Parse("{}");
+            tmpNetworkAdministrationMemberTotalData["manager"] = JToken.Parse("{}");
         }
 
-        tmpNetworAdministrationMember = tmpNetworAdministrationMemberTotalData["member"];
-        tmpNetworAdministrationManager = tmpNetworAdministrationMemberTotalData["manager"];
+        tmpNetworkAdministrationMember = tmpNetworkAdministrationMemberTotalData["member"];
+        tmpNetworkAdministrationManager = tmpNetworkAdministrationMemberTotalData["manager"];
 
         if (triggerRole == "admin")
         {
             networkRow = "manager";
-            tmpNetworAdministrationMemberPageData = tmpNetworAdministrationManager;
+            tmpNetworkAdministrationMemberPageData = tmpNetworkAdministrationManager;
             ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().edit_member.transform.Find("manager").Find("_loading")).gameObject.SetActive(true);
         }
         else if (triggerRole == "member")
         {
             networkRow = "member";
-            tmpNetworAdministrationMemberPageData = tmpNetworAdministrationMember;
+            tmpNetworkAdministrationMemberPageData = tmpNetworkAdministrationMember;
             ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().edit_member.transform.Find("member").Find("_loading")).gameObject.SetActive(true);
         }
 
         // A page already cached with non-empty content is shown straight away without a server
         // call; pages stay cached until the stored data is cleared elsewhere.
-        if (tmpNetworAdministrationMemberPageData["page_" + triggeredPage] != null && tmpNetworAdministrationMemberPageData["page_" + triggeredPage].ToString() != string.Empty)
+        if (tmpNetworkAdministrationMemberPageData["page_" + triggeredPage] != null && tmpNetworkAdministrationMemberPageData["page_" + triggeredPage].ToString() != string.Empty)
         {
-            InitNetworkAdministrationMemberList(null, new object[] { tmpNetworAdministrationMemberPageData, networkRow, triggeredPage });
+            InitNetworkAdministrationMemberList(null, new object[] { tmpNetworkAdministrationMemberPageData, networkRow, triggeredPage });
         }
         else
         {
@@ -422,7 +422,7 @@ public partial class EventTable
             }
             else
             {
-                JToken tmpNetworAdministrationMemberTotalData = DDOL.pWorld.worldData["userAdministrationMember"] as JToken;
+                JToken tmpNetworkAdministrationMemberTotalData = DDOL.pWorld.worldData["userAdministrationMember"] as JToken;
                 JToken pageData = JToken.Parse("{}");
 
                 // One result means a single role page was requested; two results come from
@@ -439,39 +439,39 @@ public partial class EventTable
 
                     // This write requires userAdministrationMember to already hold the role
                     // object; LoadAdministrationMemberPage creates it before the request is sent.
-                    tmpNetworAdministrationMemberTotalData[additional[0].ToString()]["page_" + additional[1].ToString()] = pageData;
+                    tmpNetworkAdministrationMemberTotalData[additional[0].ToString()]["page_" + additional[1].ToString()] = pageData;
 
-                    DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateAdministrationList(tmpNetworAdministrationMemberTotalData[additional[0].ToString()], additional[0].ToString(), int.Parse(additional[1].ToString()));
+                    DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateAdministrationList(tmpNetworkAdministrationMemberTotalData[additional[0].ToString()], additional[0].ToString(), int.Parse(additional[1].ToString()));
                 }
                 else if (result.Count == 2)
                 {
-                    if (tmpNetworAdministrationMemberTotalData == null || tmpNetworAdministrationMemberTotalData.ToString() == string.Empty)
+                    if (tmpNetworkAdministrationMemberTotalData == null || tmpNetworkAdministrationMemberTotalData.ToString() == string.Empty)
                     {
-                        tmpNetworAdministrationMemberTotalData = JToken.Parse("{}");
-                        tmpNetworAdministrationMemberTotalData["manager"] = JToken.Parse("{}");
-                        tmpNetworAdministrationMemberTotalData["member"] = JToken.Parse("{}");
-                        DDOL.pWorld.worldData["userAdministrationMember"] = tmpNetworAdministrationMemberTotalData;
+                        tmpNetworkAdministrationMemberTotalData = JToken.Parse("{}");
+                        tmpNetworkAdministrationMemberTotalData["manager"] = JToken.Parse("{}");
+                        tmpNetworkAdministrationMemberTotalData["member"] = JToken.Parse("{}");
+                        DDOL.pWorld.worldData["userAdministrationMember"] = tmpNetworkAdministrationMemberTotalData;
                     }
 
                     // Both first pages are reset before parsing so a failed reply leaves an empty
                     // page, not the data from the previous load.
-                    tmpNetworAdministrationMemberTotalData["manager"]["page_1"] = JToken.Parse("{}");
-                    tmpNetworAdministrationMemberTotalData["member"]["page_1"] = JToken.Parse("{}");
+                    tmpNetworkAdministrationMemberTotalData["manager"]["page_1"] = JToken.Parse("{}");
+                    tmpNetworkAdministrationMemberTotalData["member"]["page_1"] = JToken.Parse("{}");
 
                     if (result[0].ToLower() != "null" && result[0].ToLower() != "false")
                     {
                         pageData = JToken.Parse(result[0]);
-                        tmpNetworAdministrationMemberTotalData["manager"]["page_1"] = pageData;
+                        tmpNetworkAdministrationMemberTotalData["manager"]["page_1"] = pageData;
                     }
 
                     if (result[1].ToLower() != "null" && result[1].ToLower() != "false")
                     {
                         pageData = JToken.Parse(result[1]);
-                        tmpNetworAdministrationMemberTotalData["member"]["page_1"] = pageData;
+                        tmpNetworkAdministrationMemberTotalData["member"]["page_1"] = pageData;
                     }
 
-                    DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateAdministrationList(tmpNetworAdministrationMemberTotalData["manager"], "manager", 1);
-                    DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateAdministrationList(tmpNetworAdministrationMemberTotalData["member"], "member", 1);
+                    DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateAdministrationList(tmpNetworkAdministrationMemberTotalData["manager"], "manager", 1);
+                    DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().CreateAdministrationList(tmpNetworkAdministrationMemberTotalData["member"], "member", 1);
                 }
             }
         }
@@ -640,10 +640,10 @@ public partial class EventTable
         // Store network in world if server response
         if (result != string.Empty && result.ToLower() != "false")
         {
-            JToken _tmp = JToken.Parse(result);
+            JToken networkData = JToken.Parse(result);
 
             // Every entry of "data" is written to the same key, so the last entry wins.
-            Aperture.AotSafe.ForEach(_tmp["data"], rankData =>
+            Aperture.AotSafe.ForEach(networkData["data"], rankData =>
             {
                 DDOL.pWorld.worldData["userNetwork"] = rankData as JToken;
             });
@@ -733,10 +733,10 @@ public partial class EventTable
 
         network.ToggleNetworkTab(agreements_area, triggerButton);
 
-        Transform nornmalSlider = agreements_area.transform.Find("btn_credits").Find("btn_credits").Find("ask_credits_btn");
+        Transform askCreditsButton = agreements_area.transform.Find("btn_credits").Find("btn_credits").Find("ask_credits_btn");
 
-        ((Component)nornmalSlider).GetComponent<RENROFENButton>().Trigger();
-        ((Component)nornmalSlider).GetComponent<UIToggle>().value = true;
+        ((Component)askCreditsButton).GetComponent<RENROFENButton>().Trigger();
+        ((Component)askCreditsButton).GetComponent<UIToggle>().value = true;
 
         // Reset name after using it
         triggerButton.pAdditionalData["user_name"] = string.Empty;
@@ -867,7 +867,7 @@ public partial class EventTable
         RENROFENButton tradeButton = null;
         PlusMinusInput inputSlider = null;
 
-        string tmpEvent = triggerButton.pBtnOriginalKey;
+        string buttonKey = triggerButton.pBtnOriginalKey;
         string userName = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().pMessage_user_name;
 
         string tradeKind = string.Empty;
@@ -875,15 +875,15 @@ public partial class EventTable
         // The checks run in this order, so a key naming more than one resource takes the first
         // match: credits before energy before technology. With no match tradeKind stays empty and
         // the toggle lookup below searches for "btn_" and "toggle_".
-        if (tmpEvent.IndexOf("credits") > -1)
+        if (buttonKey.IndexOf("credits") > -1)
         {
             tradeKind = "credits";
         }
-        else if (tmpEvent.IndexOf("energy") > -1)
+        else if (buttonKey.IndexOf("energy") > -1)
         {
             tradeKind = "energy";
         }
-        else if (tmpEvent.IndexOf("technology") > -1)
+        else if (buttonKey.IndexOf("technology") > -1)
         {
             tradeKind = "technology";
         }
@@ -891,44 +891,44 @@ public partial class EventTable
         // Get main toggle (has been reset)
         ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().agreements_area.transform.Find("btn_" + tradeKind).Find("toggle_" + tradeKind)).GetComponent<UIToggle>().value = true;
 
-        UILabel ownAssetCount = null;
+        UILabel hintLabel = null;
 
         // Switch request type
-        if (tmpEvent.IndexOf("credits") > -1)
+        if (buttonKey.IndexOf("credits") > -1)
         {
             tradeButton = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.transform.Find("add_trade_btn")).GetComponentInChildren<RENROFENButton>();
             inputSlider = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.GetComponentInChildren<PlusMinusInput>();
-            ownAssetCount = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.transform.Find("_own_ico")).GetComponentInChildren<UILabel>();
+            hintLabel = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.transform.Find("_own_ico")).GetComponentInChildren<UILabel>();
 
             // Already chosen a member
             if (userName != string.Empty)
             {
-                ownAssetCount.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_single") + ": " + userName;
+                hintLabel.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_single") + ": " + userName;
             }
             // General trade message
             else
             {
-                ownAssetCount.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_all");
+                hintLabel.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_all");
             }
         }
-        else if (tmpEvent.IndexOf("energy") > -1)
+        else if (buttonKey.IndexOf("energy") > -1)
         {
             tradeButton = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.transform.Find("add_trade_btn")).GetComponentInChildren<RENROFENButton>();
             inputSlider = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.GetComponentInChildren<PlusMinusInput>();
-            ownAssetCount = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.transform.Find("_own_ico")).GetComponentInChildren<UILabel>();
+            hintLabel = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.transform.Find("_own_ico")).GetComponentInChildren<UILabel>();
 
             // Already chosen a member
             if (userName != string.Empty)
             {
-                ownAssetCount.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_single") + ": " + userName;
+                hintLabel.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_single") + ": " + userName;
             }
             // General trade message
             else
             {
-                ownAssetCount.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_all");
+                hintLabel.text = DDOL.pLocalizedText.GetLocalizedLabel("network_messages_headline_hint_all");
             }
         }
-        else if (tmpEvent.IndexOf("technology") > -1)
+        else if (buttonKey.IndexOf("technology") > -1)
         {
             // Technology sets only the trade button; no slider or own-asset label is fetched, so
             // the slider type block at the end is skipped for it.
@@ -942,7 +942,7 @@ public partial class EventTable
             // Duration, type and kind are all derived by substring search on the button key, so a
             // key such as "ask_credits_permanent" sets kind "credits", type "ask" and duration
             // "permanent" in one pass.
-            if (tmpEvent.IndexOf("permanent") > -1)
+            if (buttonKey.IndexOf("permanent") > -1)
             {
                 tradeButton.pAdditionalData["network_trade_duration"] = "permanent";
             }
@@ -962,11 +962,11 @@ public partial class EventTable
 
             // A key containing neither "ask" nor "provide" leaves network_trade_type untouched, so
             // a value from an earlier trade on the same button remains.
-            if (tmpEvent.IndexOf("ask") > -1)
+            if (buttonKey.IndexOf("ask") > -1)
             {
                 tradeButton.pAdditionalData["network_trade_type"] = "ask";
             }
-            else if (tmpEvent.IndexOf("provide") > -1)
+            else if (buttonKey.IndexOf("provide") > -1)
             {
                 // The button key says "provide" but the value sent on is "bid"; the slider type
                 // further down keeps "provide_" instead.
@@ -978,7 +978,7 @@ public partial class EventTable
         }
 
         // Tech fix
-        if (tmpEvent.IndexOf("technology") > -1)
+        if (buttonKey.IndexOf("technology") > -1)
         {
             // The technology area is always reset to the "toggle_steam" entry of the tree,
             // whatever was chosen before.
@@ -989,11 +989,11 @@ public partial class EventTable
 
         if (inputSlider != null)
         {
-            if (tmpEvent.IndexOf("ask") > -1)
+            if (buttonKey.IndexOf("ask") > -1)
             {
                 inputSlider.pType = "ask_" + tradeKind;
             }
-            else if (tmpEvent.IndexOf("provide") > -1)
+            else if (buttonKey.IndexOf("provide") > -1)
             {
                 inputSlider.pType = "provide_" + tradeKind;
             }

@@ -234,8 +234,8 @@ public class GUIDependent : RENROFENGui
 			// origin. The "anchor" value is never read here.
 			GUIWindow.transform.localPosition = (Vector2)GUIPosition[GUIWindow.name]["position"];
 		}
-		catch (Exception _esc) {
-			Debug.LogError(GUIWindow.name + " wurde nicht gefunden - " + _esc.ToString());
+		catch (Exception e) {
+			Debug.LogError(GUIWindow.name + " wurde nicht gefunden - " + e.ToString());
 		}
 
 		// Only a direct child named exactly "_loading" is found; windows without one skip this

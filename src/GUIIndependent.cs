@@ -376,20 +376,20 @@ public class GUIIndependent : RENROFENGui
 				// 1234567 becomes "1.23" plus the label. The raw credits_limit string stays
 				// unchanged and must parse as an int.
 				if (int.Parse (goc.next_level.credits_limit.ToString ()) > 1000000) {
-					decimal num = ((int.Parse (goc.next_level.credits_limit.ToString ()) / 1000000m));
-					string credits_limit = Math.Round (num, 2) + RENROFENBehaviour._dontDestroy.pLocalizedText.GetLocalizedLabel ("gui_label_mio");
+					decimal millions = ((int.Parse (goc.next_level.credits_limit.ToString ()) / 1000000m));
+					string credits_limit = Math.Round (millions, 2) + RENROFENBehaviour._dontDestroy.pLocalizedText.GetLocalizedLabel ("gui_label_mio");
 					goc.next_level.credits_limit_formatted = credits_limit;
 				}
 			}
 		}
 		if (int.Parse (goc.initial_level.credits_limit.ToString ()) > 1000000) {
-			decimal num = ((int.Parse (goc.initial_level.credits_limit.ToString ()) / 1000000m));
-			string credits_limit = Math.Round(num, 2) + RENROFENBehaviour._dontDestroy.pLocalizedText.GetLocalizedLabel ("gui_label_mio");
+			decimal millions = ((int.Parse (goc.initial_level.credits_limit.ToString ()) / 1000000m));
+			string credits_limit = Math.Round(millions, 2) + RENROFENBehaviour._dontDestroy.pLocalizedText.GetLocalizedLabel ("gui_label_mio");
 			goc.initial_level.credits_limit_formatted = credits_limit;
 		}
 		if (int.Parse (goc.current_level.credits_limit.ToString ()) > 1000000) {
-			decimal num = ((int.Parse (goc.current_level.credits_limit.ToString ()) / 1000000m));
-			string credits_limit = Math.Round(num, 2) + RENROFENBehaviour._dontDestroy.pLocalizedText.GetLocalizedLabel ("gui_label_mio");
+			decimal millions = ((int.Parse (goc.current_level.credits_limit.ToString ()) / 1000000m));
+			string credits_limit = Math.Round(millions, 2) + RENROFENBehaviour._dontDestroy.pLocalizedText.GetLocalizedLabel ("gui_label_mio");
 			goc.current_level.credits_limit_formatted = credits_limit;
 		}
 	}

@@ -21,19 +21,19 @@ public class Goose : BaseSpriteAnimations
 	protected void Update()
 	{
 		if( _time + maxSpawnTimer * _rndMulti <= Time.time ) {
-			MooveGooses();
+			MoveGoose();
 			_time = Time.time;
 			_rndMulti = UnityEngine.Random.Range( 0.1f, intervalMulti);
 		}
 	}
 
-	private void MooveGooses()
+	private void MoveGoose()
 	{
 		// start left or right from scene, pick a random point
 
 		int tmpRndStartingPoint = UnityEngine.Random.Range(1,3);
 
-		Transform featheredPointToUse = startPoints[tmpRndStartingPoint];
+		Transform startPoint = startPoints[tmpRndStartingPoint];
 
 		float tmpStartPosX = 0f;
 		float tmpStartPosY = 0f;
@@ -41,18 +41,18 @@ public class Goose : BaseSpriteAnimations
 		float tmpEndPosY = 0f;
 
 		// if starting point is from the right
-		if( featheredPointToUse.name.Equals("rightCenter") ) {
-			tmpStartPosX = featheredPointToUse.localPosition.x;
+		if( startPoint.name.Equals("rightCenter") ) {
+			tmpStartPosX = startPoint.localPosition.x;
 			// The end x is moved by the start y, so each flight follows a diagonal.
-			tmpStartPosY = UnityEngine.Random.Range( featheredPointToUse.localPosition.y, startPoints[0].localPosition.y);
+			tmpStartPosY = UnityEngine.Random.Range( startPoint.localPosition.y, startPoints[0].localPosition.y);
 			tmpEndPosX = _maxEndPosX - tmpStartPosY;
 			tmpEndPosY = _maxEndPosY;
 		}
 
 		// if starting point is from the bottom
-		else if( featheredPointToUse.name.Equals("bottomCenter") ) {
-			tmpStartPosX = UnityEngine.Random.Range( featheredPointToUse.localPosition.x, startPoints[0].localPosition.x);
-			tmpStartPosY = featheredPointToUse.localPosition.y;
+		else if( startPoint.name.Equals("bottomCenter") ) {
+			tmpStartPosX = UnityEngine.Random.Range( startPoint.localPosition.x, startPoints[0].localPosition.x);
+			tmpStartPosY = startPoint.localPosition.y;
 			tmpEndPosX = _maxEndPosX;
 			// If the chosen point is named neither "rightCenter" nor "bottomCenter", every
 			// position stays zero and the goose does not move.

@@ -177,7 +177,7 @@ public class Grid : RENROFENBehaviour
 			
 		GameObject spawnBuildingSlot = null;
 		
-		Transform spawnSlotManager = null;
+		Transform levelFlag = null;
 		
 		// Passive buildings are keyed by this name; ReplacePassiveBuildings finds them again
 		// through _passives and Transform.Find with the same string, so both must build it
@@ -231,21 +231,21 @@ public class Grid : RENROFENBehaviour
 			
 			// spawnBuildingSlot is null for a four-field slug other than cspp, on-wp, off-wp or
 			// pvpp, so this Find throws for any such slug.
-			spawnSlotManager = spawnBuildingSlot.transform.Find( "level_flag" ) as Transform;
+			levelFlag = spawnBuildingSlot.transform.Find( "level_flag" ) as Transform;
 			/*
 			 * if office is in Prestige mode
 			 */
 			if( buildingData.slot_class == "prestige" )
 			{
-				spawnSlotManager.gameObject.SetActive( false );
+				levelFlag.gameObject.SetActive( false );
 			}
 			else
 			{
-				spawnSlotManager.Find( "lvl_lbl" ).GetComponent<UILabel>().text = displayLevel;
+				levelFlag.Find( "lvl_lbl" ).GetComponent<UILabel>().text = displayLevel;
 				// The flag and its label sit just above the building (field id +10/+11) so the
 				// label draws over the flag.
-				spawnSlotManager.GetComponent<UISprite>().depth = int.Parse( fieldID ) + 10;
-				spawnSlotManager.Find( "lvl_lbl" ).GetComponent<UILabel>().depth = int.Parse( fieldID ) + 11;
+				levelFlag.GetComponent<UISprite>().depth = int.Parse( fieldID ) + 10;
+				levelFlag.Find( "lvl_lbl" ).GetComponent<UILabel>().depth = int.Parse( fieldID ) + 11;
 			}
 			buildingData.field_id = int.Parse( fieldID );
 		}
@@ -325,25 +325,25 @@ public class Grid : RENROFENBehaviour
 		/* handle the to allow building as Active 1 */
 		ArrayList ownActiveDisplayed = new ArrayList(new string[] { "eta", "bmpp", "chp", "cm", "emb", "goc", "hpf", "hpp", "hvdcss", "nspp", "mct", "sgoc" } );
 		
-		string flag_sprite = string.Empty;
+		string atlasName = string.Empty;
 		
 		// Slugs in this list, srdcc, ssgp and prestige slots load their sprite from a different
 		// atlas; all others keep the prefab's atlas.
 		if( ownActiveDisplayed.Contains( spawnedUniqueName ) )
 		{
-			flag_sprite = "Building_active_01";
+			atlasName = "Building_active_01";
 		}
 		else if(  ( spawnedUniqueName == "srdcc" ) || ( spawnedUniqueName == "ssgp" ) || ( buildingData.slot_class == "prestige" ) )
 		{
-			flag_sprite = "Building_active_02";
+			atlasName = "Building_active_02";
 		}
 		
 		UISprite building_sprite = spawnBuildingSlot.transform.Find( "building_btn" ).Find( "building_sprite" ).GetComponent<UISprite>() as UISprite;
 		
-		if( flag_sprite != string.Empty )
+		if( atlasName != string.Empty )
 		{
-			GameObject atlas_name = Resources.Load( "Atlas_Referenzen/" + flag_sprite ) as GameObject;
-			building_sprite.atlas = atlas_name.GetComponent<UIAtlas>();	
+			GameObject atlasPrefab = Resources.Load( "Atlas_Referenzen/" + atlasName ) as GameObject;
+			building_sprite.atlas = atlasPrefab.GetComponent<UIAtlas>();	
 		}
 		
 		spawnBuildingSlot.transform.localPosition = new Vector2( tmpPixelX, tmpPixelY );
@@ -361,14 +361,14 @@ public class Grid : RENROFENBehaviour
 			if( ( buildingData.slot_class == "prestige" ) || ( !own_building ) )
 			{
 				buildingBtn.pAdditionalData["interface_to_toggle"] = "GUIWindow_building_info_prestige";
-				// spawnSlotManager is only assigned for active buildings; this block runs only
+				// levelFlag is only assigned for active buildings; this block runs only
 				// when is_passive_building is not 1, which keeps the reference set here.
-				spawnSlotManager.gameObject.SetActive( false );
+				levelFlag.gameObject.SetActive( false );
 			}
 			else
 			{
 				buildingBtn.pAdditionalData["interface_to_toggle"] = "GUIWindow_building_info";
-				spawnSlotManager.gameObject.SetActive( true );
+				levelFlag.gameObject.SetActive( true );
 			}
 			if( !own_building )
 			{
@@ -486,10 +486,10 @@ public class Grid : RENROFENBehaviour
 					// server and is bulldozed below.
 					compareList.Remove("civil_building_" + user_building_id );
 					//meaning the building already exists - we have to search it and parse the right image
-					Transform spwanedPassives = _buildingWrapper.Find("civil_building_" + user_building_id );
-					if( spwanedPassives != null )
+					Transform passiveSlot = _buildingWrapper.Find("civil_building_" + user_building_id );
+					if( passiveSlot != null )
 					{
-						Transform spawnedBuilding = spwanedPassives.Find("civil_building_" + user_building_id );
+						Transform spawnedBuilding = passiveSlot.Find("civil_building_" + user_building_id );
 						if( spawnedBuilding != null )
 						{
 							Transform buildingImage = spawnedBuilding.Find( "building_sprite" );
@@ -680,9 +680,9 @@ public class Grid : RENROFENBehaviour
 				// wind level above 9.
 				if( ( int.Parse( techData["level"].ToString() ) == 9 ) && ( double.Parse( techData["valid_from"].ToString() ) < globalTime ) || ( int.Parse( techData["level"].ToString() ) > 9 ) )
 				{
-					Building BPP = GetWorldBuilding( "slug", "on-wp" );
+					Building onshoreWindPark = GetWorldBuilding( "slug", "on-wp" );
 					
-					if( BPP.valid_from <= globalTime )
+					if( onshoreWindPark.valid_from <= globalTime )
 					{
 						hpf_state = true;
 					}

@@ -207,27 +207,27 @@ public class GridBuilding : GUIDependent {
 		
 		if(buildingsWithWindAnimations.Contains(_building.slug)) {
 			
-			Transform flag_srdcc = transform.Find("flag_" + _building.slug);
+			Transform windFlag = transform.Find("flag_" + _building.slug);
 			
-			if(flag_srdcc != null) {
+			if(windFlag != null) {
 				if(slot_at_update ||
 				   (!slot_at_update && _building.scheduled_action != "build")) {
-					flag_srdcc.gameObject.SetActive(true);
+					windFlag.gameObject.SetActive(true);
 					
-					UISpriteAnimation ani1 = flag_srdcc.GetComponent<UISpriteAnimation>();
+					UISpriteAnimation flagAnimation = windFlag.GetComponent<UISpriteAnimation>();
 					
 					// Only exact wind values 0, 25, 50 and 75 or values of 100 and above change
 					// the speed. Any other value keeps the previous framesPerSecond.
 					if(_currentWeather["wind"] == 0f) {
-						ani1.framesPerSecond = 7;
+						flagAnimation.framesPerSecond = 7;
 					} else if (_currentWeather["wind"] == 25f) {
-						ani1.framesPerSecond = 10;
+						flagAnimation.framesPerSecond = 10;
 					} else if (_currentWeather["wind"] == 50f) {
-						ani1.framesPerSecond = 13;
+						flagAnimation.framesPerSecond = 13;
 					} else if (_currentWeather["wind"] == 75f) {
-						ani1.framesPerSecond = 17;
+						flagAnimation.framesPerSecond = 17;
 					} else if (_currentWeather["wind"] >= 100f) {
-						ani1.framesPerSecond = 20;
+						flagAnimation.framesPerSecond = 20;
 					}
 				}
 			}

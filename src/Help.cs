@@ -21,7 +21,7 @@ public class Help : RENROFENBehaviour {
     private bool tree_done = false;
 
 	//  public properties
-	public string pHelpCategoy {
+	public string pHelpCategory {
 		get{return _helpCategory;}
 		set{_helpCategory = value;}
 	}

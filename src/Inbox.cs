@@ -218,18 +218,18 @@ public class Inbox : RENROFENBehaviour
 	{
 		
 		JToken _userMessages						= _dontDestroy.pWorld.worldData ["userMessages"] as JToken;
-		EventTable eT								= _dontDestroy.pEventTable;
+		EventTable eventTable								= _dontDestroy.pEventTable;
 		
 		// An open technology or achievement detail window is closed first. Only one of the two is
 		// closed per call.
 		if (_dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_technologyinfo"))
 		{
 			triggerButton.CloseOpenWindows = false;
-			eT.CloseWindow(triggerButton, "GUIWindow_technologyinfo");
+			eventTable.CloseWindow(triggerButton, "GUIWindow_technologyinfo");
 		}else if(_dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_achievementinfo"))
 		{
 			triggerButton.CloseOpenWindows = false;
-			eT.CloseWindow(triggerButton, "GUIWindow_achievementinfo");
+			eventTable.CloseWindow(triggerButton, "GUIWindow_achievementinfo");
 		}
 		
 		// Every row is made unclickable while a message loads. Each branch that finishes calls
@@ -293,7 +293,7 @@ public class Inbox : RENROFENBehaviour
 						this_title.color = _dontDestroy.pGrey;
 						this_title.fontStyle = FontStyle.Normal;
 						
-						eT.SetMessageUI("");
+						eventTable.SetMessageUI("");
 					}
 					
 					// For achievements the detail window opens only when the achievement is in
@@ -365,8 +365,8 @@ public class Inbox : RENROFENBehaviour
 							
 							// Both id fields are read with ToString(), so they must be present in
 							// every network message.
-							string application_syndicate_type	= tmpMessage["application_syndicate_id"].ToString();
-							string application_world_type		= tmpMessage["application_world_id"].ToString ();
+							string application_syndicate_id	= tmpMessage["application_syndicate_id"].ToString();
+							string application_world_id		= tmpMessage["application_world_id"].ToString ();
 
 							string utility_id					= "";
 							string utility_type					= "";
@@ -374,13 +374,13 @@ public class Inbox : RENROFENBehaviour
 							if (message_slug == "syndicate-invite-received")
 							{
 								utility_type = "invitation";
-								utility_id = application_syndicate_type;
+								utility_id = application_syndicate_id;
 							}
 
 							if (message_slug == "syndicate-app-received")
 							{
 								utility_type = "application";
-								utility_id = application_world_type;
+								utility_id = application_world_id;
 							}
 
 

@@ -213,9 +213,9 @@ public class InitGame : RENROFENBehaviour {
 		this.initCalls.Add(new string[] { "/reward/list_rewards", "UpdateLoaderBar", "userRewards", "achievement_main_menu_rewards" });
 
 		if (first_load) {
-			TweenAlpha ui_blink = _dontDestroy.pGUIIndependent.MainBottomMenu.transform.Find("btn_menu_city").GetComponentInChildren<TweenAlpha>();
-			ui_blink.ResetToBeginning();
-			ui_blink.enabled = false;
+			TweenAlpha cityMenuBlink = _dontDestroy.pGUIIndependent.MainBottomMenu.transform.Find("btn_menu_city").GetComponentInChildren<TweenAlpha>();
+			cityMenuBlink.ResetToBeginning();
+			cityMenuBlink.enabled = false;
 		}
 	}
 
@@ -329,26 +329,26 @@ public class InitGame : RENROFENBehaviour {
 
 	public void HandleNetworkCache() {
 		if (_dontDestroy.pGUIDependent.IsWindowVisible("GUIWindow_network") && _dontDestroy.pUser.pUserStats["syndicate_id"] != null && _dontDestroy.pUser.pUserStats["syndicate_id"].ToString() != "" && _dontDestroy.pUser.pUserStats["syndicate_id"].ToString() != "false" && _dontDestroy.pUser.pUserStats["syndicate_id"].ToString() != "0") {
-			Network GetNetworkScripts = _guis["GUIWindow_network"].GetComponent<Network>();
+			Network network = _guis["GUIWindow_network"].GetComponent<Network>();
 
-			if (!GetNetworkScripts.member_area.activeInHierarchy && !GetNetworkScripts.network_chart_area.activeInHierarchy) {
-				GetNetworkScripts.ResetNetworkData("member");
+			if (!network.member_area.activeInHierarchy && !network.network_chart_area.activeInHierarchy) {
+				network.ResetNetworkData("member");
 			}
 
-			if (!GetNetworkScripts.administration_area.activeInHierarchy) {
-				GetNetworkScripts.ResetNetworkData("administration");
+			if (!network.administration_area.activeInHierarchy) {
+				network.ResetNetworkData("administration");
 			}
 
-			if (!GetNetworkScripts.trading_area.activeInHierarchy) {
-				GetNetworkScripts.ResetNetworkData("contracts");
+			if (!network.trading_area.activeInHierarchy) {
+				network.ResetNetworkData("contracts");
 			}
 
-			if (!GetNetworkScripts.developments_area.activeInHierarchy) {
-				GetNetworkScripts.ResetNetworkData("technologies");
+			if (!network.developments_area.activeInHierarchy) {
+				network.ResetNetworkData("technologies");
 			}
 
-			if (!GetNetworkScripts.network_chart_area.activeInHierarchy) {
-				GetNetworkScripts.ResetNetworkData("networkChart");
+			if (!network.network_chart_area.activeInHierarchy) {
+				network.ResetNetworkData("networkChart");
 			}
 		}
 	}

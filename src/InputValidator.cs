@@ -10,8 +10,8 @@ public class InputValidator : RENROFENBehaviour
 	protected void Start()  
     { 
         // Reads the tutorial state once. Later changes to the quest data are not picked up.
-        JToken worldData = _dontDestroy.pWorld.worldData["userQuest"] as JToken;
-        _questData = worldData["tutorial"];
+        JToken userQuest = _dontDestroy.pWorld.worldData["userQuest"] as JToken;
+        _questData = userQuest["tutorial"];
         _input = gameObject.GetComponent<UIInput>();
         // Polls once per second, starting after one second.
         InvokeRepeating("HandleTutorialInput", 1, 1);

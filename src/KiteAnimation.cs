@@ -62,12 +62,12 @@ public class KiteAnimation : RENROFENBehaviour
 			
 	} 
 
-	private void ToggleAnimation( bool b )
+	private void ToggleAnimation( bool visible )
 	{
 		for (int i = 0; i < _kites.Length; i++) {
-			_kites[i].SetActive(b);
+			_kites[i].SetActive(visible);
 			// The flag is set inside the loop, so it stays false when there are no kites.
-			kiteAnimIsPlaying = b;
+			kiteAnimIsPlaying = visible;
 		}
 	}
 

@@ -119,11 +119,11 @@ public class LoginHandler : RENROFENBehaviour {
 
 		if (PlayerPrefs.GetString("client_email", string.Empty) == string.Empty && PlayerPrefs.GetString("client_password", string.Empty) == string.Empty) {
 			if (PlayerPrefs.GetInt("started_once", 0) == 0 && PlayerPrefs.GetString("client_id", string.Empty) != string.Empty && PlayerPrefs.GetString("client_token", string.Empty) != string.Empty && PlayerPrefs.GetString("client_screen_name", string.Empty) != string.Empty) {
-				JToken fbDat = JToken.Parse("{}");
-				fbDat["token"] = (JToken)PlayerPrefs.GetString("client_token", string.Empty);
-				fbDat["screen_name"] = (JToken)PlayerPrefs.GetString("client_screen_name", string.Empty);
-				fbDat["lang"] = (JToken)PlayerPrefs.GetString("language", "en");
-				HandleNewFloatingAccount(fbDat);
+				JToken floatingData = JToken.Parse("{}");
+				floatingData["token"] = (JToken)PlayerPrefs.GetString("client_token", string.Empty);
+				floatingData["screen_name"] = (JToken)PlayerPrefs.GetString("client_screen_name", string.Empty);
+				floatingData["lang"] = (JToken)PlayerPrefs.GetString("language", "en");
+				HandleNewFloatingAccount(floatingData);
 				PlayerPrefs.SetInt("started_once", 1);
 			} else if ((PlayerPrefs.GetString("client_id", string.Empty) == string.Empty && PlayerPrefs.GetString("client_token", string.Empty) == string.Empty && PlayerPrefs.GetString("client_screen_name", string.Empty) == string.Empty) ) {
 				form_data.Clear();

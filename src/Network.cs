@@ -254,13 +254,13 @@ public class Network : RENROFENBehaviour
     // Show other networks stats
     else
     {
-      Transform profileMenu2 = wrapper_profile.transform.Find("_menu");
+      Transform menu = wrapper_profile.transform.Find("_menu");
       // For a foreign alliance, the own-alliance tabs are reset first, except inactive ones, and
       // then hidden.
-      if (profileMenu2.Find("_menu_own").gameObject.activeInHierarchy)
+      if (menu.Find("_menu_own").gameObject.activeInHierarchy)
       {
         RENROFENButton menuBtn = null;
-        AotSafe.ForEach(profileMenu2.Find("_menu_own"), (Transform tmpMenuItem) => {
+        AotSafe.ForEach(menu.Find("_menu_own"), (Transform tmpMenuItem) => {
           menuBtn = tmpMenuItem.GetComponentInChildren<RENROFENButton>();
           if (menuBtn.pBtnState != BtnState.INACTIVE)
           {
@@ -432,33 +432,33 @@ public class Network : RENROFENBehaviour
   {
     Transform menu = wrapper_profile.transform.Find("_menu");
     Transform menuItemMember = menu.Find("menu_item_member");
-    float borderWidth = menuItemMember.Find("btn_label").gameObject.GetComponent<UILabel>().width;
+    float labelWidth = menuItemMember.Find("btn_label").gameObject.GetComponent<UILabel>().width;
     BoxCollider memberColl = menuItemMember.Find("toggle_member").gameObject.GetComponent<BoxCollider>();
     // The collider width is the label width plus 40, keeping the current height. For example, a
     // 100-wide label gives a 140-wide collider.
-    memberColl.size = new Vector3( borderWidth + 40, memberColl.size.y, 1 );
+    memberColl.size = new Vector3( labelWidth + 40, memberColl.size.y, 1 );
 
     Transform menuOwn = menu.Find("_menu_own");
 
-    borderWidth = menuOwn.Find("menu_item_administration").Find("btn_label").gameObject.GetComponent<UILabel>().width;
+    labelWidth = menuOwn.Find("menu_item_administration").Find("btn_label").gameObject.GetComponent<UILabel>().width;
     BoxCollider AdminColl = menuOwn.Find("menu_item_administration").Find("toggle_administration").gameObject.GetComponent<BoxCollider>();
-    AdminColl.size = new Vector3( borderWidth + 40, AdminColl.size.y, 1 );
+    AdminColl.size = new Vector3( labelWidth + 40, AdminColl.size.y, 1 );
 
-    borderWidth = menuOwn.Find("menu_item_agreements").Find("btn_label").gameObject.GetComponent<UILabel>().width;
+    labelWidth = menuOwn.Find("menu_item_agreements").Find("btn_label").gameObject.GetComponent<UILabel>().width;
     BoxCollider AgreementsColl = menuOwn.Find("menu_item_agreements").Find("toggle_agreements").gameObject.GetComponent<BoxCollider>();
-    AgreementsColl.size = new Vector3( borderWidth + 40, AgreementsColl.size.y, 1 );
+    AgreementsColl.size = new Vector3( labelWidth + 40, AgreementsColl.size.y, 1 );
 
-    borderWidth = menuOwn.Find("menu_item_developments").Find("btn_label").gameObject.GetComponent<UILabel>().width;
+    labelWidth = menuOwn.Find("menu_item_developments").Find("btn_label").gameObject.GetComponent<UILabel>().width;
     BoxCollider DevelopmentColl = menuOwn.Find("menu_item_developments").Find("toggle_developments").gameObject.GetComponent<BoxCollider>();
-    DevelopmentColl.size = new Vector3( borderWidth + 40, DevelopmentColl.size.y, 1 );
+    DevelopmentColl.size = new Vector3( labelWidth + 40, DevelopmentColl.size.y, 1 );
 
-    borderWidth = menuOwn.Find("menu_item_network").Find("btn_label").gameObject.GetComponent<UILabel>().width;
+    labelWidth = menuOwn.Find("menu_item_network").Find("btn_label").gameObject.GetComponent<UILabel>().width;
     BoxCollider NetworkColl = menuOwn.Find("menu_item_network").Find("toggle_network").gameObject.GetComponent<BoxCollider>();
-    NetworkColl.size = new Vector3( borderWidth + 40, NetworkColl.size.y, 1 );
+    NetworkColl.size = new Vector3( labelWidth + 40, NetworkColl.size.y, 1 );
 
-    borderWidth = menuOwn.Find("menu_item_trading").Find("btn_label").gameObject.GetComponent<UILabel>().width;
+    labelWidth = menuOwn.Find("menu_item_trading").Find("btn_label").gameObject.GetComponent<UILabel>().width;
     BoxCollider TradingColl = menuOwn.Find("menu_item_trading").Find("toggle_trading").gameObject.GetComponent<BoxCollider>();
-    TradingColl.size = new Vector3( borderWidth + 40, TradingColl.size.y, 1 );
+    TradingColl.size = new Vector3( labelWidth + 40, TradingColl.size.y, 1 );
   }
 
   public void CreateMemberList ( JToken networkData, JToken memberData, int page = 1 )
@@ -949,20 +949,20 @@ public class Network : RENROFENBehaviour
         if (tmpLevelGO.gameObject.name != "level_flag")
         {
           int GO_level = int.Parse(tmpLevelGO.gameObject.name.Replace("level_", string.Empty));
-          RENROFENButton tech_01 = tmpLevelGO.Find(tech_tree + "_" + tmpLevelGO.gameObject.name).GetComponent<RENROFENButton>();
-          tech_01.pAdditionalData[ "tech_level" ]                  = GO_level.ToString();
-          tech_01.pAdditionalData[ "tech_tree" ]                   = "syndicate-" + tech_tree;
-          tech_01.pAdditionalData[ "network_unlocked_technology" ] = "false";
+          RENROFENButton techBtn = tmpLevelGO.Find(tech_tree + "_" + tmpLevelGO.gameObject.name).GetComponent<RENROFENButton>();
+          techBtn.pAdditionalData[ "tech_level" ]                  = GO_level.ToString();
+          techBtn.pAdditionalData[ "tech_tree" ]                   = "syndicate-" + tech_tree;
+          techBtn.pAdditionalData[ "network_unlocked_technology" ] = "false";
           // Every level starts locked: the unlocked button is hidden and the icon button is shown.
           // The loop below flips these only for unlocked levels.
-          tech_01.gameObject.SetActive(false);
+          techBtn.gameObject.SetActive(false);
 
-          RENROFENButton tech_02 = tmpLevelGO.Find("tech_ico_" + tech_tree + "_" + GO_level).GetComponent<RENROFENButton>();
-          tech_02.gameObject.SetActive(true);
-          tech_02.ToggleBtnState(BtnState.ACTIVE);
-          tech_02.pAdditionalData[ "tech_level" ]                  = GO_level.ToString();
-          tech_02.pAdditionalData[ "tech_tree" ]                   = "syndicate-" + tech_tree;
-          tech_02.pAdditionalData[ "network_unlocked_technology" ] = "false";
+          RENROFENButton techIcoBtn = tmpLevelGO.Find("tech_ico_" + tech_tree + "_" + GO_level).GetComponent<RENROFENButton>();
+          techIcoBtn.gameObject.SetActive(true);
+          techIcoBtn.ToggleBtnState(BtnState.ACTIVE);
+          techIcoBtn.pAdditionalData[ "tech_level" ]                  = GO_level.ToString();
+          techIcoBtn.pAdditionalData[ "tech_tree" ]                   = "syndicate-" + tech_tree;
+          techIcoBtn.pAdditionalData[ "network_unlocked_technology" ] = "false";
 
           string unlocked = "false";
 
@@ -994,15 +994,15 @@ public class Network : RENROFENBehaviour
 
               if (unlocked == "true")
               {
-                tech_01.gameObject.SetActive(true);
-                tech_02.gameObject.SetActive(false);
-                tech_01.pAdditionalData[ "network_unlocked_technology" ] = "true";
-                tech_02.pAdditionalData[ "network_unlocked_technology" ] = "true";
+                techBtn.gameObject.SetActive(true);
+                techIcoBtn.gameObject.SetActive(false);
+                techBtn.pAdditionalData[ "network_unlocked_technology" ] = "true";
+                techIcoBtn.pAdditionalData[ "network_unlocked_technology" ] = "true";
               }
               else if (unlocked == "false_but_donateable")
               {
-                tech_01.pAdditionalData[ "network_unlocked_technology" ] = "false_but_donateable";
-                tech_02.pAdditionalData[ "network_unlocked_technology" ] = "false_but_donateable";
+                techBtn.pAdditionalData[ "network_unlocked_technology" ] = "false_but_donateable";
+                techIcoBtn.pAdditionalData[ "network_unlocked_technology" ] = "false_but_donateable";
               }
 
               // Network Level

@@ -35,17 +35,17 @@ public class Quest : RENROFENBehaviour
 		userQuest["title"] = _dontDestroy.StripHTML(userQuest["title_" + _dontDestroy.pLanguage].ToString());
 
 		string description_sid = userQuest["description_str"].ToString().Replace("#", String.Empty).Trim();
-		string available_ts_string = _dontDestroy.pLocalizedText.GetLocalizedLabel(description_sid + "_mobile");
-		string available_str = userQuest["description_" + _dontDestroy.pLanguage].ToString();
+		string mobile_description = _dontDestroy.pLocalizedText.GetLocalizedLabel(description_sid + "_mobile");
+		string description = userQuest["description_" + _dontDestroy.pLanguage].ToString();
 		
 		// The mobile text from the localization table replaces the quest's own description
 		// whenever it is not empty.
-		if (available_ts_string != String.Empty)
+		if (mobile_description != String.Empty)
 		{
-			available_str = available_ts_string;
+			description = mobile_description;
 		}
 		
-		userQuest["description"] = _dontDestroy.StripHTML(available_str);
+		userQuest["description"] = _dontDestroy.StripHTML(description);
         if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType != Scenes.SCENE_TABLET)
         {
             Dictionary<string, float> quest_tail_pos = new Dictionary<string, float>();
@@ -195,22 +195,22 @@ public class Quest : RENROFENBehaviour
         if (sequence_id == "1")
         {
             List<When> calls = new List<When>();
-            When custom_call, setQuestButton;
+            When custom_call, completeQuestCall;
             // If the entered name equals the stored world name, no rename is sent; only the
             // measure for setting a city name is reported. Either way the quest completion is the
             // second call of the same batch.
             if (additional[0].ToString() == _dontDestroy.pUser.pUserWorldName)
             {
                 custom_call = new When { url = "/measure/minmax", post_form = new Dictionary<string, string>() { { "key", "user-set-cityname" }, { "val", "1" } } };
-                setQuestButton = new When { url = "/worldquest/complete", post_form = new Dictionary<string, string>() { { "path", "tutorial" } } };
+                completeQuestCall = new When { url = "/worldquest/complete", post_form = new Dictionary<string, string>() { { "path", "tutorial" } } };
             }
             else
             {
                 custom_call = new When { url = "/my/set_userdata", post_form = new Dictionary<string, string>() { { "worldname", additional[0].ToString() } } };
-                setQuestButton = new When { url = "/worldquest/complete", post_form = new Dictionary<string, string>() { { "path", "tutorial" } } };
+                completeQuestCall = new When { url = "/worldquest/complete", post_form = new Dictionary<string, string>() { { "path", "tutorial" } } };
             }
             calls.Add(custom_call);
-            calls.Add(setQuestButton);
+            calls.Add(completeQuestCall);
             RENROFENButton tmpButton = null;
             // additional[1] may be anything; a non-button object becomes null through the "as"
             // cast.
@@ -237,36 +237,36 @@ public class Quest : RENROFENBehaviour
                         Regex rg = new Regex(@"^[a-zA-Z0-9-_]{2,50}$");
                         // The trimmed value is checked for length and characters, compared
                         // with the stored world name and sent as the new name.
-                        string lng = worldname.Trim().Replace("\b", String.Empty);
+                        string trimmed_name = worldname.Trim().Replace("\b", String.Empty);
                         // The length checks run before the pattern so the player gets a specific
                         // message; the pattern alone would reject both cases too. Each failure
                         // disables the button and leaves the switch before any server call.
-                        if (lng.Length < 2)
+                        if (trimmed_name.Length < 2)
                         {
                             _dontDestroy.HandleErrors("error_name_too_short_mobile", "error", "error_main_headline");
                             triggerButton.ToggleBtnState(BtnState.INACTIVE);
                             break;
                         }
-                        if (lng.Length > 50)
+                        if (trimmed_name.Length > 50)
                         {
                             _dontDestroy.HandleErrors("error_name_too_long_mobile", "error", "error_main_headline");
                             triggerButton.ToggleBtnState(BtnState.INACTIVE);
                             break;
                         }
-                        if (!rg.IsMatch(lng))
+                        if (!rg.IsMatch(trimmed_name))
                         {
                             _dontDestroy.HandleErrors("error_name_restr_char_mobile", "error", "error_main_headline");
                             triggerButton.ToggleBtnState(BtnState.INACTIVE);
                             break;
                         }
-                        CustomCalls("1", lng, triggerButton);
+                        CustomCalls("1", trimmed_name, triggerButton);
                     }
                     else
                     {
-                        When setQuestButton = new When { url = "/worldquest/complete", post_form = new Dictionary<string, string>() { { "path", path } } };
-                        List<When> setQuestButtonCall = new List<When>();
-                        setQuestButtonCall.Add(setQuestButton);
-                        _connection.When(setQuestButtonCall, "HandleQuestCallResult", new object[] { action, path, String.Empty, triggerButton });
+                        When completeQuestCall = new When { url = "/worldquest/complete", post_form = new Dictionary<string, string>() { { "path", path } } };
+                        List<When> calls = new List<When>();
+                        calls.Add(completeQuestCall);
+                        _connection.When(calls, "HandleQuestCallResult", new object[] { action, path, String.Empty, triggerButton });
                     }
                     // Step 11 turns the tutorial flag off before the tutorial state is updated
                     // below.

@@ -115,11 +115,11 @@ public class RENROFENButton : RENROFENBehaviour {
     protected void Awake() {
         // The "idle" overlay is a sibling under the same parent and starts hidden; ToggleBtnState
         // IDLE shows it again.
-        Transform idleElement = gameObject.transform.parent;
-        if(idleElement != null) {
-            Transform normalElement = idleElement.Find("idle");
-            if(normalElement != null) {
-                normalElement.gameObject.SetActive(false);
+        Transform parentTransform = gameObject.transform.parent;
+        if(parentTransform != null) {
+            Transform idleElement = parentTransform.Find("idle");
+            if(idleElement != null) {
+                idleElement.gameObject.SetActive(false);
             }
         }
 

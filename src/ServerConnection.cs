@@ -225,7 +225,7 @@ public class ServerConnection : RENROFENBehaviour
 			}
 		}
 
-		HTTP.Request _wwwResult = null;
+		HTTP.Request httpRequest = null;
 
 		int responseStatus = 0;
 		string responseTxt = string.Empty;
@@ -238,27 +238,27 @@ public class ServerConnection : RENROFENBehaviour
 					FormData = new WWWForm();	
 					FormData.AddField("","");
 				}
-				_wwwResult = new HTTP.Request(_serverURL + Url, FormData) ;
+				httpRequest = new HTTP.Request(_serverURL + Url, FormData) ;
 				
 			}else{
-				_wwwResult = new HTTP.Request(Method.ToUpper(), _serverURL + Url);
+				httpRequest = new HTTP.Request(Method.ToUpper(), _serverURL + Url);
 				
 			}
 
 			// Timeout of 7000, with gzip, no caching and the stored session cookie on every
 			// request.
-			_wwwResult.timeout = 7000.0f;
-			_wwwResult.acceptGzip = true;
-			_wwwResult.useCache = false;
-			_wwwResult.enableCookies = true;
-			_wwwResult.headers.Set("Accept-Encoding", "gzip, deflate");
-			_wwwResult.headers.Set("Cookie", _cookie);
-			_wwwResult.headers.Add("X-Requested-With", "XMLHttpRequest");
+			httpRequest.timeout = 7000.0f;
+			httpRequest.acceptGzip = true;
+			httpRequest.useCache = false;
+			httpRequest.enableCookies = true;
+			httpRequest.headers.Set("Accept-Encoding", "gzip, deflate");
+			httpRequest.headers.Set("Cookie", _cookie);
+			httpRequest.headers.Add("X-Requested-With", "XMLHttpRequest");
 
 		} 
 
 
-		yield return _wwwResult.Send();
+		yield return httpRequest.Send();
 
 	
 				// Responses arriving after a scene change are dropped, with no callback and no
@@ -266,7 +266,7 @@ public class ServerConnection : RENROFENBehaviour
 				if (_currentScene == _sceneWithCall)
 				 {
 			
-					if ( _wwwResult.exception != null)
+					if ( httpRequest.exception != null)
 					{	
 						// we want to continue but we have a few seconds window of 
 						// previous data
@@ -286,9 +286,9 @@ public class ServerConnection : RENROFENBehaviour
 						
 					} else {
 
-						response_bytes = _wwwResult.response.Bytes;
+						response_bytes = httpRequest.response.Bytes;
 						responseTxt = System.Text.Encoding.UTF8.GetString(response_bytes);
-						responseStatus = _wwwResult.response.status;	
+						responseStatus = httpRequest.response.status;	
 						
 						if(responseStatus == 200) 
 						{
@@ -299,7 +299,7 @@ public class ServerConnection : RENROFENBehaviour
 							// reused from then on.
 							if(_cookie == string.Empty)
 							{
-								List<string> cookies = _wwwResult.headers.GetAll("Cookie");
+								List<string> cookies = httpRequest.headers.GetAll("Cookie");
 								_cookie = cookies[0];			
 							}
 							
@@ -316,18 +316,18 @@ public class ServerConnection : RENROFENBehaviour
 								{
 									try
 									{
-										JToken _result = JToken.Parse(_jsonResult);
+										JToken parsedResult = JToken.Parse(_jsonResult);
 
 		 								//if error, handle error via ErrorList (/Assets/JS/Ressources)
-		 								if(_result.SelectToken("status") != null && _result.SelectToken("status").ToString().Trim() == "error") 
+		 								if(parsedResult.SelectToken("status") != null && parsedResult.SelectToken("status").ToString().Trim() == "error") 
 										{
-											_dontDestroy.HandleErrors("error_" + _result.SelectToken("code").ToString(), "error", "error_main_headline");
+											_dontDestroy.HandleErrors("error_" + parsedResult.SelectToken("code").ToString(), "error", "error_main_headline");
 										}
 		 									
 		 								//write to WorldData
 		 								if(UpdateWorldData != string.Empty && _dontDestroy.pWorld.worldData[UpdateWorldData] != null) 
 										{
-			 								_dontDestroy.pWorld.worldData[UpdateWorldData] = _result;
+			 								_dontDestroy.pWorld.worldData[UpdateWorldData] = parsedResult;
 										} 
 									}
 									catch(Exception e)
@@ -528,7 +528,7 @@ public class ServerConnection : RENROFENBehaviour
 	/// </summary>
 	public IEnumerator CheckInternetConnection(bool gather)
 	{		
-		HTTP.Request _result = null;
+		HTTP.Request headRequest = null;
 		
 		GameObject error_window = GameObject.Find("ErrorWindow");
 		if (error_window != null) 
@@ -540,15 +540,15 @@ public class ServerConnection : RENROFENBehaviour
 			_dontDestroy.HandleErrors("gui_alert_timeout", "error", "error_main_headline");
 		}
 		
-		_result = new HTTP.Request("HEAD", _serverURL + "/js/lang_gui/gui_lang_" + _dontDestroy.pLanguage + ".json"); 
-		_result.timeout = 7000.0f;		
-		_result.enableCookies = true;
-		_result.headers.Add("X-Requested-With", "XMLHttpRequest");
+		headRequest = new HTTP.Request("HEAD", _serverURL + "/js/lang_gui/gui_lang_" + _dontDestroy.pLanguage + ".json"); 
+		headRequest.timeout = 7000.0f;		
+		headRequest.enableCookies = true;
+		headRequest.headers.Add("X-Requested-With", "XMLHttpRequest");
 		
 
-		yield return _result.Send();
+		yield return headRequest.Send();
 						
-		if (_result.exception != null) {
+		if (headRequest.exception != null) {
 			_isConnected = false;
 			StartCoroutine(SetRefreshCountdown());
 

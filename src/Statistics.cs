@@ -1631,10 +1631,10 @@ public class Statistics : RENROFENBehaviour
 
 					StockValues(series_running_cost, valueList_out_running_cost, _height_axis);
 
-					WMG_Series series_devetopment = _financeGraphSeries[5].GetComponent<WMG_Series>();
-					series_devetopment.pointValues.Clear();
+					WMG_Series series_development = _financeGraphSeries[5].GetComponent<WMG_Series>();
+					series_development.pointValues.Clear();
 
-					StockValues(series_devetopment, valueList_out_development, _height_axis);
+					StockValues(series_development, valueList_out_development, _height_axis);
 
 					WMG_Series series_trades = _financeGraphSeries[6].GetComponent<WMG_Series>();
 					series_trades.pointValues.Clear();
@@ -1742,10 +1742,10 @@ public class Statistics : RENROFENBehaviour
 					_financeGraphSeries[7].SetActive(false);
 					_financeGraphSeries[8].SetActive(true);
 
-					WMG_Series series_credits = _financeGraphSeries[8].GetComponent<WMG_Series>();
-					series_credits.pointValues.Clear();
+					WMG_Series series_balance = _financeGraphSeries[8].GetComponent<WMG_Series>();
+					series_balance.pointValues.Clear();
 
-					StockValues(series_credits, valueList_balance, _height_axis);
+					StockValues(series_balance, valueList_balance, _height_axis);
 				}
 			}
 		}
@@ -1831,7 +1831,7 @@ public class Statistics : RENROFENBehaviour
 	/// Builds a filled area between a series line and the x axis. The wait lets the graph place its
 	/// nodes first.
 	/// </summary>
-	private IEnumerator CreateGraphSurvaceMesh(WMG_Series series, GameObject XAxis, GameObject surfaceObject)
+	private IEnumerator CreateGraphSurfaceMesh(WMG_Series series, GameObject XAxis, GameObject surfaceObject)
 	{
 		yield return new WaitForSeconds(0.5f);
 
@@ -1851,7 +1851,7 @@ public class Statistics : RENROFENBehaviour
 			x += 2;
 		}
 
-		CreateGraphSurvaceMesh(points, surfaceObject);
+		CreateGraphSurfaceMesh(points, surfaceObject);
 	}
 
 
@@ -1859,7 +1859,7 @@ public class Statistics : RENROFENBehaviour
 	/// Same as above, but the lower edge follows another series. bottomEdgeSeries needs at least as
 	/// many nodes as series.
 	/// </summary>
-	private IEnumerator CreateGraphSurvaceMesh(WMG_Series series, WMG_Series bottomEdgeSeries , GameObject surfaceObject)
+	private IEnumerator CreateGraphSurfaceMesh(WMG_Series series, WMG_Series bottomEdgeSeries , GameObject surfaceObject)
 	{
 		yield return new WaitForSeconds(0.5f);
 
@@ -1878,7 +1878,7 @@ public class Statistics : RENROFENBehaviour
 			x += 2;
 		}
 
-		CreateGraphSurvaceMesh(points, surfaceObject);
+		CreateGraphSurfaceMesh(points, surfaceObject);
 	}
 
 
@@ -1886,7 +1886,7 @@ public class Statistics : RENROFENBehaviour
 	/// The points arrive as top/bottom pairs. Each pair of pairs forms a quad made of two
 	/// triangles.
 	/// </summary>
-	private void CreateGraphSurvaceMesh(Vector3[] points, GameObject surfaceObject)
+	private void CreateGraphSurfaceMesh(Vector3[] points, GameObject surfaceObject)
 	{
 		// Equal to 3 * (n - 2) indices. For example, 4 points give 6 indices, which is one quad.
 		int triCount = ((points.Length - 4) * 3) + 6;

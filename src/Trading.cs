@@ -511,7 +511,7 @@ public class Trading : RENROFENBehaviour
 	{
 			
 		int i 					= 0;
-		int current_value 		= 0;
+		int current_index 		= 0;
 		string 		type 		= triggerButton.pBtnOriginalKey;
 		string 		new_type 	= "energy";
 		float 		value 		= 0.0f;
@@ -527,19 +527,19 @@ public class Trading : RENROFENBehaviour
 				{
 					if(tmpValue==_energy_sell_energy)
 					{
-						current_value 	= i;
+						current_index 	= i;
 					}
 					i++;
 				}
 				// Steps move one list entry and stop at both ends of the list.
 				if (type.IndexOf ("minus") > -1) 
 				{ 
-					if (current_value > 0) {current_value--;}
+					if (current_index > 0) {current_index--;}
 				} else if (type.IndexOf ("plus") > -1)
 				{
-					if (current_value < _dontDestroy.pEU_trade_energy.Count - 1) {current_value++;}
+					if (current_index < _dontDestroy.pEU_trade_energy.Count - 1) {current_index++;}
 				}
-				_energy_sell_energy 	= _dontDestroy.pEU_trade_energy[current_value];
+				_energy_sell_energy 	= _dontDestroy.pEU_trade_energy[current_index];
 				new_type				= "energy";
 				break;
 			case "sell_crh_minus":
@@ -548,18 +548,18 @@ public class Trading : RENROFENBehaviour
 				{
 					if(tmpValue==_energy_sell_crh)
 					{
-						current_value 	= i;
+						current_index 	= i;
 					}
 					i++;
 				}
 				if (type.IndexOf ("minus") > -1) 
 				{ 
-					if (current_value > 0) {current_value--;}
+					if (current_index > 0) {current_index--;}
 				} else if (type.IndexOf ("plus") > -1)
 				{
-					if (current_value < _dontDestroy.pEU_trade_price.Count - 1) {current_value++;}
+					if (current_index < _dontDestroy.pEU_trade_price.Count - 1) {current_index++;}
 				}
-				_energy_sell_crh 		= _dontDestroy.pEU_trade_price[current_value];
+				_energy_sell_crh 		= _dontDestroy.pEU_trade_price[current_index];
 				new_type				= "energy";
 				break;
 			case "sell_technology_minus":
@@ -568,18 +568,18 @@ public class Trading : RENROFENBehaviour
 				{
 					if(tmpValue==_technology_sell_costs)
 					{
-						current_value 	= i;
+						current_index 	= i;
 					}
 					i++;
 				}
 				if (type.IndexOf ("minus") > -1) 
 				{ 
-					if (current_value > 0) {current_value--;}
+					if (current_index > 0) {current_index--;}
 				} else if (type.IndexOf ("plus") > -1)
 				{
-					if (current_value < _dontDestroy.pTech_trade_price.Count - 1) {current_value++;}
+					if (current_index < _dontDestroy.pTech_trade_price.Count - 1) {current_index++;}
 				}
-				_technology_sell_costs 	= _dontDestroy.pTech_trade_price[current_value];
+				_technology_sell_costs 	= _dontDestroy.pTech_trade_price[current_index];
 				new_type				= "technology_sell";
 				break;
 			case "buy_technology_minus_min":
@@ -592,30 +592,30 @@ public class Trading : RENROFENBehaviour
 					{
 						if(tmpValue==technology_buy_costs_max)
 						{
-							current_value 	= i;
+							current_index 	= i;
 						}
 					} else
 					{
 						if(tmpValue==technology_buy_costs_min)
 						{
-							current_value 	= i;
+							current_index 	= i;
 						}
 					}
 					i++;
 				}
 				if (type.IndexOf ("minus") > -1) 
 				{
-					if (current_value > 0) {current_value--;}
+					if (current_index > 0) {current_index--;}
 				} else if (type.IndexOf ("plus") > -1)
 				{
-					if (current_value < _dontDestroy.pTech_trade_price.Count - 1) {current_value++;}
+					if (current_index < _dontDestroy.pTech_trade_price.Count - 1) {current_index++;}
 				}
 				if(type.IndexOf ("max") > -1)
 				{
-					technology_buy_costs_max 	= _dontDestroy.pTech_trade_price[current_value];
+					technology_buy_costs_max 	= _dontDestroy.pTech_trade_price[current_index];
 				} else
 				{
-					technology_buy_costs_min 	= _dontDestroy.pTech_trade_price[current_value];
+					technology_buy_costs_min 	= _dontDestroy.pTech_trade_price[current_index];
 				}
 
 				// If the step would make min greater than max, it is undone so the two limits can
@@ -624,10 +624,10 @@ public class Trading : RENROFENBehaviour
 				{
 					if (type.IndexOf ("minus") > -1) 
 					{
-						current_value++;
+						current_index++;
 					} else if (type.IndexOf ("plus") > -1)
 					{
-						current_value--;
+						current_index--;
 					}
 				}
 
@@ -635,10 +635,10 @@ public class Trading : RENROFENBehaviour
 				// it against credits.
 				if(type.IndexOf ("max") > -1)
 				{
-					value = technology_buy_costs_max = _dontDestroy.pTech_trade_price[current_value];	
+					value = technology_buy_costs_max = _dontDestroy.pTech_trade_price[current_index];	
 				} else
 				{
-					value = technology_buy_costs_min = _dontDestroy.pTech_trade_price[current_value];
+					value = technology_buy_costs_min = _dontDestroy.pTech_trade_price[current_index];
 				}
 				new_type					= "technology_buy";
 				search_for					= "technology";
@@ -1188,11 +1188,11 @@ public class Trading : RENROFENBehaviour
 												// that contains the content.
 												offerContent 		= offerItem.Find((offer_counter<10) ? "offer_0"+offer_counter : "offer_"+offer_counter).Find("content");
 												float costs 		= 0.0f;
-												int pre_point		= 0;
+												int decimals		= 0;
 
 												if(searchType=="energy")
 												{
-													pre_point 		= 2;
+													decimals 		= 2;
 
 													// Energy cost shown is amount × price. Example: 500
 													// × 0.20 = 100.00.
@@ -1224,7 +1224,7 @@ public class Trading : RENROFENBehaviour
 													offerContent.Find("level").GetComponentInChildren<UILabel>().text 			= level.ToString();
 													offerItem.Find((offer_counter<10) ? "offer_0"+offer_counter : "offer_"+offer_counter).Find("tech_ico").GetComponent<UISprite>().spriteName 	= "technology_"+techTree;
 												}
-												offerContent.Find("costs").GetComponentInChildren<UILabel>().text 	= _dontDestroy.number_format(costs.ToString(), pre_point);
+												offerContent.Find("costs").GetComponentInChildren<UILabel>().text 	= _dontDestroy.number_format(costs.ToString(), decimals);
 
 												offer_counter++;
 											}

@@ -37,15 +37,15 @@ public class TreeItemToggler : RENROFENBehaviour
 		
 		yield return null;
 		
-		UITable thisTable =  inner_tree.GetComponent<UITable>();
-		if(thisTable != null) 
+		UITable innerTable =  inner_tree.GetComponent<UITable>();
+		if(innerTable != null) 
 		{
-			thisTable.repositionNow = true;
-			thisTable.Reposition();
+			innerTable.repositionNow = true;
+			innerTable.Reposition();
 		}
 
 		// Yields the table object itself, which waits one frame.
-		yield return thisTable;
+		yield return innerTable;
 
 		RepositionReverseRecursive();
 	}

@@ -36,13 +36,13 @@ public class TreeNodes : RENROFENBehaviour
     /// </summary>
     public void SetRootNode(GameObject parent_go, JToken jToken, bool first = false)
     {
-        Dictionary<string, string> tmpDict = GetPathName(jToken);
+        Dictionary<string, string> pathInfo = GetPathName(jToken);
 
         _rootNode = new RootNode();
 
         // The ContainsKey check matters on recursion from EvaluateChildNodes, where the node was
         // already made by AddItem; without it the topic would be built twice.
-        if (!first && tmpDict["plain"] != "help" && !allNodes.ContainsKey(tmpDict["plain"]))
+        if (!first && pathInfo["plain"] != "help" && !allNodes.ContainsKey(pathInfo["plain"]))
         {
             _rootNode.goOfCurNode = Instantiate(treeItemPrefab) as GameObject;
             _rootNode.goOfCurNode.transform.parent = parent_go.transform;
@@ -53,18 +53,18 @@ public class TreeNodes : RENROFENBehaviour
             // The "original" name is the plain key with a three-character prefix, e.g.
             // "02_help_intro" for "help_intro". ExpandAtSpecificItem strips those three characters
             // to find the node again.
-            _rootNode.goOfCurNode.name = tmpDict["original"] != string.Empty ? tmpDict["original"] : tmpDict["plain"];
-            _rootNode.nodeBtn.pBtnOriginalKey = tmpDict["plain"];
+            _rootNode.goOfCurNode.name = pathInfo["original"] != string.Empty ? pathInfo["original"] : pathInfo["plain"];
+            _rootNode.nodeBtn.pBtnOriginalKey = pathInfo["plain"];
             _rootNode.nodeLabel = _rootNode.goOfCurNode.transform.Find("header").GetComponent<UILabel>();
-            _rootNode.nodeLabel.text = tmpDict["translation"];
+            _rootNode.nodeLabel.text = pathInfo["translation"];
         }
         else
         {
             GameObject results = null;
 
-            if (allNodes.ContainsKey(tmpDict["plain"]))
+            if (allNodes.ContainsKey(pathInfo["plain"]))
             {
-                results = allNodes[tmpDict["plain"]].transform.Find("inner_tree").gameObject;
+                results = allNodes[pathInfo["plain"]].transform.Find("inner_tree").gameObject;
             }
             else
             {
@@ -149,12 +149,12 @@ public class TreeNodes : RENROFENBehaviour
         return pathInfo;
     }
 
-    private GameObject AddItem(RootNode parentNode, Dictionary<string, string> newName, SIBBLINGS hasChilds = SIBBLINGS.NO_CHILDS)
+    private GameObject AddItem(RootNode parentNode, Dictionary<string, string> pathInfo, SIBBLINGS hasChilds = SIBBLINGS.NO_CHILDS)
     {
         GameObject go = null;
 
         go = Instantiate(treeItemPrefab) as GameObject;
-        go.name = newName["original"];
+        go.name = pathInfo["original"];
         go.transform.parent = parentNode.nodeContent.transform;
         go.transform.localScale = new Vector3(1,1,1);
         go.transform.localPosition = new Vector2(15,0);
@@ -164,11 +164,11 @@ public class TreeNodes : RENROFENBehaviour
         if (label != null)
         {
             UILabel tmpLabel = label.GetComponent<UILabel>();
-            tmpLabel.text = newName["translation"];
+            tmpLabel.text = pathInfo["translation"];
 
             // This plain key is the default topic: it becomes both the current and previous active
             // item of the help window and is drawn bold red.
-            if (newName["plain"] == "help_hdl_the_game")
+            if (pathInfo["plain"] == "help_hdl_the_game")
             {
                 Help tmpHelp = _dontDestroy.pInitGame.pGuis["GUIWindow_help"].GetComponent<Help>();
                 tmpHelp.pActiveItem = tmpHelp.pPrevActiveItem = go.transform;
@@ -176,14 +176,14 @@ public class TreeNodes : RENROFENBehaviour
                 tmpLabel.color = Color.red;
             }
 
-            go.GetComponentInChildren<RENROFENButton>().pBtnOriginalKey = newName["plain"];
+            go.GetComponentInChildren<RENROFENButton>().pBtnOriginalKey = pathInfo["plain"];
 
             HandleState(go, hasChilds);
 
             // Only items with a "header" child are registered. The item is still returned
             // otherwise.
-            parentNode.childNodes.Add(newName["plain"], go);
-            allNodes.Add(newName["plain"], go);
+            parentNode.childNodes.Add(pathInfo["plain"], go);
+            allNodes.Add(pathInfo["plain"], go);
         }
 
         return go;
@@ -272,10 +272,10 @@ public class TreeNodes : RENROFENBehaviour
                     if (tmpTree.Path.LastIndexOf("_help_") > -1)
                     {
                         GameObject tmpGO = parentItem.childNodes.Values.Last();
-                        GameObject Inner_Tree = tmpGO.transform.Find("inner_tree").gameObject;
+                        GameObject innerTree = tmpGO.transform.Find("inner_tree").gameObject;
                         HandleState(tmpGO, SIBBLINGS.HAS_CHILDS_COLLAPSED);
-                        SetRootNode(Inner_Tree, tmpTree);
-                        Inner_Tree.SetActive(false);
+                        SetRootNode(innerTree, tmpTree);
+                        innerTree.SetActive(false);
                     }
                     else
                     {
@@ -376,12 +376,12 @@ public class TreeNodes : RENROFENBehaviour
     /// Opens every ancestor branch of the topic with this plain key, then relayouts the table. An
     /// unknown key only triggers the relayout.
     /// </summary>
-    public IEnumerator ExpandAtSpecificItem(string jSONKey)
+    public IEnumerator ExpandAtSpecificItem(string plainKey)
     {
         Transform inner_tree = null;
         GameObject go = null;
 
-        GameObject item = allNodes.ContainsKey(jSONKey) ? allNodes[jSONKey] : leafNodes.ContainsKey(jSONKey) ? leafNodes[jSONKey] : null;
+        GameObject item = allNodes.ContainsKey(plainKey) ? allNodes[plainKey] : leafNodes.ContainsKey(plainKey) ? leafNodes[plainKey] : null;
         if(item != null)
         {
             go = item.transform.parent.gameObject;

@@ -290,20 +290,20 @@ public class TutorialHandler : RENROFENBehaviour
         string sequence_id = _questData is JObject && _questData["sequence_id"] != null ? _questData["sequence_id"].ToString() : string.Empty;
         GameObject[] btns = GameObject.FindGameObjectsWithTag("GUI_btn");
 
-        RENROFENButton tmpBtnGO = null;
+        RENROFENButton tmpBtnScript = null;
         Tooltip tmpBtnTooltip = null;
 
         AotSafe.ForEach(btns, tmpBtn => {
-            tmpBtnGO = tmpBtn.GetComponent<RENROFENButton>();
-            if(tmpBtnGO != null)
+            tmpBtnScript = tmpBtn.GetComponent<RENROFENButton>();
+            if(tmpBtnScript != null)
             {
                 if(sequence_id != string.Empty)
                 {
                     // Captured before the reset to INACTIVE, so a selected unlocked button stays
                     // selected rather than just active.
-                    selected = tmpBtnGO.pBtnState == BtnState.SELECTED ? true : false;
+                    selected = tmpBtnScript.pBtnState == BtnState.SELECTED ? true : false;
 
-                    tmpBtnGO.ToggleBtnState(BtnState.INACTIVE);
+                    tmpBtnScript.ToggleBtnState(BtnState.INACTIVE);
                     tmpBtnTooltip = tmpBtn.GetComponent<Tooltip>();
                     if(tmpBtnTooltip != null)
                     {
@@ -312,13 +312,13 @@ public class TutorialHandler : RENROFENBehaviour
 
                     if(sequence_id == "11")
                     {
-                        if(tmpBtnGO.pAdditionalData["menu_access"] != "false")
+                        if(tmpBtnScript.pAdditionalData["menu_access"] != "false")
                         {
                             if(tmpBtnTooltip != null)
                             {
                                 tmpBtnTooltip.HandleTooltip("normal");
                             }
-                            tmpBtnGO.ToggleBtnState(BtnState.ACTIVE);
+                            tmpBtnScript.ToggleBtnState(BtnState.ACTIVE);
                         }
                     }
                     else
@@ -336,17 +336,17 @@ public class TutorialHandler : RENROFENBehaviour
                                     {
                                         if(selected)
                                         {
-                                            tmpBtnGO.ToggleBtnState(BtnState.SELECTED);
+                                            tmpBtnScript.ToggleBtnState(BtnState.SELECTED);
                                         }
                                         else
                                         {
-                                            tmpBtnGO.ToggleBtnState(BtnState.ACTIVE);
+                                            tmpBtnScript.ToggleBtnState(BtnState.ACTIVE);
                                             
                                             // A menu_access of "false" always wins over the
                                             // tutorial unlock.
-                                            if(tmpBtnGO.pAdditionalData["menu_access"] == "false")
+                                            if(tmpBtnScript.pAdditionalData["menu_access"] == "false")
                                             {
-                                                tmpBtnGO.ToggleBtnState(BtnState.INACTIVE);
+                                                tmpBtnScript.ToggleBtnState(BtnState.INACTIVE);
                                             }
                                         }
 
@@ -362,9 +362,9 @@ public class TutorialHandler : RENROFENBehaviour
                 }
                 else
                 {
-                    if(tmpBtnGO.pAdditionalData["menu_access"] != "false")
+                    if(tmpBtnScript.pAdditionalData["menu_access"] != "false")
                     {
-                        tmpBtnGO.ToggleBtnState(BtnState.ACTIVE);
+                        tmpBtnScript.ToggleBtnState(BtnState.ACTIVE);
                         if(tmpBtnTooltip != null)
                         {
                             tmpBtnTooltip.HandleTooltip("normal");

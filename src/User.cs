@@ -153,19 +153,19 @@ public class User : RENROFENBehaviour {
 		}
 
 		// Hourly production is the sum of every source plus energy bought in through trade.
-		float tmpEH = float.Parse(tmpStats ["eu_h_coal"].ToString()); 
-		      tmpEH += float.Parse(tmpStats ["eu_h_gas"].ToString());
-		      tmpEH += float.Parse(tmpStats ["eu_h_water"].ToString());
-		      tmpEH += float.Parse(tmpStats ["eu_h_wind"].ToString());
-		      tmpEH += float.Parse(tmpStats ["eu_h_sun"].ToString());
-		      tmpEH += float.Parse(tmpStats ["eu_h_bio"].ToString());
-		      tmpEH += float.Parse(tmpStats ["eu_h_trade_in"].ToString());
+		float totalProduction = float.Parse(tmpStats ["eu_h_coal"].ToString()); 
+		      totalProduction += float.Parse(tmpStats ["eu_h_gas"].ToString());
+		      totalProduction += float.Parse(tmpStats ["eu_h_water"].ToString());
+		      totalProduction += float.Parse(tmpStats ["eu_h_wind"].ToString());
+		      totalProduction += float.Parse(tmpStats ["eu_h_sun"].ToString());
+		      totalProduction += float.Parse(tmpStats ["eu_h_bio"].ToString());
+		      totalProduction += float.Parse(tmpStats ["eu_h_trade_in"].ToString());
 		
 		// Hourly consumption is what citizens use plus energy sold through trade.
-		float tmpEH_uh = float.Parse(tmpStats ["citizens_consumption"].ToString()) + float.Parse(tmpStats ["eu_h_trade_out"].ToString());
+		float totalConsumption = float.Parse(tmpStats ["citizens_consumption"].ToString()) + float.Parse(tmpStats ["eu_h_trade_out"].ToString());
 
-		tmpStats ["eu_total_production"] = tmpEH;
-		tmpStats ["eu_total_consumption"] = tmpEH_uh;
+		tmpStats ["eu_total_production"] = totalProduction;
+		tmpStats ["eu_total_consumption"] = totalConsumption;
 
 		// Credits from trades, in minus out; a negative result means more credits went out than
 		// came in.

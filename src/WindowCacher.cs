@@ -9,7 +9,7 @@ using System.Collections;
 public class WindowCacher : RENROFENBehaviour
 {
     private bool currently_loading = false;
-    private string os_suffix = string.Empty;
+    private string device_suffix = string.Empty;
 
     private string assetPath = "GUIWindows/";
 
@@ -21,12 +21,12 @@ public class WindowCacher : RENROFENBehaviour
 
         if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
         {
-            os_suffix = "_phone";
+            device_suffix = "_phone";
             assetPath = assetPath + "phone_specific/";
         }
         else if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET)
         {
-            os_suffix = string.Empty;
+            device_suffix = string.Empty;
             assetPath = assetPath + "tablet_specific/";
         }
     }
@@ -132,7 +132,7 @@ public class WindowCacher : RENROFENBehaviour
             string helpAssetPath = "GUIWindows/HelpPrefabs_phone/";
             // An empty suffix selects the tablet help prefabs. This also applies to any scene type
             // that is neither phone nor tablet.
-            if(os_suffix == string.Empty)
+            if(device_suffix == string.Empty)
             {
                 helpAssetPath = "GUIWindows/HelpPrefabs_tablet/";
             }
