@@ -395,7 +395,7 @@ public class AchievementsRewards : RENROFENBehaviour
 					reward_name = "???";
 					reward_icon = "none";
 					
-					((UILabel) item.Find("achievement_title").GetComponent<UILabel>()).text = achievement_title;
+					item.Find("achievement_title").GetComponent<UILabel>().text = achievement_title;
 					if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 						// Phone keeps the label's y and only shifts x; desktop sets both. The
 						// secret offsets differ from the normal ones because "???" has no icon
@@ -404,18 +404,18 @@ public class AchievementsRewards : RENROFENBehaviour
 					}else {
 						item.Find("achievement_reward").localPosition = new Vector2( -14f, -33.8f );
 					}
-					((UILabel) item.Find("achievement_reward").GetComponent<UILabel>()).text = reward_name;
+					item.Find("achievement_reward").GetComponent<UILabel>().text = reward_name;
 					reward_ico.spriteName = reward_icon;
 					reward_ico.color = _dontDestroy.pGrey;
 					item_inner_btn.ToggleBtnState(BtnState.DISABLED_COLLIDER);
 				}else {
-					((UILabel) item.Find("achievement_title").GetComponent<UILabel>()).text = achievement_title;
+					item.Find("achievement_title").GetComponent<UILabel>().text = achievement_title;
 					if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 						item.Find("achievement_reward").localPosition = new Vector2( -50f, item.Find("achievement_reward").localPosition.y );
 					}else {
 						item.Find("achievement_reward").localPosition = new Vector2( 8f, -33.8f );
 					}
-					((UILabel) item.Find("achievement_reward").GetComponent<UILabel>()).text = reward_name;
+					item.Find("achievement_reward").GetComponent<UILabel>().text = reward_name;
 					reward_ico.spriteName = reward_icon;
 					reward_ico.color = _dontDestroy.pGrey;
 					item_inner_btn.ToggleBtnState(BtnState.ENABLED_COLLIDER);
@@ -430,11 +430,11 @@ public class AchievementsRewards : RENROFENBehaviour
 					//if userAchievement is available achievement
 					if(userAchievement.SelectToken("achievement_id").ToString () == available_achievement.SelectToken("id").ToString()) {
 						item_inner_btn.ToggleBtnState(BtnState.SELECTED);
-						((UISprite)reward_ico.GetComponent<UISprite>()).color = Color.white;
+						reward_ico.GetComponent<UISprite>().color = Color.white;
 						category_ico.spriteName = category.Replace(" ", String.Empty);
 						if(category == "secrets") {
-							((UILabel) item.Find("achievement_title").GetComponent<UILabel>()).text = secret_original_achievement;
-							((UILabel) item.Find("achievement_reward").GetComponent<UILabel>()).text = secret_original_reward;
+							item.Find("achievement_title").GetComponent<UILabel>().text = secret_original_achievement;
+							item.Find("achievement_reward").GetComponent<UILabel>().text = secret_original_reward;
 							reward_ico.spriteName = secret_original_reward_ico;
 							if(_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 								item.Find("achievement_reward").localPosition = new Vector2( -50f, item.Find("achievement_reward").localPosition.y );

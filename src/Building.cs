@@ -151,9 +151,7 @@ public class Building
         user_buildings_id = 0;
         // The current level becomes the initial_level instance itself, so later edits to
         // current_level also change initial_level.
-        Level tempLevel = initial_level;
-        current_level = null;
-        current_level = tempLevel;
+        current_level = initial_level;
         next_level = null;
         slots = null;
     }

@@ -231,7 +231,7 @@ public class RENROFENEvent
 	public void RootEvent(string methodName, string eventData, params object[]o)
 	{
 		Type clsType 	= typeof(EventTable);
-		System.Reflection.MethodInfo mi = clsType.GetMethod(methodName); //Converted to reflection
+		System.Reflection.MethodInfo mi = clsType.GetMethod(methodName);
 		
 		if(mi != null)
 		{
@@ -254,7 +254,7 @@ public class RENROFENEvent
 	public void FireEvent(string methodName, params object[]o)
 	{
 		System.Type clsType 	= typeof(EventTable);
-		System.Reflection.MethodInfo mi = clsType.GetMethod(methodName); //Obsolete Method Convert using Reflection
+		System.Reflection.MethodInfo mi = clsType.GetMethod(methodName);
 		
 		if(mi != null)
 		{
@@ -262,8 +262,7 @@ public class RENROFENEvent
 			// through FireEvent takes exactly one parameter.
 			if(o.Length == 0) // Invoke doesn't work with a null object
 			{
-				object nulla = null;
-				mi.Invoke(_eTable, new object[]{nulla});
+				mi.Invoke(_eTable, new object[]{null});
 			}
 			else mi.Invoke(_eTable, new object[]{o});
 		}
@@ -274,7 +273,7 @@ public class RENROFENEvent
 	public void Then(string methodName, System.Collections.Generic.Dictionary<int, string> eventData, params object[]o){
 		
 		System.Type clsType 	= typeof(EventTable);
-		System.Reflection.MethodInfo mi = clsType.GetMethod(methodName); //Obsolete Method Convert using Reflection
+		System.Reflection.MethodInfo mi = clsType.GetMethod(methodName);
 		
 		if(mi != null)
 		{

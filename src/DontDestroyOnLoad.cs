@@ -365,7 +365,6 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 	// after returning to the app: log out after a long absence, reload after a short one
 	public void HandleTabIn()
 	{
-		EventTable eventTable = _EventTable;
 		// Seconds since the last frame before the pause.
 		double timeAway = LocalTime() - _last_update;
 
@@ -381,7 +380,7 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 			}
 			else if(timeAway > 20 && timeAway <= 300 && _loaderBar.pLoaded)
 			{
-				eventTable.ReloadGame("true", new object[]{_language, "refreshApp"});
+				_EventTable.ReloadGame("true", new object[]{_language, "refreshApp"});
 			}
 		}
 
@@ -398,7 +397,7 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 		long utcRef = new System.DateTime(1970, 1, 1).Ticks;
 		
 		long result = utcNow - utcRef;
-		long seconds = result / 10000000;
+		long seconds = result / TimeSpan.TicksPerSecond;
 
 		string sec = seconds.ToString();
 		double secDouble = double.Parse(sec);
@@ -419,8 +418,7 @@ public class DontDestroyOnLoad : RENROFENBehaviour {
 
 	public Device GetPlatform()
 	{
-		Device device = _plattform.pDevice;
-		return device;
+		return _plattform.pDevice;
 	}
 
 

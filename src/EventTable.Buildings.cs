@@ -587,7 +587,7 @@ public partial class EventTable
 				
 				building.scheduled_action 		= "upgrade";
 				building.valid_from 			= double.Parse( ( DDOL.GlobalTimestamp()+Math.Round( 60 * double.Parse( building.next_level.build_time, System.Globalization.CultureInfo.InvariantCulture ) ) ).ToString() );
-				( DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ) as Transform ).GetComponent<GridBuilding>().HandleBuildingState( "upgrade" );
+				DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ).GetComponent<GridBuilding>().HandleBuildingState( "upgrade" );
 				
 				DDOL.pGUIDependent.ResetGUIWindows();
 				
@@ -595,7 +595,7 @@ public partial class EventTable
 				
 			case "start":
 
-				( DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ) as Transform ).GetComponent<GridBuilding>().HandleBuildingState( "start" );
+				DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ).GetComponent<GridBuilding>().HandleBuildingState( "start" );
 
 				DDOL.pGUIDependent.ResetGUIWindows();
 				
@@ -603,7 +603,7 @@ public partial class EventTable
 				
 			case "stop":
 
-				( DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ) as Transform ).GetComponent<GridBuilding>().HandleBuildingState( "stop" );
+				DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ).GetComponent<GridBuilding>().HandleBuildingState( "stop" );
 				
 				DDOL.pGUIDependent.ResetGUIWindows();
 				
@@ -611,7 +611,7 @@ public partial class EventTable
 				
 			case "cancel":
 			
-				( DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ) as Transform ).GetComponent<GridBuilding>().UpdateSlot( "cancel" );
+				DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ).GetComponent<GridBuilding>().UpdateSlot( "cancel" );
 				
 				// close open GUI windows!
 				DDOL.pGUIDependent.ResetGUIWindows();
@@ -630,7 +630,7 @@ public partial class EventTable
 				
 				building.valid_from = double.Parse( ( DDOL.GlobalTimestamp()+bulldozeTime ).ToString() );
 				 
-				 ( DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ) as Transform ).GetComponent<GridBuilding>().HandleBuildingState( "bulldoze" );
+				 DDOL.pGrid.transform.FindChild( "buildingWrapper" ).FindChild( building.slug ).GetComponent<GridBuilding>().HandleBuildingState( "bulldoze" );
 				
 				DDOL.pGUIDependent.ResetGUIWindows();
 			

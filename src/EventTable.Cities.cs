@@ -21,7 +21,7 @@ public partial class EventTable
         // touched.
         if (result[0] != string.Empty && result[0].ToLower() != "false")
         {
-            JToken response = (JToken)JToken.Parse(result[0]);
+            JToken response = JToken.Parse(result[0]);
             JToken cities = response["worlds"];
             int cityCount = cities.Count();
             // Results for a window that was closed in the meantime are dropped, so no transforms
@@ -289,7 +289,7 @@ public partial class EventTable
         triggerButton.ToggleBtnState(BtnState.ACTIVE);
         if (result.ToLower() != "false" && result != string.Empty)
         {
-            JToken response = (JToken)JToken.Parse(result);
+            JToken response = JToken.Parse(result);
             if (requestType == "create")
             {
                 pPostForm.Clear();

@@ -69,7 +69,7 @@ public partial class EventTable
             }
             else if (iPage == int.Parse(strTotal))
             {
-                pagination.Find("next").GetComponent<RENROFENButton>().pAdditionalData["highscore_page"] = strTotal.ToString();
+                pagination.Find("next").GetComponent<RENROFENButton>().pAdditionalData["highscore_page"] = strTotal;
             }
 
             int index_counter = 1;
@@ -120,7 +120,7 @@ public partial class EventTable
 
                     slot.Find("lbl_score").GetComponent<UILabel>().text = DDOL.number_format(rankData.SelectToken("total_score").ToString(), 0);
                     slot.Find("lbl_screen_name").GetComponent<UILabel>().text = rankData.SelectToken("screen_name").ToString();
-                    slot.Find("lbl_title").GetComponent<UILabel>().text = DDOL.pUser.GetTitle("id", rankData.SelectToken("title_id").ToString(), "title").ToString();
+                    slot.Find("lbl_title").GetComponent<UILabel>().text = DDOL.pUser.GetTitle("id", rankData.SelectToken("title_id").ToString(), "title");
                     slot.Find("lbl_network_name").GetComponent<UILabel>().text = rankData.SelectToken("syndicate_screen_name").ToString();
                     index_counter++;
                 }

@@ -313,9 +313,9 @@ public partial class EventTable
 			
 			if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{
-				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, 115f));
+				GUIWindow.GetComponent<BoxCollider>().center = new Vector2(0f, 115f);
 				
-				GUIWindow.GetComponent<BoxCollider>().size = (Vector3)(new Vector2(800f, 200f));
+				GUIWindow.GetComponent<BoxCollider>().size = new Vector2(800f, 200f);
 				
 				windowInner.GetComponent<UISprite>().height = 200;
 				
@@ -325,9 +325,9 @@ public partial class EventTable
 			}
 			else
 			{
-				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, 27.6f));
+				GUIWindow.GetComponent<BoxCollider>().center = new Vector2(0f, 27.6f);
 				
-				GUIWindow.GetComponent<BoxCollider>().size = (Vector3)(new Vector2(347.5f, 165f));
+				GUIWindow.GetComponent<BoxCollider>().size = new Vector2(347.5f, 165f);
 				
 				windowInner.GetComponent<UISprite>().height = 165;
 				
@@ -353,9 +353,9 @@ public partial class EventTable
 			
 			if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{
-				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, 115f));
+				GUIWindow.GetComponent<BoxCollider>().center = new Vector2(0f, 115f);
 				
-				GUIWindow.GetComponent<BoxCollider>().size = (Vector3)(new Vector2(800f, 220f));
+				GUIWindow.GetComponent<BoxCollider>().size = new Vector2(800f, 220f);
 				
 				windowInner.GetComponent<UISprite>().height = 220;
 				
@@ -365,9 +365,9 @@ public partial class EventTable
 			}
 			else
 			{
-				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, -10f));
+				GUIWindow.GetComponent<BoxCollider>().center = new Vector2(0f, -10f);
 				
-				GUIWindow.GetComponent<BoxCollider>().size = (Vector3)(new Vector2(347.5f, 245f));
+				GUIWindow.GetComponent<BoxCollider>().size = new Vector2(347.5f, 245f);
 				
 				windowInner.GetComponent<UISprite>().height = 245;
 				
@@ -400,9 +400,9 @@ public partial class EventTable
 			
 			if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{	
-				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, 0f));
+				GUIWindow.GetComponent<BoxCollider>().center = new Vector2(0f, 0f);
 				
-				GUIWindow.GetComponent<BoxCollider>().size = (Vector3)(new Vector2(800f, 500f));
+				GUIWindow.GetComponent<BoxCollider>().size = new Vector2(800f, 500f);
 				
 				windowInner.GetComponent<UISprite>().height = 500;
 				
@@ -410,9 +410,9 @@ public partial class EventTable
 			}
 			else
 			{
-				GUIWindow.GetComponent<BoxCollider>().center = (Vector3)(new Vector2(0f, -117f));
+				GUIWindow.GetComponent<BoxCollider>().center = new Vector2(0f, -117f);
 				
-				GUIWindow.GetComponent<BoxCollider>().size = (Vector3)(new Vector2(347.5f, 455f));
+				GUIWindow.GetComponent<BoxCollider>().size = new Vector2(347.5f, 455f);
 				
 				windowInner.GetComponent<UISprite>().height = 455;
 				

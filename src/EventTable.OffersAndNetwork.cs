@@ -506,7 +506,7 @@ public partial class EventTable {
 			// its id.
 			DDOL.pWorld.worldData["network_current_page_data"] = page_network["page_" + page_number]["data"];
 			
-			Decimal minPage = Convert.ToDecimal(1);
+			Decimal minPage = 1m;
 			
 			// Last page is the pages that total fills, at least one; for example, a total of 20
 			// with pPP 6 gives 4, and 18 gives 3.

@@ -716,7 +716,7 @@ public partial class EventTable
 	
 	public void UpdateUserData(string callResult) {
 		
-		this.DDOL.pUser.pUserStats	= this.DDOL.pUser.CorrectUserStats(JToken.Parse(callResult.ToString()));
+		this.DDOL.pUser.pUserStats	= this.DDOL.pUser.CorrectUserStats(JToken.Parse(callResult));
 	}
 	
 	public void SetMessageUI(string callResult = "") {
@@ -761,17 +761,17 @@ public partial class EventTable
 					if(tmpBuilding.input_type == "coal") {
 						
 						if(tmpBuilding.stats != null && tmpBuilding.stats.set == true) {
-							coal_consumption += double.Parse(tmpBuilding.stats.consumption.ToString());
+							coal_consumption += double.Parse(tmpBuilding.stats.consumption);
 						} else {
-							coal_consumption += double.Parse(tmpBuilding.current_level.consumption.ToString());
+							coal_consumption += double.Parse(tmpBuilding.current_level.consumption);
 						}
 					}
 					if(tmpBuilding.input_type == "gas") {
 						
 						if(tmpBuilding.stats != null && tmpBuilding.stats.set == true) {
-							gas_consumption += double.Parse(tmpBuilding.stats.consumption.ToString());
+							gas_consumption += double.Parse(tmpBuilding.stats.consumption);
 						} else {
-							gas_consumption += double.Parse(tmpBuilding.current_level.consumption.ToString());
+							gas_consumption += double.Parse(tmpBuilding.current_level.consumption);
 						}
 					}
 				}

@@ -12,7 +12,7 @@ public partial class EventTable
 {
 
     //get achievement data from server and apply it to GUI
-    public JToken GUIWindow_achievementinfo(GameObject GUIWindow, global::RENROFENButton triggerButton)
+    public JToken GUIWindow_achievementinfo(GameObject GUIWindow, RENROFENButton triggerButton)
     {
         //query achievement data with id from trigger button
 
@@ -223,16 +223,16 @@ public partial class EventTable
         return achievementData;
     }
 
-    public void GUIWindow_user_settings(GameObject GUIWindow, global::RENROFENButton triggerButton)
+    public void GUIWindow_user_settings(GameObject GUIWindow, RENROFENButton triggerButton)
     {
 
         JToken userRewards = DDOL.pWorld.worldData["userRewards"] as JToken;
 
         //profile image stuff
-        global::RENROFENButton[] profileImages = GUIWindow.transform.Find("wrapper_profile_images").Find("profile_images").GetComponentsInChildren<global::RENROFENButton>();
+        RENROFENButton[] profileImages = GUIWindow.transform.Find("wrapper_profile_images").Find("profile_images").GetComponentsInChildren<RENROFENButton>();
         // Every profile image button is first greyed out and disabled, then enabled only if the
         // user owns the matching reward.
-        AotSafe.ForEach(profileImages, delegate(global::RENROFENButton tmpProfileImage)
+        AotSafe.ForEach(profileImages, delegate(RENROFENButton tmpProfileImage)
         {
             // The reward id is resolved from the image file name built from the button's
             // GameObject name, so button names must match the image path pattern.
@@ -291,7 +291,7 @@ public partial class EventTable
             if (titleSlot != null)
             {
                 titleSlot.GetChild(0).Find("title_name").GetComponent<UILabel>().text = tmp_title["title_" + DDOL.pLanguage].ToString();
-                titleSlot.GetComponentInChildren<global::RENROFENButton>().pAdditionalData["reward_id"] = tmp_title["id"].ToString();
+                titleSlot.GetComponentInChildren<RENROFENButton>().pAdditionalData["reward_id"] = tmp_title["id"].ToString();
 
                 //set allvalid false
                 titleSlot.GetComponentInChildren<UIToggle>().value = false;
@@ -309,7 +309,7 @@ public partial class EventTable
                         titleSlot.GetComponentInChildren<UIToggle>().enabled = true;
                         titleSlot.GetComponentInChildren<UIButtonScale>().enabled = true;
 
-                        if (titleSlot.GetComponentInChildren<global::RENROFENButton>().pAdditionalData["reward_id"] == DDOL.pUser.pUserTitleID)
+                        if (titleSlot.GetComponentInChildren<RENROFENButton>().pAdditionalData["reward_id"] == DDOL.pUser.pUserTitleID)
                         {
                             titleSlot.GetComponentInChildren<UIToggle>().value = true;
                         }
@@ -522,7 +522,7 @@ public partial class EventTable
 
 
     #region "settings view"
-    public void ChangeLanguage(global::RENROFENButton param)
+    public void ChangeLanguage(RENROFENButton param)
     {
 
         // Only one language change may be under way; _going_to_reload blocks repeat clicks, and
@@ -681,7 +681,7 @@ public partial class EventTable
 
     #region "reset progress"
 
-    public void ResetGame(global::RENROFENButton triggerButton)
+    public void ResetGame(RENROFENButton triggerButton)
     {
         GameObject GUIWindow = DDOL.pInitGame.pGuis["GUIWindow_reset_security"];
         string password = GUIWindow.transform.Find("input_passwort_current").GetComponent<UIInput>().value;
@@ -706,7 +706,7 @@ public partial class EventTable
 
     public void EvaluateResetGame(string result, params object[] additional)
     {
-        global::RENROFENButton triggerButton = (additional[0] as global::RENROFENButton);
+        RENROFENButton triggerButton = (additional[0] as RENROFENButton);
         triggerButton.ToggleBtnState(BtnState.ACTIVE);
 
         if (result.ToLower() == "true")
@@ -727,7 +727,7 @@ public partial class EventTable
     #endregion
 
 
-    public JToken GUIWindow_quest(GameObject GUIWindow, global::RENROFENButton triggerButton)
+    public JToken GUIWindow_quest(GameObject GUIWindow, RENROFENButton triggerButton)
     {
         // The quest key is the tab name without its "quest_tab_" prefix, e.g. "quest_tab_handel"
         // gives "handel".
@@ -739,7 +739,7 @@ public partial class EventTable
         // window content is left unchanged.
         if (questData[quest_name].ToString().ToLower() != "false")
         {
-            GUIWindow.GetComponent<global::Quest>().SetInnerContent(questData[quest_name], quest_name);
+            GUIWindow.GetComponent<Quest>().SetInnerContent(questData[quest_name], quest_name);
         }
         else
         {
@@ -765,7 +765,7 @@ public partial class EventTable
             }
         }
 
-        DDOL.pInitGame.pGuis["GUIWindow_quest"].GetComponent<global::Quest>().HandleAction(origKey, quest_path, triggerButton);
+        DDOL.pInitGame.pGuis["GUIWindow_quest"].GetComponent<Quest>().HandleAction(origKey, quest_path, triggerButton);
     }
 
     /// <summary>
@@ -809,12 +809,12 @@ public partial class EventTable
 
             if (rewardCredits != "0")
             {
-                currencyMenu.transform.FindChild("btn_user_coins").GetComponent<global::AnimatedCurrencyLabel>().showRewardPopup("[00ff00]+ " + DDOL.number_format(rewardCredits,0) + "[-]");
+                currencyMenu.transform.FindChild("btn_user_coins").GetComponent<AnimatedCurrencyLabel>().showRewardPopup("[00ff00]+ " + DDOL.number_format(rewardCredits,0) + "[-]");
             }
 
             if (rewardTP != "0")
             {
-                currencyMenu.transform.FindChild("btn_user_tp").GetComponent<global::AnimatedCurrencyLabel>().showRewardPopup("[00ff00]+ " + DDOL.number_format(rewardTP,0) + "[-]");
+                currencyMenu.transform.FindChild("btn_user_tp").GetComponent<AnimatedCurrencyLabel>().showRewardPopup("[00ff00]+ " + DDOL.number_format(rewardTP,0) + "[-]");
             }
             
             

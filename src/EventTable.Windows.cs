@@ -244,7 +244,7 @@ public partial class EventTable
     
 	public void ToggleWindow(RENROFENButton param, object[] additional)
     {
-        // In the city scene the satisfaction submenu and phone stats bar are tweened back out
+        // In the phone scene the satisfaction submenu and phone stats bar are tweened back out
         // before a window opens.
         if(DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
         {
@@ -325,7 +325,7 @@ public partial class EventTable
 
 		if(window.name != "GUIWindow_quest")
 		{
-			// Another window takes the quest menu's place: a raised quest menu in the city scene
+			// Another window takes the quest menu's place: a raised quest menu in the phone scene
 			// is pushed off-screen and the phone quest button moved back.
 			if(DDOL.pGUIIndependent.QuestMenu.transform.localPosition.y > 0 && DDOL.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE)
 			{
@@ -513,9 +513,7 @@ public partial class EventTable
                     
                     if(windowData != null)
                     {
-                        string labelText = string.Empty;
-
-                        labelText = GetTokensForToggleWindow(windowData, valueKeys).ToString();
+                        string labelText = GetTokensForToggleWindow(windowData, valueKeys);
 
                         float parsedValue;
 
@@ -789,8 +787,8 @@ public partial class EventTable
             double in_trades = double.Parse(world["in_trades"].ToString());
             double out_trades = double.Parse(world["out_trades"].ToString());
             
-            city_wrapper.Find("sprite_profile_image").GetComponent<UISprite>().spriteName = DDOL.pUser.GetProfileImage("id", world.SelectToken("profile_image_id").ToString(), "profileImage").ToString();
-            city_wrapper.Find("user_title").GetComponent<UILabel>().text = DDOL.pUser.GetTitle("id", world.SelectToken("title_id").ToString(), "title").ToString();
+            city_wrapper.Find("sprite_profile_image").GetComponent<UISprite>().spriteName = DDOL.pUser.GetProfileImage("id", world.SelectToken("profile_image_id").ToString(), "profileImage");
+            city_wrapper.Find("user_title").GetComponent<UILabel>().text = DDOL.pUser.GetTitle("id", world.SelectToken("title_id").ToString(), "title");
             city_wrapper.Find("user_cityname").GetComponent<UILabel>().text = world["world_name"].ToString();
 			
 			// An empty syndicate value means the player has no network and shows "-".

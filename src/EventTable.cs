@@ -433,10 +433,10 @@ public partial class EventTable
 		    }
 		    else if (daily_data["status"].ToString().ToLower() == "open") {
 		        tmp_item.Find("_achieved_state").gameObject.SetActive(false);
-		        tmp_credits.color = (Color)DDOL.pGrey;
-		        tmp_tp.color = (Color)DDOL.pGrey;
-		        tmp_cr_ico.color = (Color)DDOL.pGrey;
-		        tmp_tp_ico.color = (Color)DDOL.pGrey;
+		        tmp_credits.color = DDOL.pGrey;
+		        tmp_tp.color = DDOL.pGrey;
+		        tmp_cr_ico.color = DDOL.pGrey;
+		        tmp_tp_ico.color = DDOL.pGrey;
 		    }
 		
 		    //SEARCH FOR THE CURRENT DAY :)

@@ -103,7 +103,7 @@ public partial class EventTable
         JToken ownNetwork = DDOL.pWorld.worldData["userNetwork"] as JToken;
 
         //now check, if he's founder or a manager
-        string role = ((JToken)own["syndicate_role"]).ToString();
+        string role = own["syndicate_role"].ToString();
 
         // Plain members and administrators with a co-administrator get the same compact layout as
         // the else branch below.
@@ -113,7 +113,7 @@ public partial class EventTable
             // A founder or admin is the last administrator when the admins count is below 2 (0 or
             // 1); only then the hint is shown and the window grows to make room for it. The count
             // is parsed with int.Parse, so a non-numeric value throws.
-            if (int.Parse(((JToken)ownNetwork["admins"]).ToString()) < 2)
+            if (int.Parse(ownNetwork["admins"].ToString()) < 2)
             {
 
                 // Heights and offsets differ per orientation: with the hint 230/-40 in portrait
@@ -197,10 +197,10 @@ public partial class EventTable
         triggerButton.ToggleBtnState(BtnState.IDLE);
 
         // The three main parameters for creating a new network
-        string name = ((Component)DDOL.pInitGame.pGuis["GUIWindow_create_network"].transform.Find("wrapper_name")).GetComponentInChildren<UIInput>().value;
+        string name = DDOL.pInitGame.pGuis["GUIWindow_create_network"].transform.Find("wrapper_name").GetComponentInChildren<UIInput>().value;
         // Toggle group 90 holds the image choices; the id is resolved from the sprite name plus
         // ".jpg".
-        string img = ((Component)((Component)UIToggle.GetActiveToggle(90)).transform.Find("btn_profile_image")).GetComponent<UISprite>().spriteName + ".jpg";
+        string img = UIToggle.GetActiveToggle(90).transform.Find("btn_profile_image").GetComponent<UISprite>().spriteName + ".jpg";
         string imgid = DDOL.pUser.GetProfileImage("image_path", img, "id");
         // Send to server
         pPostForm.Clear();
@@ -254,25 +254,25 @@ public partial class EventTable
         {
             JToken ownNetworkData = DDOL.pWorld.worldData["userNetwork"] as JToken;
 
-            ((Component)administration_edit_profile.transform.Find("wrapper_name")).GetComponentInChildren<UIInput>().value = ownNetworkData["screen_name"].ToString();
+            administration_edit_profile.transform.Find("wrapper_name").GetComponentInChildren<UIInput>().value = ownNetworkData["screen_name"].ToString();
 
             // Set profile images
-            RENROFENButton[] profileImages = ((Component)administration_edit_profile.transform.Find("wrapper_picture").Find("profile_images")).GetComponentsInChildren<RENROFENButton>();
+            RENROFENButton[] profileImages = administration_edit_profile.transform.Find("wrapper_picture").Find("profile_images").GetComponentsInChildren<RENROFENButton>();
             Aperture.AotSafe.ForEach(profileImages, tmpProfileImage =>
             {
-                tmpProfileImage.pAdditionalData["reward_id"] = DDOL.pUser.GetProfileImage("image_path", ((Component)((Component)tmpProfileImage).transform.Find("btn_profile_image")).GetComponent<UISprite>().spriteName + ".jpg", "id");
-                ((Component)tmpProfileImage).gameObject.GetComponent<UIToggle>().value = false;
+                tmpProfileImage.pAdditionalData["reward_id"] = DDOL.pUser.GetProfileImage("image_path", tmpProfileImage.transform.Find("btn_profile_image").GetComponent<UISprite>().spriteName + ".jpg", "id");
+                tmpProfileImage.gameObject.GetComponent<UIToggle>().value = false;
 
                 // Only the image whose reward id equals the network's stored profile image id
                 // stays toggled; all others were switched off just above.
                 if (tmpProfileImage.pAdditionalData["reward_id"] == ownNetworkData["profile_image_id"].ToString())
                 {
-                    ((Component)tmpProfileImage).gameObject.GetComponent<UIToggle>().value = true;
+                    tmpProfileImage.gameObject.GetComponent<UIToggle>().value = true;
                 }
             });
 
             // init main button
-            ((Component)network.wrapper_profile.transform.Find("_menu").Find("_menu_own").Find("menu_item_administration")).GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
+            network.wrapper_profile.transform.Find("_menu").Find("_menu_own").Find("menu_item_administration").GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
             _uiPanel.SetDirty();
         }
 
@@ -312,7 +312,7 @@ public partial class EventTable
             serverConnect.When(when_list, "InitNetworkAdministrationMemberList", new object[] { string.Empty, 0 });
 
             // init main button 
-            ((Component)network.wrapper_profile.transform.Find("_menu").Find("_menu_own").Find("menu_item_administration")).GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
+            network.wrapper_profile.transform.Find("_menu").Find("_menu_own").Find("menu_item_administration").GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
             _uiPanel.SetDirty();
         }
     }
@@ -365,13 +365,13 @@ public partial class EventTable
         {
             networkRow = "manager";
             tmpNetworkAdministrationMemberPageData = tmpNetworkAdministrationManager;
-            ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().edit_member.transform.Find("manager").Find("_loading")).gameObject.SetActive(true);
+            DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().edit_member.transform.Find("manager").Find("_loading").gameObject.SetActive(true);
         }
         else if (triggerRole == "member")
         {
             networkRow = "member";
             tmpNetworkAdministrationMemberPageData = tmpNetworkAdministrationMember;
-            ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().edit_member.transform.Find("member").Find("_loading")).gameObject.SetActive(true);
+            DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().edit_member.transform.Find("member").Find("_loading").gameObject.SetActive(true);
         }
 
         // A page already cached with non-empty content is shown straight away without a server
@@ -487,8 +487,8 @@ public partial class EventTable
         JToken ownNetworkData = DDOL.pWorld.worldData["userNetwork"] as JToken;
         GameObject administration_edit_profile = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().edit_profile;
 
-        string checkNewName = ((Component)administration_edit_profile.transform.Find("wrapper_name")).GetComponentInChildren<UIInput>().value;
-        string checkNewPictureId = (((UIToggle)UIToggle.GetActiveToggle(97)) as Component).GetComponent<RENROFENButton>().pAdditionalData["reward_id"];
+        string checkNewName = administration_edit_profile.transform.Find("wrapper_name").GetComponentInChildren<UIInput>().value;
+        string checkNewPictureId = UIToggle.GetActiveToggle(97).GetComponent<RENROFENButton>().pAdditionalData["reward_id"];
 
         triggerButton.ToggleBtnState(BtnState.IDLE);
 
@@ -645,7 +645,7 @@ public partial class EventTable
             // Every entry of "data" is written to the same key, so the last entry wins.
             Aperture.AotSafe.ForEach(networkData["data"], rankData =>
             {
-                DDOL.pWorld.worldData["userNetwork"] = rankData as JToken;
+                DDOL.pWorld.worldData["userNetwork"] = rankData;
             });
 
 
@@ -677,7 +677,7 @@ public partial class EventTable
             if (!_uiNetwork.gameObject.activeInHierarchy)
             {
                 DDOL.pGUIDependent.ResetGUIWindows(_uiNetwork.gameObject, true, null);
-                ((Component)DDOL.pGUIIndependent.MainBottomMenu.transform.Find("btn_menu_network")).GetComponent<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
+                DDOL.pGUIIndependent.MainBottomMenu.transform.Find("btn_menu_network").GetComponent<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
                 _uiNetwork.gameObject.SetActive(true);
                 _uiNetwork.SwitchToProfile(string.Empty, "agreements");
             }
@@ -686,13 +686,13 @@ public partial class EventTable
             {
                 Transform tmpProfileMenu = _uiNetwork.wrapper_profile.transform.Find("_menu").Find("_menu_own").Find("menu_item_agreements");
 
-                RENROFENButton menuButton = ((Component)tmpProfileMenu).GetComponentInChildren<RENROFENButton>();
+                RENROFENButton menuButton = tmpProfileMenu.GetComponentInChildren<RENROFENButton>();
                 // The name is copied onto the menu button so the agreements tab it triggers
                 // addresses this player.
                 menuButton.pAdditionalData["user_name"] = triggerButton.pAdditionalData["user_name"];
                 menuButton.Trigger();
 
-                ((Component)tmpProfileMenu).GetComponentInChildren<UIToggle>().value = true;
+                tmpProfileMenu.GetComponentInChildren<UIToggle>().value = true;
             }
         }
         // Open up the network
@@ -705,7 +705,7 @@ public partial class EventTable
             triggerButton.pAdditionalData["message_user"] = triggerButton.pAdditionalData["user_name"];
 
             ToggleWindow(triggerButton, additional);
-            ((Component)DDOL.pGUIIndependent.MainBottomMenu.transform.Find("btn_menu_network")).GetComponent<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
+            DDOL.pGUIIndependent.MainBottomMenu.transform.Find("btn_menu_network").GetComponent<RENROFENButton>().ToggleBtnState(BtnState.SELECTED);
         }
 
         DDOL.pGUIDependent.IdleWindow.SetActive(false);
@@ -735,8 +735,8 @@ public partial class EventTable
 
         Transform askCreditsButton = agreements_area.transform.Find("btn_credits").Find("btn_credits").Find("ask_credits_btn");
 
-        ((Component)askCreditsButton).GetComponent<RENROFENButton>().Trigger();
-        ((Component)askCreditsButton).GetComponent<UIToggle>().value = true;
+        askCreditsButton.GetComponent<RENROFENButton>().Trigger();
+        askCreditsButton.GetComponent<UIToggle>().value = true;
 
         // Reset name after using it
         triggerButton.pAdditionalData["user_name"] = string.Empty;
@@ -765,15 +765,15 @@ public partial class EventTable
             // version below has three.
             for (int i = 1; i <= 5; i++)
             {
-                ((Component)offerArea.Find("offer_slot_0" + i).Find("offer")).gameObject.SetActive(false);
+                offerArea.Find("offer_slot_0" + i).Find("offer").gameObject.SetActive(false);
             }
 
             Transform outgoingButton = trading_area.transform.Find("_menu_outgoing");
 
-            RENROFENButton tmpMenuButton = ((Component)outgoingButton).GetComponentInChildren<RENROFENButton>();
+            RENROFENButton tmpMenuButton = outgoingButton.GetComponentInChildren<RENROFENButton>();
             tmpMenuButton.InitButton();
             tmpMenuButton.Trigger();
-            ((Component)outgoingButton).GetComponentInChildren<UIToggle>().value = true;
+            outgoingButton.GetComponentInChildren<UIToggle>().value = true;
 
         }
         else
@@ -784,11 +784,11 @@ public partial class EventTable
             {
                 Transform tmpPagination = trading_area.transform.Find("wrapper_network_trades").Find("_pagination");
 
-                RENROFENButton nextPageBtn = ((Component)tmpPagination.Find("page_next")).GetComponent<RENROFENButton>();
+                RENROFENButton nextPageBtn = tmpPagination.Find("page_next").GetComponent<RENROFENButton>();
                 nextPageBtn.pAdditionalData["network_contract_type"] = triggerButton.pBtnOriginalKey;
                 nextPageBtn.pAdditionalData["page_direction"] = "next";
 
-                RENROFENButton prevPageBtn = ((Component)tmpPagination.Find("page_prev")).GetComponent<RENROFENButton>();
+                RENROFENButton prevPageBtn = tmpPagination.Find("page_prev").GetComponent<RENROFENButton>();
                 prevPageBtn.pAdditionalData["network_contract_type"] = triggerButton.pBtnOriginalKey;
                 prevPageBtn.pAdditionalData["page_direction"] = "prev";
 
@@ -796,7 +796,7 @@ public partial class EventTable
                 triggerButton.pAdditionalData["network_contract_type"] = triggerButton.pBtnOriginalKey;
             }
 
-            ((Component)trading_area.transform.Find("_loading")).gameObject.SetActive(true);
+            trading_area.transform.Find("_loading").gameObject.SetActive(true);
             DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().GetTradingPage(triggerButton);
         }
     }
@@ -823,15 +823,15 @@ public partial class EventTable
 
             for (int i = 1; i <= 3; i++)
             {
-                ((Component)offerArea.Find("offer_slot_0" + i).Find("offer")).gameObject.SetActive(false);
+                offerArea.Find("offer_slot_0" + i).Find("offer").gameObject.SetActive(false);
             }
 
             Transform outgoingButton = trading_area.transform.Find("_menu_outgoing");
 
-            RENROFENButton tmpMenuButton = ((Component)outgoingButton).GetComponentInChildren<RENROFENButton>();
+            RENROFENButton tmpMenuButton = outgoingButton.GetComponentInChildren<RENROFENButton>();
             tmpMenuButton.InitButton();
             tmpMenuButton.Trigger();
-            ((Component)outgoingButton).GetComponentInChildren<UIToggle>().value = true;
+            outgoingButton.GetComponentInChildren<UIToggle>().value = true;
 
         }
         else
@@ -840,11 +840,11 @@ public partial class EventTable
             {
                 Transform tmpPagination = trading_area.transform.Find("wrapper_network_trades").Find("_pagination");
 
-                RENROFENButton nextPageBtn = ((Component)tmpPagination.Find("page_next")).GetComponent<RENROFENButton>();
+                RENROFENButton nextPageBtn = tmpPagination.Find("page_next").GetComponent<RENROFENButton>();
                 nextPageBtn.pAdditionalData["network_contract_type"] = triggerButton.pBtnOriginalKey;
                 nextPageBtn.pAdditionalData["page_direction"] = "next";
 
-                RENROFENButton prevPageBtn = ((Component)tmpPagination.Find("page_prev")).GetComponent<RENROFENButton>();
+                RENROFENButton prevPageBtn = tmpPagination.Find("page_prev").GetComponent<RENROFENButton>();
                 prevPageBtn.pAdditionalData["network_contract_type"] = triggerButton.pBtnOriginalKey;
                 prevPageBtn.pAdditionalData["page_direction"] = "prev";
 
@@ -852,7 +852,7 @@ public partial class EventTable
                 triggerButton.pAdditionalData["network_contract_type"] = triggerButton.pBtnOriginalKey;
             }
 
-            ((Component)trading_area.transform.Find("_loading")).gameObject.SetActive(true);
+            trading_area.transform.Find("_loading").gameObject.SetActive(true);
             DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().GetTradingPage(triggerButton);
         }
     }
@@ -889,16 +889,16 @@ public partial class EventTable
         }
 
         // Get main toggle (has been reset)
-        ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().agreements_area.transform.Find("btn_" + tradeKind).Find("toggle_" + tradeKind)).GetComponent<UIToggle>().value = true;
+        DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().agreements_area.transform.Find("btn_" + tradeKind).Find("toggle_" + tradeKind).GetComponent<UIToggle>().value = true;
 
         UILabel hintLabel = null;
 
         // Switch request type
         if (buttonKey.IndexOf("credits") > -1)
         {
-            tradeButton = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.transform.Find("add_trade_btn")).GetComponentInChildren<RENROFENButton>();
+            tradeButton = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.transform.Find("add_trade_btn").GetComponentInChildren<RENROFENButton>();
             inputSlider = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.GetComponentInChildren<PlusMinusInput>();
-            hintLabel = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.transform.Find("_own_ico")).GetComponentInChildren<UILabel>();
+            hintLabel = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_credits_area.transform.Find("_own_ico").GetComponentInChildren<UILabel>();
 
             // Already chosen a member
             if (userName != string.Empty)
@@ -913,9 +913,9 @@ public partial class EventTable
         }
         else if (buttonKey.IndexOf("energy") > -1)
         {
-            tradeButton = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.transform.Find("add_trade_btn")).GetComponentInChildren<RENROFENButton>();
+            tradeButton = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.transform.Find("add_trade_btn").GetComponentInChildren<RENROFENButton>();
             inputSlider = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.GetComponentInChildren<PlusMinusInput>();
-            hintLabel = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.transform.Find("_own_ico")).GetComponentInChildren<UILabel>();
+            hintLabel = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_energy_area.transform.Find("_own_ico").GetComponentInChildren<UILabel>();
 
             // Already chosen a member
             if (userName != string.Empty)
@@ -932,7 +932,7 @@ public partial class EventTable
         {
             // Technology sets only the trade button; no slider or own-asset label is fetched, so
             // the slider type block at the end is skipped for it.
-            tradeButton = ((Component)DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_technology_area.transform.Find("add_trade_btn")).GetComponentInChildren<RENROFENButton>();
+            tradeButton = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_technology_area.transform.Find("add_trade_btn").GetComponentInChildren<RENROFENButton>();
         }
 
         if (tradeButton != null)
@@ -983,8 +983,8 @@ public partial class EventTable
             // The technology area is always reset to the "toggle_steam" entry of the tree,
             // whatever was chosen before.
             Transform tmpToggle = DDOL.pInitGame.pGuis["GUIWindow_network"].GetComponent<Network>().trade_technology_area.transform.Find("ico_tech_tree").Find("toggle_steam");
-            (tmpToggle as Component).GetComponent<UIToggle>().value = true;
-            (tmpToggle as Component).GetComponent<RENROFENButton>().Trigger();
+            tmpToggle.GetComponent<UIToggle>().value = true;
+            tmpToggle.GetComponent<RENROFENButton>().Trigger();
         }
 
         if (inputSlider != null)

@@ -164,11 +164,9 @@ public class GUIDependent : RENROFENGui
 	
 	public bool IsWindowVisible(string window_name)
 	{
-		var result = false;
 		// Returns false for a name that was never opened or was already removed. A window still in
 		// pGuis but deactivated also counts as not visible.
-		result = RENROFENBehaviour._dontDestroy.pInitGame.pGuis.ContainsKey(window_name) && RENROFENBehaviour._dontDestroy.pInitGame.pGuis[window_name].activeSelf ? true : false;
-		return result;
+		return RENROFENBehaviour._dontDestroy.pInitGame.pGuis.ContainsKey(window_name) && RENROFENBehaviour._dontDestroy.pInitGame.pGuis[window_name].activeSelf;
 	}
 	
 	public void ResetGUIWindows(GameObject GUIWindow = null, bool hideIdle = true, GameObject DontDestroyThis = null)

@@ -70,7 +70,7 @@ public class Grid : RENROFENBehaviour
 	
 	IEnumerator RefreshPassiveData()
 	{
-		// The short delay is kept before requesting the passive list; the reply is handled by
+		// Waits briefly before requesting the passive list; the reply is handled by
 		// UpdatePassiveBuildings.
 		yield return new WaitForSeconds(1.5f);
 		Dictionary<string, string> postForm = new Dictionary<string, string>();
@@ -231,7 +231,7 @@ public class Grid : RENROFENBehaviour
 			
 			// spawnBuildingSlot is null for a four-field slug other than cspp, on-wp, off-wp or
 			// pvpp, so this Find throws for any such slug.
-			levelFlag = spawnBuildingSlot.transform.Find( "level_flag" ) as Transform;
+			levelFlag = spawnBuildingSlot.transform.Find( "level_flag" );
 			/*
 			 * if office is in Prestige mode
 			 */
@@ -251,7 +251,7 @@ public class Grid : RENROFENBehaviour
 		}
 		else
 		{
-			spawnBuildingSlot = (GameObject)Instantiate( buildingPrefabPassive, new Vector2(0,0), Quaternion.identity ) as GameObject;
+			spawnBuildingSlot = (GameObject)Instantiate( buildingPrefabPassive, new Vector2(0,0), Quaternion.identity );
 		}
 		
 		// store new element to act on it
@@ -338,7 +338,7 @@ public class Grid : RENROFENBehaviour
 			atlasName = "Building_active_02";
 		}
 		
-		UISprite building_sprite = spawnBuildingSlot.transform.Find( "building_btn" ).Find( "building_sprite" ).GetComponent<UISprite>() as UISprite;
+		UISprite building_sprite = spawnBuildingSlot.transform.Find( "building_btn" ).Find( "building_sprite" ).GetComponent<UISprite>();
 		
 		if( atlasName != string.Empty )
 		{
@@ -501,7 +501,7 @@ public class Grid : RENROFENBehaviour
 				else
 				{
 					//add as a building with a cranebehaviour
-					GameObject spawnBuildingSlot = (GameObject)Instantiate( buildingPrefabPassive, new Vector2(0,0), Quaternion.identity ) as GameObject;
+					GameObject spawnBuildingSlot = (GameObject)Instantiate( buildingPrefabPassive, new Vector2(0,0), Quaternion.identity );
 					JToken tmpSlot = _slots.SelectToken( passive_building.SelectToken("field_id").ToString() );
 
 					int tmpSlotX = (int)tmpSlot.SelectToken("x");

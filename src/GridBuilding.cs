@@ -66,7 +66,7 @@ public class GridBuilding : GUIDependent {
 	/// Awake this instance.
 	/// </summary>
 	public void Awake() {
-		// In the Home scene the level flag is shrunk to 30 and its label font set to 20.
+		// In the phone scene the level flag is shrunk to 30 and its label font set to 20.
 		if (RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_PHONE) {
 			Transform flag = transform.Find("level_flag");
 			if (flag != null) {
@@ -116,7 +116,7 @@ public class GridBuilding : GUIDependent {
 		}
 		
 		if (flag_sgoc != null) {
-			flag_sgoc.gameObject.gameObject.SetActive(false);
+			flag_sgoc.gameObject.SetActive(false);
 		}
 
 		if(hppP != null) {
@@ -740,8 +740,7 @@ public class GridBuilding : GUIDependent {
 		if (_building.is_passive_building == 0) {
 			//set or reset coal or gas ui
 			if (_building.input_type == "gas" || _building.input_type == "coal" || _building.output_unit == "gas" || _building.output_unit == "coal") {
-				EventTable _tmpEventTable = RENROFENBehaviour._dontDestroy.pEventTable;
-				_tmpEventTable.SetCoalGasUI();
+				RENROFENBehaviour._dontDestroy.pEventTable.SetCoalGasUI();
 			}
 		}
 		

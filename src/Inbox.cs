@@ -603,7 +603,7 @@ public class Inbox : RENROFENBehaviour
 								{
 									
 									btn_user_profile_actions.SetActive(false);
-									btn_network_profile_actions.gameObject.SetActive(false);
+									btn_network_profile_actions.SetActive(false);
 
 									btn_network_actions.SetActive(false);
 									
@@ -678,8 +678,8 @@ public class Inbox : RENROFENBehaviour
 								message_text = message_text.Substring(0, message_text.IndexOf("\n"));
 								
 								Transform additionalData	= inner_text.Find("additional_data_energy");
-								additionalData.Find("ico_energy_per_hour").GetComponentInChildren<UILabel>().text = _dontDestroy.number_format((string)tmpMessage["elements"]["amount"].ToString (),1);
-								additionalData.Find("ico_credits_per_hour").GetComponentInChildren<UILabel>().text = _dontDestroy.number_format((string)tmpMessage["elements"]["price"].ToString (),2);
+								additionalData.Find("ico_energy_per_hour").GetComponentInChildren<UILabel>().text = _dontDestroy.number_format(tmpMessage["elements"]["amount"].ToString (),1);
+								additionalData.Find("ico_credits_per_hour").GetComponentInChildren<UILabel>().text = _dontDestroy.number_format(tmpMessage["elements"]["price"].ToString (),2);
 								
 							}
 							
@@ -757,7 +757,7 @@ public class Inbox : RENROFENBehaviour
 		additionalData.Find ("tech_ico").GetComponent<UISprite>().spriteName		= "technology_" + message_tech_type;
 		techContent.Find ("tech_ico").GetComponent<UISprite>().spriteName	= "technology_" + message_tech_type + "_" + bought_or_level_size + tech_size_suffix;
 		techContent.Find ("level").GetComponentInChildren<UILabel>().text		= tmpMessage["elements"]["level"].ToString();
-		techContent.Find ("costs").GetComponent<UILabel>().text					= _dontDestroy.number_format ((string)tmpMessage["elements"]["price"].ToString (),0);
+		techContent.Find ("costs").GetComponent<UILabel>().text					= _dontDestroy.number_format (tmpMessage["elements"]["price"].ToString (),0);
 
 	}
 

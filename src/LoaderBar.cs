@@ -76,8 +76,7 @@ public class LoaderBar : GUIDependent
             }
         }
         // With t = 1, Lerp returns the upper end, so this adds exactly 1/_loaderSteps.
-        float value = Mathf.Lerp(this.loadingBar.fillAmount, (this.loadingBar.fillAmount + (1f / this._loaderSteps)), 1f);
-        this.loadingBar.fillAmount = value;
+        this.loadingBar.fillAmount = Mathf.Lerp(this.loadingBar.fillAmount, (this.loadingBar.fillAmount + (1f / this._loaderSteps)), 1f);
         // The 0.99 threshold absorbs float rounding, since 22 additions of 1/22 may not reach 1
         // exactly.
         if (this.loadingBar.fillAmount >= 0.99f)

@@ -48,11 +48,10 @@ public class LocalizedLabel : RENROFENBehaviour {
 				_labelValue = tmpValues [0].Trim ();
 				_labelMethod = tmpValues [1].Trim ();
 
-				System.Type myType = typeof(EventTable);
-				MethodInfo myMethod = myType.GetMethod (_labelMethod);
+				MethodInfo eventMethod = typeof(EventTable).GetMethod (_labelMethod);
 				// The text is cleared only when EventTable has a method with that name. Otherwise
 				// the raw text stays visible until the translation arrives.
-				if (myMethod != null) {
+				if (eventMethod != null) {
 					tmpLabel.text = string.Empty;
 				}
 

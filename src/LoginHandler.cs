@@ -54,8 +54,8 @@ public class LoginHandler : RENROFENBehaviour {
 			this.wrapper_login.transform.Find("Anchor_Center").localPosition = new Vector3(103f, 30f, 0f);
 			this.wrapper_start_username.transform.Find("Anchor_Top_Left").localPosition = new Vector3(-360f, 275f, 0f);
 
-			((TweenPosition)wrapper_login.transform.Find("Anchor_Center").Find("loginpanel").GetComponent<TweenPosition>()).to.y = 150f;
-			((TweenPosition)wrapper_login.transform.Find("Anchor_Center").Find("PasswordRequestWindow").GetComponent<TweenPosition>()).to.y = 100f;
+			wrapper_login.transform.Find("Anchor_Center").Find("loginpanel").GetComponent<TweenPosition>().to.y = 150f;
+			wrapper_login.transform.Find("Anchor_Center").Find("PasswordRequestWindow").GetComponent<TweenPosition>().to.y = 100f;
 		} else if (_dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET) {
 			this.wrapper_start.transform.localScale = scale_tablet;
 			this.wrapper_login.transform.localScale = scale_tablet;
@@ -120,9 +120,9 @@ public class LoginHandler : RENROFENBehaviour {
 		if (PlayerPrefs.GetString("client_email", string.Empty) == string.Empty && PlayerPrefs.GetString("client_password", string.Empty) == string.Empty) {
 			if (PlayerPrefs.GetInt("started_once", 0) == 0 && PlayerPrefs.GetString("client_id", string.Empty) != string.Empty && PlayerPrefs.GetString("client_token", string.Empty) != string.Empty && PlayerPrefs.GetString("client_screen_name", string.Empty) != string.Empty) {
 				JToken floatingData = JToken.Parse("{}");
-				floatingData["token"] = (JToken)PlayerPrefs.GetString("client_token", string.Empty);
-				floatingData["screen_name"] = (JToken)PlayerPrefs.GetString("client_screen_name", string.Empty);
-				floatingData["lang"] = (JToken)PlayerPrefs.GetString("language", "en");
+				floatingData["token"] = PlayerPrefs.GetString("client_token", string.Empty);
+				floatingData["screen_name"] = PlayerPrefs.GetString("client_screen_name", string.Empty);
+				floatingData["lang"] = PlayerPrefs.GetString("language", "en");
 				HandleNewFloatingAccount(floatingData);
 				PlayerPrefs.SetInt("started_once", 1);
 			} else if ((PlayerPrefs.GetString("client_id", string.Empty) == string.Empty && PlayerPrefs.GetString("client_token", string.Empty) == string.Empty && PlayerPrefs.GetString("client_screen_name", string.Empty) == string.Empty) ) {

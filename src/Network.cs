@@ -690,7 +690,7 @@ public class Network : RENROFENBehaviour
         contracts[ "agreements" ] = JToken.Parse("{}");
         contracts[ "requests" ]   = JToken.Parse("{}");
 
-        _dontDestroy.pWorld.worldData[ "network_contracts" ] = contracts as JToken;
+        _dontDestroy.pWorld.worldData[ "network_contracts" ] = contracts;
       }
 
       contracts        = _dontDestroy.pWorld.worldData[ "network_contracts" ] as JToken;
@@ -1403,7 +1403,7 @@ public class Network : RENROFENBehaviour
                 if (tradeable)
                 {
                   SetRadio(tmpChild, "enable");
-                  last_developed_level = int.Parse( radioLevel.ToString() );
+                  last_developed_level = radioLevel;
                   tradeable_techs_in_tree++;
                 }
                 else
@@ -1460,8 +1460,7 @@ public class Network : RENROFENBehaviour
         btn_to_trigger.Trigger();
       }
 
-      RENROFENButton tradeBtn = null;
-      tradeBtn = GUIWindow.GetComponent<Network>().trade_technology_area.transform.Find("add_trade_btn").GetComponentInChildren<RENROFENButton>();
+      RENROFENButton tradeBtn = GUIWindow.GetComponent<Network>().trade_technology_area.transform.Find("add_trade_btn").GetComponentInChildren<RENROFENButton>();
       // The trade button is only active when at least one level in the chosen tree can be traded.
       if (tradeable_techs_in_tree > 0)
       {
@@ -1479,8 +1478,7 @@ public class Network : RENROFENBehaviour
       _technology_sell_level = int.Parse(key);
     }
 
-    Transform tmpDetailWrapper = null;
-    tmpDetailWrapper = GUIWindow.GetComponent<Network>().trade_technology_area.transform.Find("final_result");
+    Transform tmpDetailWrapper = GUIWindow.GetComponent<Network>().trade_technology_area.transform.Find("final_result");
 
     tmpDetailWrapper.Find("level").GetComponentInChildren<UILabel>().text = _technology_sell_level.ToString();
 
@@ -1520,10 +1518,10 @@ public class Network : RENROFENBehaviour
 
   public void SetRadio(Transform tmpItem, string state)
   {
-    UIButton uiBtn = tmpItem.GetComponent<UIButton>() as UIButton;
-    UISprite radioBtn = tmpItem.Find("Background").GetComponent<UISprite>() as UISprite;
-    RENROFENButton customBtn = tmpItem.GetComponent<RENROFENButton>() as RENROFENButton;
-    GameObject checkMark = tmpItem.Find("Checkmark").gameObject as GameObject;
+    UIButton uiBtn = tmpItem.GetComponent<UIButton>();
+    UISprite radioBtn = tmpItem.Find("Background").GetComponent<UISprite>();
+    RENROFENButton customBtn = tmpItem.GetComponent<RENROFENButton>();
+    GameObject checkMark = tmpItem.Find("Checkmark").gameObject;
 
     // "enable" makes a radio selectable. "disable" greys it out and turns its collider off.
     // "locked" keeps it white but uses the disabled bullet and sets the button to INACTIVE. Any

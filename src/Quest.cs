@@ -15,7 +15,6 @@ public class Quest : RENROFENBehaviour
     public GameObject conditions;
     public GameObject tutorial_specials_wrapper;
     private JToken _questData = JToken.Parse("{}");
-    private static Dictionary<string, int> jp;
 	
 	public void SetInnerContent(JToken userQuest, string quest_path)
 	{

@@ -436,7 +436,7 @@ public class Statistics : RENROFENBehaviour
 
 				_informationWrapper.
 					transform.Find("02_lbl_efficiency_value").GetComponent<UILabel>().
-						text = _dontDestroy.number_format(_dontDestroy.pUser.pUserStats["energy_balance"]["loss"].ToString(), 0) + string.Empty;
+						text = _dontDestroy.number_format(_dontDestroy.pUser.pUserStats["energy_balance"]["loss"].ToString(), 0);
 				_informationWrapper.
 					transform.Find("02_lbl_efficiency_hint").GetComponent<UILabel>().
 						text = _dontDestroy.number_format(_efficiency.ToString(), 2)
@@ -819,9 +819,9 @@ public class Statistics : RENROFENBehaviour
 				try
 				{
 					long value = currentDate.Ticks - dateValue.Ticks;
-					// 36,000,000,000 ticks make one hour, so the labels step back 4 h each. With i
-					// from 6 to 0 the labels run from 24 h ago to now.
-					value = value + (-4 * i * 36000000000L);
+					// The labels step back 4 h each. With i from 6 to 0 they run from 24 h ago to
+					// now.
+					value = value + (-4 * i * TimeSpan.TicksPerHour);
 
 					DateTime date = new DateTime(dateValue.Ticks + value);
 
@@ -847,9 +847,8 @@ public class Statistics : RENROFENBehaviour
 				{
 
 					long value = currentDate.Ticks - dateValue.Ticks;
-					// 864,000,000,000 ticks make one day, so 8 labels run from 7 days ago to
-					// today.
-					value = value + (-i * 864000000000L);
+					// The labels step back a day each, so 8 labels run from 7 days ago to today.
+					value = value + (-i * TimeSpan.TicksPerDay);
 
 					DateTime date = new DateTime(dateValue.Ticks + value);
 
@@ -873,7 +872,7 @@ public class Statistics : RENROFENBehaviour
 				{
 					long value = currentDate.Ticks - dateValue.Ticks;
 					// The labels are 3 days apart, so 11 labels cover 30 days back to today.
-					value = value + (-i * 3 * 864000000000L);
+					value = value + (-i * 3 * TimeSpan.TicksPerDay);
 
 					DateTime date = new DateTime(dateValue.Ticks + value);
 

@@ -15,8 +15,6 @@ public class Technology : RENROFENBehaviour
 
 	#endregion
 
-	private static Action<Transform> js;
-
 	public void Init ()
 	{
 		// Init sprites for techtrees
@@ -139,7 +137,7 @@ public class Technology : RENROFENBehaviour
 		this.gameObject.transform.Find ("hr_mid").gameObject.SetActive (true);
 		this.gameObject.transform.Find ("inner").Find ("hr_bottom").gameObject.SetActive (true);
 
-		// The panel heights depend on the scene: the world scene uses a taller layout.
+		// The panel heights depend on the scene: the tablet scene uses a taller layout.
 		if(RENROFENBehaviour._dontDestroy.pPlattform.pDevice.pSceneType == Scenes.SCENE_TABLET) {
 			this.gameObject.transform.Find ("inner").GetComponent<UISprite> ().height = 490;
 		} else {
@@ -359,7 +357,6 @@ public class Technology : RENROFENBehaviour
 			userTech["status"]				= "progress";
 			userTech["dev_cost_cr_h"]		= userTechnologyCosts["cr_h"].ToString();
 			userTech["dev_cost_tp"]			= userTechnologyCosts["tp"].ToString();
-			userTech["dev_time"]			= userTechnologyCosts["sec"].ToString();
 			userTech["dev_time"]			= userTechnologyCosts["sec"].ToString();
 			// valid_from holds the end time of the research, not its start: now 1000 plus dev_time
 			// 3600 gives 4600. The Countdown and the headline test in InitTechnologyinfo both read

@@ -174,7 +174,7 @@ public class Trading : RENROFENBehaviour
 														if(tmp_lvl<=0) {tmp_lvl = 1;} else {tmp_lvl++;}
 													}
 												});
-			technology_buy_level = (float) tmp_lvl;
+			technology_buy_level = tmp_lvl;
 			technology_buy_tech_tree = "coal";
 		}
 		technology_costs_ico.Find("costs_min").Find("value").GetComponent<UILabel>().text = _dontDestroy.number_format(technology_buy_costs_min.ToString(), 0);
@@ -193,7 +193,7 @@ public class Trading : RENROFENBehaviour
 		{
 			// The energy buy button may not be present in every page layout, so it is checked
 			// before use. The sell button is expected to be present.
-			if((Transform)energy_buy_area.transform.Find("buy_energy_btn") != null)
+			if(energy_buy_area.transform.Find("buy_energy_btn") != null)
 			{
 				energy_buy_area.transform.Find("buy_energy_btn").GetComponentInChildren<RENROFENButton>().ToggleBtnState(BtnState.INACTIVE);
 			}
@@ -286,7 +286,7 @@ public class Trading : RENROFENBehaviour
 		Dictionary<string, int> current_trades = GetCurrentTrades();
 
 		//Buy / Sell Buttons for Desktop and Mobile
-		if((GameObject)this.energy_buy_parameters == null)
+		if(this.energy_buy_parameters == null)
 		{
 			RENROFENButton energy_buy_btn  		= energy_buy_area.transform.Find("buy_energy_btn").GetComponentInChildren<RENROFENButton>();
 			RENROFENButton energy_sell_btn  	= energy_sell_area.transform.Find("sell_energy_btn").GetComponentInChildren<RENROFENButton>();
@@ -697,7 +697,7 @@ public class Trading : RENROFENBehaviour
 			float final_energy 			= 0.0f;
 			float final_crh 			= 0.0f;
 
-			Building hvdcss 				= (Building) _dontDestroy.pGrid.GetWorldBuilding("slug", "hvdcss");
+			Building hvdcss 				= _dontDestroy.pGrid.GetWorldBuilding("slug", "hvdcss");
 			float max_loss_hvdcss			= 8.0f; // Maximaler Verlust des HVDCSS in %
 			float fee_trading 				= 5.0f; //Fee für den Energiehandel
 			// The share of the maximum loss that remains, from the hvdcss output in percent.
@@ -893,7 +893,7 @@ public class Trading : RENROFENBehaviour
 																if(tmp_lvl<=0) {tmp_lvl = 1;} else {tmp_lvl++;}
 															}
 														});
-			technology_buy_level = (float) tmp_lvl;
+			technology_buy_level = tmp_lvl;
 
 			//block function when user tries to buy level 11 of techologies, because >= 11 are not allowed when buying.
 			if(tmp_lvl>10)
@@ -994,7 +994,7 @@ public class Trading : RENROFENBehaviour
 																		if(tradeable)
 																		{
 																			SetRadio(tmpChild, "enable");
-																			last_developed_level = int.Parse(radioLevel.ToString());
+																			last_developed_level = radioLevel;
 																			tradeable_techs_in_tree++;
 																		} else
 																		{
@@ -1284,7 +1284,7 @@ public class Trading : RENROFENBehaviour
 		{
 			// Thousands separators are removed before parsing. A price text that still fails to
 			// parse leaves the button unchanged.
-			string priceString = ((UILabel) triggerButton.gameObject.transform.Find("content").Find("costs").GetComponent<UILabel>()).text.Replace(".", string.Empty).Replace(",", string.Empty);
+			string priceString = triggerButton.gameObject.transform.Find("content").Find("costs").GetComponent<UILabel>().text.Replace(".", string.Empty).Replace(",", string.Empty);
 			int price = 0;
 			if(int.TryParse(priceString, out price))
 			{
@@ -1403,8 +1403,8 @@ public class Trading : RENROFENBehaviour
 																		_statusGO 					= slot_content.Find("_status");
 
 																		_quantityLabel 				= _quantityGO.Find("energy").Find("quantity").GetComponent<UILabel>();
-																		_priceLabel 				= (UILabel) _priceGO.GetComponentInChildren<UILabel>();
-																		_statusLabel 				= (UILabel) _statusGO.GetComponentInChildren<UILabel>();
+																		_priceLabel 				= _priceGO.GetComponentInChildren<UILabel>();
+																		_statusLabel 				= _statusGO.GetComponentInChildren<UILabel>();
 
 																		_quantityLabel.color 		= Color.white;
 																		_priceLabel.color 			= Color.white;

@@ -301,7 +301,7 @@ public class TutorialHandler : RENROFENBehaviour
                 {
                     // Captured before the reset to INACTIVE, so a selected unlocked button stays
                     // selected rather than just active.
-                    selected = tmpBtnScript.pBtnState == BtnState.SELECTED ? true : false;
+                    selected = tmpBtnScript.pBtnState == BtnState.SELECTED;
 
                     tmpBtnScript.ToggleBtnState(BtnState.INACTIVE);
                     tmpBtnTooltip = tmpBtn.GetComponent<Tooltip>();
@@ -461,7 +461,7 @@ public class TutorialHandler : RENROFENBehaviour
                     tmpWhen1 = new When(){url = "/worldquest/open"};
                 }
 
-                List<When> tmpAr_whens = new List<global::When>();
+                List<When> tmpAr_whens = new List<When>();
                 if(tmpWhen1 != null)
                 {
                     tmpAr_whens.Add(tmpWhen1);

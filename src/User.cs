@@ -98,16 +98,13 @@ public class User : RENROFENBehaviour {
 		// precision before they are subtracted.
 		string deviceTime = string.Format ("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
 
-		DateTime serverTimeStamp = new DateTime();
-		serverTimeStamp = DateTime.ParseExact(serverTime, "yyyy-MM-dd HH:mm:ss", null);
-		
-		DateTime deviceTimeStamp = new DateTime();
-		deviceTimeStamp = DateTime.ParseExact(deviceTime, "yyyy-MM-dd HH:mm:ss", null);
+		DateTime serverTimeStamp = DateTime.ParseExact(serverTime, "yyyy-MM-dd HH:mm:ss", null);
+		DateTime deviceTimeStamp = DateTime.ParseExact(deviceTime, "yyyy-MM-dd HH:mm:ss", null);
 
 		// Whole seconds the server clock is ahead of the device; negative when the device is
 		// ahead. Integer division on the ticks drops sub-second parts, e.g. a server at 12:00:05
 		// against a device at 12:00:02 gives 3.
-		double timeoffset = (serverTimeStamp.Ticks - deviceTimeStamp.Ticks) / 10000000;
+		double timeoffset = (serverTimeStamp.Ticks - deviceTimeStamp.Ticks) / TimeSpan.TicksPerSecond;
 
 		_dontDestroy.pTimeDifference = timeoffset;
 

@@ -32,7 +32,7 @@ public class Whale : BaseSpriteAnimations
 			Debug.LogError("UISpriteAnimation.cs on the Whale is missing " + e.ToString() );
 		}
 
-		// needs a Auido.cs attached to the _go
+		// needs an AudioSource attached to the _go
 		try
 		{
 			_aSrc = _go.GetComponent<AudioSource>();
@@ -43,7 +43,7 @@ public class Whale : BaseSpriteAnimations
 			Debug.LogError(  "Could not find PlaySound on given GO: >" + _go.name + "< "  + e.ToString() );
 		}
 
-		// needs the BoxCollier.cs on the current GameObject
+		// needs a BoxCollider on the current GameObject
 		try
 		{
 			_col = gameObject.GetComponent<BoxCollider>();
